@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Colour set in the Inspector.
+/// </summary>
+public class DeadlyPoisonEffect : BaseBattleEffect
+{
+    [SerializeField]
+    Color color;
+}

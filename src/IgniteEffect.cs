@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class IgniteEffect : BaseBattleEffect
+{
+    [SerializeField]
+    Color color;
+}

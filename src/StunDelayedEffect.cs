@@ -1,0 +1,58 @@
+using UnityEngine;
+
+public class StunDelayedEffect : SympleDelayedEffect
+{
+    protected BattlePanel _panel;
+
+    public override void Init(BattleEffect effect, BattlePanel panel, BattlePlayerController controller, BasePet owner)
+    {
+        _panel = panel;
+        base.Init(effect, panel, controller, owner);
+    }
+
+    /// <summary>
+    /// Stun frees the enemy when it applies to Self, otherwise the owner; the opposite of
+    /// HibernateDelayedEffect.
+    /// </summary>
+    public override void CompleteDelayedEffect()
+    {
+        if (_effect.applyTo == BattleEffectApplyTo.Self)
+        {
+            owner.enemy.petAnimatorController.Stun(false);
+        }
+        else
+        {
+            owner.petAnimatorController.Stun(false);
+        }
+        base.CompleteDelayedEffect();
+        if (_panel == null)
+        {
+            return;
+        }
+
+        _panel.AbilityButtonsState(ButtonsState.None);
+    }
+    /// <summary>
+    /// Without a panel the pet is still stunned, but the ability buttons and the base enable step
+    /// are skipped.
+    /// </summary>
+    public override void EnadleEffect()
+    {
+        if (_effect.applyTo == BattleEffectApplyTo.Self)
+        {
+            owner.enemy.petAnimatorController.Stun(true);
+        }
+        else
+        {
+            owner.petAnimatorController.Stun(true);
+        }
+        if (_panel == null)
+        {
+            return;
+        }
+        // Ability buttons are locked only when this account is the target.
+        if (Effect.toId == Account.Instance.ID)
+            _panel.AbilityButtonsState(ButtonsState.StunDebuff);
+        base.EnadleEffect();
+    }
+}
