@@ -627,7 +627,7 @@ public class Account
         // The profile is logged out before Save, so Save logs the id that is still held in info.
         ProfileManager.Logout();
         Save();
-        UserManagement.Logout();
+        UserManagement.Logout(null);
         
         TutorialManager.Instance.ResetTutorialState();
         MainController.Instance.UnRegisterAsynkResponce();

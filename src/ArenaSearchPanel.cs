@@ -242,7 +242,7 @@ public class ArenaSearchPanel : BasePanel
                                 MainController.Instance.ShowConfirmPopup(
                                     LocalizationProvider.GetString(StringKey.POPUP_NOT_MAX_HEALTH_TITLE),
                                     LocalizationProvider.GetString(StringKey.POPUP_NOT_MAX_HEALTH_DESCRIPTION_BLOCKED),
-                                    _showNo: false);
+                                    asNew: false);
 
                             }
                             else
@@ -266,7 +266,7 @@ public class ArenaSearchPanel : BasePanel
             MainController.Instance.ShowConfirmPopup(
                 LocalizationProvider.GetString(StringKey.PET_DETAILS_NOTIF_HAS_NO_ABILITIES_HEADER),
                 LocalizationProvider.GetString(StringKey.PET_DETAILS_NOTIF_HAS_NO_ABILITIES_DESCRIPTION),
-                _showNo: false);
+                asNew: false);
         }
     }
               

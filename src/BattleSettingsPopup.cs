@@ -40,7 +40,7 @@ public class BattleSettingsPopup : BasePanel
 
     public void OnSettings()
     {
-        ScreenController.Instance.Show<SettingsPanel>(false).Init(showExit: true, showMoveLogin: true);
+        ScreenController.Instance.Show<SettingsPanel>(false).Init(true, true);
     }
 
     public override void OnLocalizationUpdated()

@@ -33,7 +33,7 @@ public class BlockLoginPanel : BasePanel
         Account.Instance.AccountLogedIn += Close;
     }
 
-    public void Init(Profile.AccountError.ErrorType type, bool hideBackground)
+    public void Init(Profile.AccountError.ErrorType type, bool hideBackground = false)
     {
         switch (type)
         {

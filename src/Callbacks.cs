@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Delegate types used by the server command classes to hand results back to callers.
 /// </summary>
-public class Callbacks
+namespace Callbacks
 {
     public delegate void EmptyCallback();
     public delegate void BoolCallback(bool responce);

@@ -95,7 +95,7 @@ public class Cash
 		PED = 0;
 	}
 
-	public Cash(int gold, int diamonds, int ped)
+	public Cash(int gold, int diamonds = 0, int ped = 0)
 	{
 		Gold = gold;
 		Diamonds = diamonds;

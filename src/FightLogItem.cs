@@ -107,7 +107,7 @@ public class FightLogItem : MonoBehaviour
         fightReward.text = fightLog.Reward;
         // Raid wording depends on the sign of the gold reward together with the result. The four
         // checks are exclusive, and a case that matches none keeps the previous text.
-        if (fightLog.logType == FightLogAction.RaidAttack)
+        if (fightLog.logType == FightLogType.Raid)
         {
             if (fightLog.resultType == FightResultType.Victory && fightLog.rewardCash.Gold > 0)
             {

@@ -338,7 +338,7 @@ public class HUDPanel : BasePanel, IDisposable
 		if (ScreenController.Instance.GetExistPanel<PlayerDetailsPanel>() == null) {
 			ScreenController.Instance.Show<PlayerDetailsPanel>()
 				.Init(new LeaderboardRecord(0, Account.Instance.ID, Account.Instance.Name, 
-					Account.Instance.Tag,string.Empty, 0, false, null));
+					Account.Instance.Tag,string.Empty, 0, false, null), 0, 0);
 		}
 	}
 
@@ -507,10 +507,10 @@ public class HUDPanel : BasePanel, IDisposable
 
 		AddButton("Buttons/HUD_IconStables", () => { ScreenController.Instance.Show<StablesPanel>(); }, true, LocalizationProvider.GetString(StringKey.HUD_ + "STABLES"));
 		AddButton("Buttons/HUD_IconGym", () => { ScreenController.Instance.Show<GymPanel>().Init(); }, 
-			City.Instance.BaseBuildings.ContainsKey(BuildingId.Gym) && City.Instance.BaseBuildings[BuildingId.Gym].IsCompleted, LocalizationProvider.GetString(StringKey.HUD_ + "GYM"));
+			City.Instance.BaseBuildings.ContainsKey((int)BuildingId.Gym) && City.Instance.BaseBuildings[(int)BuildingId.Gym].IsCompleted, LocalizationProvider.GetString(StringKey.HUD_ + "GYM"));
 		AddButton("Buttons/HUD_IconBeasts", () => { ScreenController.Instance.Show<ChapterSelectPanel>(); }, true, LocalizationProvider.GetString(StringKey.HUD_ + "BEASTS"));
 		AddButton("Buttons/HUD_IconLibrary", () => { ScreenController.Instance.Show<LibraryPanel>(); }, 
-			City.Instance.BaseBuildings.ContainsKey(BuildingId.Library) && City.Instance.BaseBuildings[BuildingId.Library].IsCompleted, LocalizationProvider.GetString(StringKey.HUD_ + "LIBRARY"));
+			City.Instance.BaseBuildings.ContainsKey((int)BuildingId.Library) && City.Instance.BaseBuildings[(int)BuildingId.Library].IsCompleted, LocalizationProvider.GetString(StringKey.HUD_ + "LIBRARY"));
 		AddButton("Buttons/HUD_IconQuests", () => { MainController.Instance.ShowConfirmPopup("Under construction", "The quests feature is in the development phase right now and will be available in the nearest future", () => { }, (Action)null); }, true, LocalizationProvider.GetString(StringKey.HUD_ + "QUESTS"));
 
 	}

@@ -259,7 +259,7 @@ public class MainController : MonoBehaviour, IDisposable
 			BattleManagement.LeaveArena(() => {
 				ScreenController.Instance.CloseAll();
 				ShowConfirmPopup ("error", "you been searching oponents in arena, stop searching");
-			}, RequestErrorHappened,  skipError: true);
+			}, RequestErrorHappened);
 			Logger.Log (LogMode.Error, LoggerLogType.Network,  "CanNotProcessMessageInStateOnArena");
 			break;
 		case ServerErrorCodes.CanNotProcessMessageInStateActive:

@@ -16,7 +16,11 @@ public enum PetItemStablesEnum
     NonAvaibleToSelect = 5,
     LowHP = 6,
     RaidLevelRequired = 7,
-    ArenaLevelRequired = 8
+    ArenaLevelRequired = 8,
+    Default = Normal,
+    LowHealth = LowHP,
+    SelectProtection = LowHP,
+    NotHealthy = LowHP
 }
 
 public class PetItemStables : MonoBehaviour

@@ -1,0 +1,6 @@
+public enum AchievementType
+{
+	Regular,
+	Building,
+	Pet
+}

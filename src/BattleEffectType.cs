@@ -1,0 +1,42 @@
+/// <summary>
+/// Parsed from the effect's "effectType" string by name.
+/// </summary>
+public enum BattleEffectType
+{
+	Heal,
+	StaminaDamage,
+	DamageIfDisabled,
+	DependentDamage,
+	Damage,
+	Block,
+	AbilityName,
+	SkipTurn,
+	OverTime,
+	TurnBasedDamage,
+	DamageOnRemove,
+	MockingStrike,
+	IncreaseHeal,
+	BrutalStrike,
+	ManaBasedDamage,
+	Nop,
+	DisplayAllDelayedEffects,
+	NoEffect,
+	HealParasite,
+	IncreaseInitiative,
+	HealthBasedHeal,
+	StaminaBasedDamage,
+	IncreaseDamage,
+	DecreaseDamage,
+	DecreaseCooldown,
+	ManaBasedRestoreMana,
+	RestoreMana,
+	SleepAndDebuff,
+	Stun,
+	Sleep,
+	RevealAbility,
+	StaminaPenalty,
+	Amnesia,
+	ManaRegeneration,
+	DispelDebuff,
+	DependentHeal
+}

@@ -1,0 +1,6 @@
+public enum BeastItemState
+{
+	Locked,
+	Passed,
+	Unlocked
+}

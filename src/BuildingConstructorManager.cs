@@ -1,0 +1,10 @@
+public class BuildingConstructorManager
+{
+	/// <summary>
+	/// Values are building ids.
+	/// </summary>
+	public enum BuildingsEnum
+	{
+		CityHall = 2
+	}
+}

@@ -1,0 +1,7 @@
+public enum BuildingPanelMode
+{
+	BuildAndUpgrade,
+	Upgrade,
+	SpeedUp,
+	CancelMove
+}

@@ -1,0 +1,8 @@
+public enum ButtonsState
+{
+	None,
+	PlayerTurn,
+	EnemyTurn,
+	StunDebuff,
+	SleepDebuff
+}

@@ -1,0 +1,6 @@
+public enum DelayedEffectType
+{
+	Normal,
+	Buff,
+	Debuff
+}

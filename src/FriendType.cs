@@ -1,0 +1,5 @@
+public enum FriendType
+{
+	Compet,
+	Facebook
+}

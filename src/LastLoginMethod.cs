@@ -1,0 +1,10 @@
+/// <summary>
+/// Saved with the profile as a number.
+/// </summary>
+public enum LastLoginMethod
+{
+	Token,
+	Email,
+	Facebook,
+	Google
+}

@@ -1,0 +1,9 @@
+namespace TORTELIX.Utils
+{
+	public enum LogMode
+	{
+		Normal,
+		Warning,
+		Error
+	}
+}

@@ -1,0 +1,8 @@
+public enum PetSetGuardianState
+{
+	notDefined,
+	setNewPet,
+	unsetPet,
+	changePet,
+	notChanged
+}

@@ -1,0 +1,8 @@
+public enum PetType
+{
+	None,
+	Shop,
+	Beast,
+	Rare,
+	Award
+}

@@ -1,0 +1,5 @@
+public enum RequirementType
+{
+	None,
+	Building
+}

@@ -1,0 +1,5 @@
+public enum ShowEffectAt
+{
+	BeforeRoundPopup,
+	AfterRoundPopup
+}

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Social activity: a news tab (the inbox of news articles), a leaderboard tab (the friends
+/// table) and a button to the achievements. The news tab is shown first.
+/// </summary>
+public class SocialActivityPanel : BasePanel
+{
+	[SerializeField]
+	private GridLayoutGroup newsGrid;
+
+	[SerializeField]
+	private GridLayoutGroup leaderboardGrid;
+
+	[SerializeField]
+	private TMPro.TextMeshProUGUI title;
+
+	[SerializeField]
+	private TMPro.TextMeshProUGUI newsLabel;
+
+	[SerializeField]
+	private TMPro.TextMeshProUGUI leaderboardLabel;
+
+	[SerializeField]
+	private TMPro.TextMeshProUGUI achievementsLabel;
+
+	public override void OnLocalizationUpdated()
+	{
+		title.text = LocalizationProvider.GetString(StringKey.SOCIAL_ACTIVITY_PANEL_TITLE);
+		newsLabel.text = LocalizationProvider.GetString(StringKey.SOCIAL_ACTIVITY_PANEL_NEWS);
+		leaderboardLabel.text = LocalizationProvider.GetString(StringKey.SOCIAL_ACTIVITY_PANEL_LEADERBOARD);
+		achievementsLabel.text = LocalizationProvider.GetString(StringKey.SOCIAL_ACTIVITY_PANEL_ACHIENEMENTS);
+	}
+
+	public override void Show()
+	{
+		base.Show();
+		OnNewsTab();
+	}
+
+	public void OnNewsTab()
+	{
+		newsGrid.gameObject.SetActive(true);
+		leaderboardGrid.gameObject.SetActive(false);
+		NewsProvider.Instance.ProvideAllNews(news =>
+		{
+			Clear(newsGrid.transform);
+			foreach (NewsArticle article in news)
+				NewItem<InboxItem>("InboxItem", newsGrid.transform).Setup(article);
+		});
+	}
+
+	public void OnLeaderboardTab()
+	{
+		newsGrid.gameObject.SetActive(false);
+		leaderboardGrid.gameObject.SetActive(true);
+		LeaderboardsProvider.Instance.ProvideLeaderboards(leaderboards =>
+		{
+			Clear(leaderboardGrid.transform);
+			List<LeaderboardRecord> records;
+			if (!leaderboards.TryGetValue(LeaderboardRecordType.Friends, out records))
+				return;
+			foreach (LeaderboardRecord record in records)
+				NewItem<LeaderboardItem>("LeaderboardItem", leaderboardGrid.transform).Init(record);
+		});
+	}
+
+	public void OnAchievements()
+	{
+		ScreenController.Instance.Show<GameAchievementsPanel>(true);
+	}
+
+	private static void Clear(Transform grid)
+	{
+		for (int i = grid.childCount - 1; i >= 0; i--)
+			DestroyImmediate(grid.GetChild(i).gameObject);
+	}
+
+	private static T NewItem<T>(string prefab, Transform parent) where T : Component
+	{
+		GameObject go = Instantiate(ResourcesManager.GetUIPrefab(prefab));
+		go.transform.SetParent(parent, false);
+		return go.GetComponent<T>();
+	}
+}

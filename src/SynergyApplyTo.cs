@@ -1,0 +1,6 @@
+public enum SynergyApplyTo
+{
+	none,
+	PlayerPet,
+	EnemyPet
+}

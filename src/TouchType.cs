@@ -1,0 +1,5 @@
+public enum TouchType
+{
+	Building,
+	Pet
+}

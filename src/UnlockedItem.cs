@@ -1,0 +1,6 @@
+public enum UnlockedItem
+{
+	None,
+	Arena,
+	Raid
+}

@@ -1,0 +1,6 @@
+public enum WinsTypes
+{
+	Arenas,
+	Raids,
+	BeastsDefeated
+}

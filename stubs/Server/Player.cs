@@ -1,0 +1,146 @@
+// Stands in for the server's player records: one player's account and city, as the client's parsers read them.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+	public class Building
+	{
+		public int SpotId, Id, Level;
+		public DateTime CompletedAt = DateTime.MinValue;
+	}
+
+	public class Player
+	{
+		public string Id, Name, NameTag, Token;
+		public string Email = string.Empty, Password = string.Empty;
+		public bool IsAdmin;
+		public int Level = 1, Xp, Rating;
+		public int Coins, Diamonds, Peds;
+		public string CountryIso = "UA";
+		public string InviterId = string.Empty, InviterName = string.Empty, InviterTag = string.Empty;
+		public string FightId = string.Empty;
+		public string BattleType = "None";
+		public JsonObject ClientData = new JsonObject { ["TutorialState"] = 0 };
+		public JsonArray Pets = new JsonArray();
+		public List<Building> Buildings = new List<Building>();
+		/// <summary>
+		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
+		/// </summary>
+		public List<JsonObject> FightLogs = new List<JsonObject>();
+		public DateTime LastAction = DateTime.UtcNow;
+		public Session Session;
+
+		/// <summary>
+		/// Cash a new player starts with; the client's settings do not give it.
+		/// </summary>
+		public const int START_COINS = 500, START_DIAMONDS = 10;
+
+		/// <summary>
+		/// A new player's city holds, at level 1, each building whose first level the settings give
+		/// for free (the city hall), on the spot of the same number.
+		/// </summary>
+		public static Player Create(GameServer server, string name)
+		{
+			var player = new Player();
+			player.Id = Guid.NewGuid().ToString("N");
+			player.Token = Guid.NewGuid().ToString("N");
+			player.Name = name;
+			player.NameTag = (1000 + server.Players.Count).ToString();
+			player.Coins = START_COINS;
+			player.Diamonds = START_DIAMONDS;
+			foreach (JsonNode b in server.Settings.Data["buildings"].AsArray())
+			{
+				JsonNode first = b["levels"]["1"];
+				if (first["price"].AsObject().Count == 0 && (int)first["time"] == 0)
+				{
+					player.Buildings.Add(new Building { SpotId = (int)b["id"], Id = (int)b["id"], Level = 1 });
+				}
+			}
+			server.Players.Add(player);
+			return player;
+		}
+
+		/// <summary>
+		/// The gold the vault (building 7) holds at its level, or at level 1 before it is built.
+		/// </summary>
+		public int MaxGold(GameServer server)
+		{
+			int level = 1;
+			foreach (Building b in Buildings)
+			{
+				if (b.Id == 7)
+				{
+					level = b.Level;
+				}
+			}
+			foreach (JsonNode b in server.Settings.Data["buildings"].AsArray())
+			{
+				if ((int)b["id"] == 7)
+				{
+					return (int)b["levels"][level.ToString()]["capacity"];
+				}
+			}
+			return 0;
+		}
+
+		public static long Time(DateTime time)
+		{
+			return time == DateTime.MinValue ? 0 : time.ToFileTimeUtc();
+		}
+
+		public JsonObject Cash()
+		{
+			return new JsonObject { ["coins"] = Coins, ["diamonds"] = Diamonds, ["peds"] = Peds };
+		}
+
+		/// <summary>
+		/// The account as ServerResponceDeserializing.ReadAccountFromServerResponce reads it; every key
+		/// is present.
+		/// </summary>
+		public JsonObject Account(GameServer server)
+		{
+			int rank = 1;
+			foreach (Player other in server.Players)
+			{
+				if (other.Rating > Rating)
+				{
+					rank++;
+				}
+			}
+			return new JsonObject
+			{
+				["id"] = Id, ["name"] = Name, ["nameTag"] = NameTag, ["email"] = Email,
+				["level"] = Level, ["xp"] = Xp, ["rating"] = Rating, ["globalRank"] = rank,
+				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
+				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
+				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
+				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
+				["equippedBattlepack"] = 0, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
+				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = new JsonArray(),
+				["pets"] = Pets.DeepClone(), ["seasonRewards"] = new JsonArray(),
+				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
+				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
+				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
+				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
+				["searchFriendFight"] = false, ["shieldEndsAt"] = 0, ["shieldCooldown"] = new JsonArray(),
+				["lastAction"] = Time(LastAction)
+			};
+		}
+
+		/// <summary>
+		/// The city as GetBuildingsFromServerResponce reads it; the account only where a change of the
+		/// city changed it too.
+		/// </summary>
+		public JsonObject City(GameServer server, bool withAccount)
+		{
+			var buildings = new JsonArray();
+			foreach (Building b in Buildings)
+			{
+				buildings.Add(new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = b.Level, ["completedAt"] = Time(b.CompletedAt) });
+			}
+			return new JsonObject { ["buildings"] = buildings, ["account"] = withAccount ? Account(server) : null };
+		}
+	}
+}
