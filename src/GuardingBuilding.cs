@@ -56,7 +56,7 @@ public class GuardingBuilding : PetStateScrollPanel
             currentPetsList.Add(selectedPet);
         }
         // At most one pet can be selected, and the current guard starts preselected.
-        InitView(Account.Instance.Pets, (int)gBuilding.BuildingId, currentPetsList, PetState.GoldGuard, SelectGuard, max:1, singleSelection: true);
+        InitView(Account.Instance.Pets, (int)gBuilding.BuildingId, currentPetsList, PetState.GoldGuard, SelectGuard, selectionCount: 1, isSwitchMode: true);
         SetPetUI(selectedPet);
     }
 

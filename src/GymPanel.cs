@@ -231,7 +231,7 @@ public class GymPanel : BasePanel
             // Projected XP at the end of training: XP plus rate times duration, with StateDuration
             // in seconds turned into hours. For example XP 100, rate 20 per hour and a duration of
             // 10800 s gives 100 + 20 * 3 = 160.
-            float maxValue = selectedPet.XP + (selectedPet.StateParameterValue * selectedPet.StateDuration) / 60f / 60f;
+            float maxValue = (float)(selectedPet.XP + (selectedPet.StateParameterValue * selectedPet.StateDuration) / 60f / 60f);
             // Elapsed time here counts only whole hours (Hours plus Days * 24), so the bar moves
             // in hourly steps on refresh. FixedUpdate uses fractional TotalHours for the same
             // value, so the two can briefly disagree within an hour.
@@ -822,7 +822,7 @@ public class GymPanel : BasePanel
         SetCurrentHours(true);
         currentResponseWaiting = PetServerResponse.SpeedUp;
         Cash speedupCash = GetSpeedUpCash();
-        PetsManagement.SpeedUpPetTraining(selectedPet.ID, selectedPet.StateSecondsLeft,
+        PetsManagement.SpeedUpPetTraining(selectedPet.ID, (long)selectedPet.StateSecondsLeft,
                                           () =>
                                           {
                                               EnviromentSoundProvider.Instance.OnPursacheDiamond();
@@ -914,7 +914,7 @@ public class GymPanel : BasePanel
             speedUpLabel.text = LocalizationProvider.GetString(StringKey.GYM_SPEED_UP_TRAINING) +
                                 "\n" + GetSpeedUpCash().ToString();
             
-            float maxValue = selectedPet.XP + (selectedPet.StateParameterValue * selectedPet.StateDuration) / 60f / 60f;
+            float maxValue = (float)(selectedPet.XP + (selectedPet.StateParameterValue * selectedPet.StateDuration) / 60f / 60f);
             float currentValue = selectedPet.XP + selectedPet.StateParameterValue * (float)(TimeUtil.Now - selectedPet.StateStartTime).TotalHours;
 
             if (currentValue >= maxValue && selectedPet.State == PetState.Gyming)

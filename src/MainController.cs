@@ -350,7 +350,7 @@ public class MainController : MonoBehaviour, IDisposable
 		return panel;
 	}
 
-	public BasePanel ShowConfirmPopup(string title, string description, Action onOk, Action onCancel) {
+	public BasePanel ShowConfirmPopup(string title, string description, Action onOk, Action onCancel = null) {
 		ConfirmPopupPanel panel = ScreenController.Instance.Show<ConfirmPopupPanel> ();
 		panel.Init (title, description);
 		panel.AddOkAction (onOk, "Ok");
@@ -358,7 +358,7 @@ public class MainController : MonoBehaviour, IDisposable
 		return panel;
 	}
 
-	public BasePanel ShowConfirmPopup(string title, string description, Action onOk, string okCaption, Action onCancel, string cancelCaption, bool asNew = false) {
+	public BasePanel ShowConfirmPopup(string title, string description, Action onOk, string okCaption, Action onCancel = null, string cancelCaption = "Cancel", bool asNew = false) {
 		ConfirmPopupPanel panel = ScreenController.Instance.Show<ConfirmPopupPanel> (asNew);
 		panel.Init (title, description);
 		panel.AddOkAction (onOk, okCaption);

@@ -180,7 +180,6 @@ public class SettingsProvider
 		}
 		try
 		{
-			Directory.CreateDirectory(Application.persistentDataPath);
 			File.WriteAllText(SavedSettingsPath, settingsText);
 			var prices = new List<string>();
 			foreach (var pack in MoneyPacksSettings.Values)

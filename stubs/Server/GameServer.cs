@@ -40,9 +40,10 @@ namespace GameServerStandIn
 		public short SignInError;
 
 		/// <summary>
-		/// Client versions that the connection json lists; PublicVariables.ClientVersion must be one.
+		/// Client versions that the connection json lists; PublicVariables.ClientVersion (characters 1-4
+		/// of Application.version, "v1.00" by default) must be one.
 		/// </summary>
-		public List<string> SupportedVersions = new List<string> { "1.00", "0.00", "1.0." };
+		public List<string> SupportedVersions = new List<string> { "1.00" };
 
 		public readonly Settings Settings;
 		public readonly object Lock = new object();

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Animator, AnimatorStateInfo and StateMachineBehaviour: parameters are held; with no controller asset, a trigger, a bool turned on or Play enters the state of that name, which lasts one second.
+// Stands in for UnityEngine.Animator, AnimatorStateInfo and StateMachineBehaviour: parameters are held; with no controller asset, a trigger or a bool turned on enters the state of that name, which lasts one second.
 using System.Collections.Generic;
 using System.Text;
 
@@ -7,14 +7,8 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		internal int m_hash;
-		internal float m_normalizedTime, m_length;
 
 		public int shortNameHash { get { return m_hash; } }
-		public int fullPathHash { get { return m_hash; } }
-		public float normalizedTime { get { return m_normalizedTime; } }
-		public float length { get { return m_length; } }
-
-		public bool IsName(string name) { return Animator.StringToHash(name) == m_hash; }
 	}
 
 	public class StateMachineBehaviour : ScriptableObject
@@ -37,8 +31,6 @@ namespace UnityEngine
 		int m_state;
 		bool m_heldByBool;
 		float m_enterTime;
-
-		public float speed { get; set; } = 1f;
 
 		public static int StringToHash(string name)
 		{
@@ -71,16 +63,7 @@ namespace UnityEngine
 
 		public void SetInteger(string name, int value) { m_ints[StringToHash(name)] = value; }
 
-		public int GetInteger(string name) { int v; return m_ints.TryGetValue(StringToHash(name), out v) ? v : 0; }
-
-		public void Play(string stateName) { Enter(StringToHash(stateName), false); StandIn.Ticker.Add(this); }
-
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return Info(m_state); }
-
-		AnimatorStateInfo Info(int hash)
-		{
-			return new AnimatorStateInfo { m_hash = hash, m_length = StateLength, m_normalizedTime = (Time.time - m_enterTime) * speed / StateLength };
-		}
+		static AnimatorStateInfo Info(int hash) { return new AnimatorStateInfo { m_hash = hash }; }
 
 		void Enter(int hash, bool heldByBool)
 		{
@@ -101,7 +84,7 @@ namespace UnityEngine
 			if (m_boolsTurnedOn.Count > 0) { int h = m_boolsTurnedOn[0]; m_boolsTurnedOn.RemoveAt(0); if (m_bools[h]) Enter(h, true); return; }
 			if (m_state == 0) return;
 			bool held;
-			if (m_heldByBool ? !(m_bools.TryGetValue(m_state, out held) && held) : Info(m_state).normalizedTime >= 1f) Enter(0, false);
+			if (m_heldByBool ? !(m_bools.TryGetValue(m_state, out held) && held) : Time.time - m_enterTime >= StateLength) Enter(0, false);
 		}
 	}
 }

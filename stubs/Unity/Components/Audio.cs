@@ -6,12 +6,7 @@ namespace UnityEngine
 		public float length { get; internal set; } = 1f;
 	}
 
-	public sealed class AudioListener : Behaviour
-	{
-		public static float volume { get; set; } = 1f;
-
-		public static bool pause { get; set; }
-	}
+	public sealed class AudioListener : Behaviour { }
 
 	public sealed class AudioSource : Behaviour
 	{

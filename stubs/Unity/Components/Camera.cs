@@ -7,10 +7,8 @@ namespace UnityEngine
 
 		public Ray(Vector3 origin, Vector3 direction) { m_origin = origin; m_direction = direction.normalized; }
 
-		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
-		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
+		public Vector3 origin { get { return m_origin; } }
+		public Vector3 direction { get { return m_direction; } }
 	}
 
 	public class Camera : Behaviour
@@ -19,7 +17,7 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
+		public RenderTexture targetTexture { get; set; }
 
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
@@ -76,6 +74,8 @@ namespace UnityEngine
 			return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
 		}
 
+		public void Render() { }
+
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -96,8 +96,6 @@ namespace UnityEngine
 	public sealed class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public sealed class RectTransformUtility
@@ -108,19 +106,5 @@ namespace UnityEngine
 			return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
 		}
 
-		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-		{
-			Vector3 world = screenPoint;
-			if (cam != null)
-			{
-				Ray ray = cam.ScreenPointToRay(screenPoint);
-				Vector3 normal = rect.rotation * Vector3.forward;
-				float denom = Vector3.Dot(ray.direction, normal);
-				if (Mathf.Abs(denom) < 1e-6f) { localPoint = Vector2.zero; return false; }
-				world = ray.GetPoint(Vector3.Dot(rect.position - ray.origin, normal) / denom);
-			}
-			localPoint = rect.InverseTransformPoint(world);
-			return true;
-		}
 	}
 }

@@ -40,11 +40,9 @@ namespace UnityEngine
 
 	public class CapsuleCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
 
-		internal override Vector3 LocalCenter { get { return center; } }
 		internal override Vector3 LocalSize { get { return new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f); } }
 	}
 
@@ -56,8 +54,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
 		public Collider collider { get; set; }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
@@ -67,8 +63,6 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = ~(1 << 2);
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
 
 		// The nearest enabled collider on an active object in the mask whose world box the ray enters.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -81,7 +75,6 @@ namespace UnityEngine
 				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				Bounds b = c.bounds;
 				float near = 0f, far = best;
-				int axis = -1;
 				for (int a = 0; a < 3; a++)
 				{
 					float o = a == 0 ? ray.origin.x : a == 1 ? ray.origin.y : ray.origin.z;
@@ -90,18 +83,14 @@ namespace UnityEngine
 					if (Mathf.Abs(d) < 1e-9f) { if (o < lo || o > hi) { near = float.PositiveInfinity; break; } continue; }
 					float t1 = (lo - o) / d, t2 = (hi - o) / d;
 					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-					if (t1 > near) { near = t1; axis = a; }
+					if (t1 > near) near = t1;
 					if (t2 < far) far = t2;
 					if (near > far) break;
 				}
 				if (near > far || near > best) continue;
-				Vector3 normal = Vector3.zero;
-				if (axis == 0) normal.x = -Mathf.Sign(ray.direction.x);
-				else if (axis == 1) normal.y = -Mathf.Sign(ray.direction.y);
-				else if (axis == 2) normal.z = -Mathf.Sign(ray.direction.z);
 				best = near;
 				found = true;
-				hitInfo = new RaycastHit { point = ray.GetPoint(near), normal = normal, distance = near, collider = c };
+				hitInfo = new RaycastHit { point = ray.origin + ray.direction * near, collider = c };
 			}
 			return found;
 		}
@@ -110,12 +99,6 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		static readonly List<string> s_names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
-
-		public int value { get; set; }
-
-		public static implicit operator int(LayerMask mask) { return mask.value; }
-
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 
 		// The project's own layers get numbers from 8 up the first time they are named.
 		public static int NameToLayer(string layerName)
@@ -126,15 +109,6 @@ namespace UnityEngine
 			if (s_names.Count >= 32) return -1;
 			s_names.Add(layerName);
 			return s_names.Count - 1;
-		}
-
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_names.Count ? s_names[layer] : ""; }
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-			return mask;
 		}
 	}
 }

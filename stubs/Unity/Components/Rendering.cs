@@ -1,29 +1,16 @@
 // Stands in for UnityEngine's rendering types (Renderer family, Material, Shader, textures, Sprite, Projector, Graphics, light probes, Gradient, UIVertex): they hold values; nothing is drawn.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material[] m_shared = { new Material() };
+		Material[] m_materials = { new Material() };
 		bool m_instanced;
 
 		public bool enabled { get; set; } = true;
 
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-
-		public Material sharedMaterial
-		{
-			get { return m_shared.Length > 0 ? m_shared[0] : null; }
-			set { m_shared = new[] { value }; m_instanced = false; }
-		}
-
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_shared.Clone(); }
-			set { m_shared = (Material[])value.Clone(); m_instanced = false; }
-		}
 
 		// As Unity: the first access gives the renderer its own copies; the array returned is a copy.
 		public Material[] materials
@@ -32,20 +19,15 @@ namespace UnityEngine
 			{
 				if (!m_instanced)
 				{
-					for (int i = 0; i < m_shared.Length; i++)
-						if (m_shared[i] != null) m_shared[i] = new Material(m_shared[i]);
+					for (int i = 0; i < m_materials.Length; i++)
+						if (m_materials[i] != null) m_materials[i] = new Material(m_materials[i]);
 					m_instanced = true;
 				}
-				return (Material[])m_shared.Clone();
+				return (Material[])m_materials.Clone();
 			}
-			set { m_shared = (Material[])value.Clone(); m_instanced = true; }
 		}
 
-		public Material material
-		{
-			get { return m_shared.Length > 0 ? materials[0] : null; }
-			set { sharedMaterial = value; m_instanced = true; }
-		}
+		public Material material { get { return m_materials.Length > 0 ? materials[0] : null; } }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -80,8 +62,6 @@ namespace UnityEngine
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
 		T Get<T>(string name, T missing)
 		{
 			object v;
@@ -96,9 +76,8 @@ namespace UnityEngine
 
 		public float GetFloat(string name) { return Get(name, 0f); }
 
-		public void SetTexture(string name, Texture value) { m_values[name] = value; }
+		public void SetVector(string name, Vector4 value) { m_values[name] = value; }
 
-		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 	}
 
 	public sealed class Shader : Object
@@ -108,30 +87,17 @@ namespace UnityEngine
 		public static void SetGlobalFloat(string name, float value) { }
 	}
 
-	public class Texture : Object
-	{
-		public virtual int width { get; set; } = 1;
-		public virtual int height { get; set; } = 1;
-	}
+	public class Texture : Object { }
 
 	public sealed class Texture2D : Texture
 	{
 		// A 1x1 transparent PNG: a blank texture has no pixels of its own.
-		static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
-
-		internal Texture2D() { }
-
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		static readonly byte[] s_png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
 		public byte[] EncodeToPNG() { return (byte[])s_png.Clone(); }
 	}
 
-	public class RenderTexture : Texture
-	{
-		internal RenderTexture() { }
-
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-	}
+	public class RenderTexture : Texture { }
 
 	public sealed class Sprite : Object { }
 
@@ -144,6 +110,8 @@ namespace UnityEngine
 
 	public sealed class LightmapSettings : Object
 	{
+		static LightmapSettings() { StandIn.Host.Resetting += () => lightProbes = null; }
+
 		public static LightProbes lightProbes { get; set; }
 	}
 
@@ -155,39 +123,23 @@ namespace UnityEngine
 		public GradientColorKey(Color col, float time) { color = col; this.time = time; }
 	}
 
-	public struct GradientAlphaKey
-	{
-		public float alpha;
-		public float time;
-
-		public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-	}
-
 	public class Gradient
 	{
 		GradientColorKey[] m_colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-		GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
 		public GradientColorKey[] colorKeys { get { return (GradientColorKey[])m_colorKeys.Clone(); } set { m_colorKeys = (GradientColorKey[])value.Clone(); } }
 
-		public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])m_alphaKeys.Clone(); } set { m_alphaKeys = (GradientAlphaKey[])value.Clone(); } }
-
-		// Blend mode: linear between neighbouring keys, clamped at the ends.
+		// Linear between neighbouring keys, clamped at the ends; alpha is the default alpha keys' 1.
 		public Color Evaluate(float time)
 		{
-			Color c = Pick(m_colorKeys, time, k => k.time, k => k.color, Color.Lerp, Color.white);
-			c.a = Pick(m_alphaKeys, time, k => k.time, k => k.alpha, Mathf.Lerp, 1f);
+			GradientColorKey[] k = m_colorKeys;
+			Color c = k.Length == 0 ? Color.white : k[k.Length - 1].color;
+			if (k.Length > 0 && time <= k[0].time) c = k[0].color;
+			else
+				for (int i = 1; i < k.Length; i++)
+					if (time <= k[i].time) { c = Color.Lerp(k[i - 1].color, k[i].color, (time - k[i - 1].time) / Mathf.Max(1e-6f, k[i].time - k[i - 1].time)); break; }
+			c.a = 1f;
 			return c;
-		}
-
-		static V Pick<K, V>(K[] keys, float t, Func<K, float> time, Func<K, V> value, Func<V, V, float, V> lerp, V none)
-		{
-			if (keys.Length == 0) return none;
-			if (t <= time(keys[0])) return value(keys[0]);
-			for (int i = 1; i < keys.Length; i++)
-				if (t <= time(keys[i]))
-					return lerp(value(keys[i - 1]), value(keys[i]), (t - time(keys[i - 1])) / Mathf.Max(1e-6f, time(keys[i]) - time(keys[i - 1])));
-			return value(keys[keys.Length - 1]);
 		}
 	}
 

@@ -5,6 +5,8 @@ namespace UnityEngine
 	{
 		static int s_width = 1920, s_height = 1080;
 
+		static Screen() { StandIn.Host.Resetting += () => { SetResolution(1920, 1080, true); sleepTimeout = SleepTimeout.SystemSetting; }; }
+
 		public static int width { get { return s_width; } }
 
 		public static int height { get { return s_height; } }
@@ -15,16 +17,14 @@ namespace UnityEngine
 
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
-		public static Resolution currentResolution { get { return new Resolution { width = s_width, height = s_height, refreshRate = 60 }; } }
-
 		public static Resolution[] resolutions
 		{
 			get
 			{
 				return new[] {
-					new Resolution { width = 1280, height = 720, refreshRate = 60 },
-					new Resolution { width = 1920, height = 1080, refreshRate = 60 },
-					new Resolution { width = 2560, height = 1440, refreshRate = 60 } };
+					new Resolution { width = 1280, height = 720 },
+					new Resolution { width = 1920, height = 1080 },
+					new Resolution { width = 2560, height = 1440 } };
 			}
 		}
 
@@ -32,15 +32,12 @@ namespace UnityEngine
 		{
 			s_width = width; s_height = height; fullScreen = fullscreen;
 		}
-
-		internal static void Reset() { SetResolution(1920, 1080, true); sleepTimeout = SleepTimeout.SystemSetting; }
 	}
 
 	public struct Resolution
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class SleepTimeout

@@ -1,4 +1,4 @@
-// Stand-in machinery: the engine components' statics that Host.Reset clears, and the driver that once a frame advances the engine components that change over time (Animator, NavMeshAgent), from a hidden object kept across scene loads.
+// Stand-in machinery: once a frame it advances the engine components that change over time (Animator, NavMeshAgent), from a hidden object kept across scene loads.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,18 +7,6 @@ namespace StandIn
 	internal interface ITicking
 	{
 		void Tick();
-	}
-
-	internal static class ComponentStatics
-	{
-		internal static void Reset()
-		{
-			Input.Reset();
-			Screen.Reset();
-			AudioListener.volume = 1f;
-			AudioListener.pause = false;
-			LightmapSettings.lightProbes = null;
-		}
 	}
 
 	internal sealed class Ticker : MonoBehaviour

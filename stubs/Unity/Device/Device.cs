@@ -84,7 +84,7 @@ namespace StandIn
 					case "objects": return Objects();
 					case "quit": Application.Quit(); return "quit";
 					case "help": return Usage;
-					default: return "unknown command '" + words[0] + "'\n" + Usage;
+					default: return "unknown command '" + words[0] + "' (help lists the commands)";
 				}
 			}
 			catch (Exception e)
@@ -173,7 +173,7 @@ namespace StandIn
 
 		static System.Type FindType(string name)
 		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			foreach (Assembly a in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Device).Assembly).Assemblies)
 			{
 				System.Type[] types;
 				try { types = a.GetTypes(); }
@@ -389,7 +389,7 @@ namespace StandIn
 		{
 			StringBuilder sb = new StringBuilder();
 			foreach (GameObject go in ScreenOrder())
-				if (go.GetComponent<Collider>() != null)
+				if (go.GetComponent<Collider>() != null && go.GetComponent<Collider>().enabled)
 				{
 					Vector2 p = ScreenPoint(go);
 					sb.Append(go.name).Append(" at ").Append(Format(p.x)).Append(' ').Append(Format(p.y)).Append('\n');

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Runtime.CompilerServices;
 using StandIn;
 
@@ -93,6 +94,8 @@ namespace StandIn
 				s_typesFrom = asms.Length;
 				foreach (Assembly a in asms.OrderBy(a => a == s_engine))
 				{
+					if (a != s_engine && !a.GetReferencedAssemblies().Any(n => n.Name == s_engine.GetName().Name)) continue;
+					if (AssemblyLoadContext.GetLoadContext(a) != AssemblyLoadContext.GetLoadContext(s_engine)) continue;
 					Type[] types;
 					try { types = a.GetTypes(); }
 					catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
@@ -183,7 +186,8 @@ namespace StandIn
 		{
 			foreach (FieldInfo f in Fields(type, true).ToArray())
 			{
-				if (f.GetValue(target) != null) continue;
+				// A field hidden from the inspector can't be set in a prefab: it keeps its default.
+				if (f.GetValue(target) != null || f.IsDefined(typeof(HideInInspector), false)) continue;
 				object v = Blank(f.FieldType, f.Name, host, depth, nest);
 				if (v != null) f.SetValue(target, v);
 			}

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's script attributes (SerializeField, HideInInspector, RequireComponent, ExecuteInEditMode ...).
+// Stands in for UnityEngine's script attributes: SerializeField, HideInInspector, RequireComponent, ExecuteInEditMode.
 using System;
 
 namespace UnityEngine
@@ -18,7 +18,4 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ExecuteInEditMode : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class DisallowMultipleComponent : Attribute { }
 }

@@ -14,9 +14,6 @@ namespace UnityEngine
 		static readonly object s_lock = new object();
 		static TextWriter s_out;
 
-		/// <summary>Every log line, for the host (tests) to watch; set to null to stop.</summary>
-		public static Action<string, string> logged;
-
 		static void Write(string level, object message)
 		{
 			string text = message is Exception ? message.ToString() : message == null ? "Null" : message.ToString();
@@ -29,7 +26,7 @@ namespace UnityEngine
 				}
 				s_out.WriteLine("[" + level + "] " + text);
 			}
-			logged?.Invoke(level, text);
+			StandIn.Host.Logged?.Invoke(level, text);
 		}
 
 		public static void Log(object message) { Write("Log", message); }

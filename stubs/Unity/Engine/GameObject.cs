@@ -17,19 +17,11 @@ namespace UnityEngine
 
 		public GameObject() : this(null) { }
 
-		public GameObject(string name) : this(name, null) { }
+		public GameObject(string name) : this(name ?? "New Game Object", false, null, Host.ActiveSceneHandle) { }
 
-		public GameObject(string name, params Type[] components)
+		public GameObject(string name, params Type[] components) : this(name)
 		{
-			this.name = name ?? "New Game Object";
-			m_scene = Host.ActiveSceneHandle;
-			bool rect = components != null && Array.IndexOf(components, typeof(RectTransform)) >= 0;
-			m_transform = (Transform)Host.Construct(rect ? typeof(RectTransform) : typeof(Transform), this);
-			m_components.Add(m_transform);
-			Host.Register(this);
-			if (components != null)
-				foreach (Type t in components)
-					if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
+			foreach (Type t in components) AddComponent(t);
 		}
 
 		// An object made by the stand-in (a prefab's, a filled field's, a clone's): under parent, or a root of that scene.
@@ -86,26 +78,19 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>() { return Host.Collect<T>(this, false, false, true); }
+		public T[] GetComponents<T>() { return Host.Collect<T>(this, false, false); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			T[] all = Host.Collect<T>(this, true, includeInactive, false);
+			T[] all = Host.Collect<T>(this, true, includeInactive);
 			return all.Length > 0 ? all[0] : default(T);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			Component[] all = Host.Collect<Component>(this, true, false, false);
-			foreach (Component c in all) if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
+		public T[] GetComponentsInChildren<T>() { return Host.Collect<T>(this, true, false); }
 
-		public T[] GetComponentsInChildren<T>() { return Host.Collect<T>(this, true, false, false); }
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Host.Collect<T>(this, true, includeInactive, false); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Host.Collect<T>(this, true, includeInactive); }
 
 		public T GetComponentInParent<T>()
 		{
@@ -117,16 +102,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			List<T> r = new List<T>();
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (t.gameObject.activeInHierarchy) r.AddRange(t.gameObject.GetComponents<T>());
-			return r.ToArray();
-		}
-
-		public void SendMessage(string methodName) { foreach (Component c in m_components.ToArray()) Host.Message(c, methodName); }
 
 		public static GameObject Find(string name)
 		{
@@ -146,13 +121,5 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Host.AllObjects)
-				if (go.m_tag == tag && go.activeInHierarchy) return go;
-			return null;
-		}
 	}
 }

@@ -18,7 +18,7 @@ namespace StandIn
 		{
 			public MonoBehaviour owner;
 			public string method;
-			public float time, repeat;
+			public float time;
 		}
 
 		static readonly List<GameObject> s_objects = new List<GameObject>();
@@ -37,6 +37,9 @@ namespace StandIn
 
 		/// <summary>Application.version.</summary>
 		public static string Version = "v1.00";
+
+		/// <summary>Called with (level, text) for every Debug log line (levels Log, Warning, Error, Exception), e.g. for tests to watch.</summary>
+		public static Action<string, string> Logged;
 
 		/// <summary>Raised by Reset, so the other stand-in parts clear their statics too.</summary>
 		public static event Action Resetting;
@@ -111,7 +114,7 @@ namespace StandIn
 			return rt;
 		}
 
-		internal static T[] Collect<T>(GameObject go, bool children, bool includeInactive, bool self)
+		internal static T[] Collect<T>(GameObject go, bool children, bool includeInactive)
 		{
 			List<T> r = new List<T>();
 			Collect(go, children, includeInactive, r, true);
@@ -146,10 +149,8 @@ namespace StandIn
 			return m;
 		}
 
-		internal static bool HasMessage(Component c, string name) { return FindMethod(c.GetType(), name, 0) != null; }
-
 		/// <summary>Calls the message method of that name (with the given arguments) on the component, as Unity does; exceptions are logged.</summary>
-		public static object Message(Component c, string name, params object[] args)
+		internal static object Message(Component c, string name, params object[] args)
 		{
 			MethodInfo m = FindMethod(c.GetType(), name, args.Length);
 			if (m == null) return null;
@@ -157,11 +158,9 @@ namespace StandIn
 			catch (Exception e) { Debug.LogException(e); return null; }
 		}
 
-		internal static object CallByName(MonoBehaviour c, string name, object value)
+		internal static object CallByName(MonoBehaviour c, string name)
 		{
-			MethodInfo m = value != null ? FindMethod(c.GetType(), name, 1) : null;
-			if (m != null) return m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, new[] { value }, null);
-			m = FindMethod(c.GetType(), name, 0);
+			MethodInfo m = FindMethod(c.GetType(), name, 0);
 			if (m == null) { Debug.LogError("Trying to call method " + c.GetType().Name + "." + name + " which does not exist"); return null; }
 			return m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, null, null);
 		}
@@ -213,7 +212,7 @@ namespace StandIn
 			Subtree(root, list);
 			foreach (GameObject go in list)
 				foreach (Component c in go.m_components.ToArray())
-					if (!c.m_destroyed && go.activeInHierarchy) Activate(c);
+					if (!c.m_destroyed && go.activeInHierarchy && (c.m_awoken || s_suspendAwake == 0)) Activate(c);
 		}
 
 		internal static void ActiveChanged(GameObject root, bool active)
@@ -371,27 +370,24 @@ namespace StandIn
 				if (!co.m_done && Ready(co)) Step(co);
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time)
 		{
-			s_invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+			s_invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour owner, string method)
 		{
-			s_invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
+			s_invokes.RemoveAll(i => i.owner == (object)owner && i.method == method);
 		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method) { return s_invokes.Any(i => i.owner == (object)owner && i.method == method); }
 
 		static void RunInvokes()
 		{
 			foreach (Invocation i in s_invokes.ToArray())
 			{
 				if (!s_invokes.Contains(i) || Time.time < i.time) continue;
-				if (i.repeat > 0f) i.time += i.repeat;
-				else s_invokes.Remove(i);
-				if (i.owner.m_destroyed) { s_invokes.Remove(i); continue; }
-				try { CallByName(i.owner, i.method, null); }
+				s_invokes.Remove(i);
+				if (i.owner.m_destroyed) continue;
+				try { CallByName(i.owner, i.method); }
 				catch (Exception e) { Debug.LogException(e); }
 			}
 		}

@@ -60,50 +60,26 @@ namespace UnityEngine
 			if (go != null) go.transform.root.gameObject.m_scene = -1;
 		}
 
-		public static Object Instantiate(Object original) { return Host.Clone(original, null, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Host.Clone(original, parent, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Host.Clone(original, parent, instantiateInWorldSpace, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Host.Clone(original, null, true, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Host.Clone(original, parent, true, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Host.Clone(original, null, false, null, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Host.Clone(original, parent, false, null, null); }
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Host.Clone(original, parent, worldPositionStays, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Host.Clone(original, null, true, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Host.Clone(original, parent, true, position, rotation); }
 
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-
-		public static Object FindObjectOfType(Type type)
+		public static T FindObjectOfType<T>() where T : Object
 		{
-			Object[] all = FindObjectsOfType(type);
+			T[] all = FindObjectsOfType<T>();
 			return all.Length > 0 ? all[0] : null;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			Object[] all = FindObjectsOfType(typeof(T));
-			T[] r = new T[all.Length];
-			for (int i = 0; i < all.Length; i++) r[i] = (T)all[i];
-			return r;
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> r = new List<Object>();
+			List<T> r = new List<T>();
 			foreach (GameObject go in Host.AllObjects)
-			{
-				if (!go.activeInHierarchy) continue;
-				if (type.IsAssignableFrom(typeof(GameObject))) r.Add(go);
-				foreach (Component c in go.m_components)
-					if (type.IsInstanceOfType(c)) r.Add(c);
-			}
+				if (go.activeInHierarchy)
+					foreach (Component c in go.m_components)
+						if (c is T t) r.Add(t);
 			return r.ToArray();
 		}
 	}
 
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-	}
+	public class ScriptableObject : Object { }
 }

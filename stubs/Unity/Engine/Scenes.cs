@@ -11,15 +11,12 @@ namespace UnityEngine.SceneManagement
 		internal int m_handle;
 
 		public string name { get { return Host.SceneRecordOf(m_handle)?.name; } }
-		public int buildIndex { get { return Host.SceneRecordOf(m_handle)?.buildIndex ?? -1; } }
 		public bool isLoaded { get { return Host.SceneRecordOf(m_handle) != null; } }
 		public bool IsValid() { return m_handle != 0; }
 	}
 
 	public class SceneManager
 	{
-		public static Scene GetActiveScene() { return new Scene { m_handle = Host.s_activeScene }; }
-
 		public static Scene GetSceneByName(string name) { return new Scene { m_handle = Host.LoadedHandle(name) }; }
 
 		public static bool SetActiveScene(Scene scene)
@@ -53,7 +50,7 @@ namespace StandIn
 	{
 		internal sealed class SceneRecord
 		{
-			public int handle, buildIndex;
+			public int handle;
 			public string name;
 		}
 
@@ -98,7 +95,7 @@ namespace StandIn
 			s_pendingLoads.Clear();
 			s_buildScene = 0;
 			s_nextScene = 1;
-			s_loaded.Add(new SceneRecord { handle = s_nextScene, buildIndex = -1, name = "" });
+			s_loaded.Add(new SceneRecord { handle = s_nextScene, name = "" });
 			s_activeScene = s_nextScene;
 		}
 
@@ -145,7 +142,7 @@ namespace StandIn
 				s_loaded.Clear();
 				Time.LevelLoaded();
 			}
-			SceneRecord rec = new SceneRecord { handle = ++s_nextScene, buildIndex = entry.buildIndex, name = entry.name };
+			SceneRecord rec = new SceneRecord { handle = ++s_nextScene, name = entry.name };
 			s_loaded.Add(rec);
 			if (mode == LoadSceneMode.Single) s_activeScene = rec.handle;
 			int prev = s_buildScene;

@@ -19,9 +19,18 @@ namespace UnityEngine.UI
 		[SerializeField] Scrollbar m_HorizontalScrollbar;
 		[SerializeField] Scrollbar m_VerticalScrollbar;
 
+		// A scroll view made in the editor comes with its content object; a blank one gets it on first use.
 		public RectTransform content
 		{
-			get { return m_Content; }
+			get
+			{
+				if (m_Content == null)
+				{
+					m_Content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+					m_Content.SetParent(transform, false);
+				}
+				return m_Content;
+			}
 			set { m_Content = value; }
 		}
 

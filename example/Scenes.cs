@@ -1,0 +1,104 @@
+// The game's scenes, built in code as Unity would load them: each object with its components, in the order
+// that their Awake calls need; the engine stand-in fills the rest of their serialized fields with blank objects.
+using StandIn;
+using UnityEngine;
+
+public static class Scenes
+{
+	public const string Version = "v1.00";
+
+	public static void Register()
+	{
+		Host.Version = Version;
+		Host.RegisterScene("Loader", 0, BuildLoader);
+		Host.RegisterScene("Main", 1, BuildMain);
+		Host.RegisterScene("Fight 1", 2, BuildFight);
+		Host.RegisterScene("Fight 2", 3, BuildFight);
+		Host.RegisterScene("Fight 3c", 4, BuildFight);
+	}
+
+	static T Add<T>(string name) where T : Component
+	{
+		return new GameObject(name).AddComponent<T>();
+	}
+
+	// A serialized field as the scene file would set it.
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	static void BuildLoader()
+	{
+		Add<Loader>("Loader");
+	}
+
+	static void BuildMain()
+	{
+		Add<ConnectionManager>("ConnectionManager");
+		Add<DoOnMainThread>("DoOnMainThread");
+		MainController main = Add<MainController>("MainController");
+		main.Purchaser = main.gameObject.AddComponent<Purchaser>();
+		Add<ScreenController>("ScreenController").gameObject.AddComponent<Canvas>();
+		Add<TutorialManager>("TutorialManager");
+		Add<UISetingsHolder>("UISetingsHolder");
+
+		GameObject camera = new GameObject("MainCamera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<AudioListener>();
+		camera.AddComponent<MainCameraController>();
+		camera.transform.position = new Vector3(0f, 30f, -30f);
+		camera.transform.LookAt(Vector3.zero);
+		Add<InputController>("InputController").gameObject.AddComponent<MouseInputComponent>();
+		Add<ShadowMapCamera>("ShadowMapCamera");
+		Add<DynamicShadowCamera>("DynamicShadowCamera");
+
+		BuildCity();
+
+		Add<EnviromentSoundProvider>("EnviromentSoundProvider");
+		Add<WalkingPetsManager>("WalkingPetsManager");
+		Add<NotificationController>("NotificationController");
+		Add<NewAchievementPanel>("NewAchievementPanel");
+		Add<LocalPushNotifications>("LocalPushNotifications");
+		Add<MyGAWrapper>("MyGAWrapper");
+		Add<FacebookHTTPTokenReceiver>("FacebookHTTPTokenReceiver");
+		Add<CityArt>("CityArt");
+		Add<BattleController>("BattleController");
+	}
+
+	// The city: a spot for every place a building can stand, on a grid in front of the camera, each with its
+	// empty-spot building and a collider to tap.
+	public static readonly int[] SpotIds = { 1, 2, 3, 4, 5, 6, 7, 8, 20, 21, 22, 23, 24 };
+
+	static void BuildCity()
+	{
+		City city = Add<City>("City");
+		GameObject holder = new GameObject("SpotsHolder");
+		holder.transform.SetParent(city.transform);
+		Set(city, "SpotsHolder", holder);
+		for (int i = 0; i < SpotIds.Length; i++)
+		{
+			GameObject spotGO = new GameObject("Spot" + SpotIds[i]);
+			spotGO.transform.SetParent(holder.transform);
+			spotGO.transform.position = new Vector3((i % 5 - 2) * 8f, 0f, (i / 5 - 1) * 8f);
+			Spot spot = spotGO.AddComponent<Spot>();
+			spot.spotId = SpotIds[i];
+			GameObject meshRoot = new GameObject("meshRoot");
+			meshRoot.transform.SetParent(spotGO.transform, false);
+			meshRoot.AddComponent<BoxCollider>().size = new Vector3(6f, 2f, 6f);
+			GameObject empty = new GameObject("SpotBuilding");
+			empty.transform.SetParent(meshRoot.transform, false);
+			SpotBuilding spotBuilding = empty.AddComponent<SpotBuilding>();
+			new GameObject("mesh").transform.SetParent(empty.transform, false);
+			Set(spot, "meshRoot", meshRoot);
+			Set(spot, "spot", spotBuilding);
+			Set(spot, "_baseBuilding", spotBuilding);
+		}
+	}
+
+	static void BuildFight()
+	{
+		Add<BattleScene>("BattleScene");
+	}
+}

@@ -1,0 +1,290 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Runs a battle: loads the fight scene of the battle type next to the city, opens the battle
+/// panel, connects to the server's fight and hands each turn the server pushes (AsyncFightData) to
+/// the FightController; the player's moves go back as Attack, SkipTurn and GiveUp. After the result
+/// popup the scene is unloaded and the city comes back. A fake battle tries a pet's abilities out
+/// against the pet itself, played here without the server.
+/// </summary>
+public class BattleController : MonoBehaviour
+{
+	public static BattleController Instance;
+
+	// Pauses of the battle flow, in seconds.
+	public float DELAY_BeforeChangeRoundAnimation = 0.5f;
+	public float DELAY_BeforeChangeInitiativeAnimation = 1f;
+	public float DELAY_BeforeChangeTurnAnimation = 0.5f;
+	public float DELAY_BeforeTriggeringEffects = 0.3f;
+	public float DELAY_TimeToShowAbilityCard = 1.5f;
+	public float DELAY_BeforePlayingPetAnimations = 0.2f;
+	public float DELAY_BeforePlayingParticles = 0.2f;
+	public float DELAY_AfterPlayingParticles = 0.3f;
+	// An effect whose animation never reports its end is finished after this.
+	public float DELAY_AutoSkipEffect = 5f;
+
+	/// <summary>
+	/// The running fight; null when there is none.
+	/// </summary>
+	public FightController fight;
+
+	/// <summary>
+	/// Raised once the fight scene is up and the fight exists, before its first turn.
+	/// </summary>
+	public event Action BattleSceneWasLoadedEvent;
+
+	public BattleScene scene { get; private set; }
+	public BattlePanel panel { get; private set; }
+	public BattleType battleType { get; private set; }
+	public int LastBeastChapterNumber { get; set; }
+	public int LastBeastNumber { get; set; }
+
+	private string sceneName;
+	private TurnFightData lastTurn;
+	// Turns that come while the intro plays; null once they go to the fight.
+	private List<TurnFightData> turnsDuringIntro;
+	private Pet fakePet;
+	private int fakeTurnNumber;
+
+	/// <summary>
+	/// The battle panel's log of the current battle (sent with bug reports).
+	/// </summary>
+	public string Log
+	{
+		get { return panel != null ? panel.GetLog() : string.Empty; }
+	}
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	public void StartBattle(string fightId, int chapter, int beast)
+	{
+		LastBeastChapterNumber = chapter;
+		LastBeastNumber = beast;
+		StartBattle(fightId, BattleType.Beast);
+	}
+
+	public void StartBattle(string fightId, BattleType type)
+	{
+		ScreenController.Instance.CloseAll();
+		Begin(type, () =>
+		{
+			ConnectionManager.Instance.RegisterAnytimeResponce(ServerRequestsCodes.AsyncFightData, TurnReceived);
+			BattleManagement.ConnectToFight(fightId, null, MainController.Instance.RequestErrorHappened);
+		});
+	}
+
+	/// <summary>
+	/// Resumes the server's fight after a login. While the battle is still up (the connection came
+	/// back), the server is only asked for the fight's state again.
+	/// </summary>
+	public void StartRecconect(string fightId, BattleType type)
+	{
+		if (battleType != BattleType.None)
+		{
+			if (fight != null)
+				BattleManagement.ConnectToFight(fightId, null, MainController.Instance.RequestErrorHappened);
+			return;
+		}
+		StartBattle(fightId, type);
+	}
+
+	/// <summary>
+	/// The pet fights itself; every turn is the player's, and a used ability plays its effects on
+	/// the copy. The panel it was started from comes back when the player gives up.
+	/// </summary>
+	public void StartFakeBattle(Pet pet)
+	{
+		fakePet = pet;
+		fakeTurnNumber = 0;
+		Begin(BattleType.Fake, () => Play(FakeTurn(null)));
+	}
+
+	private void Begin(BattleType type, Action loaded)
+	{
+		if (battleType != BattleType.None)
+			CompleteBattle(false);
+		battleType = type;
+		lastTurn = null;
+		StartCoroutine(LoadScene(loaded));
+	}
+
+	private IEnumerator LoadScene(Action loaded)
+	{
+		sceneName = battleType == BattleType.Beast ? "Fight 2" : battleType == BattleType.Raid || battleType == BattleType.Tutorial ? "Fight 3c" : "Fight 1";
+		Application.LoadLevelAdditive(sceneName);
+		// The scene comes in at the end of the frame; its objects have started by the next one.
+		yield return null;
+		SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneName));
+		scene = FindObjectOfType<BattleScene>();
+		DynamicShadowCamera.Instance.UpdateShadowForScene(battleType);
+		BattleCameraController.IsActive = true;
+		panel = ScreenController.Instance.Show<BattlePanel>(true);
+		// The panel is the one of the last battle.
+		panel.isGiveUpProcess = false;
+		panel.prevTurnNumber = -1;
+		panel.prevRoundId = 0;
+		fight = new FightController(this, panel, scene);
+		if (BattleSceneWasLoadedEvent != null)
+			BattleSceneWasLoadedEvent();
+		loaded();
+	}
+
+	private void TurnReceived(string message)
+	{
+		Play(TurnFightResponce.GetData(message));
+	}
+
+	/// <summary>
+	/// The first turn sets the fight up and, unless it resumes a fight, plays the intro; the turns
+	/// wait for its end.
+	/// </summary>
+	private void Play(TurnFightData data)
+	{
+		bool first = lastTurn == null;
+		lastTurn = data;
+		if (first)
+		{
+			fight.Init(data, data.turnNumber);
+			if (!data.IsRecconectData && battleType != BattleType.Fake && IntroBattleController.Instance != null)
+			{
+				turnsDuringIntro = new List<TurnFightData>();
+				IntroBattleController.Instance.Play(IntroPlayed);
+			}
+		}
+		if (turnsDuringIntro != null)
+			turnsDuringIntro.Add(data);
+		else
+			fight.DoMoveOverQueue(data);
+	}
+
+	private void IntroPlayed()
+	{
+		if (turnsDuringIntro == null || fight == null)
+			return;
+		List<TurnFightData> turns = turnsDuringIntro;
+		turnsDuringIntro = null;
+		foreach (TurnFightData turn in turns)
+			fight.DoMoveOverQueue(turn);
+	}
+
+	public void OnAbilityUsed(BattleAbility ability, Callbacks.EmptyCallback callback)
+	{
+		if (battleType == BattleType.Fake)
+			fight.DoMoveOverQueue(FakeTurn(ability));
+		else
+			BattleManagement.Attack(ability.MetaId, callback, MainController.Instance.RequestErrorHappened);
+	}
+
+	public void OnSkipTurn(Callbacks.EmptyCallback callback)
+	{
+		if (battleType == BattleType.Fake)
+			fight.DoMoveOverQueue(FakeTurn(null));
+		else
+			BattleManagement.SkipTurn(callback, MainController.Instance.RequestErrorHappened);
+	}
+
+	/// <summary>
+	/// Asked once; the server's last turn of the fight brings the result.
+	/// </summary>
+	public void OnGiveUp(Callbacks.EmptyCallback callback)
+	{
+		if (battleType == BattleType.Fake)
+		{
+			CompleteBattle(false);
+			return;
+		}
+		if (panel.isGiveUpProcess)
+			return;
+		panel.isGiveUpProcess = true;
+		BattleManagement.GiveUp(callback, MainController.Instance.RequestErrorHappened);
+	}
+
+	/// <summary>
+	/// The result popup; closing it ends the battle. A rematch opens the beast's card itself.
+	/// </summary>
+	public void ShowBattleEndsPopup(TurnFightData data)
+	{
+		ScreenController.Instance.Show<BattleEndPopup>(false).Init(data, Log, (bool isRematch) =>
+		{
+			CompleteBattle(!isRematch);
+			if (!isRematch)
+				Account.Instance.Reload();
+		});
+	}
+
+	/// <summary>
+	/// Ends the battle on this side: the fight scene is unloaded and the city is back. With
+	/// showPopup the fighting pet's after-fight profile opens.
+	/// </summary>
+	public void CompleteBattle(bool showPopup)
+	{
+		StopAllCoroutines();
+		ConnectionManager.Instance.UnRegisterAnytimeResponce(ServerRequestsCodes.AsyncFightData, TurnReceived);
+		BattleType type = battleType;
+		battleType = BattleType.None;
+		turnsDuringIntro = null;
+		if (fight != null)
+		{
+			fight.Dispose();
+			fight = null;
+		}
+		if (panel != null)
+		{
+			panel.Close();
+			panel = null;
+		}
+		if (sceneName != null)
+		{
+			BattleCameraController.IsActive = false;
+			if (scene != null)
+				scene.Clear();
+			SceneManager.UnloadScene(sceneName);
+			SceneManager.SetActiveScene(SceneManager.GetSceneByName("Main"));
+			sceneName = null;
+		}
+		scene = null;
+		if (showPopup && lastTurn != null && lastTurn.player.pet != null)
+			ScreenController.Instance.Show<PetDetailsPanel>(true).InitAfterFight(lastTurn.player.pet.ID, type);
+	}
+
+	/// <summary>
+	/// The next turn of a fake battle: the pet moves again, after the used ability's effects
+	/// (from the settings) play on its copy.
+	/// </summary>
+	private TurnFightData FakeTurn(BattleAbility ability)
+	{
+		TurnFightData data = new TurnFightData();
+		data.turnNumber = fakeTurnNumber++;
+		data.userTurnId = Account.Instance.ID;
+		data.player.pet = data.enemy.pet = fakePet;
+		data.player.abils = data.enemy.abils = fakePet.AssignedAbilities.ConvertAll(a => a.Key);
+		data.player.activeAblis = data.player.abils.ConvertAll(a => a.MetaId);
+		data.enemy.activeAblis = new List<int>();
+		if (ability != null)
+		{
+			// An effect the pet owns with id -1 only writes the ability to the log.
+			BattleEffect used = new BattleEffect();
+			used.abilityId = ability.AbilityId;
+			used.byId = Account.Instance.ID;
+			data.effects.Add(used);
+			foreach (int effectId in ability.EffectsIds)
+			{
+				if (!SettingsProvider.Instance.Effects.ContainsKey(effectId))
+					continue;
+				BattleEffect effect = SettingsProvider.Instance.Effects[effectId].Copy();
+				effect.abilityId = ability.AbilityId;
+				effect.byId = Account.Instance.ID;
+				effect.toId = effect.applyTo == BattleEffectApplyTo.Opponent ? string.Empty : Account.Instance.ID;
+				data.effects.Add(effect);
+			}
+		}
+		return data;
+	}
+}

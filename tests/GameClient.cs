@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+using Xunit;
+
+// One launch of the game as the start makes it, in an assembly context of its own, so that every launch starts
+// with the game's statics fresh, as a new process would. Its data folder is its device's storage.
+public sealed class GameClient : IDisposable
+{
+	static readonly string[] Own = { "UnityEngine", "Plugins", "Game", "Example" };
+	static int count;
+
+	sealed class Context : AssemblyLoadContext
+	{
+		public Context() : base("game" + Interlocked.Increment(ref count), true) { }
+
+		protected override Assembly Load(AssemblyName name)
+		{
+			return Array.IndexOf(Own, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+		}
+	}
+
+	readonly Context context = new Context();
+	readonly MethodInfo execute, frame;
+	public readonly string DataDir;
+
+	public GameClient(string dataDir = null)
+	{
+		DataDir = dataDir ?? Directory.CreateTempSubdirectory("game").FullName;
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		Assembly engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
+		execute = engine.GetType("StandIn.Device").GetMethod("Execute");
+		frame = engine.GetType("StandIn.Host").GetMethod("Frame");
+		Assembly example = context.LoadFromAssemblyName(new AssemblyName("Example"));
+		example.GetType("Scenes").GetMethod("Register").Invoke(null, null);
+		engine.GetType("UnityEngine.SceneManagement.SceneManager").GetMethod("LoadScene", new[] { typeof(int) }).Invoke(null, new object[] { 0 });
+	}
+
+	// A device command, as typed on the start's console.
+	public string Do(string command)
+	{
+		return (string)execute.Invoke(null, new object[] { command });
+	}
+
+	// Runs frames until the screen shows the text; fails the test when it doesn't within the time.
+	public string WaitFor(string text, double seconds = 20)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		string screen;
+		do
+		{
+			for (int i = 0; i < 5; i++)
+				frame.Invoke(null, null);
+			screen = Do("screen");
+			if (screen.Contains(text))
+				return screen;
+			Thread.Sleep(5);
+		} while (DateTime.UtcNow < end);
+		Assert.Fail("the screen never showed \"" + text + "\":\n" + screen);
+		return screen;
+	}
+
+	public void Dispose()
+	{
+		context.Unload();
+	}
+}
