@@ -63,7 +63,10 @@ public static class Scenes
 		Add<LocalPushNotifications>("LocalPushNotifications");
 		Add<MyGAWrapper>("MyGAWrapper");
 		Add<FacebookHTTPTokenReceiver>("FacebookHTTPTokenReceiver");
-		Add<CityArt>("CityArt");
+		GameObject effect = new GameObject("ConstructionFinishedEffect");
+		effect.AddComponent<ParticleSystem>();
+		effect.SetActive(false);
+		Set(Add<CityArt>("CityArt"), "constructionFinishedEffectPrefab", effect);
 		Add<BattleController>("BattleController");
 	}
 
@@ -97,8 +100,19 @@ public static class Scenes
 		}
 	}
 
+	// A fight scene: the two pets facing each other, the fight camera and the intro.
 	static void BuildFight()
 	{
-		Add<BattleScene>("BattleScene");
+		BattleScene scene = Add<BattleScene>("BattleScene");
+		scene.PlayerPet = new GameObject("PlayerPet").AddComponent<BasePet>();
+		scene.EnemyPet = new GameObject("EnemyPet").AddComponent<BasePet>();
+		scene.PlayerPet.enemy = scene.EnemyPet;
+		scene.EnemyPet.enemy = scene.PlayerPet;
+		scene.Camera = new GameObject("FightCamera").AddComponent<Camera>();
+		Host.Fill(scene);
+		Object.DestroyImmediate(scene.panel.gameObject);
+		scene.panel = null;
+		Add<BattleCameraController>("BattleCameraController");
+		Add<IntroBattleController>("IntroBattleController");
 	}
 }

@@ -99,9 +99,12 @@ public static class ResourcesManager
 		return Create("Pets/" + prefabId + "/PetAnimatorController");
 	}
 
+	/// <summary>
+	/// A walking pet's health bar: the Slider that WalkablePet finds in it.
+	/// </summary>
 	public static GameObject GetWalkPetUIPrefab()
 	{
-		return Create("UI/WalkPetUI");
+		return Create("UI/WalkPetUI/Slider");
 	}
 
 	/// <summary>

@@ -51,6 +51,13 @@ namespace GameServerStandIn
 		public readonly List<Session> Sessions = new List<Session>();
 		public readonly List<string> Logs = new List<string>();
 		public readonly Dictionary<Code, Handler> Handlers = new Dictionary<Code, Handler>();
+		public readonly List<FriendRequest> FriendRequests = new List<FriendRequest>();
+		/// <summary>
+		/// Each rating division's jackpot pool ({"coins", "diamonds", "peds"}) by division id; none at start.
+		/// </summary>
+		public readonly Dictionary<int, JsonObject> Jackpots = new Dictionary<int, JsonObject>();
+		public TimeSpan SeasonLength = TimeSpan.FromDays(7);
+		public Season Season;
 
 		private TcpListener tcp;
 		private HttpFront http;
@@ -60,6 +67,9 @@ namespace GameServerStandIn
 		{
 			Settings = Settings.Load();
 			AccountHandlers.Register(this);
+			PetHandlers.Register(this);
+			BusinessHandlers.Register(this);
+			FriendHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)
@@ -117,6 +127,7 @@ namespace GameServerStandIn
 		/// </summary>
 		public Reply Handle(Session session, Code code, int settingsVersion, string body)
 		{
+			BusinessHandlers.UpdateSeason(this);
 			if (code != Code.Ping && settingsVersion != Settings.Version)
 			{
 				return new Reply(Settings.Text, 1);

@@ -22,6 +22,11 @@ namespace GameServerStandIn
 		public string InviterId = string.Empty, InviterName = string.Empty, InviterTag = string.Empty;
 		public string FightId = string.Empty;
 		public string BattleType = "None";
+		public int EquippedBattlepack;
+		/// <summary>
+		/// Season results as SeasonReward.Parse reads them, oldest first.
+		/// </summary>
+		public JsonArray SeasonRewards = new JsonArray();
 		public JsonObject ClientData = new JsonObject { ["TutorialState"] = 0 };
 		public JsonArray Pets = new JsonArray();
 		public List<Building> Buildings = new List<Building>();
@@ -85,6 +90,40 @@ namespace GameServerStandIn
 			return 0;
 		}
 
+		/// <summary>
+		/// The battle packs (arena stakes) of the settings whose rating and city level the player has.
+		/// </summary>
+		public JsonArray BattlePacks(GameServer server)
+		{
+			var packs = new JsonArray();
+			foreach (JsonNode pack in server.Settings.Data["battlePacks"].AsArray())
+			{
+				if ((int)pack["requiredRating"] <= Rating && (int)pack["requiredCityLevel"] <= Level)
+				{
+					packs.Add(pack.DeepClone());
+				}
+			}
+			return packs;
+		}
+
+		/// <summary>
+		/// Takes a settings price ({"coins", "diamonds", "peds"}, each optional) if the player has it all.
+		/// </summary>
+		public bool Pay(JsonNode price)
+		{
+			int coins = price?["coins"] != null ? (int)price["coins"] : 0;
+			int diamonds = price?["diamonds"] != null ? (int)price["diamonds"] : 0;
+			int peds = price?["peds"] != null ? (int)price["peds"] : 0;
+			if (coins > Coins || diamonds > Diamonds || peds > Peds)
+			{
+				return false;
+			}
+			Coins -= coins;
+			Diamonds -= diamonds;
+			Peds -= peds;
+			return true;
+		}
+
 		public static long Time(DateTime time)
 		{
 			return time == DateTime.MinValue ? 0 : time.ToFileTimeUtc();
@@ -117,9 +156,9 @@ namespace GameServerStandIn
 				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
-				["equippedBattlepack"] = 0, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
-				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = new JsonArray(),
-				["pets"] = Pets.DeepClone(), ["seasonRewards"] = new JsonArray(),
+				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
+				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
+				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
 				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),

@@ -1,5 +1,6 @@
 // Stands in for the game's server machines: starts the HTTP front and the TCP game server on this machine.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace GameServerStandIn
@@ -7,7 +8,7 @@ namespace GameServerStandIn
 	public static class Program
 	{
 		/// <summary>
-		/// Server [httpPort] [tcpPort] [--block errorCode]; ports default to GAME_HTTP_PORT /
+		/// Server [httpPort] [tcpPort] [--block errorCode] [--season-seconds N] [--versions v1,v2]; ports default to GAME_HTTP_PORT /
 		/// GAME_TCP_PORT, else 8080 and 7777.
 		/// </summary>
 		public static void Main(string[] args)
@@ -19,6 +20,16 @@ namespace GameServerStandIn
 			if (block >= 0)
 			{
 				server.SignInError = short.Parse(args[block + 1]);
+			}
+			int season = Array.IndexOf(args, "--season-seconds");
+			if (season >= 0)
+			{
+				server.SeasonLength = TimeSpan.FromSeconds(int.Parse(args[season + 1]));
+			}
+			int versions = Array.IndexOf(args, "--versions");
+			if (versions >= 0)
+			{
+				server.SupportedVersions = new List<string>(args[versions + 1].Split(','));
 			}
 			Console.WriteLine("game server: http://127.0.0.1:{0} (set http_proxy to it), tcp 127.0.0.1:{1}", server.HttpPort, server.TcpPort);
 			Console.Out.Flush();

@@ -47,13 +47,13 @@ namespace UnityEngine
 		static Object LoadNew(string path, Type type)
 		{
 			string last = path.Substring(path.LastIndexOf('/') + 1);
-			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			if (type == typeof(GameObject)) return Host.BlankPrefab(last);
+			if (typeof(Component).IsAssignableFrom(type))
 			{
-				GameObject prefab = type == typeof(GameObject) || type == typeof(Object) ? (GameObject)Load(path, typeof(Prefab)) : Load<GameObject>(path);
-				if (prefab != null) return type == typeof(Object) || type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
-				return type == typeof(Object) ? Load(path, typeof(TextAsset)) : null;
+				GameObject prefab = Load<GameObject>(path);
+				return prefab != null ? prefab.GetComponent(type) : null;
 			}
-			if (type == typeof(Prefab)) return Host.BlankPrefab(last);
+			if (type == typeof(Object)) return Load<GameObject>(path) ?? (Object)Load<TextAsset>(path);
 			if (type == typeof(TextAsset))
 			{
 				string baseName = Path.Combine(AppContext.BaseDirectory, "Resources", path);
@@ -66,9 +66,6 @@ namespace UnityEngine
 			blank.name = last;
 			return blank;
 		}
-
-		// Cache key for the blank prefab of a path.
-		sealed class Prefab { }
 	}
 }
 
@@ -82,6 +79,7 @@ namespace StandIn
 		static readonly Assembly s_engine = typeof(Object).Assembly;
 		static readonly object s_skip = new object();
 		static Dictionary<string, Type> s_types;
+		static readonly List<Type> s_filling = new List<Type>();
 		static int s_typesFrom;
 
 		// The component class of that simple (or full) name, the game's own before the engine's; null if none.
@@ -170,15 +168,20 @@ namespace StandIn
 
 		/// <summary>Fills the component's null serialized fields as Unity's deserializer leaves a blank prefab: a blank object of
 		/// the field's type (components, GameObjects, Transforms on child objects named after the field, filled in turn to a
-		/// small depth; placeholder assets), "" for strings, empty arrays and lists, new [Serializable] class instances.</summary>
-		public static void Fill(Component c) { Fill(c, 3); }
+		/// small depth, but a field of a class being filled up the chain left null; placeholder assets), "" for strings, empty arrays and lists, new [Serializable] class instances.</summary>
+		public static void Fill(Component c) { Fill(c, 6); }
 
+		static readonly ConditionalWeakTable<Component, object> s_filled = new ConditionalWeakTable<Component, object>();
+
+		// Each component is filled once: a scene's build may fill one itself and then set its fields as the scene file does.
 		static void Fill(Component c, int depth)
 		{
-			if (!IsGameType(c.GetType())) return;
+			if (!IsGameType(c.GetType()) || s_filled.TryGetValue(c, out _)) return;
+			s_filled.Add(c, null);
 			s_suspendAwake++;
+			s_filling.Add(c.GetType());
 			try { FillFields(c, c.GetType(), c.m_gameObject, depth, 0); }
-			finally { s_suspendAwake--; }
+			finally { s_suspendAwake--; s_filling.Clear(); }
 			if (s_suspendAwake == 0) ActivateTree(c.m_gameObject);
 		}
 
@@ -198,22 +201,42 @@ namespace StandIn
 			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || SerializableClass(t) || (t.IsValueType && (t.Assembly == s_engine || t.IsSerializable));
 		}
 
+		const int BlankElements = 6;
+
 		static object Blank(Type ft, string name, GameObject host, int depth, int nest)
 		{
 			if (ft == typeof(string)) return "";
-			if (ft.IsArray) return ft.GetArrayRank() == 1 && SerializableType(ft.GetElementType()) ? Array.CreateInstance(ft.GetElementType(), 0) : null;
-			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(ft.GetGenericArguments()[0]) ? Activator.CreateInstance(ft) : null;
+			if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+			{
+				Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+				if ((ft.IsArray && ft.GetArrayRank() != 1) || !SerializableType(et)) return null;
+				// A prefab's list of objects holds a few blank ones; a list of values is empty.
+				int n = typeof(Object).IsAssignableFrom(et) && !et.IsAbstract && et != typeof(Object) ? BlankElements : 0;
+				IList list = ft.IsArray ? Array.CreateInstance(et, n) : (IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < n; i++)
+				{
+					object e = Blank(et, name + i, host, depth, nest);
+					if (ft.IsArray) list[i] = e; else list.Add(e);
+				}
+				return list;
+			}
 			if (typeof(Object).IsAssignableFrom(ft))
 			{
 				if (ft.IsAbstract || ft.ContainsGenericParameters || ft == typeof(Object)) return null;
 				if (ft == typeof(GameObject)) return host != null ? Child(host, name, false) : null;
 				if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if (host == null) return null;
+					// A field of a class being filled up the chain (e.g. a pet's enemy pet) refers to another object in Unity: left null.
+					if (host == null || s_filling.Any(t => ft.IsAssignableFrom(t))) return null;
 					GameObject child = Child(host, name, ft == typeof(RectTransform));
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.m_transform;
 					Component c = AddComponent(child, ft);
-					if (depth > 0 && IsGameType(ft)) FillFields(c, ft, child, depth - 1, 0);
+					if (depth > 0 && IsGameType(ft))
+					{
+						s_filling.Add(ft);
+						FillFields(c, ft, child, depth - 1, 0);
+						s_filling.RemoveAt(s_filling.Count - 1);
+					}
 					return c;
 				}
 				Object asset = (Object)NewInstance(ft);

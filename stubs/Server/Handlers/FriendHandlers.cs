@@ -1,0 +1,64 @@
+// Stands in for the server's friend and referral services.
+using System;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+	public class FriendRequest
+	{
+		public string Id;
+		public Player From, To;
+		public DateTime CreatedAt;
+	}
+
+	public static class FriendHandlers
+	{
+		public static void Register(GameServer server)
+		{
+			server.Handlers[Code.SetInviter] = SetInviter;
+			server.Handlers[Code.MakeFriendRequest] = MakeFriendRequest;
+		}
+
+		private static Player Find(GameServer server, string name, string tag)
+		{
+			return server.FindPlayer(p => p.Name == name && p.NameTag == tag);
+		}
+
+		/// <summary>
+		/// {"name", "nameTag"}: the player who invited this one; set once. Replies with the account.
+		/// </summary>
+		private static Reply SetInviter(Session s, JsonNode body)
+		{
+			Player inviter = Find(s.Server, (string)body["name"], (string)body["nameTag"]);
+			if (inviter == null || inviter == s.Player || s.Player.InviterId != string.Empty)
+			{
+				return Reply.Fail(Errors.ServerFail, "no such inviter, or the inviter is already set");
+			}
+			s.Player.InviterId = inviter.Id;
+			s.Player.InviterName = inviter.Name;
+			s.Player.InviterTag = inviter.NameTag;
+			return Reply.Ok(s.Player.Account(s.Server));
+		}
+
+		/// <summary>
+		/// {"name", "tag"}: a friend request from this player to that one, kept until answered.
+		/// </summary>
+		private static Reply MakeFriendRequest(Session s, JsonNode body)
+		{
+			Player to = Find(s.Server, (string)body["name"], (string)body["tag"]);
+			if (to == null || to == s.Player)
+			{
+				return Reply.Fail(Errors.ServerFail, "no such player");
+			}
+			foreach (FriendRequest request in s.Server.FriendRequests)
+			{
+				if (request.From == s.Player && request.To == to)
+				{
+					return Reply.Fail(Errors.DuplicateFriendRequest, "request already sent");
+				}
+			}
+			s.Server.FriendRequests.Add(new FriendRequest { Id = Guid.NewGuid().ToString("N"), From = s.Player, To = to, CreatedAt = DateTime.UtcNow });
+			return new Reply("{}");
+		}
+	}
+}
