@@ -11,4 +11,4 @@ server=$!
 trap 'kill $server 2>/dev/null' EXIT
 sleep 1
 export GAME_DATA_DIR=${GAME_DATA_DIR:-$PWD/GameData}
-http_proxy=http://127.0.0.1:$HTTP_PORT dotnet example/bin/Debug/net10.0/Example.dll
+http_proxy=http://127.0.0.1:$HTTP_PORT https_proxy=http://127.0.0.1:$HTTP_PORT dotnet example/bin/Debug/net10.0/Example.dll

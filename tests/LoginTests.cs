@@ -49,6 +49,8 @@ public class LoginTests
 		{
 			string screen = game.WaitFor("username \"Ada\"");
 			Assert.DoesNotContain("StartPopup", screen);
+			// The city as the server keeps it: the two buildings a new player starts with.
+			game.WaitFor("levelText \"Level1\"");
 		}
 	}
 

@@ -13,6 +13,7 @@ public sealed class ServerFixture : IDisposable
 	public ServerFixture()
 	{
 		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Server.HttpPort);
+		Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + Server.HttpPort);
 	}
 
 	public void Dispose()
