@@ -15,7 +15,8 @@ public static class ResourcesManager
 		GameObject prefab;
 		if (!uiPrefabs.TryGetValue(name, out prefab) || prefab == null)
 		{
-			prefab = Resources.Load<GameObject>("UI/" + name);
+			// The prefab "Image" is the game's image button, an ImageItem.
+			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" ? "Image/ImageItem" : name));
 			uiPrefabs[name] = prefab;
 		}
 		return prefab;

@@ -129,4 +129,98 @@ public class LoginTests
 			game.WaitFor("username \"Dia\"");
 		}
 	}
+
+	// Closes what a new player's city opens with: the inviter prompt and the welcome.
+	static void CloseWelcome(GameClient game)
+	{
+		game.Do("press EnterReferralIdPopup.Close");
+		game.Do("press ConfirmPopupPanel.OnOk");
+	}
+
+	[Fact]
+	public void LinkedEmailRestoresItsPasswordAndSignsInOnAnotherDevice()
+	{
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Ann");
+			CloseWelcome(game);
+			game.Do("press HUDPanel.OnSettingsClick");
+			game.WaitFor("SettingsPanel");
+			game.Do("press SettingsPanel.LinkAccount");
+			game.WaitFor("LinkAccountPopup");
+			game.Do("press LinkAccountPopup.LinkWithEmail");
+			game.WaitFor("LinkEmailPopup");
+			game.Do("type email Ann@Mail.example");
+			game.Do("type password secret1");
+			game.Do("type confirmPassword secret1");
+			game.Do("press LinkEmailPopup.Link");
+			game.WaitFor("The password needs an upper-case letter.");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("type password Secret1");
+			game.Do("type confirmPassword Secret1");
+			game.Do("press LinkEmailPopup.Link");
+			game.WaitFor("Check your e-mail");
+		}
+		Assert.Contains(fixture.Server.Players, p => p.Name == "Ann" && p.Email == "ann@mail.example");
+		using (GameClient device = new GameClient())
+		{
+			device.WaitFor("StartPopup");
+			device.Do("press StartPopup.OnContinue");
+			device.WaitFor("LoginPopup");
+			device.Do("press LoginPopup.InfoButton");
+			device.WaitFor("RestorePasswordPopup");
+			device.Do("type email ann@mail.example");
+			device.Do("press RestorePasswordPopup.Send");
+			device.WaitFor("E-mail sent");
+			device.Do("press ConfirmPopupPanel.OnOk");
+			device.Do("type email ann@mail.example");
+			device.Do("type password Wrong12");
+			device.Do("press LoginPopup.LogInWithEmail");
+			device.WaitFor("Wrong e-mail or password.");
+			device.Do("press ConfirmPopupPanel.OnOk");
+			device.Do("type password Secret1");
+			device.Do("press LoginPopup.LogInWithEmail");
+			device.WaitFor("username \"Ann\"");
+		}
+	}
+
+	[Fact]
+	public void NewPlayerNamesTheFriendWhoInvitedThem()
+	{
+		using (GameClient game = new GameClient())
+			SignUp(game, "Ivy");
+		string tag = fixture.Server.Players.First(p => p.Name == "Ivy").NameTag;
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Roy");
+			game.Do("type input Ivy");
+			game.Do("press EnterReferralIdPopup.Enter");
+			game.WaitFor("Friend add request sent fail");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("type input Ivy-" + tag);
+			game.Do("press EnterReferralIdPopup.Enter");
+			game.WaitFor("Inviter added");
+		}
+		Assert.Contains(fixture.Server.Players, p => p.Name == "Roy" && p.InviterName == "Ivy");
+	}
+
+	[Fact]
+	public void SeasonThatEndedWhileAwayShowsItsResultAtTheNextLogin()
+	{
+		string data;
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Sal");
+			data = game.DataDir;
+		}
+		// The season ends after the player's last action, while they are away.
+		lock (fixture.Server.Lock)
+			fixture.Server.Season.CompletedAt = System.DateTime.UtcNow.AddMilliseconds(300);
+		System.Threading.Thread.Sleep(400);
+		using (GameClient game = new GameClient(data))
+		{
+			string screen = game.WaitFor("Season result");
+			Assert.Contains("SeasonResultPanel", screen);
+		}
+	}
 }
