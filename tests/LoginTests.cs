@@ -15,6 +15,12 @@ public class LoginTests
 	// Boot, then a new player: the first pet, a name, and the city under the HUD with the player's name.
 	static void SignUp(GameClient game, string name)
 	{
+		EnterName(game, name);
+		game.WaitFor("username \"" + name + "\"");
+	}
+
+	static void EnterName(GameClient game, string name)
+	{
 		game.WaitFor("StartPopup");
 		game.Do("press StartPopup.OnNewAdventure");
 		game.WaitFor("SelectInitialPetPanel");
@@ -23,7 +29,6 @@ public class LoginTests
 		game.WaitFor("NamePopupPanel");
 		game.Do("type nameInput " + name);
 		game.Do("press NamePopupPanel.OnOk");
-		game.WaitFor("username \"" + name + "\"");
 	}
 
 	[Fact]
@@ -95,14 +100,7 @@ public class LoginTests
 		{
 			using (GameClient game = new GameClient())
 			{
-				game.WaitFor("StartPopup");
-				game.Do("press StartPopup.OnNewAdventure");
-				game.WaitFor("SelectInitialPetPanel");
-				game.Do("press SelectInitialPetPanel.SelectPet 0");
-				game.Do("press SelectInitialPetPanel.OnSelect");
-				game.WaitFor("NamePopupPanel");
-				game.Do("type nameInput Cyd");
-				game.Do("press NamePopupPanel.OnOk");
+				EnterName(game, "Cyd");
 				string screen = game.WaitFor("BlockLoginPanel");
 				Assert.DoesNotContain("username \"Cyd\"", screen);
 			}
