@@ -342,9 +342,7 @@ public class BattlePanel : BasePanel
             roundId = (data.turnNumber + 2) / 2;
             round.text = LocalizationProvider.GetString(StringKey.BATTLE_PANEL_ROUND) + " " + roundId;
 
-            bool firstTutorialStep = TutorialManager.Instance.IsTutorialInFirstRound;
-            // IsTutorialInFirstRound is read before this null check, so the check does not guard
-            // that first access.
+            bool firstTutorialStep = TutorialManager.Instance != null && TutorialManager.Instance.IsTutorialInFirstRound;
             if (TutorialManager.Instance != null && firstTutorialStep == false)
             {
                 ShowBattleUI(true);

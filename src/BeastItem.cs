@@ -34,17 +34,13 @@ public class BeastItem : MonoBehaviour
     [SerializeField]
     private Vector3 effectOffset = new Vector3(-60f, -94.3f, -41.2f);
 
-    /// <summary>
-    /// Stars are looked up only for the Unlocked state, so a Passed item keeps whatever
-    /// BeastStarAmount this component already held, zero on a fresh one.
-    /// </summary>
     public void Init(int chapterNumber, int beastNumber, BeastItemState itemState)
     {
         currentItemState = itemState;
         ChapterNumber = chapterNumber;
         BeastNumber = beastNumber;
 
-        if (itemState == BeastItemState.Unlocked &&
+        if (itemState != BeastItemState.Locked &&
             Account.Instance.Info.beastsStars.ContainsKey(new KeyValuePair<int, int>(chapterNumber, beastNumber)))
         {
             BeastStarAmount = Account.Instance.Info.beastsStars[new KeyValuePair<int, int>(chapterNumber, beastNumber)];

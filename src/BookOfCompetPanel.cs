@@ -109,16 +109,15 @@ public class BookOfCompetPanel : BasePanel
 
         int obtainedPetCount = 0;
 
-        // A prefab counts once per owned pet that matches it, so owning two pets of the same
-        // prefab counts twice toward the obtained total.
         foreach (var myPet in Account.Instance.Pets.Values)
         {
             foreach (var petSetting in petPrefabIds)
             {
                 if (myPet.PrefabId == petSetting.pet.PrefabId)
                 {
+                    if (petSetting.type != GalleryPetItemType.Obtained)
+                        obtainedPetCount++;
                     petSetting.type = GalleryPetItemType.Obtained;
-                    obtainedPetCount++;
                     break;
                 }
             }

@@ -195,12 +195,11 @@ public class Building : IDisposable, IUIUpdatable
 	}
 
 	/// <summary>
-	/// The handler closes the popup if this building finishes while the dialog is open. A confirm
-	/// during the offline tutorial returns before unsubscribing, so the handler stays attached
-	/// until it fires or Dispose runs.
+	/// The handler closes the popup if this building finishes while the dialog is open.
 	/// </summary>
 	public void SpeedUp()
 	{
+		City.Instance.BuildingConstructionFinished -= OnBuildingConstructionFinished;
 		City.Instance.BuildingConstructionFinished += OnBuildingConstructionFinished;
 		string msg = string.Empty;
 		if (Level == 0)
@@ -216,6 +215,7 @@ public class Building : IDisposable, IUIUpdatable
 													if (TutorialManager.Instance.TutorialOfflineInProcess())
 													{
 														Debug.LogError("speedup building call to server in tutorial, blocked");
+														City.Instance.BuildingConstructionFinished -= OnBuildingConstructionFinished;
 														return;
 													}
 													ScreenController.Instance.CloseTop();

@@ -35,10 +35,12 @@ public class BuildingSpeedUpSelectPanel : BasePanel
         title.text = panelTitle;
         description.text = panelDescription;
 
-        // These handlers are removed in OnDestroy; calling Init more than once adds them again
-        // each time.
+        // These handlers are removed in OnDestroy, and before they are added again by a later Init.
+        City.Instance.BuildingCanceled -= BuildingCanceled;
         City.Instance.BuildingCanceled += BuildingCanceled;
+        City.Instance.BuildingSpeedUpped -= BuildingsSpeedUpped;
         City.Instance.BuildingSpeedUpped += BuildingsSpeedUpped;
+        City.Instance.BuildingConstructionFinished -= BuildingConstructionFinished;
         City.Instance.BuildingConstructionFinished += BuildingConstructionFinished;
     }
 

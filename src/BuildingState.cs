@@ -1,9 +1,8 @@
 /// <summary>
-/// Default (0) is a finished building, which the gold mine calls Completed.
+/// Default (0) is a finished building.
 /// </summary>
 public enum BuildingState
 {
 	Default,
-	Building,
-	Completed = Default
+	Building
 }

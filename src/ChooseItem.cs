@@ -37,15 +37,12 @@ public class ChooseItemUIBehaviour : MonoBehaviour
 
     ChooseItemTemplate template;
 
-    /// <summary>
-    /// Each call adds another click listener, so initialising the same instance twice runs OnClick
-    /// twice per press.
-    /// </summary>
     public ChooseItemUIBehaviour Init(ChooseItemTemplate template, Action<ChooseItemUIBehaviour> selectAction)
     {
         title.text = template.title;
         this.template = template;
         this.selectAction = selectAction;
+        button.onClick.RemoveAllListeners();
         button.onClick.AddListener(() =>
         {
             OnClick();

@@ -92,7 +92,6 @@ public class ConnectionManager : MonoBehaviour
 
     public void StopConnection()
     {
-        mainConnection = new Connection();
         mainConnection.RemoveReadAction(ProcessResponse);
         mainConnection.OnConnectionForceStopped -= RestoreConnection;
         requestQueue = new Queue<ServerRequest>();

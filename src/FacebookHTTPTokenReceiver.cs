@@ -56,8 +56,7 @@ public class FacebookHTTPTokenReceiver : MonoBehaviour
 			return;
 		}
 
-		// This flag is cleared only on success or code expiry; if every try runs out, later logins
-		// and token requests are refused with a warning.
+		// This flag is cleared on success, on code expiry and when every try has run out.
 		autorizationInProcess = true;
 
 		StartCoroutine(EGetTockenBasedInHTTPLoginPesponce(responce, tockenReceivedCallback, errorCallback));
@@ -104,6 +103,7 @@ public class FacebookHTTPTokenReceiver : MonoBehaviour
 				}
 			});
 		}
+		autorizationInProcess = false;
 	}
 
 	IEnumerator AutorizationRequest(FBHTTPLogInResponce data, Action<FBHTTPAutorizationSuccess> tockenReceivedCallback, Action<FBHTTPAutorizationError> errorCallback)

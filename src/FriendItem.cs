@@ -72,7 +72,7 @@ public class FriendItem : MonoBehaviour
         {
             CheckMessage(notification);
         }
-        // Every SetItem call adds one more handler to this history, and OnDisable removes one.
+        ChatHistory.GetHistoryByAccountId(currentFriend.AccountId).onNotificationAdded -= CheckMessage;
         ChatHistory.GetHistoryByAccountId(currentFriend.AccountId).onNotificationAdded += CheckMessage;
 
         referralText.text = LocalizationProvider.GetString(StringKey.FRIEND_REFERRAL);

@@ -149,10 +149,12 @@ public class FriendRequestPanel : BasePanel
     }
 
     /// <summary>
-    /// Appends one item per request; it does not clear existing items first.
+    /// Replaces the request items with one item per request.
     /// </summary>
     private void InitRequests(List<FriendRequest> items)
     {
+        requestItems.ForEach(old => Destroy(old.gameObject));
+        requestItems.Clear();
         GameObject prefab = ResourcesManager.GetUIPrefab("FriendReguestItem");
         RequestsCount = items.Count;
         // An empty list shows the "no requests" text instead of items.
@@ -208,9 +210,6 @@ public class FriendRequestPanel : BasePanel
         ScreenController.Instance.Show<InviteFriendsPopup>();
     }
 
-    /// <summary>
-    /// Adds items without clearing, so calling this while request items are shown duplicates them.
-    /// </summary>
     public void Refresh()
     {
         FriendsProvider.Instance.ProvideFriendRequests(

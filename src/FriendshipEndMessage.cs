@@ -5,8 +5,7 @@ public class FriendshipEndMessage : BaseMessage
 {
     public FriendshipEndMessage ()
     {
-        // Sets the same message type as the start message.
-        Type = MessageType.FriendshipStart;
+        Type = MessageType.FriendshipEnd;
     }
 
     public override BaseMessage Parse (JsonData jtoken)

@@ -162,7 +162,7 @@ public class GoldMineBuilding : BaseBuilding, IUIUpdatable {
     public override void FixedUpdate() {
         // The mined amount is recomputed every physics step, so it follows the clock, not a stored
         // counter.
-        if (State == BuildingState.Completed && Level > 0) {
+        if (State == BuildingState.Default && Level > 0) {
             GoldMined = (int) ((float) (TimeUtil.Now - Building.TimeStarted).TotalSeconds/60/60*goldPerHour);
             Refresh();
         }

@@ -116,6 +116,7 @@ public class GymPanel : BasePanel
 
     public void Init()
     {
+        Account.Instance.AccountUpdated -= RefreshPetsInfo;
         Account.Instance.AccountUpdated += RefreshPetsInfo;
 
         gymLevel = City.Instance.BaseBuildings[(int)BaseBuildingType.PetTraining].Level;
@@ -123,6 +124,7 @@ public class GymPanel : BasePanel
         , SettingsProvider.Instance.GymLevels[gymLevel].maxHoursTrain, 3);
         
         // The localization handler is removed in OnDestroy rather than Close.
+        LocalizationProvider.SettingsUpdated -= LocalizeStaticStrings;
         LocalizationProvider.SettingsUpdated += LocalizeStaticStrings;
     }
 

@@ -85,9 +85,9 @@ public class MainController : MonoBehaviour, IDisposable
 		if (SettingsProvider.Instance.SettingsVersion == 0) {
 			SettingsProvider.Instance.ReloadSettings ();
 		}
-		// These handlers are added on every login without removing old ones first, so each extra
-		// login adds another subscription until Dispose runs.
+		Instance.Purchaser.StroreControllerInited -= StoreControllerInited;
 		Instance.Purchaser.StroreControllerInited += StoreControllerInited;
+		Instance.Purchaser.PurcaseCompleated -= PurcaseCompleated;
 		Instance.Purchaser.PurcaseCompleated += PurcaseCompleated;
 
 		RegisterAsynkResponce();
@@ -147,9 +147,9 @@ public class MainController : MonoBehaviour, IDisposable
 			// recursive call in the success callback, so purchases are sent to the server one at a
 			// time.
 			if (String.IsNullOrEmpty(procesablePursace.packageName) || 
-				String.IsNullOrEmpty(procesablePursace.packageName) ||
-				String.IsNullOrEmpty(procesablePursace.packageName) ) {
-				// A purchase with no package name is dropped from the saved list before returning,
+				String.IsNullOrEmpty(procesablePursace.productId) ||
+				String.IsNullOrEmpty(procesablePursace.token) ) {
+				// A purchase with no package name, product id or token is dropped from the saved list before returning,
 				// so it cannot block the purchases queued behind it on later checks.
 				PurcaseSaver.PurcaseComplited(procesablePursace);
 				ShowConfirmPopup ("!!!", "bad purcase");
@@ -336,10 +336,9 @@ public class MainController : MonoBehaviour, IDisposable
 		if (rateUsStamp.Equals ("rated")) {
 			return;
 		}
-		// Any other stamp is read as a date; the popup is shown only while that date is still
-		// ahead of the current time.
+		// Any other stamp is read as a date; the popup is shown once that date has passed.
 		DateTime rateUsTime = DateTime.Parse(rateUsStamp);
-		if (rateUsTime > DateTime.Now) {
+		if (rateUsTime <= DateTime.Now) {
 			ScreenController.Instance.Show<RateUsPopup>(shouldNewScreen: false);
 		}
 	}

@@ -169,7 +169,7 @@ public class MyGAWrapper : MonoBehaviour
         UTF8Encoding encoding = new UTF8Encoding();
 
         string jsonString =
-            "{\"platform\":\"" + PublicVariables.ClientVersion + "\", \"os_version\":\"" + PublicVariables.ClientVersion
+            "{\"platform\":\"" + Platform + "\", \"os_version\":\"" + OsVersion
             + "\", \"sdk_version\":\"rest api v2\"}";
 
         Logger.Log(LogMode.Normal, LoggerLogType.GA, jsonString);
@@ -239,7 +239,7 @@ public class MyGAWrapper : MonoBehaviour
             ",\"session_id\":\"" + Guid.NewGuid().ToString() + "\"" + ",\"connection_type\":\"" +
             GetConnectionType(Application.internetReachability) + "\"" + ",\"googleplus_id\":\"" +
             ProfileManager.GetCurrentProfile().GoogleName + "\"" + ",\"facebook_id\":\"" +
-            ProfileManager.GetCurrentProfile().FbName + "\"" + ",\"build \":\"" + PublicVariables.ClientVersion + "\"" +
+            ProfileManager.GetCurrentProfile().FbName + "\"" + ",\"build\":\"" + PublicVariables.ClientVersion + "\"" +
             ",\"session_num\":" + sessionId;
     }
 

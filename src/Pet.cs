@@ -697,9 +697,7 @@ public class Pet
 				injuryRecoveredAt = pet["regeneration"]["injuryRecoveredAt"] != null ? (long)pet["regeneration"]["injuryRecoveredAt"] : injuryRecoveredAt;
 			}
 
-			// This overwrites the xp read from "stats" with the top-level "xp", or 0 when that is
-			// absent, so xp inside "stats" is never kept.
-			xp = pet["xp"] != null ? (int)pet["xp"] : 0;
+			xp = pet["xp"] != null ? (int)pet["xp"] : xp;
 			int guardedBuildingId;
 			int guardedBuildingSlot;
 			if (pet["guardian"] != null)
@@ -770,9 +768,7 @@ public class Pet
 						}
 						else
 						{
-							// An unknown id only logs here, so ability keeps the value from the
-							// previous entry and that earlier ability is added again at the new
-							// position.
+							ability = null;
 							Logger.Log(LogMode.Error, LoggerLogType.Parsing, "do not have ability for pet ", result.id, " id = ", abilityId);
 						}
 						// For bare ids the position is the entry's index, counted from 0,

@@ -414,9 +414,7 @@ public class PetDetailsPanel : BasePanel
 					{
 						autofight.gameObject.SetActive(true);
 						autofight.isOn = Account.Instance.IsAutoFightBeast(chapterNumber, beastNumber);
-						// A new listener is added every time the state is set to Beast and the
-						// chapter is passed, so repeated Init calls on the same panel invoke
-						// AutoBattleStatusChanged more than once per toggle.
+						autofight.onValueChanged.RemoveAllListeners();
 						autofight.onValueChanged.AddListener((bool stateValue) => { AutoBattleStatusChanged(); });
 					}
 

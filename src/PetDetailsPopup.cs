@@ -33,9 +33,8 @@ public class PetDetailsPopup : BasePanel
 			// been topped up.
 			MainController.Instance.ShowPopupToOpenCashShop(petItemFull.Pet.Cost, new Callbacks.EmptyCallback(OnBuyPressed));
 		} else {
-			// Stable capacity comes from the level of BaseBuildings[5]; extra pet slots are not
-			// added here, unlike in PetReceivedPanel.SavePet.
-			if (Account.Instance.Pets.Count >= SettingsProvider.Instance.StablesSettings[City.Instance.BaseBuildings[5].Level].Key) {
+			// Stable capacity comes from the level of BaseBuildings[5] and the extra pet slots.
+			if (Account.Instance.Pets.Count >= SettingsProvider.Instance.StablesSettings[City.Instance.BaseBuildings[5].Level].Key + Account.Instance.Info.extraPetSlots) {
 				MainController.Instance.ShowConfirmPopup(LocalizationProvider.GetString(StringKey.PET_SHOP_BUY_CONFIRM_TITLE),
 					LocalizationProvider.GetString(StringKey.PET_SHOP_BUY_UPGRADE_STABLES_DESCRIPTION));
 			} else {

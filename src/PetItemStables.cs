@@ -288,6 +288,7 @@ public class PetItemStables : MonoBehaviour
                 normalImage.material = null;
                 fillArea.material = null;
                 handle.material = null;
+                Button.interactable = true;
 
                 // Only the Normal case leaves particle colours as they are. Once a disabled state
                 // greys them, they stay grey after switching back.
@@ -349,8 +350,7 @@ public class PetItemStables : MonoBehaviour
                 petState.text = Pet.StateProfileStr;
                 healthSlider.maxValue = Pet.Stats.MaxHealth;
                 healthSlider.value = Pet.Stats.Health;
-                // The greyed states disable the normal button, but Normal never re-enables it, so
-                // a slot reused as Normal stays non-interactable.
+                // The greyed states disable the normal button; Normal enables it again.
                 Button.interactable = false;
 
                 levelUpParticles.gameObject.SetActive(Pet.ReadyToLevelUp);

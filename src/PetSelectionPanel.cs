@@ -46,8 +46,7 @@ public class PetSelectionPanel : SelectionItemPanel
         if (showCount)
         {
             // The count is shown against the stables setting for the level of BaseBuildings[5].
-            // Here the setting is concatenated as a whole, while the shop panel reads its Key.
-            petCount.text = Account.Instance.Pets.Count + " / " + SettingsProvider.Instance.StablesSettings[City.Instance.BaseBuildings[5].Level];
+            petCount.text = Account.Instance.Pets.Count + " / " + SettingsProvider.Instance.StablesSettings[City.Instance.BaseBuildings[5].Level].Key;
         }
         else
         {
@@ -68,13 +67,7 @@ public class PetSelectionPanel : SelectionItemPanel
             }
         }
 
-        // Handlers are added with += on every Init. Calling Init again on the same panel stacks
-        // handlers on items that were already there.
-        filtres.ForEach(r => r.Click += (selected) =>
-        {
-            filtres.ForEach(t => t.SetActive(false));
-            selected.SetActive(true);
-        });
+        filtres.ForEach(r => { r.Click -= SelectFilter; r.Click += SelectFilter; });
 
         // This assumes filerLayout holds at least one ImageItem. If there is none, FirstOrDefault
         // returns null and the call throws.
@@ -84,6 +77,12 @@ public class PetSelectionPanel : SelectionItemPanel
         // ends unless something else hides it.
         if (BattleController.Instance.fight != null)
             cover.gameObject.SetActive(true);
+    }
+
+    void SelectFilter(ImageItem selected)
+    {
+        filtres.ForEach(t => t.SetActive(false));
+        selected.SetActive(true);
     }
 
     // For battle
@@ -614,16 +613,13 @@ public class PetSelectionPanel : SelectionItemPanel
 
         if (back)
         {
-            // On back, closeAction runs only when the caller asked for it. Closing everything
-            // always runs it, and then CloseAll runs it a second time.
+            // On back, closeAction runs only when the caller asked for it; CloseAll always runs it.
             if (triggerCloseActionOnBack && closeAction != null)
                 closeAction();
             Close();
         }
         else
         {
-            if (closeAction != null)
-                closeAction();
             CloseAll();
         }
     }

@@ -149,9 +149,7 @@ public class PetShopPanel : BasePetScrollPanel
 
         List<int> petToRemove = new List<int>();
 
-        // The loop below removes entries from this dictionary directly, so anything else reading
-        // ShopPets sees the shorter list.
-        Dictionary<int, Pet> pets = SettingsProvider.Instance.ShopPets;
+        Dictionary<int, Pet> pets = new Dictionary<int, Pet>(SettingsProvider.Instance.ShopPets);
 
         foreach (KeyValuePair<int, Pet> petPair in pets)
         {

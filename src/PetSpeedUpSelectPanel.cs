@@ -76,6 +76,7 @@ public class PetSpeedUpSelectPanel : BasePanel
         }
         else
         {
+            this.selectionPetsList.ForEach(old => Destroy(old.gameObject));
             this.selectionPetsList.Clear();
         }
         
@@ -88,8 +89,7 @@ public class PetSpeedUpSelectPanel : BasePanel
             go.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(0.0f, 0.0f, 0.0f);
             go.GetComponent<RectTransform>().localScale = new Vector3(1.0f, 1.0f, 1.0f);
             this.selectionPetsList.Add(item);
-            // Handlers are attached here and detached in Close; each Init call adds three more
-            // items to the grid.
+            // Handlers are attached here and detached in Close.
             item.OnClick += SelectItemClicked;
         }
         this.SetSelectionitems();

@@ -73,6 +73,7 @@ public class RaidPlayerItem : MonoBehaviour
 
         if (this.player.guardPet != null)
         {
+            this.petImage.gameObject.SetActive(true);
             this.petImage.overrideSprite = this.player.guardPet.ImageSmall;
             this.background.overrideSprite = this.player.guardPet.BackgroundSmall;
             this.petName.text = this.player.guardPet.Name;
@@ -81,8 +82,6 @@ public class RaidPlayerItem : MonoBehaviour
         }
         else
         {
-            // Only hides the image; nothing here reactivates it, so a pooled entry reused for a
-            // player with a guard keeps it hidden.
             this.petImage.gameObject.SetActive(false);
             this.petName.text = LocalizationProvider.GetString (StringKey.GUARD_3D_TITLE_NOGUARD);
             this.petLevelPanel.gameObject.SetActive (false);

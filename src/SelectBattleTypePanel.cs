@@ -98,10 +98,11 @@ public class SelectBattleTypePanel : BasePanel
             arenaImage.material.SetFloat("_Blend", 1f);
             arenaLockedText.gameObject.SetActive(true);
 
-            // The subscribe toggle is only hidden while the arena is locked. Nothing here shows it
-            // again once the arena is unlocked.
+            // The subscribe toggle is only shown while the arena is unlocked.
             subscribeToogle.gameObject.SetActive(false);
         }
+        else
+            subscribeToogle.gameObject.SetActive(true);
 
         if (!Account.Instance.ClientData.RaidUnlocked)
         {

@@ -98,11 +98,16 @@ public class LoginTests
 		fixture.Server.SignInError = error;
 		try
 		{
+			var before = fixture.Server.Sessions.ToArray();
 			using (GameClient game = new GameClient())
 			{
 				EnterName(game, "Cyd");
 				string screen = game.WaitFor("BlockLoginPanel");
 				Assert.DoesNotContain("username \"Cyd\"", screen);
+				// The connection is stopped: its socket closes and the server forgets the session.
+				game.Do("wait 1");
+				lock (fixture.Server.Lock)
+					Assert.Empty(fixture.Server.Sessions.Except(before));
 			}
 		}
 		finally
