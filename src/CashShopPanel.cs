@@ -28,9 +28,25 @@ public class CashShopPanel : BasePanel
 			CashPack item = pack;
 			ImageItem image = Instantiate(ResourcesManager.GetUIPrefab("Image")).GetComponent<ImageItem>();
 			image.transform.SetParent(grid.transform, false);
-			image.InitAll(pack.Image, pack.Name + "\n" + (pack.type == PackType.MONEY ? pack.Cost : pack.price.ToString()));
+			image.InitAll(pack.Image, pack.Name + "\n" + (pack.type == PackType.MONEY ? pack.Cost : Price(pack).ToString()));
 			image.Clicked += () => Buy(item);
 		}
+	}
+
+	/// <summary>
+	/// A gold pack's gold is its share (rewardValue, in percent) of what the vault holds, priced in diamonds.
+	/// </summary>
+	private static Cash Price(CashPack pack)
+	{
+		if (pack.type == PackType.GOLD)
+			return Cash.PriceForVaultGold(Account.Instance.Info.maxGold * pack.rewardValue / 100);
+		return pack.price;
+	}
+
+	private static void OnPurchaseFailed(string error)
+	{
+		MainController.Instance.ShowConfirmPopup(LocalizationProvider.GetString(StringKey.PAYMENT_FAILED_HEADER),
+			LocalizationProvider.GetString(StringKey.PAYMENT_FAILED_DESCRIPTION));
 	}
 
 	public void OnGoldTab()
@@ -65,16 +81,19 @@ public class CashShopPanel : BasePanel
 	{
 		if (pack.type == PackType.MONEY)
 		{
+			MainController.Instance.Purchaser.ErrorHappened -= OnPurchaseFailed;
+			MainController.Instance.Purchaser.ErrorHappened += OnPurchaseFailed;
 			MainController.Instance.Purchaser.ProcessBuyPack(pack.MarketId, Account.Instance.ID);
 			return;
 		}
-		if (pack.price > Account.Instance.Cash)
+		Cash price = Price(pack);
+		if (price > Account.Instance.Cash)
 		{
-			MainController.Instance.ShowPopupToOpenCashShop(pack.price);
+			MainController.Instance.ShowPopupToOpenCashShop(price);
 			return;
 		}
 		MainController.Instance.ShowConfirmPopup(LocalizationProvider.GetString(StringKey.CASH_SHOP_POPUP_CONFIRM_BUY_TITLE),
-			string.Format(LocalizationProvider.GetString(StringKey.CASH_SHOP_POPUP_CONFIRM_BUY_DESCRIPTION), pack.Name, pack.price.ToString()),
+			string.Format(LocalizationProvider.GetString(StringKey.CASH_SHOP_POPUP_CONFIRM_BUY_DESCRIPTION), pack.Name, price.ToString()),
 			() =>
 			{
 				if (pack.type == PackType.GOLD)

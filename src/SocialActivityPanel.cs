@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Social activity: a news tab (the inbox of news articles), a leaderboard tab (the friends
+/// Social activity: a news tab and a purchases tab (the inbox), a leaderboard tab (the friends
 /// table) and a button to the achievements. The news tab is shown first.
 /// </summary>
 public class SocialActivityPanel : BasePanel
@@ -50,6 +50,21 @@ public class SocialActivityPanel : BasePanel
 			foreach (NewsArticle article in news)
 				NewItem<InboxItem>("InboxItem", newsGrid.transform).Setup(article);
 		});
+	}
+
+	/// <summary>
+	/// The purchases bookmark of the inbox: the player's purchases, in the news grid.
+	/// </summary>
+	public void OnPurchasesTab()
+	{
+		newsGrid.gameObject.SetActive(true);
+		leaderboardGrid.gameObject.SetActive(false);
+		BusinessManagement.GetPurchasesHistory(purchases =>
+		{
+			Clear(newsGrid.transform);
+			foreach (PurchaseRecord record in purchases)
+				NewItem<InboxItem>("InboxItem", newsGrid.transform).Setup(record);
+		}, MainController.Instance.RequestErrorHappened);
 	}
 
 	public void OnLeaderboardTab()

@@ -56,6 +56,10 @@ namespace GameServerStandIn
 		/// Each rating division's jackpot pool ({"coins", "diamonds", "peds"}) by division id; none at start.
 		/// </summary>
 		public readonly Dictionary<int, JsonObject> Jackpots = new Dictionary<int, JsonObject>();
+		/// <summary>
+		/// The store receipt tokens already credited.
+		/// </summary>
+		public readonly HashSet<string> Receipts = new HashSet<string>();
 		public TimeSpan SeasonLength = TimeSpan.FromDays(7);
 		public Season Season;
 
@@ -70,6 +74,7 @@ namespace GameServerStandIn
 			PetHandlers.Register(this);
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
+			ShopHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

@@ -115,12 +115,10 @@ namespace GameServerStandIn
 			}
 			if (path == "/user/news")
 			{
-				var article = new JsonObject
+				lock (server.Lock)
 				{
-					["id"] = "1", ["title"] = "Welcome", ["body"] = "The game server stand-in is running.",
-					["time"] = DateTime.UtcNow.ToString("o"), ["ImageURL"] = string.Empty, ["SmallImageURL"] = string.Empty, ["display"] = true
-				};
-				return new JsonObject { ["news"] = new JsonArray(article) }.ToJsonString();
+					return BusinessHandlers.News(server).ToJsonString();
+				}
 			}
 			if (path.StartsWith("/user/beginRestorePassword/"))
 			{

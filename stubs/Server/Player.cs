@@ -34,6 +34,16 @@ namespace GameServerStandIn
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
 		/// </summary>
 		public List<JsonObject> FightLogs = new List<JsonObject>();
+		public DateTime ShieldEndsAt = DateTime.MinValue;
+		/// <summary>
+		/// Until when each shield (by settings id) can't be bought again.
+		/// </summary>
+		public Dictionary<int, DateTime> ShieldCooldowns = new Dictionary<int, DateTime>();
+		/// <summary>
+		/// Purchases with real money as PurchaseRecord.Parse reads them, oldest first.
+		/// </summary>
+		public List<JsonObject> Purchases = new List<JsonObject>();
+		public List<Payment> Payments = new List<Payment>();
 		public DateTime LastAction = DateTime.UtcNow;
 		public Session Session;
 
@@ -163,9 +173,19 @@ namespace GameServerStandIn
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
 				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
 				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
-				["searchFriendFight"] = false, ["shieldEndsAt"] = 0, ["shieldCooldown"] = new JsonArray(),
+				["searchFriendFight"] = false, ["shieldEndsAt"] = Time(ShieldEndsAt), ["shieldCooldown"] = ShieldCooldown(),
 				["lastAction"] = Time(LastAction)
 			};
+		}
+
+		private JsonArray ShieldCooldown()
+		{
+			var list = new JsonArray();
+			foreach (KeyValuePair<int, DateTime> cooldown in ShieldCooldowns)
+			{
+				list.Add(new JsonObject { ["shieldId"] = cooldown.Key, ["until"] = Time(cooldown.Value) });
+			}
+			return list;
 		}
 
 		/// <summary>

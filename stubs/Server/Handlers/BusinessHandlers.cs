@@ -151,7 +151,51 @@ namespace GameServerStandIn
 					player.Rating = (int)division["minPoints"];
 				}
 				server.Season = new Season { Number = season.Number + 1, CompletedAt = season.CompletedAt + server.SeasonLength };
+				foreach (Player player in server.Players)
+				{
+					if (player.Session != null)
+					{
+						player.Session.Push(Code.GetCurrentAccount, player.Account(server).ToJsonString());
+					}
+				}
 			}
+		}
+
+		/// <summary>
+		/// The news of the user panel, as NewsProvider reads them: {"news": [{"id", "title", "body", "time",
+		/// "ImageURL", "SmallImageURL", "display"}]}, one article per season since the server started, dated at
+		/// the season's start. Runs under Lock.
+		/// </summary>
+		public static JsonObject News(GameServer server)
+		{
+			UpdateSeason(server);
+			var news = new JsonArray();
+			for (int number = 1; number <= server.Season.Number; number++)
+			{
+				DateTime end = server.Season.CompletedAt - TimeSpan.FromTicks(server.SeasonLength.Ticks * (server.Season.Number - number));
+				string body;
+				if (number < server.Season.Number)
+				{
+					body = string.Format("Season {0} ended on {1:u}.", number, end);
+				}
+				else
+				{
+					var gifts = new List<string>();
+					foreach (JsonNode division in server.Settings.Data["ratingDivisions"].AsArray())
+					{
+						gifts.Add(string.Format("division {0} ({1} points): {2} diamonds", (int)division["id"], (int)division["minPoints"],
+							(int)Gift((int)division["id"])["diamonds"]));
+					}
+					body = string.Format("Season {0} runs until {1:u}. Then each player gets the gift of their division ({2}) and starts the next season at the bottom of that division.",
+						number, end, string.Join(", ", gifts));
+				}
+				news.Add(new JsonObject
+				{
+					["id"] = number.ToString(), ["title"] = "Season " + number, ["body"] = body, ["time"] = (end - server.SeasonLength).ToString("o"),
+					["ImageURL"] = string.Empty, ["SmallImageURL"] = string.Empty, ["display"] = true
+				});
+			}
+			return new JsonObject { ["news"] = news };
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.SystemInfo, Handheld, Network/NetworkPlayer and AndroidJavaObject on a desktop machine.
+// Stands in for UnityEngine.SystemInfo, Handheld, Network/NetworkPlayer and AndroidJavaObject (calls logged) on a desktop machine.
 using System;
 
 namespace UnityEngine
@@ -25,11 +25,17 @@ namespace UnityEngine
 		public string ipAddress { get { return "127.0.0.1"; } }
 	}
 
+	// The Java side (an Android plug-in's activity) is not here: each call is logged, as the device's log would show it.
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		readonly string className;
 
-		public void Call(string methodName, params object[] args) { }
+		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+
+		public void Call(string methodName, params object[] args)
+		{
+			Debug.Log("AndroidJavaObject " + className + "." + methodName + "(" + string.Join(", ", args) + ")");
+		}
 
 		public void Dispose() { }
 	}

@@ -27,6 +27,7 @@ namespace StandIn
   back                       the back key (Escape) for one frame
   drag x1 y1 x2 y2           drag the touch across the screen (pixels, origin bottom-left) over a few frames
   pinch <amount>             zoom by a pinch of that amount for one frame (as the mouse wheel; > 0 zooms in)
+  focus on|off               the game gains or loses the focus (OnApplicationFocus); prints the Android calls made
   wait <seconds>             run frames for that long
   frames <n>                 run n frames
   screen                     the open UI: panels (with the methods press can call), texts, inputs, toggles,
@@ -78,6 +79,7 @@ namespace StandIn
 					case "back": Key(KeyCode.Escape); return "back";
 					case "drag": return Drag(Number(words, 1), Number(words, 2), Number(words, 3), Number(words, 4));
 					case "pinch": return Pinch(Number(words, 1));
+					case "focus": return Focus(words.Length > 1 && words[1] == "on");
 					case "wait": return Wait(Number(words, 1));
 					case "frames": return Frames((int)Number(words, 1));
 					case "screen": return ScreenText();
@@ -318,6 +320,25 @@ namespace StandIn
 		}
 
 		// ---- screen, objects
+
+		// Sends OnApplicationFocus to every component, as the phone does when the game goes to the background or
+		// comes back; what the game asked of Android's side meanwhile (e.g. local notifications) is printed.
+		static string Focus(bool on)
+		{
+			List<string> calls = new List<string>();
+			Action<string, string> log = (level, text) => { if (text.StartsWith("AndroidJavaObject ")) calls.Add(text.Substring(18)); };
+			Host.Logged += log;
+			try
+			{
+				Host.SendToAll("OnApplicationFocus", on);
+			}
+			finally
+			{
+				Host.Logged -= log;
+			}
+			calls.Insert(0, on ? "focus on" : "focus off");
+			return string.Join("\n", calls);
+		}
 
 		static string ScreenText()
 		{
