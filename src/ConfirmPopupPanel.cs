@@ -65,6 +65,8 @@ public class ConfirmPopupPanel : BasePanel
     {
         titleField.text = titleFieldText;
         descriptionField.text = descriptionFieldText;
+        onOkAction = null;
+        onCancelAction = null;
     }
 
     /// <summary>

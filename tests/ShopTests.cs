@@ -110,6 +110,31 @@ public class ShopTests
 		}
 	}
 
+	// The confirm popup is one panel: the failure shown after a bought diamond pack must not buy it again on OK.
+	[Fact]
+	public void OkOnAPaymentFailureBuysNothingMore()
+	{
+		using (GameClient game = Launch("Dina", p => p.Peds = 20))
+		{
+			game.Do("press HUDPanel.OnAddDiamondsClick");
+			game.Do("press ImageItem#0.OnClick");
+			game.WaitFor("Buy 10 diamonds for 10");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("diamondsCount \"20\"");
+			game.Do("press CashShopPanel.OnMoneyTab");
+			game.Do("press ImageItem#0.OnClick");
+			game.WaitFor("Payment failed");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("wait 1");
+			Player player = Find("Dina");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(10, player.Peds);
+				Assert.Equal(20, player.Diamonds);
+			}
+		}
+	}
+
 	[Fact]
 	public void PedsButtonTellsWherePedsAreSold()
 	{
