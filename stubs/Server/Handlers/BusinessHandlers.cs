@@ -114,7 +114,7 @@ namespace GameServerStandIn
 		/// <summary>
 		/// Runs under Lock before each request: starts the first season, and ends each season whose
 		/// time is over - every player gets their division's gift, their rank, and a rating set back to
-		/// the bottom of that division, recorded in their season rewards.
+		/// the bottom of that division, recorded in their season rewards; each player online gets their account pushed.
 		/// </summary>
 		public static void UpdateSeason(GameServer server)
 		{
