@@ -17,6 +17,7 @@ namespace GameServerStandIn
 		{
 			server.Handlers[Code.SetInviter] = SetInviter;
 			server.Handlers[Code.MakeFriendRequest] = MakeFriendRequest;
+			server.Handlers[Code.SentChatMessage] = SentChatMessage;
 		}
 
 		private static Player Find(GameServer server, string name, string tag)
@@ -59,6 +60,35 @@ namespace GameServerStandIn
 			}
 			s.Server.FriendRequests.Add(new FriendRequest { Id = Guid.NewGuid().ToString("N"), From = s.Player, To = to, CreatedAt = DateTime.UtcNow });
 			return new Reply("{}");
+		}
+
+		/// <summary>
+		/// {"to", "body", "type"}: relayed to the account "to" as an AsyncChatMessage push
+		/// {"type", "from": {"id", "name"}, "body"}; an error when that player is not connected.
+		/// </summary>
+		private static Reply SentChatMessage(Session s, JsonNode body)
+		{
+			string toId = (string)body["to"];
+			Player to = s.Server.FindPlayer(p => p.Id == toId);
+			if (to == null || to.Session == null)
+			{
+				return Reply.Fail(Errors.ServerFail, "the player is not connected");
+			}
+			Push(to, (string)body["type"], s.Player, (string)body["body"]);
+			return new Reply("{}");
+		}
+
+		/// <summary>
+		/// An AsyncChatMessage push of that type from one player to another, if the other is connected.
+		/// </summary>
+		public static void Push(Player to, string type, Player from, string body)
+		{
+			if (to.Session == null)
+			{
+				return;
+			}
+			var message = new JsonObject { ["type"] = type, ["from"] = new JsonObject { ["id"] = from.Id, ["name"] = from.Name }, ["body"] = body ?? string.Empty };
+			to.Session.Push(Code.AsyncChatMessage, message.ToJsonString());
 		}
 	}
 }
