@@ -16,5 +16,20 @@ public class FriendshipStartMessage : BaseMessage
         return this;
     }
 
+    /// <summary>
+    /// Loads the friend list again, the new friend in it, and rebuilds the friends panel only when
+    /// it is the top screen.
+    /// </summary>
+    public override void OnReceived()
+    {
+        FriendsProvider.Instance.ProvideCompetFriends(friends =>
+        {
+            if (ScreenController.Instance.GetTop() as FriendsPanel != null)
+            {
+                ScreenController.Instance.GetPanel<FriendsPanel>().Init();
+            }
+        }, null);
+    }
+
     #endregion
 }

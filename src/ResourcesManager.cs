@@ -17,6 +17,9 @@ public static class ResourcesManager
 		{
 			// The prefab "Image" is the game's image button, an ImageItem.
 			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" ? "Image/ImageItem" : name));
+			// The prefab "FriendReguestItem" holds a FriendRequestItem.
+			if (name == "FriendReguestItem")
+				prefab = Resources.Load<GameObject>("UI/FriendRequestItem");
 			uiPrefabs[name] = prefab;
 		}
 		return prefab;

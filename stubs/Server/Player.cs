@@ -21,6 +21,7 @@ namespace GameServerStandIn
 		public string CountryIso = "UA";
 		public string InviterId = string.Empty, InviterName = string.Empty, InviterTag = string.Empty;
 		public string FightId = string.Empty;
+		public List<Player> Friends = new List<Player>();
 		public string BattleType = "None";
 		public int EquippedBattlepack;
 		/// <summary>
