@@ -59,7 +59,12 @@ public static class Scenes
 		Add<EnviromentSoundProvider>("EnviromentSoundProvider");
 		Add<WalkingPetsManager>("WalkingPetsManager");
 		Add<NotificationController>("NotificationController");
-		Add<NewAchievementPanel>("NewAchievementPanel");
+		// The toast's content is hidden until its animation plays it, as in its prefab.
+		NewAchievementPanel toast = Add<NewAchievementPanel>("NewAchievementPanel");
+		GameObject content = new GameObject("content");
+		content.transform.SetParent(toast.transform, false);
+		content.SetActive(false);
+		Set(toast, "content", content);
 		Add<LocalPushNotifications>("LocalPushNotifications");
 		Add<MyGAWrapper>("MyGAWrapper");
 		Add<FacebookHTTPTokenReceiver>("FacebookHTTPTokenReceiver");

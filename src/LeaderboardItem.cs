@@ -61,5 +61,6 @@ public class LeaderboardItem : MonoBehaviour
 
 	public void OnBudgeClicked()
 	{
+		ScreenController.Instance.Show<ListOfDivisionsPanel>(true);
 	}
 }

@@ -1,4 +1,5 @@
 public enum LeaderboardRecordType
 {
-	Friends
+	Friends,
+	Global
 }

@@ -116,6 +116,20 @@ public static class ServerResponceDeserializing
 				Account.Instance.AvaibleQuests[jQuest.Key] = quest;
 			}
 		}
+		// With the quests: {"questId": succeeded} of the quests just completed, and when the next
+		// quests come.
+		if (j["questsRewards"] != null)
+		{
+			Account.Instance.QuestsRewards.Clear();
+			foreach (var jReward in j["questsRewards"].Dictionary)
+			{
+				Account.Instance.QuestsRewards[jReward.Key] = (bool)jReward.Value;
+			}
+		}
+		if (j["questsWillBeAvaibleIn"] != null)
+		{
+			Account.Instance.QuestsWillBeAvaibleIn = GetTime(j, "questsWillBeAvaibleIn");
+		}
 		if (j["pets"] != null)
 		{
 			foreach (JsonData jPet in j["pets"])
@@ -138,6 +152,14 @@ public static class ServerResponceDeserializing
 		info.inviterName = GetString(j, "inviterName");
 		info.inviterTag = GetString(j, "inviterTag");
 		info.achievementPoints = GetInt(j, "achievementPoints");
+		if (j["achievementProgress"] != null)
+		{
+			foreach (JsonData jAchievement in j["achievementProgress"])
+			{
+				Achievement achievement = Achievement.Parse(jAchievement);
+				info.achievementProgress[achievement.AchievementId] = achievement;
+			}
+		}
 		if (j["seenPetPrefabs"] != null)
 		{
 			foreach (JsonData prefabId in j["seenPetPrefabs"])

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Social activity: a news tab (the inbox of news articles), a leaderboard tab (the friends
-/// table) and a button to the achievements. The news tab is shown first.
+/// table, or all players') and a button to the achievements. The news tab is shown first.
 /// </summary>
 public class SocialActivityPanel : BasePanel
 {
@@ -54,13 +54,23 @@ public class SocialActivityPanel : BasePanel
 
 	public void OnLeaderboardTab()
 	{
+		ShowLeaderboard(LeaderboardRecordType.Friends);
+	}
+
+	public void OnGlobalLeaderboardTab()
+	{
+		ShowLeaderboard(LeaderboardRecordType.Global);
+	}
+
+	private void ShowLeaderboard(LeaderboardRecordType type)
+	{
 		newsGrid.gameObject.SetActive(false);
 		leaderboardGrid.gameObject.SetActive(true);
 		LeaderboardsProvider.Instance.ProvideLeaderboards(leaderboards =>
 		{
 			Clear(leaderboardGrid.transform);
 			List<LeaderboardRecord> records;
-			if (!leaderboards.TryGetValue(LeaderboardRecordType.Friends, out records))
+			if (!leaderboards.TryGetValue(type, out records))
 				return;
 			foreach (LeaderboardRecord record in records)
 				NewItem<LeaderboardItem>("LeaderboardItem", leaderboardGrid.transform).Init(record);

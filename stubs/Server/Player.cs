@@ -34,6 +34,21 @@ namespace GameServerStandIn
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
 		/// </summary>
 		public List<JsonObject> FightLogs = new List<JsonObject>();
+		/// <summary>
+		/// The quests in the player's list; the quest distribution that last filled it; how many quests
+		/// it has given (the next is the settings' quest after those); the result of the last quest
+		/// completed ({quest id: success}); the quests completed with success.
+		/// </summary>
+		public List<QuestRun> Quests = new List<QuestRun>();
+		public DateTime QuestsGeneratedAt = DateTime.MinValue;
+		public int QuestsGiven;
+		public JsonObject QuestsRewards = new JsonObject();
+		public int QuestsCompleted;
+		/// <summary>
+		/// Settings achievement ids: reached (pushed to the player), and whose reward was claimed.
+		/// </summary>
+		public List<int> UnlockedAchievements = new List<int>();
+		public List<int> ClaimedAchievements = new List<int>();
 		public DateTime LastAction = DateTime.UtcNow;
 		public Session Session;
 
@@ -161,7 +176,11 @@ namespace GameServerStandIn
 				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
-				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
+				["achievementPoints"] = QuestHandlers.AchievementPoints(server, this), ["seenPetPrefabs"] = new JsonArray(),
+				["achievementProgress"] = QuestHandlers.AchievementProgress(server, this),
+				["quests"] = QuestHandlers.Quests(server, this),
+				["questsRewards"] = QuestsRewards.DeepClone(),
+				["questsWillBeAvaibleIn"] = QuestHandlers.QuestsWillBeAvaibleIn(server, this),
 				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
 				["searchFriendFight"] = false, ["shieldEndsAt"] = 0, ["shieldCooldown"] = new JsonArray(),
 				["lastAction"] = Time(LastAction)

@@ -101,7 +101,16 @@ namespace GameServerStandIn
 		{
 			string id = (string)body["accountId"];
 			Player player = s.Server.FindPlayer(p => p.Id == id);
-			return player == null ? Reply.Fail(Errors.ServerFail, "no account " + id) : Reply.Ok(player.Account(s.Server));
+			if (player == null)
+			{
+				return Reply.Fail(Errors.ServerFail, "no account " + id);
+			}
+			// Only the player's own account carries the quests (the client reads them into its own).
+			JsonObject account = player.Account(s.Server);
+			account.Remove("quests");
+			account.Remove("questsRewards");
+			account.Remove("questsWillBeAvaibleIn");
+			return Reply.Ok(account);
 		}
 
 		/// <summary>
