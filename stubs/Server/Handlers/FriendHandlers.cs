@@ -37,6 +37,7 @@ namespace GameServerStandIn
 			s.Player.InviterId = inviter.Id;
 			s.Player.InviterName = inviter.Name;
 			s.Player.InviterTag = inviter.NameTag;
+			QuestHandlers.CheckAchievements(s.Server, inviter);
 			return Reply.Ok(s.Player.Account(s.Server));
 		}
 

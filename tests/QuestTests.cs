@@ -1,0 +1,268 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServerStandIn;
+using Xunit;
+
+// The quest, achievement, leaderboard, season and fight-history jobs, each run from the start as a player would,
+// through the device commands.
+[Collection("game")]
+public class QuestTests
+{
+	readonly ServerFixture fixture;
+
+	public QuestTests(ServerFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	Player Find(string name)
+	{
+		lock (fixture.Server.Lock)
+			return fixture.Server.Players.First(p => p.Name == name);
+	}
+
+	// A new player in the city with the welcome closed; setup changes their state on the server before the
+	// account that the welcome's close brings back.
+	GameClient NewPlayer(string name, Action<Player> setup = null)
+	{
+		var game = new GameClient();
+		LoginTests.SignUp(game, name);
+		// The first pet comes with the sign-up's last request.
+		for (int i = 0; i < 400 && Find(name).Pets.Count == 0; i++)
+			game.Do("frames 5");
+		if (setup != null)
+			lock (fixture.Server.Lock)
+				setup(Find(name));
+		game.Do("press EnterReferralIdPopup.Close");
+		game.WaitFor("Welcome to your city");
+		game.Do("press ConfirmPopupPanel.OnOk");
+		return game;
+	}
+
+	// A settings quest in the player's list and no new ones due; started with their first pet when endsIn
+	// (seconds) is given, to succeed by that chance.
+	QuestRun GiveQuest(Player player, int questId, double? endsIn = null, double chance = 1)
+	{
+		var run = new QuestRun { Id = Guid.NewGuid().ToString("N"), QuestId = questId };
+		if (endsIn != null)
+		{
+			run.Started = true;
+			run.EndsAt = DateTime.UtcNow.AddSeconds(endsIn.Value);
+			run.Chance = chance;
+			JsonObject pet = player.Pets[0].AsObject();
+			pet["quest"] = run.Id;
+			run.PetIds.Add((string)pet["id"]);
+		}
+		player.Quests.Add(run);
+		player.QuestsGeneratedAt = DateTime.UtcNow;
+		return run;
+	}
+
+	// Runs frames until the screen no longer shows the text.
+	static void WaitGone(GameClient game, string text)
+	{
+		for (int i = 0; i < 400 && game.Do("screen").Contains(text); i++)
+			game.Do("frames 5");
+		Assert.DoesNotContain(text, game.Do("screen"));
+	}
+
+	void OpenQuest(GameClient game, string name, int tab = 0)
+	{
+		game.Do("press HUDPanel.OnOpenQuestsPanel");
+		game.WaitFor("QuestPanel");
+		game.Do("press QuestPanel.OnChangeTab " + tab);
+		game.WaitFor(name);
+		game.Do("press QuestItem.OnClick");
+		game.WaitFor("QuestDetailsPanel");
+	}
+
+	[Fact]
+	public void QuestsPanelGetsNewQuestsForThePlayersLevel()
+	{
+		using (GameClient game = NewPlayer("Quin"))
+		{
+			game.Do("press HUDPanel.OnOpenQuestsPanel");
+			string screen = game.WaitFor("New quests in 59m");
+			Assert.Contains("questName \"Forest Walk\"", screen);
+			Assert.Contains("questName \"Lost Treasure\"", screen);
+			Assert.Equal(2, Find("Quin").Quests.Count);
+		}
+	}
+
+	[Fact]
+	public void QuestStartsWithThePickedPetForItsPrice()
+	{
+		using (GameClient game = NewPlayer("Quest", p => GiveQuest(p, 1)))
+		{
+			OpenQuest(game, "Forest Walk");
+			game.Do("press QuestDetailsPanel.OnPetSelect 0");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables.OnClick");
+			game.WaitFor("Chance of success\\n83%");
+			game.Do("press QuestDetailsPanel.OnStart");
+			game.WaitFor("timeLeftText \"4m");
+			game.WaitFor("goldCountMax \"480/");
+		}
+		QuestRun run = Find("Quest").Quests.Single();
+		Assert.True(run.Started);
+		Assert.Equal(0.825, run.Chance, 3);
+	}
+
+	// The harmless mistake: a pet below the quest's needs. The panel shows the lower chance, and the server
+	// starts the quest by the same chance.
+	[Fact]
+	public void PetBelowTheQuestsNeedsLowersTheChanceOnBothSides()
+	{
+		using (GameClient game = NewPlayer("Weak", p => GiveQuest(p, 2)))
+		{
+			OpenQuest(game, "Lost Treasure");
+			game.Do("press QuestDetailsPanel.OnPetSelect 0");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables.OnClick");
+			string screen = game.WaitFor("Chance of success\\n46%");
+			Assert.Contains("levelSelected \"(1)\"", screen);
+			game.Do("press QuestDetailsPanel.OnStart");
+			game.WaitFor("goldCountMax \"400/");
+		}
+		Assert.Equal(0.455, Find("Weak").Quests.Single().Chance, 3);
+	}
+
+	[Fact]
+	public void SpeedUpEndsTheQuestForDiamondsAndShowsItsResult()
+	{
+		using (GameClient game = NewPlayer("Sped", p => GiveQuest(p, 1, 300)))
+		{
+			OpenQuest(game, "Forest Walk", 1);
+			game.WaitFor("speedUpText \"1<sprite=2>");
+			game.Do("press QuestDetailsPanel.OnSpeedUp");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			string screen = game.WaitFor("Passed well");
+			Assert.Contains("diamondsCount \"9\"", screen);
+		}
+		Player player = Find("Sped");
+		Assert.Empty(player.Quests);
+		Assert.Equal(Player.START_COINS + 150, player.Coins);
+	}
+
+	[Fact]
+	public void AbortBringsThePetsHomeAndHalfThePrice()
+	{
+		using (GameClient game = NewPlayer("Abe", p => GiveQuest(p, 1, 300)))
+		{
+			OpenQuest(game, "Forest Walk", 1);
+			game.Do("press QuestDetailsPanel.OnAbort");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("goldCountMax \"510/");
+		}
+		Player player = Find("Abe");
+		Assert.False(player.Quests.Single().Started);
+		Assert.Null(player.Pets[0]["quest"]);
+	}
+
+	// A finished quest succeeds or fails by its chance: the reward only on success, the pets home either way.
+	[Theory]
+	[InlineData("Claire", 1.0, "Passed well", 150)]
+	[InlineData("Flo", 0.0, "Passed bad", 0)]
+	public void FinishedQuestsRewardIsClaimedByItsChance(string name, double chance, string result, int reward)
+	{
+		using (GameClient game = NewPlayer(name, p => GiveQuest(p, 1, -1, chance)))
+		{
+			game.Do("press HUDPanel.OnOpenQuestsPanel");
+			game.WaitFor("Quest competed");
+			game.Do("press QuestItem.OnClick");
+			game.WaitFor("QuestDetailsPanel");
+			game.Do("press QuestDetailsPanel.OnClaimReward");
+			game.WaitFor(result);
+		}
+		Player player = Find(name);
+		Assert.Empty(player.Quests);
+		Assert.Equal(Player.START_COINS + reward, player.Coins);
+		Assert.Null(player.Pets[0]["quest"]);
+	}
+
+	[Fact]
+	public void QuestIsRemovedFromTheList()
+	{
+		using (GameClient game = NewPlayer("Rem", p => GiveQuest(p, 3)))
+		{
+			game.Do("press HUDPanel.OnOpenQuestsPanel");
+			game.WaitFor("Dragon Hunt");
+			game.Do("press QuestItem.OnRemove");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			WaitGone(game, "Dragon Hunt");
+		}
+		Assert.Empty(Find("Rem").Quests);
+	}
+
+	[Fact]
+	public void AchievementsShowProgressAndTheCompletedOnes()
+	{
+		using (GameClient game = NewPlayer("Ach", p => p.QuestsCompleted = 1))
+		{
+			game.Do("press HUDPanel.OnSocialActivityClick");
+			game.Do("press SocialActivityPanel.OnAchievements");
+			string screen = game.WaitFor("GameAchievementsPanel");
+			Assert.Contains("nameText \"Quest Master\"", screen);
+			Assert.Contains("progressText \"1/5\"", screen);
+			Assert.Contains("achievementPointsText \"10/35\"", screen);
+			game.Do("press GameAchievementsPanel.Completed");
+			game.WaitFor("nameText \"First Quest\"");
+		}
+	}
+
+	// A friend who names the player as their inviter unlocks the player's friend achievement, pushed as a toast.
+	[Fact]
+	public void ReachedAchievementShowsItsToast()
+	{
+		using (GameClient game = NewPlayer("Hana"))
+		{
+			string tag = Find("Hana").NameTag;
+			using (GameClient friend = new GameClient())
+			{
+				LoginTests.SignUp(friend, "Gus");
+				friend.Do("type input Hana-" + tag);
+				friend.Do("press EnterReferralIdPopup.Enter");
+				friend.WaitFor("Inviter added");
+			}
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", game.DataDir);
+			game.WaitFor("titleText \"Good Company\"");
+		}
+	}
+
+	[Fact]
+	public void FriendAchievementsRewardIsClaimedOnce()
+	{
+		using (GameClient game = NewPlayer("Ines", p => Player.Create(fixture.Server, "Kid").InviterId = p.Id))
+		{
+			game.Do("press HUDPanel.OnFriendsClick");
+			game.Do("press FriendsPanel.FriendRequests");
+			game.WaitFor("FriendRequestPanel");
+			game.Do("press FriendRequestPanel.Invite");
+			game.WaitFor("Good Company");
+			game.Do("press GameFriendAchievementItem#0.Claim");
+			game.WaitFor("You get 5<sprite=2>");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("diamondsCount \"15\"");
+		}
+		Assert.Contains(3, Find("Ines").ClaimedAchievements);
+	}
+
+	[Fact]
+	public void LeaderboardRanksThePlayersAndItsBadgeOpensTheDivisions()
+	{
+		lock (fixture.Server.Lock)
+			fixture.Server.Jackpots[2] = new JsonObject { ["coins"] = 250 };
+		using (GameClient game = NewPlayer("Lee", p => p.Rating = 100000))
+		{
+			game.Do("press HUDPanel.OnSocialActivityClick");
+			game.Do("press SocialActivityPanel.OnGlobalLeaderboardTab");
+			string screen = game.WaitFor("playerName \"Lee\"");
+			Assert.Contains("rank \"1\"", screen);
+			game.Do("press LeaderboardItem.OnBudgeClicked");
+			screen = game.WaitFor("250");
+			Assert.Contains("title \"Silver\"", screen);
+			Assert.Contains("raitingsPoints \"100\"", screen);
+		}
+	}
+}
