@@ -265,4 +265,56 @@ public class QuestTests
 			Assert.Contains("raitingsPoints \"100\"", screen);
 		}
 	}
+
+	// A season that ends while the player is away shows its result at the next login, then its reward.
+	[Fact]
+	public void SeasonResultLeadsToTheDivisionsReward()
+	{
+		string data;
+		using (GameClient game = NewPlayer("Sia", p => p.Rating = 150))
+			data = game.DataDir;
+		lock (fixture.Server.Lock)
+			fixture.Server.Season.CompletedAt = DateTime.UtcNow.AddMilliseconds(300);
+		System.Threading.Thread.Sleep(400);
+		using (GameClient game = new GameClient(data))
+		{
+			string screen = game.WaitFor("SeasonResultPanel");
+			Assert.Contains("rankingTitleValue \"Silver\"", screen);
+			Assert.Contains("rankingPointsValue \"150<sprite=8>\"", screen);
+			game.Do("press SeasonResultPanel.OnButtonClicked");
+			game.WaitFor("reward \"10<sprite=2>");
+		}
+		Assert.Equal(Player.START_DIAMONDS + 10, Find("Sia").Diamonds);
+	}
+
+	// The fights fought while away are in the history at the next login, each kind on its tab.
+	[Fact]
+	public void FightHistoryShowsEachFightOnItsTab()
+	{
+		string data;
+		using (GameClient game = NewPlayer("Hist"))
+			data = game.DataDir;
+		lock (fixture.Server.Lock)
+			Find("Hist").FightLogs.Insert(0, new JsonObject
+			{
+				["fightId"] = "f1", ["fightType"] = "Arena", ["resultType"] = "Victory", ["victoryPercentage"] = 0.8,
+				["createdAt"] = Player.Time(DateTime.UtcNow.AddMinutes(-5)), ["completeReason"] = "Won",
+				["opponentData"] = new JsonObject { ["petTypeId"] = 2, ["accountName"] = "Zed", ["accountId"] = "z", ["petLevel"] = 2, ["initialHealth"] = 100, ["resultHealth"] = 0 },
+				["fighterData"] = new JsonObject
+				{
+					["petTypeId"] = 1, ["petLevel"] = 1, ["initialHealth"] = 100, ["resultHealth"] = 40, ["rating"] = 12, ["ratingGrowth"] = 12,
+					["reward"] = new JsonObject { ["cash"] = new JsonObject { ["coins"] = 40 }, ["xp"] = 5 }
+				}
+			});
+		using (GameClient game = new GameClient(data))
+		{
+			game.WaitFor("username \"Hist\"");
+			game.Do("press HUDPanel.OnHistroyClick");
+			game.WaitFor("Raids no");
+			game.Do("press FightLogPanel.OnArenas");
+			string screen = game.WaitFor("enemyName \"Zed\"");
+			Assert.Contains("fightResultPercents \"80%\"", screen);
+			Assert.Contains("timeAgo \"5m", screen);
+		}
+	}
 }
