@@ -128,6 +128,23 @@ public class QuestTests
 		Assert.Equal(0.455, Find("Weak").Quests.Single().Chance, 3);
 	}
 
+	// A pet already on a quest is listed as busy and can't be sent on another.
+	[Fact]
+	public void PetOnAQuestCannotBePickedForAnother()
+	{
+		using (GameClient game = NewPlayer("Busy", p => { GiveQuest(p, 1, 300); GiveQuest(p, 2); }))
+		{
+			OpenQuest(game, "Lost Treasure");
+			game.Do("press QuestDetailsPanel.OnPetSelect 0");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables.OnClick");
+			game.Do("frames 5");
+			game.Do("back");
+			string screen = game.WaitFor("QuestDetailsPanel");
+			Assert.Contains("levelSelected \"(0)\"", screen);
+		}
+	}
+
 	[Fact]
 	public void SpeedUpEndsTheQuestForDiamondsAndShowsItsResult()
 	{
