@@ -75,6 +75,7 @@ namespace GameServerStandIn
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
 			ShopHandlers.Register(this);
+			QuestHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

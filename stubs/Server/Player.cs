@@ -45,6 +45,21 @@ namespace GameServerStandIn
 		/// </summary>
 		public List<JsonObject> Purchases = new List<JsonObject>();
 		public List<Payment> Payments = new List<Payment>();
+		/// <summary>
+		/// The quests in the player's list; the quest distribution that last filled it; how many quests
+		/// it has given (the next is the settings' quest after those); the result of the last quest
+		/// completed ({quest id: success}); the quests completed with success.
+		/// </summary>
+		public List<QuestRun> Quests = new List<QuestRun>();
+		public DateTime QuestsGeneratedAt = DateTime.MinValue;
+		public int QuestsGiven;
+		public JsonObject QuestsRewards = new JsonObject();
+		public int QuestsCompleted;
+		/// <summary>
+		/// Settings achievement ids: reached (pushed to the player), and whose reward was claimed.
+		/// </summary>
+		public List<int> UnlockedAchievements = new List<int>();
+		public List<int> ClaimedAchievements = new List<int>();
 		public DateTime LastAction = DateTime.UtcNow;
 		public Session Session;
 
@@ -172,7 +187,11 @@ namespace GameServerStandIn
 				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
-				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
+				["achievementPoints"] = QuestHandlers.AchievementPoints(server, this), ["seenPetPrefabs"] = new JsonArray(),
+				["achievementProgress"] = QuestHandlers.AchievementProgress(server, this),
+				["quests"] = QuestHandlers.Quests(server, this),
+				["questsRewards"] = QuestsRewards.DeepClone(),
+				["questsWillBeAvaibleIn"] = QuestHandlers.QuestsWillBeAvaibleIn(server, this),
 				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
 				["searchFriendFight"] = false, ["shieldEndsAt"] = Time(ShieldEndsAt), ["shieldCooldown"] = ShieldCooldown(),
 				["lastAction"] = Time(LastAction)

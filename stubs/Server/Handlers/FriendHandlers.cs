@@ -24,7 +24,6 @@ namespace GameServerStandIn
 			server.Handlers[Code.DeclineFriendRequest] = DeclineFriendRequest;
 			server.Handlers[Code.RemoveFriend] = RemoveFriend;
 			server.Handlers[Code.GetInvitedFriendCount] = GetInvitedFriendCount;
-			server.Handlers[Code.AnyAccountInfo] = AnyAccountInfo;
 		}
 
 		private static Player Find(GameServer server, string name, string tag)
@@ -45,6 +44,7 @@ namespace GameServerStandIn
 			s.Player.InviterId = inviter.Id;
 			s.Player.InviterName = inviter.Name;
 			s.Player.InviterTag = inviter.NameTag;
+			QuestHandlers.CheckAchievements(s.Server, inviter);
 			return Reply.Ok(s.Player.Account(s.Server));
 		}
 
@@ -236,20 +236,6 @@ namespace GameServerStandIn
 				}
 			}
 			return Reply.Ok(new JsonObject { ["data"] = new JsonObject { ["InvitedFriendsCount"] = count.ToString() } });
-		}
-
-		/// <summary>
-		/// {"accountId"}: that player's account.
-		/// </summary>
-		private static Reply AnyAccountInfo(Session s, JsonNode body)
-		{
-			string id = (string)body["accountId"];
-			Player player = s.Server.FindPlayer(p => p.Id == id);
-			if (player == null)
-			{
-				return Reply.Fail(Errors.ServerFail, "no such account");
-			}
-			return Reply.Ok(player.Account(s.Server));
 		}
 	}
 }
