@@ -121,6 +121,14 @@ public static class ServerResponceDeserializing
 			foreach (JsonData jPet in j["pets"])
 			{
 				Pet pet = Pet.Parse(jPet);
+				// A pet in the gym: {"training": {"startedAt", "endsAt", "xpPerHour"}}.
+				if (jPet["training"] != null)
+				{
+					pet.StateStartTime = GetTime(jPet["training"], "startedAt");
+					pet.StateParameterValue = (int)jPet["training"]["xpPerHour"];
+					DateTime endsAt = GetTime(jPet["training"], "endsAt");
+					pet.SetState(endsAt > TimeUtil.Now ? PetState.Gyming : PetState.GymingReadyToCollect, endsAt);
+				}
 				info.pets[pet.ID] = pet;
 			}
 		}

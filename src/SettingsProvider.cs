@@ -84,6 +84,7 @@ public class SettingsProvider
 	public ArenaSettings ArenaSettings = new ArenaSettings();
 	public GoldPackSettingsKoeficientsHolder GoldPackSettingsKoeficientsHolder = new GoldPackSettingsKoeficientsHolder();
 	public SlotPrice ExtraBeastFightPrice = new SlotPrice();
+	public SlotPrice ExtraPetSlotPrice = new SlotPrice();
 	public Cash ChangePetNamePrice = new Cash();
 
 	public int MaxPetsLevel;
@@ -307,6 +308,7 @@ public class SettingsProvider
 			ArenaSettings = ArenaSettings.Parse(json["arena"]);
 			GoldPackSettingsKoeficientsHolder = GoldPackSettingsKoeficientsHolder.Parse((string)json["goldPackCoefficients"]);
 			ExtraBeastFightPrice = SlotPrice.Parse((string)json["extraBeastFightPrice"]);
+			ExtraPetSlotPrice = SlotPrice.Parse((string)json["extraPetSlotPrice"]);
 			ChangePetNamePrice = Cash.Parse(json["changePetNamePrice"]);
 
 			MaxPetsLevel = (int)json["maxPetLevel"];

@@ -8,8 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public class StablesPanel : BasePanel
 {
-	private static readonly SlotPrice extraSlotPrice = new SlotPrice();
-
 	[SerializeField]
 	private GridLayoutGroup grid;
 
@@ -17,11 +15,11 @@ public class StablesPanel : BasePanel
 	private TMPro.TextMeshProUGUI title;
 
 	/// <summary>
-	/// Diamonds for the next extra slot: base plus growth per slot already bought (index 2 when two
-	/// are owned).
+	/// Diamonds for the next extra slot: the settings' base plus growth per slot already bought.
 	/// </summary>
 	public static Cash GetPriceForNextExtraSlot(int extraSlotsOwned)
 	{
+		SlotPrice extraSlotPrice = SettingsProvider.Instance.ExtraPetSlotPrice;
 		return new Cash(0, extraSlotPrice.baseCoef + extraSlotPrice.growthCoef * extraSlotsOwned);
 	}
 

@@ -29,6 +29,12 @@ namespace GameServerStandIn
 		public JsonArray SeasonRewards = new JsonArray();
 		public JsonObject ClientData = new JsonObject { ["TutorialState"] = 0 };
 		public JsonArray Pets = new JsonArray();
+		public int ExtraPetSlots;
+		public string FavouritePetId = string.Empty;
+		/// <summary>
+		/// Settings ids of the pets won (fight or quest rewards) that the player has not taken yet.
+		/// </summary>
+		public List<int> WonPets = new List<int>();
 		public List<Building> Buildings = new List<Building>();
 		/// <summary>
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
@@ -155,10 +161,10 @@ namespace GameServerStandIn
 				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
 				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
-				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
+				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = 0, ["favouritePetId"] = FavouritePetId,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
 				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
-				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
+				["pets"] = PetHandlers.Pets(server, this), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
 				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
