@@ -44,12 +44,12 @@ public static class ResourcesManager
 
 	public static GameObject GetPetPad()
 	{
-		return Create("Prefabs/PetPad");
+		return Create("Prefabs/PetPad/MeshRenderer");
 	}
 
 	public static GameObject GetRarityParticles()
 	{
-		return Create("Prefabs/RarityParticles");
+		return Create("Prefabs/RarityParticles/ParticleSystem");
 	}
 
 	public static Sprite GetClassSprite(int classId)
@@ -93,11 +93,12 @@ public static class ResourcesManager
 	}
 
 	/// <summary>
-	/// A new pet model; the last path segment names its root component.
+	/// A new pet model; the last path segment names its root component: the walking AI, which holds
+	/// the model's animator and navigation agent.
 	/// </summary>
 	public static GameObject GetPetPrefab(string prefabId)
 	{
-		return Create("Pets/" + prefabId + "/PetAnimatorController");
+		return Create("Pets/" + prefabId + "/SceneWalkingAI");
 	}
 
 	/// <summary>
