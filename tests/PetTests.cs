@@ -59,6 +59,22 @@ public class PetTests
 		return pet;
 	}
 
+	// Runs frames until the server's state meets the condition; fails after a few seconds.
+	void Until(GameClient game, Func<bool> condition)
+	{
+		for (int i = 0; i < 500; i++)
+		{
+			lock (fixture.Server.Lock)
+				if (condition())
+				{
+					game.Do("frames 5");
+					return;
+				}
+			game.Do("frames 2");
+		}
+		Assert.Fail("the server never reached the state");
+	}
+
 	JsonObject FirstPet(Player player)
 	{
 		return player.Pets[0].AsObject();
@@ -125,6 +141,126 @@ public class PetTests
 			string card = game.WaitFor("levelValue \"2\"");
 			Assert.Contains("\"Points left: 5\"", card);
 			game.WaitFor("goldCountMax \"497/1000\"");
+		}
+	}
+
+	[Fact]
+	public void LevelUpThatAsksForPetsGivesUpTheChosenOne()
+	{
+		using (GameClient game = Player("Dan", p =>
+		{
+			p.Pets.Clear();
+			AddPet(p, 4, 4, 10);
+			AddPet(p, 2, 3);
+		}))
+		{
+			OpenCard(game, 0);
+			game.WaitFor("petName \"Wolf\"");
+			game.Do("press PetDetailsPanel.OnLevelUp");
+			game.WaitFor("PetLevelUpPanel");
+			game.Do("press PetStateItem.OnClick");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("press PetItemStables.OnClick");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("press PetLevelUpPanel.OnLevelUpClicked");
+			game.WaitFor("levelValue \"5\"");
+			lock (fixture.Server.Lock)
+				Assert.Equal(new[] { 4 }, Server("Dan").Pets.Select(p => (int)p["pid"]));
+		}
+	}
+
+	[Fact]
+	public void SkillPointsRaiseTheChosenStatsByTheClassModifier()
+	{
+		using (GameClient game = Player("Fay", p => FirstPet(p)["skillPoints"] = 5))
+		{
+			OpenCard(game);
+			game.Do("press PetDetailsPanel.OnStatsStateButtonClicked");
+			game.Do("press PetDetailsPanel.OnUpgradeStatPressed Health");
+			game.Do("press PetDetailsPanel.OnUpgradeStatPressed Health");
+			game.Do("press PetDetailsPanel.OnUpgradeStatPressed Ferocity");
+			game.Do("press PetDetailsPanel.SaveStats");
+			string card = game.WaitFor("\"Points left: 2\"");
+			Assert.Contains("healthValue \"102 (1.2)\"", card);
+			Assert.Contains("ferocityValue \"11 (1)\"", card);
+			lock (fixture.Server.Lock)
+				Assert.Equal(102.4, (double)FirstPet(Server("Fay"))["health"], 3);
+		}
+	}
+
+	[Fact]
+	public void RenameRefusesAnEmptyNameAndChargesForASecondName()
+	{
+		using (GameClient game = Player("Gil"))
+		{
+			OpenCard(game);
+			game.Do("press PetDetailsPanel.OnChangePetName");
+			game.WaitFor("ChangePetNamePanel");
+			game.Do("type nameInput  ");
+			game.Do("press ChangePetNamePanel.OnOk");
+			game.WaitFor("Invalid name");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("type nameInput Rusty");
+			game.Do("press ChangePetNamePanel.OnOk");
+			game.WaitFor("petName \"Rusty\"");
+			game.WaitFor("diamondsCount \"10\"");
+			game.Do("press PetDetailsPanel.OnChangePetName");
+			game.WaitFor("ChangePetNamePanel");
+			game.Do("type nameInput Dusty");
+			game.Do("press ChangePetNamePanel.OnOk");
+			game.WaitFor("petName \"Dusty\"");
+			game.WaitFor("diamondsCount \"5\"");
+		}
+	}
+
+	[Fact]
+	public void ReleaseLetsAPetGoButNeverTheLast()
+	{
+		using (GameClient game = Player("Hal", p => AddPet(p, 2)))
+		{
+			OpenCard(game, 1);
+			game.Do("press PetDetailsPanel.OnRemovePet");
+			game.WaitFor("Disband pet");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			Until(game, () => Server("Hal").Pets.Count == 1);
+			OpenCard(game, 0);
+			game.Do("press PetDetailsPanel.OnRemovePet");
+			game.WaitFor("Last pet");
+		}
+	}
+
+	[Fact]
+	public void FavouriteIsMarkedOnTheServer()
+	{
+		using (GameClient game = Player("Ivy"))
+		{
+			OpenCard(game);
+			game.Do("tap favouritePet");
+			game.Do("press PetDetailsPanel.OnSetFavourite");
+			game.WaitFor("favouritePet [toggle on]");
+			Until(game, () => Server("Ivy").FavouritePetId == (string)FirstPet(Server("Ivy"))["id"]);
+		}
+	}
+
+	[Fact]
+	public void HealthIsRestoredForDiamonds()
+	{
+		using (GameClient game = Player("Jon", p =>
+		{
+			FirstPet(p)["currentHealth"] = 50.0;
+			p.Diamonds = 30;
+		}))
+		{
+			// A pet short of health offers the restore when tapped in the stables: 50 health at 5 a tick
+			// of 300 s is 3000 s, 25 diamonds.
+			game.Do("press StablesBuilding.OpenMenu");
+			game.WaitFor("healthSlider [slider 50");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("Restore the health of <sprite=4>50m 0s for 25<sprite=2> ?");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("healthSlider [slider 100 of 100]");
+			game.WaitFor("diamondsCount \"5\"");
 		}
 	}
 
