@@ -67,6 +67,8 @@ public static class Scenes
 		effect.AddComponent<ParticleSystem>();
 		effect.SetActive(false);
 		Set(Add<CityArt>("CityArt"), "constructionFinishedEffectPrefab", effect);
+		// The gym panel's prefab holds a text prefab for its hour labels.
+		Set(ResourcesManager.GetUIPrefab("GymPanel").GetComponent<GymPanel>(), "sliderTextPrefab", Resources.Load<GameObject>("UI/GymPanel/SliderText/TextMeshProUGUI"));
 		Add<BattleController>("BattleController");
 	}
 

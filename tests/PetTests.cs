@@ -264,13 +264,110 @@ public class PetTests
 		}
 	}
 
+	// The first pet in the gym's training since the given hours ago, for that many hours in all.
+	static void Training(Player player, double startedHoursAgo, int hours)
+	{
+		DateTime start = DateTime.UtcNow.AddHours(-startedHoursAgo);
+		player.Pets[0]["training"] = new JsonObject
+		{
+			["startedAt"] = start.ToFileTimeUtc(), ["endsAt"] = start.AddHours(hours).ToFileTimeUtc(), ["xpPerHour"] = 10
+		};
+	}
+
+	[Fact]
+	public void GymTrainsAPetForTheChosenHours()
+	{
+		using (GameClient game = Player("Kim"))
+		{
+			game.Do("press GymBuilding.OpenMenu");
+			game.WaitFor("GymPanel");
+			game.Do("press PetStateItem#0.OnClick");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("press PetItemStables#0.OnClick");
+			// One hour at level 1: 5 gold an hour plus 1 for each pet level.
+			game.WaitFor("revard \"<sprite=0>6\"");
+			game.Do("press GymPanel.ActionButtonClicked");
+			string gym = game.WaitFor("petTrainingTime \"<sprite=4>59m");
+			Assert.Contains("goldCountMax \"494/1000\"", gym);
+			Assert.Contains("stateText \"Training\"", gym);
+		}
+	}
+
+	[Fact]
+	public void FinishedTrainingIsCollectedForItsXp()
+	{
+		using (GameClient game = Player("Lea", p => Training(p, 3, 2)))
+		{
+			game.Do("press GymBuilding.OpenMenu");
+			game.WaitFor("petLevel \"Level 1\"");
+			game.Do("press GymPanel.CompleteButtonClicked");
+			game.WaitFor("Fox trained for 2 h and got 20 XP.");
+			lock (fixture.Server.Lock)
+				Assert.Equal(20, (int)FirstPet(Server("Lea"))["xp"]);
+		}
+	}
+
+	[Fact]
+	public void TrainingIsSpedUpForDiamonds()
+	{
+		using (GameClient game = Player("Max", p => Training(p, 0, 1)))
+		{
+			game.Do("press GymBuilding.OpenMenu");
+			game.WaitFor("stateText \"Training\"");
+			game.Do("press GymPanel.SpeedUpButtonPressed");
+			// 3600 s left at 600 s a diamond.
+			game.WaitFor("Finish training now for 6<sprite=2> ?");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("Fox finished training and got 10 XP.");
+			game.WaitFor("diamondsCount \"4\"");
+		}
+	}
+
+	[Fact]
+	public void StoppedTrainingGivesTheWholeHoursPassed()
+	{
+		using (GameClient game = Player("Ned", p => Training(p, 1.5, 3)))
+		{
+			game.Do("press GymBuilding.OpenMenu");
+			game.WaitFor("stateText \"Training\"");
+			game.Do("press GymPanel.AbortButtonClicked");
+			game.WaitFor("Stop training");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("Fox trained for 1 h and got 10 XP.");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(10, (int)FirstPet(Server("Ned"))["xp"]);
+				Assert.Null(FirstPet(Server("Ned"))["training"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void BusyPetsCardLeadsToWhatItIsDoing()
+	{
+		using (GameClient game = Player("Ola", p => Training(p, 0, 2)))
+		{
+			OpenCard(game);
+			game.WaitFor("petState \"Training\"");
+			game.Do("press PetDetailsPanel.OnStateInfoPressed");
+			game.WaitFor("GymPanel");
+		}
+	}
+
 	[Fact]
 	public void Explore()
 	{
 		using (GameClient game = Player("Eve"))
 		{
-			game.WaitFor("levelText \"Level1\"");
-			game.WaitFor("ZZZ", 1);
+			output.WriteLine(game.Do("press GymBuilding.OpenMenu"));
+			game.WaitFor("GymPanel");
+			output.WriteLine(game.Do("press PetStateItem#0.OnClick"));
+			output.WriteLine(game.Do("screen"));
+			output.WriteLine(game.WaitFor("PetSelectionPanel"));
+			game.Do("press PetItemStables#0.OnClick");
+			output.WriteLine(game.WaitFor("GymPanel"));
+			game.Do("press GymPanel.ActionButtonClicked");
+			game.WaitFor("ZZZ", 2);
 		}
 	}
 }
