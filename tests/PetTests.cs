@@ -355,6 +355,66 @@ public class PetTests
 	}
 
 	[Fact]
+	public void AbilitiesAreEquippedInAnOpenSlotAndRemoved()
+	{
+		using (GameClient game = Player("Pam", p =>
+		{
+			FirstPet(p)["level"] = 3;
+			p.Abilities.Add(new JsonObject { ["abilityId"] = 71, ["completedAt"] = 1L });
+		}))
+		{
+			OpenCard(game);
+			game.Do("press PetDetailsPanel.OnSkilsStateButtonClicked");
+			// A level 3 pet has a third slot, empty: the researched ability goes into it.
+			game.Do("press PetDetailsPanel.OnAbilityDown 2");
+			game.Do("press PetDetailsPanel.OnAbilityUp 2");
+			game.WaitFor("caption \"Beast Strike\"");
+			game.Do("press BattleAbilityButton#0.OnClick");
+			game.WaitFor("abilitiesLevelTexts2 \"1\"");
+			lock (fixture.Server.Lock)
+				Assert.Equal(new[] { 1, 2, 7 }, FirstPet(Server("Pam"))["abilities"].AsArray().Select(a => (int)a["abilityMetaId"]));
+			game.Do("press PetDetailsPanel.OnAbilityDown 2");
+			game.Do("press PetDetailsPanel.OnAbilityUp 2");
+			game.WaitFor("SelectPetAbilitiesPopup");
+			game.Do("press SelectPetAbilitiesPopup.RemoveAbility");
+			Until(game, () => FirstPet(Server("Pam"))["abilities"].AsArray().Count == 2);
+		}
+	}
+
+	[Fact]
+	public void AStableSlotIsBoughtForDiamondsWhileThePlayerHasThem()
+	{
+		using (GameClient game = Player("Quin", p => p.Diamonds = 55))
+		{
+			game.Do("press StablesBuilding.OpenMenu");
+			game.WaitFor("extraPriceText \"50<sprite=2> \"");
+			game.Do("press PetItemStables.OnClick");
+			game.WaitFor("Extra pet slot");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			// The next slot costs 10 more, and the player has 5 diamonds left.
+			game.WaitFor("extraPriceText \"60<sprite=2> \"");
+			game.WaitFor("diamondsCount \"5\"");
+			game.Do("press PetItemStables.OnClick");
+			game.WaitFor("Not enough resources");
+			lock (fixture.Server.Lock)
+				Assert.Equal(1, Server("Quin").ExtraPetSlots);
+		}
+	}
+
+	[Fact]
+	public void BookOfCompetShowsThePetsSeenAndOwned()
+	{
+		using (GameClient game = Player("Rae"))
+		{
+			game.Do("press StablesBuilding.BookOfCompet");
+			string book = game.WaitFor("BookOfCompetPanel");
+			Assert.Contains("petCountText \"1/6\"", book);
+			Assert.Contains("petName \"Fox\"", book);
+			Assert.Contains("petName \"Book of compet unknown pet\"", book);
+		}
+	}
+
+	[Fact]
 	public void Explore()
 	{
 		using (GameClient game = Player("Eve"))

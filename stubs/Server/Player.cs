@@ -35,6 +35,10 @@ namespace GameServerStandIn
 		/// Settings ids of the pets won (fight or quest rewards) that the player has not taken yet.
 		/// </summary>
 		public List<int> WonPets = new List<int>();
+		/// <summary>
+		/// The abilities researched, as the account sends them: {"abilityId", "completedAt"}.
+		/// </summary>
+		public JsonArray Abilities = new JsonArray();
 		public List<Building> Buildings = new List<Building>();
 		/// <summary>
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
@@ -163,7 +167,7 @@ namespace GameServerStandIn
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = 0, ["favouritePetId"] = FavouritePetId,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
-				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
+				["clientData"] = ClientData.DeepClone(), ["abilities"] = Abilities.DeepClone(), ["battlePacks"] = BattlePacks(server),
 				["pets"] = PetHandlers.Pets(server, this), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,

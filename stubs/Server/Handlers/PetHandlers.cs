@@ -451,7 +451,7 @@ namespace GameServerStandIn
 		#region Abilities
 
 		/// <summary>
-		/// {"abilityMetaId", "position", "petId"}: an ability whose first level the pet's level allows, into
+		/// {"abilityMetaId", "position", "petId"}: a researched ability whose first level the pet's level allows, into
 		/// a free slot that the pet's level has opened (settings abilitySlotLevels), once per pet.
 		/// </summary>
 		private static Reply SetPetAbility(Session s, JsonNode body)
@@ -465,7 +465,8 @@ namespace GameServerStandIn
 			int slots = s.Server.Settings.Data["abilitySlotLevels"].AsArray().Count(l => (int)l <= level);
 			JsonNode first = s.Server.Settings.Data["abilities"].AsArray().FirstOrDefault(a => (int)a["metaId"] == meta && (int)a["level"] == 1);
 			JsonArray abilities = pet["abilities"].AsArray();
-			if (first == null || (int)first["petLevel"] > level || position < 0 || position >= slots
+			bool researched = first != null && s.Player.Abilities.Any(a => (int)a["abilityId"] == (int)first["id"] && (long)a["completedAt"] <= Player.Time(DateTime.UtcNow));
+			if (!researched || (int)first["petLevel"] > level || position < 0 || position >= slots
 				|| abilities.Any(a => (int)a["abilityMetaId"] == meta || (int)a["position"] == position))
 			{
 				return Reply.Fail(Errors.ServerFail, "ability " + meta + " cannot go into slot " + position);
