@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using GameServerStandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 // The pet jobs (stables, marketplace, level up, stats, name, release, favourite, health, abilities, gym,
 // won pets, slots, book), each run from the start as a player would, through the device commands.
@@ -11,12 +10,9 @@ using Xunit.Abstractions;
 public class PetTests
 {
 	readonly ServerFixture fixture;
-	readonly ITestOutputHelper output;
-
-	public PetTests(ServerFixture fixture, ITestOutputHelper output)
+	public PetTests(ServerFixture fixture)
 	{
 		this.fixture = fixture;
-		this.output = output;
 	}
 
 	// A player who signed up, with built stables, marketplace and gym on spots 5, 4 and 1 and the
@@ -141,6 +137,44 @@ public class PetTests
 			string card = game.WaitFor("levelValue \"2\"");
 			Assert.Contains("\"Points left: 5\"", card);
 			game.WaitFor("goldCountMax \"497/1000\"");
+		}
+	}
+
+	[Fact]
+	public void FullStablesOfferTheirUpgradeInsteadOfAPet()
+	{
+		using (GameClient game = Player("Sol", p =>
+		{
+			for (int i = 0; i < 3; i++)
+				AddPet(p, 2);
+		}))
+		{
+			game.Do("press MarketplaceBuilding.OpenMenu");
+			game.WaitFor("petCount \"4 / 4\"");
+			game.Do("press PetItem#0.OnBuyClick");
+			game.WaitFor("Buy this pet for Wolf?");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("Pet shop buy upgrade stables");
+			lock (fixture.Server.Lock)
+				Assert.Equal(4, Server("Sol").Pets.Count);
+		}
+	}
+
+	[Fact]
+	public void LevelUpStopsAtTheStablesCap()
+	{
+		// Stables at level 1 raise pets to level 5.
+		using (GameClient game = Player("Tia", p =>
+		{
+			FirstPet(p)["level"] = 5;
+			FirstPet(p)["xp"] = 100;
+		}))
+		{
+			OpenCard(game);
+			game.Do("press PetDetailsPanel.OnLevelUp");
+			game.WaitFor("Stables level 2");
+			lock (fixture.Server.Lock)
+				Assert.Equal(5, (int)FirstPet(Server("Tia"))["level"]);
 		}
 	}
 
@@ -411,23 +445,6 @@ public class PetTests
 			Assert.Contains("petCountText \"1/6\"", book);
 			Assert.Contains("petName \"Fox\"", book);
 			Assert.Contains("petName \"Book of compet unknown pet\"", book);
-		}
-	}
-
-	[Fact]
-	public void Explore()
-	{
-		using (GameClient game = Player("Eve"))
-		{
-			output.WriteLine(game.Do("press GymBuilding.OpenMenu"));
-			game.WaitFor("GymPanel");
-			output.WriteLine(game.Do("press PetStateItem#0.OnClick"));
-			output.WriteLine(game.Do("screen"));
-			output.WriteLine(game.WaitFor("PetSelectionPanel"));
-			game.Do("press PetItemStables#0.OnClick");
-			output.WriteLine(game.WaitFor("GymPanel"));
-			game.Do("press GymPanel.ActionButtonClicked");
-			game.WaitFor("ZZZ", 2);
 		}
 	}
 }
