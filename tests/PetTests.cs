@@ -215,11 +215,11 @@ public class PetTests
 			game.Do("press PetDetailsPanel.OnUpgradeStatPressed Health");
 			game.Do("press PetDetailsPanel.OnUpgradeStatPressed Ferocity");
 			game.Do("press PetDetailsPanel.SaveStats");
-			string card = game.WaitFor("\"Points left: 2\"");
+			// The most health is the saved one: 100 and two points at the warrior's 1.2.
+			string card = game.WaitFor("petHealthLabel \"102/102.4\"");
+			Assert.Contains("\"Points left: 2\"", card);
 			Assert.Contains("healthValue \"102 (1.2)\"", card);
 			Assert.Contains("ferocityValue \"11 (1)\"", card);
-			lock (fixture.Server.Lock)
-				Assert.Equal(102.4, (double)FirstPet(Server("Fay"))["health"], 3);
 		}
 	}
 

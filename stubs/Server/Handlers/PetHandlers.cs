@@ -195,10 +195,15 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// Health now: the health stored at healthAt plus what regenerated since, up to the most.
+		/// Health now: the health stored at healthAt plus what regenerated since, up to the most (a pet
+		/// stored without healthAt has what it was given).
 		/// </summary>
 		public static double Health(GameServer server, Player player, JsonObject pet)
 		{
+			if (pet["healthAt"] == null)
+			{
+				return pet["currentHealth"] != null ? (double)pet["currentHealth"] : (double)pet["health"];
+			}
 			double perTick, tick;
 			Regeneration(server, player, out perTick, out tick);
 			double since = (DateTime.UtcNow - DateTime.FromFileTimeUtc((long)pet["healthAt"])).TotalSeconds;
@@ -217,11 +222,8 @@ namespace GameServerStandIn
 			foreach (JsonObject pet in player.Pets.Select(p => p.AsObject()))
 			{
 				JsonObject sent = pet.DeepClone().AsObject();
-				if (pet["healthAt"] != null)
-				{
-					sent["currentHealth"] = Health(server, player, pet);
-					sent.Remove("healthAt");
-				}
+				sent["currentHealth"] = Health(server, player, pet);
+				sent.Remove("healthAt");
 				sent["regeneration"] = new JsonObject { ["healthPerTick"] = perTick, ["tickDuration"] = (int)tick };
 				pets.Add(sent);
 			}
@@ -320,6 +322,10 @@ namespace GameServerStandIn
 			foreach (JsonObject victim in consumed)
 			{
 				s.Player.Pets.Remove(victim);
+				if (s.Player.FavouritePetId == (string)victim["id"])
+				{
+					s.Player.FavouritePetId = string.Empty;
+				}
 			}
 			pet["level"] = next;
 			pet["skillPoints"] = (int)pet["skillPoints"] + (int)levelUp["skillPoints"];
