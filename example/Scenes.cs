@@ -15,6 +15,7 @@ public static class Scenes
 		Host.RegisterScene("Fight 1", 2, BuildFight);
 		Host.RegisterScene("Fight 2", 3, BuildFight);
 		Host.RegisterScene("Fight 3c", 4, BuildFight);
+		LibraryPrefabs.Register();
 	}
 
 	static T Add<T>(string name) where T : Component

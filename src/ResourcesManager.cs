@@ -15,8 +15,8 @@ public static class ResourcesManager
 		GameObject prefab;
 		if (!uiPrefabs.TryGetValue(name, out prefab) || prefab == null)
 		{
-			// The prefab "Image" is the game's image button, an ImageItem.
-			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" ? "Image/ImageItem" : name));
+			// The prefabs "Image" and "BuildingButton" are the game's image buttons, ImageItems.
+			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" || name == "BuildingButton" ? name + "/ImageItem" : name));
 			uiPrefabs[name] = prefab;
 		}
 		return prefab;

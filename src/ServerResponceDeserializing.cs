@@ -91,6 +91,8 @@ public static class ServerResponceDeserializing
 				}
 				BattleAbility ability = SettingsProvider.Instance.Abilities[abilityId].Copy();
 				ability.ComlitedAt = GetTime(jAbility, "completedAt");
+				// The library's cards hold the settings abilities and read the research time from them too.
+				SettingsProvider.Instance.Abilities[abilityId].ComlitedAt = ability.ComlitedAt;
 				info.abilities[abilityId] = ability;
 			}
 		}

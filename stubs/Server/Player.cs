@@ -31,6 +31,10 @@ namespace GameServerStandIn
 		public JsonArray Pets = new JsonArray();
 		public List<Building> Buildings = new List<Building>();
 		/// <summary>
+		/// Each researched ability's settings id and when its research ends.
+		/// </summary>
+		public Dictionary<int, DateTime> Abilities = new Dictionary<int, DateTime>();
+		/// <summary>
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
 		/// </summary>
 		public List<JsonObject> FightLogs = new List<JsonObject>();
@@ -157,7 +161,7 @@ namespace GameServerStandIn
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
-				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
+				["clientData"] = ClientData.DeepClone(), ["abilities"] = LibraryHandlers.Abilities(this), ["battlePacks"] = BattlePacks(server),
 				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,

@@ -109,6 +109,10 @@ namespace StandIn
 			return s_types.TryGetValue(name, out r) ? r : null;
 		}
 
+		/// <summary>What a prefab holds beyond its class's blank fields (components on children, references between them), by
+		/// prefab name, as the start registers it: applied to the blank prefab once filled.</summary>
+		public static readonly Dictionary<string, Action<GameObject>> PrefabShapes = new Dictionary<string, Action<GameObject>>();
+
 		// A prefab asset: a GameObject (not in any scene, so it gets no messages) carrying the component of that class, its fields filled.
 		internal static GameObject BlankPrefab(string className)
 		{
@@ -117,6 +121,8 @@ namespace StandIn
 			GameObject go = new GameObject(className, true, null, AssetScene);
 			Component c = AddComponent(go, type);
 			Fill(c);
+			Action<GameObject> shape;
+			if (PrefabShapes.TryGetValue(className, out shape)) shape(go);
 			return go;
 		}
 
@@ -336,7 +342,7 @@ namespace StandIn
 		}
 
 		// The value as Unity's serializer copies it: references into the copied hierarchy remapped, other objects shared,
-		// [Serializable] classes, arrays and lists copied, delegates and other classes left to the constructor.
+		// [Serializable] classes, arrays and lists of what Unity serializes copied, delegates and other classes left to the constructor.
 		static object CopyValue(object v, Dictionary<object, object> map, int nest)
 		{
 			if (v == null) return null;
@@ -346,14 +352,14 @@ namespace StandIn
 			if (v is Array a)
 			{
 				Type et = t.GetElementType();
-				if (typeof(Delegate).IsAssignableFrom(et) || a.Rank != 1) return s_skip;
+				if (!SerializableType(et) || a.Rank != 1) return s_skip;
 				Array r = Array.CreateInstance(et, a.Length);
 				for (int i = 0; i < a.Length; i++) { object e = CopyValue(a.GetValue(i), map, nest); r.SetValue(e == s_skip ? null : e, i); }
 				return r;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
-				if (typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0])) return s_skip;
+				if (!SerializableType(t.GetGenericArguments()[0])) return s_skip;
 				IList r = (IList)Activator.CreateInstance(t);
 				foreach (object e in (IList)v) { object c = CopyValue(e, map, nest); r.Add(c == s_skip ? null : c); }
 				return r;
