@@ -43,6 +43,7 @@ public static class Scenes
 		Add<ScreenController>("ScreenController").gameObject.AddComponent<Canvas>();
 		Add<TutorialManager>("TutorialManager");
 		Add<UISetingsHolder>("UISetingsHolder");
+		Add<HUDFPS>("HUDFPS");
 
 		GameObject camera = new GameObject("MainCamera");
 		camera.tag = "MainCamera";

@@ -15,8 +15,10 @@ public static class ResourcesManager
 		GameObject prefab;
 		if (!uiPrefabs.TryGetValue(name, out prefab) || prefab == null)
 		{
-			// The prefabs "Image" and "BuildingButton" are the game's image buttons, ImageItems.
-			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" || name == "BuildingButton" ? name + "/ImageItem" : name));
+			// The prefabs "Image" and "BuildingButton" are the game's image buttons, ImageItems; "ChooseItem" is a
+			// ChooseItemUIBehaviour.
+			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" || name == "BuildingButton" ? name + "/ImageItem"
+				: name == "ChooseItem" ? "ChooseItem/ChooseItemUIBehaviour" : name));
 			uiPrefabs[name] = prefab;
 		}
 		return prefab;

@@ -156,7 +156,7 @@ public class TutorialManager : MonoBehaviour
 				break;
 			default:
 				hud.TutorialMode(false);
-				Speech(StringKey.TUTORIAL_Tutorial10_1, null);
+				Speech(StringKey.TUTORIAL_Tutorial10_1, MainController.Instance.ShowRateUsPopupIfNeeded);
 				break;
 		}
 	}

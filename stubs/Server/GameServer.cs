@@ -45,6 +45,11 @@ namespace GameServerStandIn
 		/// </summary>
 		public List<string> SupportedVersions = new List<string> { "1.00" };
 
+		/// <summary>
+		/// Names of the accounts that sign in as admins (the cheats, the tutorial's skip); none unless set.
+		/// </summary>
+		public List<string> Admins = new List<string>();
+
 		public readonly Settings Settings;
 		public readonly object Lock = new object();
 		public readonly List<Player> Players = new List<Player>();
@@ -71,6 +76,7 @@ namespace GameServerStandIn
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
 			LibraryHandlers.Register(this);
+			SettingsHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

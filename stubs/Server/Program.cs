@@ -8,7 +8,7 @@ namespace GameServerStandIn
 	public static class Program
 	{
 		/// <summary>
-		/// Server [httpPort] [tcpPort] [--block errorCode] [--season-seconds N] [--versions v1,v2]; ports default to GAME_HTTP_PORT /
+		/// Server [httpPort] [tcpPort] [--block errorCode] [--season-seconds N] [--versions v1,v2] [--admins name1,name2]; ports default to GAME_HTTP_PORT /
 		/// GAME_TCP_PORT, else 8080 and 7777.
 		/// </summary>
 		public static void Main(string[] args)
@@ -30,6 +30,11 @@ namespace GameServerStandIn
 			if (versions >= 0)
 			{
 				server.SupportedVersions = new List<string>(args[versions + 1].Split(','));
+			}
+			int admins = Array.IndexOf(args, "--admins");
+			if (admins >= 0)
+			{
+				server.Admins = new List<string>(args[admins + 1].Split(','));
 			}
 			Console.WriteLine("game server: http://127.0.0.1:{0} (set http_proxy to it), tcp 127.0.0.1:{1}", server.HttpPort, server.TcpPort);
 			Console.Out.Flush();

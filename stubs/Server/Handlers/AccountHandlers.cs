@@ -64,6 +64,7 @@ namespace GameServerStandIn
 			player.Session = s;
 			JsonObject account = player.Account(s.Server);
 			account["token"] = player.Token;
+			player.IsAdmin = s.Server.Admins.Contains(player.Name);
 			account["isAdmin"] = player.IsAdmin;
 			player.LastAction = DateTime.UtcNow;
 			return Reply.Ok(account);

@@ -23,7 +23,7 @@ namespace StandIn
                              Class#n picks the n-th active one (0 = first, in screen order)
   tap <name>                 the top-most active object of that name: a Button is clicked (its code-added
                              listeners), a Toggle flips; a world object is touched at its place on screen
-  type <name> <text>         set the text of the input field on the object of that name
+  type <name> <text>         set the text of the input field (or the value of the slider) on the object of that name
   back                       the back key (Escape) for one frame
   drag x1 y1 x2 y2           drag the touch across the screen (pixels, origin bottom-left) over a few frames
   pinch <amount>             zoom by a pinch of that amount for one frame (as the mouse wheel; > 0 zooms in)
@@ -233,6 +233,12 @@ namespace StandIn
 		{
 			GameObject go = FindTopMost(name);
 			InputField field = go != null ? go.GetComponent<InputField>() : null;
+			Slider slider = go != null ? go.GetComponent<Slider>() : null;
+			if (field == null && slider != null)
+			{
+				slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+				return name + " = " + Format(slider.value);
+			}
 			if (field == null)
 				return "no active input field named '" + name + "'";
 			field.text = text;
@@ -329,6 +335,10 @@ namespace StandIn
 			Dictionary<System.Type, int> seen = new Dictionary<System.Type, int>();
 			foreach (GameObject root in Roots())
 				lines.AddRange(Describe(root, counts, seen));
+			if (Host.OpenedUrl != null)
+				lines.Add("Browser " + Host.OpenedUrl);
+			if (Host.QuitRequested)
+				lines.Add("(the game has quit)");
 			return lines.Count == 0 ? "(no UI open)" : string.Join("\n", lines);
 		}
 

@@ -36,7 +36,7 @@ namespace UnityEngine
 
 		public static void Quit() { Host.QuitRequested = true; }
 
-		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); Host.OpenedUrl = url; }
 
 		public static AsyncOperation LoadLevelAsync(string levelName) { return SceneManager.LoadSceneAsync(levelName); }
 

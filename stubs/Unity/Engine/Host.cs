@@ -34,6 +34,8 @@ namespace StandIn
 
 		/// <summary>Set by Application.Quit; ends Run.</summary>
 		public static volatile bool QuitRequested;
+		/// <summary>The last address that the game opened in the device's browser (Application.OpenURL); null if none.</summary>
+		public static string OpenedUrl;
 
 		/// <summary>Application.version.</summary>
 		public static string Version = "v1.00";

@@ -1,0 +1,375 @@
+using System;
+using System.Linq;
+using GameServerStandIn;
+using Xunit;
+
+// The settings, tutorial and debug jobs, each run from the start as a player would, through the device commands.
+[Collection("game")]
+public class SettingsTests
+{
+	readonly ServerFixture fixture;
+
+	public SettingsTests(ServerFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	Player Server(string name)
+	{
+		lock (fixture.Server.Lock)
+			return fixture.Server.Players.First(p => p.Name == name);
+	}
+
+	// A player who signed up (an admin when the server names them) and has done the tutorial, back in the game
+	// on the same device.
+	GameClient Returning(string name, bool admin = false)
+	{
+		if (admin)
+			lock (fixture.Server.Lock)
+				fixture.Server.Admins.Add(name);
+		string data;
+		using (GameClient game = new GameClient())
+		{
+			LoginTests.SignUp(game, name);
+			data = game.DataDir;
+		}
+		lock (fixture.Server.Lock)
+			Server(name).ClientData["TutorialState"] = 93;
+		GameClient again = new GameClient(data);
+		again.WaitFor("username \"" + name + "\"");
+		return again;
+	}
+
+	// The support reports that the server took from this account.
+	string[] Logs(string accountId)
+	{
+		lock (fixture.Server.Lock)
+			return fixture.Server.Logs.Where(l => l.Contains(accountId)).ToArray();
+	}
+
+	static void OpenSettings(GameClient game)
+	{
+		game.Do("press HUDPanel.OnSettingsClick");
+		game.WaitFor("SettingsPanel");
+	}
+
+	static void OpenCheats(GameClient game)
+	{
+		OpenSettings(game);
+		game.Do("press SettingsPanel.HelpAndSupport");
+		game.WaitFor("HelpAndSupportPopup");
+		game.Do("press HelpAndSupportPopup.Cheats");
+		game.WaitFor("Cheats(Clone)");
+	}
+
+	[Fact]
+	public void SettingsOpenFromTheHud()
+	{
+		using (GameClient game = Returning("Set"))
+		{
+			OpenSettings(game);
+			string screen = game.WaitFor("captionLabel \"Settings\"");
+			Assert.Contains("currentLanguage \"English\"", screen);
+		}
+	}
+
+	[Fact]
+	public void SoundAndMusicVolumesAreKept()
+	{
+		using (GameClient game = Returning("Vol"))
+		{
+			OpenSettings(game);
+			game.Do("type playeSound 0.3");
+			game.Do("press SettingsPanel.OnPlaySoundsUpdated");
+			game.Do("type playeEnviromentSound 0");
+			game.Do("press SettingsPanel.OnPlayMusicUpdated");
+			game.Do("back");
+			game.WaitFor("raidedTimes");
+			OpenSettings(game);
+			string screen = game.WaitFor("playeSound [slider 0.3 of 1]");
+			Assert.Contains("playeEnviromentSound [slider 0 of 1]", screen);
+		}
+	}
+
+	[Fact]
+	public void LanguageSwitchesTheTextsToUkrainian()
+	{
+		using (GameClient game = Returning("Uka"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.ChoseLanguage");
+			game.WaitFor("title \"Українська\"");
+			game.Do("press ChooseItemUIBehaviour#1.OnClick");
+			game.Do("back");
+			game.WaitFor("captionLabel \"Налаштування\"");
+			game.Do("press SettingsPanel.ChoseLanguage");
+			game.Do("press ChooseItemUIBehaviour#0.OnClick");
+			game.Do("back");
+			game.WaitFor("captionLabel \"Settings\"");
+		}
+	}
+
+	[Fact]
+	public void GraphicsResolutionIsAppliedAndTheGameReloads()
+	{
+		using (GameClient game = Returning("Gfx"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.OnGraphicsSettings");
+			game.WaitFor("resolutionCaption \"1920x1080\"");
+			game.Do("press GraphicsSettingsPanel.OnResolutionChange");
+			game.WaitFor("title \"1280x720\"");
+			game.Do("press ChooseItemUIBehaviour#0.OnClick");
+			game.Do("back");
+			game.WaitFor("resolutionCaption \"1280x720\"");
+			game.Do("press GraphicsSettingsPanel.ApplySettings");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("username \"Gfx\"");
+			OpenSettings(game);
+			game.Do("press SettingsPanel.OnGraphicsSettings");
+			game.WaitFor("resolutionCaption \"1280x720\"");
+		}
+	}
+
+	[Fact]
+	public void NotificationTogglesAreKept()
+	{
+		using (GameClient game = Returning("Not"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.OnNotifications");
+			game.WaitFor("allNotificationsToggle [toggle off]");
+			game.Do("tap allNotificationsToggle");
+			game.WaitFor("seasonEndedToggle [toggle on]");
+			game.Do("back");
+			game.Do("press SettingsPanel.OnNotifications");
+			string screen = game.WaitFor("NotificationSettingsPanel");
+			Assert.Contains("buildingUpgradeToggle [toggle on]", screen);
+		}
+	}
+
+	// The report's header says what happened; one left empty is sent all the same (the input popup checks it only
+	// where its caller asks).
+	[Fact]
+	public void SupportGetsTheLogsAndTheLinksOpen()
+	{
+		using (GameClient game = Returning("Hlp"))
+		{
+			string id = Server("Hlp").Id;
+			OpenSettings(game);
+			game.Do("press SettingsPanel.HelpAndSupport");
+			game.Do("press HelpAndSupportPopup.SendLogs");
+			game.WaitFor("Account id : " + id);
+			game.Do("type input Shop froze");
+			game.Do("press InputPopupPanel.OnOk");
+			game.WaitFor("Thank you for your help!");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("press HelpAndSupportPopup.SendLogs");
+			game.Do("press InputPopupPanel.OnOk");
+			game.WaitFor("Thank you for your help!");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			for (int i = 0; i < 100 && Logs(id).Length < 2; i++)
+				game.Do("frames 5");
+			Assert.Contains(Logs(id), l => l.Contains("\"header\":\"Shop froze\""));
+			Assert.Contains(Logs(id), l => l.Contains("\"header\":\"\""));
+			game.Do("press HelpAndSupportPopup.SendFeedback");
+			game.WaitFor("Tell us what you think about the game.");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("Browser http://petgame.example/feedback");
+			game.Do("press HelpAndSupportPopup.ContactUs");
+			game.WaitFor("Browser http://petgame.example/contact?account=" + id);
+			game.Do("press HelpAndSupportPopup.CheckNews");
+			game.WaitFor("Browser http://petgame.example/news");
+		}
+	}
+
+	[Fact]
+	public void LogOutResetsTheDeviceToTheStart()
+	{
+		using (GameClient game = Returning("Out"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.ResetProgress");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("StartPopup");
+			Assert.Null(Server("Out").Session);
+		}
+	}
+
+	[Fact]
+	public void QuitAsksFirstThenEndsTheGame()
+	{
+		using (GameClient game = Returning("Bye"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.OnQuitButton");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			Assert.DoesNotContain("(the game has quit)", game.Do("screen"));
+			game.Do("press SettingsPanel.OnQuitButton");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("(the game has quit)");
+		}
+	}
+
+	// The tutorial's last step (saved on the server) resumes at the next sign-in; its end asks for a rating.
+	[Fact]
+	public void TutorialEndAsksToRateTheApp()
+	{
+		string data;
+		using (GameClient game = new GameClient())
+		{
+			LoginTests.SignUp(game, "Rat");
+			data = game.DataDir;
+		}
+		lock (fixture.Server.Lock)
+			Server("Rat").ClientData["TutorialState"] = 30;
+		using (GameClient game = new GameClient(data))
+		{
+			game.WaitFor("Raids are open now.");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.Close");
+			game.WaitFor("You are ready. Good luck!");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("RateUsPopup");
+			game.Do("press RateUsPopup.OnRate");
+			game.WaitFor("Browser http");
+			Assert.Equal(93, (int)Server("Rat").ClientData["TutorialState"]);
+		}
+	}
+
+	[Fact]
+	public void TutorialMenuSkipsThePetChoiceAndLogsIn()
+	{
+		using (GameClient game = new GameClient())
+		{
+			game.WaitFor("StartPopup");
+			game.Do("press StartPopup.OnNewAdventure");
+			game.WaitFor("SelectInitialPetPanel");
+			game.Do("back");
+			game.WaitFor("TutorialSettingsPanel");
+			game.Do("press TutorialSettingsPanel.OnLogin");
+			game.WaitFor("LoginPopup");
+			game.Do("back");
+			game.Do("back");
+			game.WaitFor("TutorialSettingsPanel");
+			game.Do("press TutorialSettingsPanel.OnSkip");
+			game.WaitFor("NamePopupPanel");
+			game.Do("type nameInput Skp");
+			game.Do("press NamePopupPanel.OnOk");
+			game.WaitFor("username \"Skp\"");
+		}
+		Assert.Equal("1", Server("Skp").Pets[0]["pid"].ToString());
+	}
+
+	[Fact]
+	public void TutorialStepIsSavedAndResumedAtTheNextSignIn()
+	{
+		string data;
+		using (GameClient game = new GameClient())
+		{
+			LoginTests.SignUp(game, "Stp");
+			game.WaitFor("Welcome to your city!");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("The arena is open now.");
+			data = game.DataDir;
+		}
+		Assert.Equal(20, (int)Server("Stp").ClientData["TutorialState"]);
+		using (GameClient game = new GameClient(data))
+		{
+			game.WaitFor("The arena is open now.");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("SelectBattleTypePanel");
+		}
+		Assert.True((bool)Server("Stp").ClientData["ArenaUnlocked"]);
+		Assert.Equal(30, (int)Server("Stp").ClientData["TutorialState"]);
+	}
+
+	// Help and support shows the cheats to an admin account only, and the server refuses the cheats to others.
+	[Fact]
+	public void CheatsOpenForAnAdminOnly()
+	{
+		using (GameClient game = Returning("Usr"))
+		{
+			OpenSettings(game);
+			game.Do("press SettingsPanel.HelpAndSupport");
+			Assert.DoesNotContain("cheats <", game.WaitFor("HelpAndSupportPopup"));
+		}
+		using (GameClient game = Returning("Adm", true))
+		{
+			OpenCheats(game);
+			string screen = game.WaitFor("settingsVersion \"Settings version: 1\"");
+			Assert.Contains("useGodMode \"Use god mode\"", screen);
+		}
+	}
+
+	[Fact]
+	public void GodModeFillsTheVaultAndEndsTheTutorial()
+	{
+		using (GameClient game = Returning("God", true))
+		{
+			OpenCheats(game);
+			game.Do("press Cheats.UseGodMode");
+			game.WaitFor("goldCountMax \"1000/1000\"");
+			game.Do("frames 20");
+			Assert.Equal(-100, (int)Server("God").ClientData["TutorialState"]);
+		}
+	}
+
+	[Fact]
+	public void ReloadSettingsFetchesTheAccount()
+	{
+		using (GameClient game = Returning("Rel", true))
+		{
+			OpenCheats(game);
+			lock (fixture.Server.Lock)
+				Server("Rel").Diamonds = 77;
+			game.Do("press Cheats.ReloadSettings");
+			game.WaitFor("diamondsCount \"77\"");
+		}
+	}
+
+	[Fact]
+	public void ReloadTextsRefreshesThePanel()
+	{
+		using (GameClient game = Returning("Txt", true))
+		{
+			OpenCheats(game);
+			game.Do("press Cheats.ReloadLocalization");
+			game.WaitFor("localizationVersion \"Texts version: 1\"");
+		}
+	}
+
+	[Fact]
+	public void DebugTogglesShowAndAreKeptAfterARestart()
+	{
+		string data;
+		using (GameClient game = Returning("Tgl", true))
+		{
+			data = game.DataDir;
+			OpenCheats(game);
+			game.Do("tap toggle");
+			game.Do("press Cheats.OnShowHudButtonsToggle");
+			game.Do("tap fpsToggle");
+			game.Do("press Cheats.OnShowFPSToggle");
+			game.Do("tap petButtonsToggle");
+			game.Do("press Cheats.OnShowPetButtonsToggle");
+			game.Do("tap connectToLocalPC");
+			game.Do("press Cheats.OnConnectToLocalPC");
+			string screen = game.WaitFor("Stables");
+			Assert.Contains("HUDFPS", screen);
+		}
+		using (GameClient game = new GameClient(data))
+		{
+			game.WaitFor("username \"Tgl\"");
+			OpenCheats(game);
+			string screen = game.WaitFor("toggle [toggle on]");
+			Assert.Contains("fpsToggle [toggle on]", screen);
+			Assert.Contains("petButtonsToggle [toggle on]", screen);
+			Assert.Contains("connectToLocalPC [toggle on]", screen);
+		}
+	}
+}
