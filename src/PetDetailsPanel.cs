@@ -641,10 +641,13 @@ public class PetDetailsPanel : BasePanel
 		pet3D.Init(pet.Pet3D, petPad, true);
         pet3D.AddEffect(ResourcesManager.GetRarityParticles(), pet.GetPetRarityColor());
         pet3D.Rotation = Vector3.zero;
-		// The model and its pad are offset by the preview values from SceneWalkingAI; both
-		// components must exist on the pet model or this throws.
-		pet3D.GetComponentInChildren<PetAnimatorController>().transform.localPosition = pet3D.GetComponentInChildren<SceneWalkingAI>().offsetInPreview;
-		petPad.transform.localPosition = pet3D.GetComponentInChildren<SceneWalkingAI>().padOffsetInPreview;
+		// The model and its pad are offset by the preview values from SceneWalkingAI, when the model has one.
+		SceneWalkingAI walkingAi = pet3D.GetComponentInChildren<SceneWalkingAI>();
+		if (walkingAi != null)
+		{
+			pet3D.GetComponentInChildren<PetAnimatorController>().transform.localPosition = walkingAi.offsetInPreview;
+			petPad.transform.localPosition = walkingAi.padOffsetInPreview;
+		}
 
 		
 		Refresh();

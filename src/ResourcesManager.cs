@@ -12,6 +12,17 @@ public static class ResourcesManager
 
 	public static GameObject GetUIPrefab(string name)
 	{
+		// The battle's ability card and effect popup prefabs hold a BattleAbilityButton and a DelayedEffectPopup.
+		if (name == "FightAbilityButton" || name == "DelayedDescriptionPopup")
+			return GetUIPrefab(name == "FightAbilityButton" ? "BattleAbilityButton" : "DelayedEffectPopup");
+		// A pet slot's state objects are its buttons.
+		if (name == "PetItemStables" && !uiPrefabs.ContainsKey(name))
+		{
+			GameObject slot = Resources.Load<GameObject>("UI/PetItemStables");
+			foreach (string state in new[] { "normal", "readyForPet", "avaibleOnNextLevel" })
+				slot.transform.Find(state).gameObject.AddComponent<UnityEngine.UI.Button>();
+			uiPrefabs[name] = slot;
+		}
 		GameObject prefab;
 		if (!uiPrefabs.TryGetValue(name, out prefab) || prefab == null)
 		{
@@ -93,10 +104,13 @@ public static class ResourcesManager
 	}
 
 	/// <summary>
-	/// A new pet model; the last path segment names its root component.
+	/// A new pet model; the last path segment names its root component, which drives the model's Animator.
 	/// </summary>
 	public static GameObject GetPetPrefab(string prefabId)
 	{
+		GameObject prefab = GetGameObject("Pets/" + prefabId + "/PetAnimatorController");
+		if (prefab != null && prefab.GetComponent<Animator>() == null)
+			prefab.AddComponent<Animator>();
 		return Create("Pets/" + prefabId + "/PetAnimatorController");
 	}
 

@@ -221,6 +221,7 @@ public static class ServerResponceDeserializing
 		}
 		ReadFighter(j["player"], data.player);
 		ReadFighter(j["enemy"], data.enemy);
+		data.ProcessEffects();
 		return data;
 	}
 
@@ -232,12 +233,42 @@ public static class ServerResponceDeserializing
 		}
 		foreach (JsonData jEffect in jEffects)
 		{
-			effects.Add(BattleEffect.Parse((int)jEffect["id"], jEffect));
+			effects.Add(ReadTurnEffect(jEffect));
 		}
 	}
 
 	/// <summary>
-	/// {"status", "pet", "abilities":[ability ids], "activeAbilities":[ids that can be used now]}.
+	/// A turn's effect: the settings form, with who used it on whom ("byId", "toId"), the ability, its change of
+	/// the pets ("influence": health, mana, stamina, initiative, critical), a lingering effect's "localId" and
+	/// "roundsLeft", "blocked", and the effects an effect of id -4 completes ("affectedEffects").
+	/// </summary>
+	private static BattleEffect ReadTurnEffect(JsonData j)
+	{
+		BattleEffect effect = BattleEffect.Parse((int)j["id"], j);
+		effect.abilityId = GetInt(j, "abilityId");
+		effect.byId = GetString(j, "byId");
+		effect.toId = GetString(j, "toId");
+		effect.localId = GetInt(j, "localId");
+		effect.roundsLeft = GetInt(j, "roundsLeft");
+		effect.BeenBlocked = GetBool(j, "blocked");
+		if (j["influence"] != null)
+		{
+			JsonData i = j["influence"];
+			effect.Influance = new PetStatsInfluance(GetInt(i, "health"), GetInt(i, "mana"), GetInt(i, "stamina"), GetInt(i, "initiative"), GetBool(i, "critical"));
+		}
+		if (j["affectedEffects"] != null)
+		{
+			foreach (JsonData id in j["affectedEffects"])
+			{
+				effect.affectedEffects.Add((int)id);
+			}
+		}
+		return effect;
+	}
+
+	/// <summary>
+	/// {"status", "name", "pet", "abilities":[ability ids, or {"id", "cooldown": own turns it still waits}],
+	/// "activeAbilities":[meta ids that can be used now]}.
 	/// </summary>
 	private static void ReadFighter(JsonData j, PlayerFightData fighter)
 	{
@@ -247,14 +278,21 @@ public static class ServerResponceDeserializing
 		}
 		fighter.status = GetString(j, "status");
 		fighter.pet = j["pet"] != null ? Pet.Parse(j["pet"]) : null;
+		if (fighter.pet != null)
+		{
+			fighter.pet.AccountName = GetString(j, "name");
+		}
 		fighter.abils = new List<BattleAbility>();
 		if (j["abilities"] != null)
 		{
-			foreach (JsonData abilityId in j["abilities"])
+			foreach (JsonData jAbility in j["abilities"])
 			{
-				if (SettingsProvider.Instance.Abilities.ContainsKey((int)abilityId))
+				int abilityId = jAbility.Dictionary != null ? (int)jAbility["id"] : (int)jAbility;
+				if (SettingsProvider.Instance.Abilities.ContainsKey(abilityId))
 				{
-					fighter.abils.Add(SettingsProvider.Instance.Abilities[(int)abilityId]);
+					BattleAbility ability = SettingsProvider.Instance.Abilities[abilityId].Copy();
+					ability.Cooldown = jAbility.Dictionary != null ? GetInt(jAbility, "cooldown") : 0;
+					fighter.abils.Add(ability);
 				}
 			}
 		}

@@ -22,6 +22,24 @@ namespace GameServerStandIn
 		public string InviterId = string.Empty, InviterName = string.Empty, InviterTag = string.Empty;
 		public string FightId = string.Empty;
 		public string BattleType = "None";
+		/// <summary>
+		/// The fight open now (its id is FightId); null when there is none.
+		/// </summary>
+		public Fight Fight;
+		/// <summary>
+		/// The beasts open to the player: chapters before the last one opened, and in it the beasts up to the last.
+		/// </summary>
+		public int LastChapterOpenned = 1, LastBeastOpenned = 1;
+		/// <summary>
+		/// The best stars of each beast beaten: {"chapter", "beast", "stars"}.
+		/// </summary>
+		public JsonArray BeastsStars = new JsonArray();
+		/// <summary>
+		/// When every beast fight spent is back (one regeneration tick each); MinValue when none is spent.
+		/// </summary>
+		public DateTime BeastsRegenerationEndsAt = DateTime.MinValue;
+		public int ExtraBeastSlots;
+		public int BeastsDefeated;
 		public int EquippedBattlepack;
 		/// <summary>
 		/// Season results as SeasonReward.Parse reads them, oldest first.
@@ -153,16 +171,16 @@ namespace GameServerStandIn
 				["id"] = Id, ["name"] = Name, ["nameTag"] = NameTag, ["email"] = Email,
 				["level"] = Level, ["xp"] = Xp, ["rating"] = Rating, ["globalRank"] = rank,
 				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
-				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
+				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = BeastsDefeated },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
-				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
+				["extraPetSlots"] = 0, ["extraBeastSlots"] = ExtraBeastSlots, ["favouritePetId"] = string.Empty,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
 				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
 				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
-				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
+				["beastsRegenerationEndsAt"] = Time(BeastsRegenerationEndsAt), ["tickDuration"] = (long)FightHandlers.BeastFightTick(server, this).TotalMilliseconds, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
 				["achievementPoints"] = 0, ["seenPetPrefabs"] = new JsonArray(),
-				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
+				["lastChapterOpenned"] = LastChapterOpenned, ["lastBeastOpenned"] = LastBeastOpenned, ["beastsStars"] = BeastsStars.DeepClone(),
 				["searchFriendFight"] = false, ["shieldEndsAt"] = 0, ["shieldCooldown"] = new JsonArray(),
 				["lastAction"] = Time(LastAction)
 			};

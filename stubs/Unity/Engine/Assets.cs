@@ -212,11 +212,17 @@ namespace StandIn
 				if ((ft.IsArray && ft.GetArrayRank() != 1) || !SerializableType(et)) return null;
 				// A prefab's list of objects holds a few blank ones; a list of values is empty.
 				int n = typeof(Object).IsAssignableFrom(et) && !et.IsAbstract && et != typeof(Object) ? BlankElements : 0;
-				IList list = ft.IsArray ? Array.CreateInstance(et, n) : (IList)Activator.CreateInstance(ft);
+				// Elements that stay null (objects of a class being filled up the chain) are left out, as a list of references would hold none.
+				List<object> elements = new List<object>();
 				for (int i = 0; i < n; i++)
 				{
 					object e = Blank(et, name + i, host, depth, nest);
-					if (ft.IsArray) list[i] = e; else list.Add(e);
+					if (e != null) elements.Add(e);
+				}
+				IList list = ft.IsArray ? Array.CreateInstance(et, elements.Count) : (IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < elements.Count; i++)
+				{
+					if (ft.IsArray) list[i] = elements[i]; else list.Add(elements[i]);
 				}
 				return list;
 			}
