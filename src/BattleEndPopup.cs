@@ -711,6 +711,13 @@ public class BattleEndPopup : BasePanel
 		}
 
 		base.Close();
+		// The panel is reused by the next battle, which shows its own result.
+		state = ShowingState.None;
+		if (callbackAfterClose != null)
+		{
+			callbackAfterClose(isRematch);
+		}
+		isRematch = false;
 	}
 
     private enum ShowingState
