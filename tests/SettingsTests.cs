@@ -40,6 +40,19 @@ public class SettingsTests
 		return again;
 	}
 
+	// Runs the game until the server's state shows what the game sent.
+	void Until(GameClient game, Func<bool> sent)
+	{
+		for (int i = 0; i < 200; i++)
+		{
+			lock (fixture.Server.Lock)
+				if (sent())
+					return;
+			game.Do("frames 5");
+		}
+		Assert.Fail("the server never got it");
+	}
+
 	// The support reports that the server took from this account.
 	string[] Logs(string accountId)
 	{
@@ -169,8 +182,7 @@ public class SettingsTests
 			game.Do("press InputPopupPanel.OnOk");
 			game.WaitFor("Thank you for your help!");
 			game.Do("press ConfirmPopupPanel.OnOk");
-			for (int i = 0; i < 100 && Logs(id).Length < 2; i++)
-				game.Do("frames 5");
+			Until(game, () => Logs(id).Length == 2);
 			Assert.Contains(Logs(id), l => l.Contains("\"header\":\"Shop froze\""));
 			Assert.Contains(Logs(id), l => l.Contains("\"header\":\"\""));
 			game.Do("press HelpAndSupportPopup.SendFeedback");
@@ -237,7 +249,7 @@ public class SettingsTests
 			game.WaitFor("RateUsPopup");
 			game.Do("press RateUsPopup.OnRate");
 			game.WaitFor("Browser http");
-			Assert.Equal(93, (int)Server("Rat").ClientData["TutorialState"]);
+			Until(game, () => (int)Server("Rat").ClientData["TutorialState"] == 93);
 		}
 	}
 
@@ -275,17 +287,17 @@ public class SettingsTests
 			game.WaitFor("Welcome to your city!");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("The arena is open now.");
+			Until(game, () => (int)Server("Stp").ClientData["TutorialState"] == 20);
 			data = game.DataDir;
 		}
-		Assert.Equal(20, (int)Server("Stp").ClientData["TutorialState"]);
 		using (GameClient game = new GameClient(data))
 		{
 			game.WaitFor("The arena is open now.");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("SelectBattleTypePanel");
+			Until(game, () => (int)Server("Stp").ClientData["TutorialState"] == 30);
 		}
 		Assert.True((bool)Server("Stp").ClientData["ArenaUnlocked"]);
-		Assert.Equal(30, (int)Server("Stp").ClientData["TutorialState"]);
 	}
 
 	// Help and support shows the cheats to an admin account only, and the server refuses the cheats to others.
@@ -314,8 +326,7 @@ public class SettingsTests
 			OpenCheats(game);
 			game.Do("press Cheats.UseGodMode");
 			game.WaitFor("goldCountMax \"1000/1000\"");
-			game.Do("frames 20");
-			Assert.Equal(-100, (int)Server("God").ClientData["TutorialState"]);
+			Until(game, () => (int)Server("God").ClientData["TutorialState"] == -100);
 		}
 	}
 

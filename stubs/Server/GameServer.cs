@@ -77,6 +77,7 @@ namespace GameServerStandIn
 			FriendHandlers.Register(this);
 			LibraryHandlers.Register(this);
 			SettingsHandlers.Register(this);
+			FightHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)
