@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameServerStandIn;
 using Xunit;
 
@@ -381,6 +382,119 @@ public class SettingsTests
 			Assert.Contains("fpsToggle [toggle on]", screen);
 			Assert.Contains("petButtonsToggle [toggle on]", screen);
 			Assert.Contains("connectToLocalPC [toggle on]", screen);
+		}
+	}
+
+	// An admin's cheats turn on the HUD shortcuts and the pet debug buttons, and the stables open the first pet.
+	GameClient PetCard(string name)
+	{
+		GameClient game = Returning(name, true);
+		OpenCheats(game);
+		game.Do("tap toggle");
+		game.Do("press Cheats.OnShowHudButtonsToggle");
+		game.Do("tap petButtonsToggle");
+		game.Do("press Cheats.OnShowPetButtonsToggle");
+		game.Do("back");
+		game.Do("back");
+		game.Do("back");
+		game.WaitFor("label \"Stables\"");
+		game.Do("press ImageItem#0.OnClick");
+		game.WaitFor("PetItemStables");
+		game.Do("press PetItemStables#0.OnClick");
+		game.WaitFor("levelPlusCheatButton");
+		return game;
+	}
+
+	[Fact]
+	public void PetDebugButtonsSetItsLevel()
+	{
+		using (GameClient game = PetCard("Lvl"))
+		{
+			game.Do("press PetDetailsPanel.OnLevelUpTo4Level");
+			game.WaitFor("levelValue \"4\"");
+			game.Do("press PetDetailsPanel.OnLevelPlus");
+			game.WaitFor("levelValue \"5\"");
+			Assert.Equal(5, (int)Server("Lvl").Pets[0]["level"]);
+		}
+	}
+
+	// The pet fights itself in the fight scene; the battle's own settings open from it.
+	[Fact]
+	public void FakeBattleAndItsSettings()
+	{
+		using (GameClient game = PetCard("Fak"))
+		{
+			game.Do("press PetDetailsPanel.StartFakeBattle");
+			game.WaitFor("BattlePanel");
+			game.Do("press BattlePanel.OnSettingsClick");
+			game.WaitFor("BattleSettingsPopup");
+			game.Do("press BattleSettingsPopup.OnSettings");
+			string screen = game.WaitFor("captionLabel \"Settings\"");
+			Assert.Contains("BattlePanel", screen);
+		}
+	}
+
+	// The arena's debug button, for an admin whose pet may fight there: the rating set, a new division shown.
+	[Fact]
+	public void ArenaRatingIsSetFromTheArenaSearch()
+	{
+		using (GameClient game = Returning("Rtg", true))
+		{
+			lock (fixture.Server.Lock)
+				Server("Rtg").Pets[0]["level"] = 2;
+			OpenCheats(game);
+			game.Do("press Cheats.ReloadSettings");
+			game.Do("back");
+			game.Do("back");
+			game.Do("back");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnArenaClick");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("ArenaSearchPanel");
+			game.Do("press ArenaSearchPanel.OnSetAccountRating");
+			game.WaitFor("Set rating points");
+			game.Do("type input 1500");
+			game.Do("press InputPopupPanel.OnOk");
+			game.WaitFor("NewRankReseivedPanel");
+			Assert.Equal(1500, Server("Rtg").Rating);
+		}
+	}
+
+	// The HUD's test button asks the server for as many raid targets as typed, each under a made-up id.
+	[Fact]
+	public void RaidListLoadTestSendsTheTypedNumberOfIds()
+	{
+		Handler answer;
+		fixture.Server.Handlers.TryGetValue(Code.BrowseAccoutnsForRaid, out answer);
+		JsonNode seen = null;
+		lock (fixture.Server.Lock)
+			fixture.Server.Handlers[Code.BrowseAccoutnsForRaid] = (s, body) =>
+			{
+				seen = body;
+				return answer != null ? answer(s, body) : Reply.Fail(Errors.ServerFail, "no raid targets");
+			};
+		try
+		{
+			using (GameClient game = Returning("Ldt", true))
+			{
+				game.Do("press HUDPanel.OnTestButton");
+				game.WaitFor("number of UUID for GetPlayersForRaid");
+				game.Do("type input 3");
+				game.Do("press InputPopupPanel.OnOk");
+				Until(game, () => seen != null);
+			}
+			Assert.Equal(3, seen["seen"].AsArray().Count);
+			Assert.Equal("00000002-0000-0000-0000-000000000000", (string)seen["seen"][2]);
+		}
+		finally
+		{
+			lock (fixture.Server.Lock)
+				if (answer != null)
+					fixture.Server.Handlers[Code.BrowseAccoutnsForRaid] = answer;
+				else
+					fixture.Server.Handlers.Remove(Code.BrowseAccoutnsForRaid);
 		}
 	}
 }
