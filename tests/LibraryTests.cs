@@ -30,8 +30,7 @@ public class LibraryTests
 		again.WaitFor("username \"" + name + "\"");
 		again.Do("tap Spot8");
 		again.WaitFor("title \"Library\"");
-		// The building's buttons: info, upgrade, move, library.
-		again.Do("press ImageItem#3.OnClick");
+		again.Do("tap HUD_IconLibrary");
 		again.WaitFor("LibraryAbilityCard");
 		return again;
 	}
