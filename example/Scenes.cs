@@ -15,6 +15,7 @@ public static class Scenes
 		Host.RegisterScene("Fight 1", 2, BuildFight);
 		Host.RegisterScene("Fight 2", 3, BuildFight);
 		Host.RegisterScene("Fight 3c", 4, BuildFight);
+		Prefabs.Register();
 	}
 
 	static T Add<T>(string name) where T : Component
@@ -42,6 +43,7 @@ public static class Scenes
 		Add<ScreenController>("ScreenController").gameObject.AddComponent<Canvas>();
 		Add<TutorialManager>("TutorialManager");
 		Add<UISetingsHolder>("UISetingsHolder");
+		Add<HUDFPS>("HUDFPS");
 
 		GameObject camera = new GameObject("MainCamera");
 		camera.tag = "MainCamera";

@@ -12,14 +12,24 @@ public static class ResourcesManager
 
 	public static GameObject GetUIPrefab(string name)
 	{
+		// The battle's ability card and effect popup prefabs hold a BattleAbilityButton and a DelayedEffectPopup.
+		if (name == "FightAbilityButton" || name == "DelayedDescriptionPopup")
+			return GetUIPrefab(name == "FightAbilityButton" ? "BattleAbilityButton" : "DelayedEffectPopup");
+		// A pet slot's state objects are its buttons.
+		if (name == "PetItemStables" && !uiPrefabs.ContainsKey(name))
+		{
+			GameObject slot = Resources.Load<GameObject>("UI/PetItemStables");
+			foreach (string state in new[] { "normal", "readyForPet", "avaibleOnNextLevel" })
+				slot.transform.Find(state).gameObject.AddComponent<UnityEngine.UI.Button>();
+			uiPrefabs[name] = slot;
+		}
 		GameObject prefab;
 		if (!uiPrefabs.TryGetValue(name, out prefab) || prefab == null)
 		{
-			// The prefab "Image" is the game's image button, an ImageItem.
-			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" ? "Image/ImageItem" : name));
-			// The prefab "FriendReguestItem" holds a FriendRequestItem.
-			if (name == "FriendReguestItem")
-				prefab = Resources.Load<GameObject>("UI/FriendRequestItem");
+			// The prefabs "Image" and "BuildingButton" are the game's image buttons, ImageItems; "ChooseItem" is a
+			// ChooseItemUIBehaviour; "FriendReguestItem" holds a FriendRequestItem.
+			prefab = Resources.Load<GameObject>("UI/" + (name == "Image" || name == "BuildingButton" ? name + "/ImageItem"
+				: name == "ChooseItem" ? "ChooseItem/ChooseItemUIBehaviour" : name == "FriendReguestItem" ? "FriendRequestItem" : name));
 			uiPrefabs[name] = prefab;
 		}
 		return prefab;

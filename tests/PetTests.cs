@@ -394,7 +394,7 @@ public class PetTests
 		using (GameClient game = Player("Pam", p =>
 		{
 			FirstPet(p)["level"] = 3;
-			p.Abilities.Add(new JsonObject { ["abilityId"] = 71, ["completedAt"] = 1L });
+			p.Abilities[71] = DateTime.MinValue;
 		}))
 		{
 			OpenCard(game);

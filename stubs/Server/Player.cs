@@ -23,6 +23,24 @@ namespace GameServerStandIn
 		public string FightId = string.Empty;
 		public List<Player> Friends = new List<Player>();
 		public string BattleType = "None";
+		/// <summary>
+		/// The fight open now (its id is FightId); null when there is none.
+		/// </summary>
+		public Fight Fight;
+		/// <summary>
+		/// The beasts open to the player: chapters before the last one opened, and in it the beasts up to the last.
+		/// </summary>
+		public int LastChapterOpenned = 1, LastBeastOpenned = 1;
+		/// <summary>
+		/// The best stars of each beast beaten: {"chapter", "beast", "stars"}.
+		/// </summary>
+		public JsonArray BeastsStars = new JsonArray();
+		/// <summary>
+		/// When every beast fight spent is back (one regeneration tick each); MinValue when none is spent.
+		/// </summary>
+		public DateTime BeastsRegenerationEndsAt = DateTime.MinValue;
+		public int ExtraBeastSlots;
+		public int BeastsDefeated;
 		public int EquippedBattlepack;
 		/// <summary>
 		/// Season results as SeasonReward.Parse reads them, oldest first.
@@ -36,11 +54,11 @@ namespace GameServerStandIn
 		/// Settings ids of the pets won (fight or quest rewards) that the player has not taken yet.
 		/// </summary>
 		public List<int> WonPets = new List<int>();
-		/// <summary>
-		/// The abilities researched, as the account sends them: {"abilityId", "completedAt"}.
-		/// </summary>
-		public JsonArray Abilities = new JsonArray();
 		public List<Building> Buildings = new List<Building>();
+		/// <summary>
+		/// Each researched ability's settings id and when its research ends.
+		/// </summary>
+		public Dictionary<int, DateTime> Abilities = new Dictionary<int, DateTime>();
 		/// <summary>
 		/// Fight logs as FightLog.Parse reads them, newest first; "fightType" is "Arena", "Raid" or "Beasts".
 		/// </summary>
@@ -189,20 +207,20 @@ namespace GameServerStandIn
 				["id"] = Id, ["name"] = Name, ["nameTag"] = NameTag, ["email"] = Email,
 				["level"] = Level, ["xp"] = Xp, ["rating"] = Rating, ["globalRank"] = rank,
 				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
-				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
+				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = BeastsDefeated },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
-				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = 0, ["favouritePetId"] = FavouritePetId,
+				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = ExtraBeastSlots, ["favouritePetId"] = FavouritePetId,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
-				["clientData"] = ClientData.DeepClone(), ["abilities"] = Abilities.DeepClone(), ["battlePacks"] = BattlePacks(server),
+				["clientData"] = ClientData.DeepClone(), ["abilities"] = LibraryHandlers.Abilities(this), ["battlePacks"] = BattlePacks(server),
 				["pets"] = PetHandlers.Pets(server, this), ["seasonRewards"] = SeasonRewards.DeepClone(),
-				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
+				["beastsRegenerationEndsAt"] = Time(BeastsRegenerationEndsAt), ["tickDuration"] = (long)FightHandlers.BeastFightTick(server, this).TotalMilliseconds, ["countryIso"] = CountryIso,
 				["inviterId"] = InviterId, ["inviterName"] = InviterName, ["inviterTag"] = InviterTag,
 				["achievementPoints"] = QuestHandlers.AchievementPoints(server, this), ["seenPetPrefabs"] = new JsonArray(),
 				["achievementProgress"] = QuestHandlers.AchievementProgress(server, this),
 				["quests"] = QuestHandlers.Quests(server, this),
 				["questsRewards"] = QuestsRewards.DeepClone(),
 				["questsWillBeAvaibleIn"] = QuestHandlers.QuestsWillBeAvaibleIn(server, this),
-				["lastChapterOpenned"] = 0, ["lastBeastOpenned"] = 0, ["beastsStars"] = new JsonArray(),
+				["lastChapterOpenned"] = LastChapterOpenned, ["lastBeastOpenned"] = LastBeastOpenned, ["beastsStars"] = BeastsStars.DeepClone(),
 				["searchFriendFight"] = false, ["shieldEndsAt"] = Time(ShieldEndsAt), ["shieldCooldown"] = ShieldCooldown(),
 				["lastAction"] = Time(LastAction)
 			};

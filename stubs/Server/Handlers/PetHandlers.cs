@@ -471,7 +471,7 @@ namespace GameServerStandIn
 			int slots = s.Server.Settings.Data["abilitySlotLevels"].AsArray().Count(l => (int)l <= level);
 			JsonNode first = s.Server.Settings.Data["abilities"].AsArray().FirstOrDefault(a => (int)a["metaId"] == meta && (int)a["level"] == 1);
 			JsonArray abilities = pet["abilities"].AsArray();
-			bool researched = first != null && s.Player.Abilities.Any(a => (int)a["abilityId"] == (int)first["id"] && (long)a["completedAt"] <= Player.Time(DateTime.UtcNow));
+			bool researched = first != null && s.Player.Abilities.TryGetValue((int)first["id"], out DateTime completedAt) && completedAt <= DateTime.UtcNow;
 			if (!researched || (int)first["petLevel"] > level || position < 0 || position >= slots
 				|| abilities.Any(a => (int)a["abilityMetaId"] == meta || (int)a["position"] == position))
 			{

@@ -109,6 +109,10 @@ namespace StandIn
 			return s_types.TryGetValue(name, out r) ? r : null;
 		}
 
+		/// <summary>What a prefab holds beyond its class's blank fields (components on children, references between them), by
+		/// prefab name, as the start registers it: applied to the blank prefab once filled.</summary>
+		public static readonly Dictionary<string, Action<GameObject>> PrefabShapes = new Dictionary<string, Action<GameObject>>();
+
 		// A prefab asset: a GameObject (not in any scene, so it gets no messages) carrying the component of that class, its fields filled.
 		internal static GameObject BlankPrefab(string className)
 		{
@@ -117,6 +121,8 @@ namespace StandIn
 			GameObject go = new GameObject(className, true, null, AssetScene);
 			Component c = AddComponent(go, type);
 			Fill(c);
+			Action<GameObject> shape;
+			if (PrefabShapes.TryGetValue(className, out shape)) shape(go);
 			return go;
 		}
 
@@ -212,11 +218,17 @@ namespace StandIn
 				if ((ft.IsArray && ft.GetArrayRank() != 1) || !SerializableType(et)) return null;
 				// A prefab's list of objects holds a few blank ones; a list of values is empty.
 				int n = typeof(Object).IsAssignableFrom(et) && !et.IsAbstract && et != typeof(Object) ? BlankElements : 0;
-				IList list = ft.IsArray ? Array.CreateInstance(et, n) : (IList)Activator.CreateInstance(ft);
+				// Elements that stay null (objects of a class being filled up the chain) are left out, as a list of references would hold none.
+				List<object> elements = new List<object>();
 				for (int i = 0; i < n; i++)
 				{
 					object e = Blank(et, name + i, host, depth, nest);
-					if (ft.IsArray) list[i] = e; else list.Add(e);
+					if (e != null) elements.Add(e);
+				}
+				IList list = ft.IsArray ? Array.CreateInstance(et, elements.Count) : (IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < elements.Count; i++)
+				{
+					if (ft.IsArray) list[i] = elements[i]; else list.Add(elements[i]);
 				}
 				return list;
 			}
@@ -336,7 +348,7 @@ namespace StandIn
 		}
 
 		// The value as Unity's serializer copies it: references into the copied hierarchy remapped, other objects shared,
-		// [Serializable] classes, arrays and lists copied, delegates and other classes left to the constructor.
+		// [Serializable] classes, arrays and lists of serializable elements copied, delegates and other classes left to the constructor.
 		static object CopyValue(object v, Dictionary<object, object> map, int nest)
 		{
 			if (v == null) return null;
@@ -346,14 +358,14 @@ namespace StandIn
 			if (v is Array a)
 			{
 				Type et = t.GetElementType();
-				if (typeof(Delegate).IsAssignableFrom(et) || a.Rank != 1) return s_skip;
+				if (typeof(Delegate).IsAssignableFrom(et) || !SerializableType(et) || a.Rank != 1) return s_skip;
 				Array r = Array.CreateInstance(et, a.Length);
 				for (int i = 0; i < a.Length; i++) { object e = CopyValue(a.GetValue(i), map, nest); r.SetValue(e == s_skip ? null : e, i); }
 				return r;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
-				if (typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0])) return s_skip;
+				if (typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0]) || !SerializableType(t.GetGenericArguments()[0])) return s_skip;
 				IList r = (IList)Activator.CreateInstance(t);
 				foreach (object e in (IList)v) { object c = CopyValue(e, map, nest); r.Add(c == s_skip ? null : c); }
 				return r;

@@ -1,0 +1,32 @@
+// The game's prefabs as Unity's prefab files hold them, beyond the blank objects the engine stand-in gives their fields:
+// the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
+// controller sits beside its Animator; a stables pet item's state objects are its buttons.
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Prefabs
+{
+	public static void Register()
+	{
+		Host.PrefabShapes["LibraryPanel"] = panel =>
+		{
+			LibraryPanel library = panel.GetComponent<LibraryPanel>();
+			Folower folower = Get<Transform>(library, "lineRenderersHolder").gameObject.AddComponent<Folower>();
+			folower.folower = Get<GridLayoutGroup>(library, "grid");
+			Get<DeepGrid>(library, "deepGrid").InstaceToInstatiate = Resources.Load<GameObject>("UI/LibraryAbilityCard");
+		};
+		Host.PrefabShapes["SceneWalkingAI"] = pet => pet.GetComponentInChildren<PetAnimatorController>().gameObject.AddComponent<Animator>();
+		Host.PrefabShapes["PetItemStables"] = item =>
+		{
+			PetItemStables stables = item.GetComponent<PetItemStables>();
+			foreach (string state in new[] { "normal", "readyForPet", "avaibleOnNextLevel" })
+				Get<GameObject>(stables, state).AddComponent<Button>();
+		};
+	}
+
+	static T Get<T>(object target, string field)
+	{
+		return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+	}
+}
