@@ -30,21 +30,24 @@ public class BuildingPanel : BasePanel
 			DestroyImmediate(buttonsGrid.transform.GetChild(i).gameObject);
 		foreach (ClickButton button in Buttons(mode, building))
 		{
-			ImageItem item = Instantiate(ResourcesManager.GetUIPrefab("BuildingButton")).GetComponent<ImageItem>();
+			ImageItem item = Instantiate(ResourcesManager.GetUIPrefab("Image")).GetComponent<ImageItem>();
 			item.transform.SetParent(buttonsGrid.transform, false);
 			item.InitAll(button.imageName, string.Empty);
+			// The button is named after its icon, e.g. "HUD_IconUpgrade".
+			item.Button.name = button.imageName.Substring(button.imageName.LastIndexOf('/') + 1);
 			if (button.imageName == UpgradeIcon && !canUpgrade)
 			{
 				item.ImageColor = Color.gray;
+				item.Interactable = false;
 				continue;
 			}
 			ClickButton clicked = button;
-			item.Clicked += () =>
+			item.Button.onClick.AddListener(() =>
 			{
 				if (clicked.closeAfterClick)
 					Close();
 				clicked.callback();
-			};
+			});
 		}
 	}
 

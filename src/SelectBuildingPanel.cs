@@ -17,6 +17,7 @@ public class SelectBuildingPanel : BasePanel
 	[SerializeField] protected GridLayoutGroup grid;
 
 	private int spotId;
+    [HideInInspector]
     public List<BuildingItem> items;
 	
 	public override void Show()

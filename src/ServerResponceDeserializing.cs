@@ -178,7 +178,13 @@ public static class ServerResponceDeserializing
 		var buildings = new List<Building>();
 		foreach (JsonData jBuilding in j["buildings"])
 		{
-			buildings.Add(new Building((int)jBuilding["spotId"], (int)jBuilding["id"], (int)jBuilding["level"], jBuilding["completedAt"] != null ? (long)jBuilding["completedAt"] : 0L));
+			var building = new Building((int)jBuilding["spotId"], (int)jBuilding["id"], (int)jBuilding["level"], jBuilding["completedAt"] != null ? (long)jBuilding["completedAt"] : 0L);
+			// A gold mine: when it last started mining, and what it holds and mines at its level.
+			if (jBuilding["timeStarted"] != null)
+			{
+				building.SetGoldMineDate((long)jBuilding["timeStarted"], (int)jBuilding["capacity"], (int)jBuilding["goldPerHour"]);
+			}
+			buildings.Add(building);
 		}
 		return new KeyValuePair<List<Building>, AccountInfo>(buildings, j["account"] != null ? ReadAccount(j["account"]) : null);
 	}

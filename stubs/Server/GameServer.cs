@@ -70,6 +70,7 @@ namespace GameServerStandIn
 			PetHandlers.Register(this);
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
+			CityHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

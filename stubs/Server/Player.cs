@@ -9,6 +9,10 @@ namespace GameServerStandIn
 	{
 		public int SpotId, Id, Level;
 		public DateTime CompletedAt = DateTime.MinValue;
+		/// <summary>
+		/// A gold mine's last collection (or the end of its build): it has mined since then.
+		/// </summary>
+		public DateTime MinedSince = DateTime.MinValue;
 	}
 
 	public class Player
@@ -77,7 +81,7 @@ namespace GameServerStandIn
 			{
 				if (b.Id == 7)
 				{
-					level = b.Level;
+					level = Math.Max(1, CityHandlers.Built(b));
 				}
 			}
 			foreach (JsonNode b in server.Settings.Data["buildings"].AsArray())
@@ -156,7 +160,7 @@ namespace GameServerStandIn
 				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = 0 },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = 0, ["extraBeastSlots"] = 0, ["favouritePetId"] = string.Empty,
-				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
+				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = CityHandlers.CityGuardPetIds(this),
 				["clientData"] = ClientData.DeepClone(), ["abilities"] = new JsonArray(), ["battlePacks"] = BattlePacks(server),
 				["pets"] = Pets.DeepClone(), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = 0, ["tickDuration"] = 3600000, ["countryIso"] = CountryIso,
@@ -177,7 +181,15 @@ namespace GameServerStandIn
 			var buildings = new JsonArray();
 			foreach (Building b in Buildings)
 			{
-				buildings.Add(new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = b.Level, ["completedAt"] = Time(b.CompletedAt) });
+				var building = new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = b.Level, ["completedAt"] = Time(b.CompletedAt) };
+				JsonNode mine = b.Id >= CityHandlers.FIRST_MINE ? CityHandlers.MineSettings(server, Math.Max(1, CityHandlers.Built(b))) : null;
+				if (mine != null)
+				{
+					building["timeStarted"] = Time(b.MinedSince);
+					building["capacity"] = (int)mine["capacity"];
+					building["goldPerHour"] = (int)mine["goldPerHour"];
+				}
+				buildings.Add(building);
 			}
 			return new JsonObject { ["buildings"] = buildings, ["account"] = withAccount ? Account(server) : null };
 		}

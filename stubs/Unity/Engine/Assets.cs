@@ -47,7 +47,14 @@ namespace UnityEngine
 		static Object LoadNew(string path, Type type)
 		{
 			string last = path.Substring(path.LastIndexOf('/') + 1);
-			if (type == typeof(GameObject)) return Host.BlankPrefab(last);
+			if (type == typeof(GameObject))
+			{
+				GameObject prefab = Host.BlankPrefab(last);
+				// A UI prefab's root draws its background with an Image (the game's list items recolour it).
+				if (prefab != null && path.StartsWith("UI/") && prefab.GetComponent<UnityEngine.UI.Graphic>() == null)
+					prefab.AddComponent<UnityEngine.UI.Image>();
+				return prefab;
+			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject prefab = Load<GameObject>(path);
@@ -336,7 +343,7 @@ namespace StandIn
 		}
 
 		// The value as Unity's serializer copies it: references into the copied hierarchy remapped, other objects shared,
-		// [Serializable] classes, arrays and lists copied, delegates and other classes left to the constructor.
+		// [Serializable] classes, arrays and lists of serializable elements copied, delegates and other classes left to the constructor.
 		static object CopyValue(object v, Dictionary<object, object> map, int nest)
 		{
 			if (v == null) return null;
@@ -346,14 +353,14 @@ namespace StandIn
 			if (v is Array a)
 			{
 				Type et = t.GetElementType();
-				if (typeof(Delegate).IsAssignableFrom(et) || a.Rank != 1) return s_skip;
+				if (typeof(Delegate).IsAssignableFrom(et) || !SerializableType(et) || a.Rank != 1) return s_skip;
 				Array r = Array.CreateInstance(et, a.Length);
 				for (int i = 0; i < a.Length; i++) { object e = CopyValue(a.GetValue(i), map, nest); r.SetValue(e == s_skip ? null : e, i); }
 				return r;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
-				if (typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0])) return s_skip;
+				if (typeof(Delegate).IsAssignableFrom(t.GetGenericArguments()[0]) || !SerializableType(t.GetGenericArguments()[0])) return s_skip;
 				IList r = (IList)Activator.CreateInstance(t);
 				foreach (object e in (IList)v) { object c = CopyValue(e, map, nest); r.Add(c == s_skip ? null : c); }
 				return r;
