@@ -44,7 +44,7 @@ public static class ResourcesManager
 
 	public static GameObject GetPetPad()
 	{
-		return Create("Prefabs/PetPad");
+		return Create("Prefabs/PetPad/MeshRenderer");
 	}
 
 	public static GameObject GetRarityParticles()

@@ -13,7 +13,7 @@ public class LoginTests
 	}
 
 	// Boot, then a new player: the first pet, a name, and the city under the HUD with the player's name.
-	static void SignUp(GameClient game, string name)
+	internal static void SignUp(GameClient game, string name)
 	{
 		EnterName(game, name);
 		game.WaitFor("username \"" + name + "\"");

@@ -205,16 +205,15 @@ namespace GameServerStandIn
 			}
 			b.Level--;
 			b.CompletedAt = DateTime.UtcNow;
-			if (b.Level == 0)
+			if (b.Level > 0)
 			{
-				p.Buildings.Remove(b);
-				foreach (JsonNode pet in p.Pets)
-				{
-					if (pet["guardian"] != null && (int)pet["guardian"]["buildingId"] == b.Id)
-						pet.AsObject().Remove("guardian");
-				}
+				return City(s);
 			}
-			return City(s);
+			p.Buildings.Remove(b);
+			// The building leaves at level 0, which the client shows as an empty spot.
+			JsonObject city = p.City(s.Server, true);
+			city["buildings"].AsArray().Add(new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = 0, ["completedAt"] = 0 });
+			return Reply.Ok(city);
 		}
 
 		/// <summary>

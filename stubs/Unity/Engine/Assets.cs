@@ -230,7 +230,14 @@ namespace StandIn
 			if (typeof(Object).IsAssignableFrom(ft))
 			{
 				if (ft.IsAbstract || ft.ContainsGenericParameters || ft == typeof(Object)) return null;
-				if (ft == typeof(GameObject)) return host != null ? Child(host, name, false) : null;
+				if (ft == typeof(GameObject))
+				{
+					if (host == null) return null;
+					GameObject part = Child(host, name, false);
+					// A part of a UI prefab is drawn by an Image (the game greys such parts out through it).
+					if (part.m_transform is RectTransform) AddComponent(part, typeof(UnityEngine.UI.Image));
+					return part;
+				}
 				if (typeof(Component).IsAssignableFrom(ft))
 				{
 					// A field of a class being filled up the chain (e.g. a pet's enemy pet) refers to another object in Unity: left null.
@@ -238,6 +245,9 @@ namespace StandIn
 					GameObject child = Child(host, name, ft == typeof(RectTransform));
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.m_transform;
 					Component c = AddComponent(child, ft);
+					// The game's grids carry the game's fitter beside them (its panels get it from the grid's object).
+					if (ft == typeof(UnityEngine.UI.GridLayoutGroup) && FindComponentType("GridLayoutScreenFitter") != null)
+						AddComponent(child, FindComponentType("GridLayoutScreenFitter"));
 					if (depth > 0 && IsGameType(ft))
 					{
 						s_filling.Add(ft);
