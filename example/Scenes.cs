@@ -10,6 +10,7 @@ public static class Scenes
 	public static void Register()
 	{
 		Host.Version = Version;
+		Host.PrefabClasses["CoinsCollectAnimator"] = "GoldCollectAnimator";
 		Host.RegisterScene("Loader", 0, BuildLoader);
 		Host.RegisterScene("Main", 1, BuildMain);
 		Host.RegisterScene("Fight 1", 2, BuildFight);

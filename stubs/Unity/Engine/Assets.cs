@@ -49,7 +49,8 @@ namespace UnityEngine
 			string last = path.Substring(path.LastIndexOf('/') + 1);
 			if (type == typeof(GameObject))
 			{
-				GameObject prefab = Host.BlankPrefab(last);
+				string className;
+				GameObject prefab = Host.BlankPrefab(Host.PrefabClasses.TryGetValue(last, out className) ? className : last);
 				// A UI prefab's root draws its background with an Image (the game's list items recolour it).
 				if (prefab != null && path.StartsWith("UI/") && prefab.GetComponent<UnityEngine.UI.Graphic>() == null)
 					prefab.AddComponent<UnityEngine.UI.Image>();

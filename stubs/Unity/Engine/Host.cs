@@ -38,6 +38,9 @@ namespace StandIn
 		/// <summary>Application.version.</summary>
 		public static string Version = "v1.00";
 
+		/// <summary>The class of each prefab whose name is not its class's name (prefab name to class name), as the start gives them.</summary>
+		public static readonly System.Collections.Generic.Dictionary<string, string> PrefabClasses = new System.Collections.Generic.Dictionary<string, string>();
+
 		/// <summary>Called with (level, text) for every Debug log line (levels Log, Warning, Error, Exception), e.g. for tests to watch.</summary>
 		public static Action<string, string> Logged;
 
