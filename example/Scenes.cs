@@ -48,9 +48,16 @@ public static class Scenes
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		camera.AddComponent<AudioListener>();
-		camera.AddComponent<MainCameraController>();
+		MainCameraController cameraController = camera.AddComponent<MainCameraController>();
+		Set(cameraController, "minDistance", 20f);
+		Set(cameraController, "maxDistance", 60f);
 		camera.transform.position = new Vector3(0f, 30f, -30f);
 		camera.transform.LookAt(Vector3.zero);
+		// The ground the camera measures its distance to.
+		GameObject ground = new GameObject("Ground");
+		ground.layer = LayerMask.NameToLayer("Ground");
+		ground.transform.position = new Vector3(0f, -1.5f, 0f);
+		ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
 		Add<InputController>("InputController").gameObject.AddComponent<MouseInputComponent>();
 		Add<ShadowMapCamera>("ShadowMapCamera");
 		Add<DynamicShadowCamera>("DynamicShadowCamera");

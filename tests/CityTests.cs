@@ -62,6 +62,17 @@ public class CityTests
 		return m.Groups[1].Value + " " + m.Groups[2].Value;
 	}
 
+	static void WaitForSpot(GameClient game, int spot, string line)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(20);
+		string screen;
+		do
+		{
+			screen = game.WaitFor("Spot" + spot);
+		} while (SpotLine(screen, spot) != line && DateTime.UtcNow < end);
+		Assert.Equal(line, SpotLine(screen, spot));
+	}
+
 	// The index of the BuildingItem labelled with that building's name in the select panel.
 	static int Item(string screen, string label)
 	{
@@ -78,13 +89,201 @@ public class CityTests
 			string screen = game.WaitFor("SelectBuildingPanel");
 			game.Do("press BuildingItem#" + Item(screen, "Vault") + ".OnBuildUpgradeClicked");
 			screen = game.WaitFor("goldCountMax \"400/1000\"");
-			Assert.Matches("titleText \"Vault\"\\s+timeText \"\\d+s\"", screen);
+			Assert.Matches("titleText \"Vault\"\\s+levelText \"Level0\"\\s+timeText \"\\d+s\"", screen);
 			lock (fixture.Server.Lock)
 			{
 				SBuilding vault = Find("Builder").Buildings.Single(b => b.Id == 7);
 				Assert.Equal(7, vault.SpotId);
 				Assert.InRange((vault.CompletedAt - DateTime.UtcNow).TotalSeconds, 20, 30);
 			}
+		}
+	}
+
+	[Fact]
+	public void UpgradeTheCityHall()
+	{
+		using (GameClient game = Launch("Mayor", p => { p.Coins = 1000; Add(p, 7, 1); }))
+		{
+			TapButton(game, 2, "HUD_IconUpgrade");
+			game.WaitFor("Upgrade City Hall to level 2");
+			game.Do("press BuildingUpgradePanel.OnUpgrade");
+			string screen = game.WaitFor("goldCountMax \"0/1000\"");
+			Assert.Matches("titleText \"City Hall\"\\s+levelText \"Level1\"\\s+timeText \"(9m|10m)", screen);
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(2, Find("Mayor").Buildings.Single(b => b.Id == 2).Level);
+			}
+		}
+	}
+
+	// Too little gold: the shop is offered and nothing is sent. A level the city hall does not allow yet:
+	// the server refuses it, and the building stays as it was.
+	[Fact]
+	public void AnUpgradeWithoutTheGoldOrTheCityLevelIsRefused()
+	{
+		using (GameClient game = Launch("Poor", p => { p.Coins = 300; Add(p, 7, 1); }))
+		{
+			TapButton(game, 2, "HUD_IconUpgrade");
+			game.WaitFor("Upgrade City Hall to level 2");
+			game.Do("press BuildingUpgradePanel.OnUpgrade");
+			game.WaitFor("You need 700");
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			lock (fixture.Server.Lock)
+			{
+				Find("Poor").Coins = 1000;
+			}
+			game.Do("press HUDPanel.UpdateData");
+			TapButton(game, 7, "HUD_IconUpgrade");
+			game.WaitFor("Upgrade Vault to level 2");
+		}
+	}
+
+	[Fact]
+	public void SpeedUpAVaultWithDiamonds()
+	{
+		using (GameClient game = Launch("Hasty", p => Add(p, 7, 1, 250)))
+		{
+			TapButton(game, 7, "HUD_IconBoostUpgrade");
+			game.WaitFor("okButtonTitle \"1<sprite=2> \"");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("diamondsCount \"9\"");
+			WaitForSpot(game, 7, "Vault Level1");
+			lock (fixture.Server.Lock)
+			{
+				Assert.True(Find("Hasty").Buildings.Single(b => b.Id == 7).CompletedAt <= DateTime.UtcNow);
+			}
+		}
+	}
+
+	[Fact]
+	public void CancelAVaultBeingBuilt()
+	{
+		using (GameClient game = Launch("Quitter", p => { p.Coins = 400; Add(p, 7, 1, 25); }))
+		{
+			TapButton(game, 7, "HUD_IconAbort");
+			game.WaitFor("Building abort");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			string screen = game.WaitFor("goldCountMax \"450/1000\"");
+			Assert.Equal(" Level0", SpotLine(screen, 7));
+			lock (fixture.Server.Lock)
+			{
+				Assert.DoesNotContain(Find("Quitter").Buildings, b => b.Id == 7);
+			}
+		}
+	}
+
+	[Fact]
+	public void AllBuildersBusyOffersTheRunningBuild()
+	{
+		using (GameClient game = Launch("Busy", p => Add(p, 7, 1, 250)))
+		{
+			TapButton(game, 6, "HUD_IconBuild");
+			string screen = game.WaitFor("SelectBuildingPanel");
+			game.Do("press BuildingItem#" + Item(screen, "Gym") + ".OnBuildUpgradeClicked");
+			screen = game.WaitFor("BuildingSpeedUpSelectPanel");
+			Assert.Matches("title \"Vault\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
+			lock (fixture.Server.Lock)
+			{
+				Assert.DoesNotContain(Find("Busy").Buildings, b => b.Id == 1);
+			}
+		}
+	}
+
+	[Fact]
+	public void ViewTheCityHallsInfo()
+	{
+		using (GameClient game = Launch("Reader", p => { }))
+		{
+			TapButton(game, 2, "HUD_IconInfo");
+			game.WaitFor("info \"Builds at once 1\\nGuard pets 1\\n\"");
+		}
+	}
+
+	[Fact]
+	public void CollectGoldFromAGoldMine()
+	{
+		using (GameClient game = Launch("Miner", p => Add(p, 20, 1).MinedSince = DateTime.UtcNow.AddHours(-1)))
+		{
+			TapButton(game, 20, "HUD_IconGold");
+			game.WaitFor("goldCountMax \"560/1000\"");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(560, Find("Miner").Coins);
+			}
+		}
+	}
+
+	// Gold goes in up to the vault's room; a full vault takes none and says so.
+	[Fact]
+	public void AFullVaultTakesNoMoreGold()
+	{
+		using (GameClient game = Launch("Rich", p => { p.Coins = 980; Add(p, 20, 1).MinedSince = DateTime.UtcNow.AddHours(-1); }))
+		{
+			TapButton(game, 20, "HUD_IconGold");
+			game.WaitFor("goldCountMax \"1000/1000\"");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(1000, Find("Rich").Coins);
+				Find("Rich").Buildings.Single(b => b.Id == 20).MinedSince = DateTime.UtcNow.AddHours(-1);
+			}
+			game.Do("tap HUD_IconGold");
+			game.WaitFor("Your vault is full");
+		}
+	}
+
+	[Fact]
+	public void SetAGoldMinesGuardPet()
+	{
+		using (GameClient game = Launch("Keeper", p => Add(p, 20, 1)))
+		{
+			TapButton(game, 20, "HUD_IconGuard");
+			game.WaitFor("GuardingBuilding");
+			game.Do("press PetStateItem.OnClick");
+			game.Do("press GuardingBuilding.OnSetGuard");
+			game.WaitFor("stateText \"Guarding gold\"");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(20, (int)Find("Keeper").Pets[0]["guardian"]["buildingId"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void SetTheCityHallsGuardPets()
+	{
+		using (GameClient game = Launch("Warden", p => { }))
+		{
+			TapButton(game, 2, "HUD_IconGuard");
+			game.WaitFor("CityGuardPanel");
+			game.Do("press PetStateItem.OnClick");
+			game.Do("press CityGuardPanel.OnAssignGuardsPressed");
+			game.WaitFor("petGuards \"1/1\"");
+			game.WaitFor("stateText \"Guarding the city\"");
+		}
+	}
+
+	[Fact]
+	public void PanAndZoomTheCity()
+	{
+		using (GameClient game = Launch("Tourist", p => { }))
+		{
+			string before = game.Do("objects");
+			game.Do("drag 900 500 700 500");
+			string panned = game.Do("objects");
+			Assert.NotEqual(before, panned);
+			game.Do("pinch 5");
+			game.Do("frames 10");
+			Assert.NotEqual(panned, game.Do("objects"));
+		}
+	}
+
+	[Fact]
+	public void OpenTheMarketplacesShop()
+	{
+		using (GameClient game = Launch("Shopper", p => { }))
+		{
+			TapButton(game, 4, "HUD_IconStables");
+			game.WaitFor("PetShopPanel");
 		}
 	}
 }
