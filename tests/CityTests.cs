@@ -116,25 +116,28 @@ public class CityTests
 		}
 	}
 
-	// Too little gold: the shop is offered and nothing is sent. A level the city hall does not allow yet:
-	// the server refuses it, and the building stays as it was.
+	// A level the city hall does not allow yet: the server refuses it and the building stays as it was. Too
+	// little gold: the shop is offered and nothing is sent.
 	[Fact]
-	public void AnUpgradeWithoutTheGoldOrTheCityLevelIsRefused()
+	public void AnUpgradeWithoutTheCityLevelOrTheGoldIsRefused()
 	{
-		using (GameClient game = Launch("Poor", p => { p.Coins = 300; Add(p, 7, 1); }))
+		using (GameClient game = Launch("Poor", p => { p.Coins = 900; Add(p, 7, 1); }))
 		{
+			TapButton(game, 7, "HUD_IconUpgrade");
+			game.WaitFor("Upgrade Vault to level 2");
+			game.Do("press BuildingUpgradePanel.OnUpgrade");
+			game.WaitFor("needs building 2 at level 2");
+			game.Do("press ConfirmPopupPanel.OnOk");
 			TapButton(game, 2, "HUD_IconUpgrade");
 			game.WaitFor("Upgrade City Hall to level 2");
 			game.Do("press BuildingUpgradePanel.OnUpgrade");
-			game.WaitFor("You need 700");
-			game.Do("press ConfirmPopupPanel.OnCancel");
+			game.WaitFor("You need 100");
 			lock (fixture.Server.Lock)
 			{
-				Find("Poor").Coins = 1000;
+				Assert.Equal(1, Find("Poor").Buildings.Single(b => b.Id == 7).Level);
+				Assert.Equal(1, Find("Poor").Buildings.Single(b => b.Id == 2).Level);
+				Assert.Equal(900, Find("Poor").Coins);
 			}
-			game.Do("press HUDPanel.UpdateData");
-			TapButton(game, 7, "HUD_IconUpgrade");
-			game.WaitFor("Upgrade Vault to level 2");
 		}
 	}
 
@@ -185,6 +188,23 @@ public class CityTests
 			lock (fixture.Server.Lock)
 			{
 				Assert.DoesNotContain(Find("Busy").Buildings, b => b.Id == 1);
+			}
+		}
+	}
+
+	// The city hall's spot keeps its building: the move is refused before anything is sent.
+	[Fact]
+	public void AMoveOntoTheCityHallsSpotIsRefused()
+	{
+		using (GameClient game = Launch("Mover", p => { }))
+		{
+			TapButton(game, 4, "HUD_IconMove");
+			game.Do("tap Spot2");
+			game.WaitFor("Not allowed move building");
+			Assert.Equal("Marketplace Level1", SpotLine(game.Do("screen"), 4));
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(4, Find("Mover").Buildings.Single(b => b.Id == 4).SpotId);
 			}
 		}
 	}
@@ -259,6 +279,10 @@ public class CityTests
 			game.Do("press CityGuardPanel.OnAssignGuardsPressed");
 			game.WaitFor("petGuards \"1/1\"");
 			game.WaitFor("stateText \"Guarding the city\"");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(2, (int)Find("Warden").Pets[0]["guardian"]["buildingId"]);
+			}
 		}
 	}
 
