@@ -283,22 +283,27 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// {"petId", "bid", "slot"}: the pet guards that building in that slot, leaving what it guarded
-		/// before; a pet already in the slot stops guarding.
+		/// {"petId", "bid", "slot"}: the pet guards that building, leaving what it guarded before: in that
+		/// slot, or the first free one when another pet holds it (the client counts only its new guards);
+		/// refused when every slot is held.
 		/// </summary>
 		private static Reply SetGuardianPet(Session s, JsonNode body)
 		{
 			Player p = s.Player;
 			JsonNode pet = p.Pets.FirstOrDefault(x => (string)x["id"] == (string)body["petId"]);
-			int bid = (int)body["bid"], slot = (int)body["slot"];
-			if (pet == null || slot < 0 || slot >= GuardSlots(s.Server, p, bid))
+			int bid = (int)body["bid"], slot = (int)body["slot"], slots = GuardSlots(s.Server, p, bid);
+			if (pet == null || slot < 0 || slot >= slots)
 			{
 				return Reply.Fail(Errors.ServerFail, "pet " + body["petId"] + " can't guard building " + bid + " in slot " + slot);
 			}
-			foreach (JsonNode other in p.Pets)
+			var held = p.Pets.Where(x => x != pet && x["guardian"] != null && (int)x["guardian"]["buildingId"] == bid).Select(x => (int)x["guardian"]["slot"]).ToList();
+			while (held.Contains(slot) && held.Count < slots)
 			{
-				if (other["guardian"] != null && (int)other["guardian"]["buildingId"] == bid && (int)other["guardian"]["slot"] == slot)
-					other.AsObject().Remove("guardian");
+				slot = (slot + 1) % slots;
+			}
+			if (held.Contains(slot))
+			{
+				return Reply.Fail(Errors.ServerFail, "every guard slot of building " + bid + " is held");
 			}
 			pet["guardian"] = new JsonObject { ["buildingId"] = bid, ["slot"] = slot };
 			return Reply.Ok(p.Account(s.Server));
