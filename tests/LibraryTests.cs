@@ -25,7 +25,7 @@ public class LibraryTests
 			data = game.DataDir;
 		}
 		lock (fixture.Server.Lock)
-			fixture.Server.Players.First(p => p.Name == name).Buildings.Add(new GameServerStandIn.Building { SpotId = 8, Id = 8, Level = libraryLevel });
+			fixture.Server.Players.Last(p => p.Name == name).Buildings.Add(new GameServerStandIn.Building { SpotId = 8, Id = 8, Level = libraryLevel });
 		GameClient again = new GameClient(data);
 		again.WaitFor("username \"" + name + "\"");
 		again.Do("tap Spot8");
@@ -38,7 +38,7 @@ public class LibraryTests
 	Player Server(string name)
 	{
 		lock (fixture.Server.Lock)
-			return fixture.Server.Players.First(p => p.Name == name);
+			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// The pager shows the selected ability's ranks, the last one first: card #1 is rank 1 of Bite (100 gold, a minute).

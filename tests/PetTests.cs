@@ -29,7 +29,7 @@ public class PetTests
 		}
 		lock (fixture.Server.Lock)
 		{
-			Player player = fixture.Server.FindPlayer(p => p.Name == name);
+			Player player = fixture.Server.Players.Last(p => p.Name == name);
 			foreach (int id in new[] { 5, 4, 1 })
 				player.Buildings.Add(new GameServerStandIn.Building { SpotId = id, Id = id, Level = 1 });
 			if (setup != null)
@@ -42,7 +42,7 @@ public class PetTests
 
 	Player Server(string name)
 	{
-		return fixture.Server.FindPlayer(p => p.Name == name);
+		return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// A pet of that settings id and level added to the player's stables; its server record.
@@ -88,7 +88,7 @@ public class PetTests
 	[Fact]
 	public void StablesListThePetsAndOpenACard()
 	{
-		using (GameClient game = Player("Ann"))
+		using (GameClient game = Player("Abe"))
 		{
 			game.Do("press StablesBuilding.OpenMenu");
 			string stables = game.WaitFor("StablesPanel");
@@ -267,13 +267,13 @@ public class PetTests
 	[Fact]
 	public void FavouriteIsMarkedOnTheServer()
 	{
-		using (GameClient game = Player("Ivy"))
+		using (GameClient game = Player("Iva"))
 		{
 			OpenCard(game);
 			game.Do("tap favouritePet");
 			game.Do("press PetDetailsPanel.OnSetFavourite");
 			game.WaitFor("favouritePet [toggle on]");
-			Until(game, () => Server("Ivy").FavouritePetId == (string)FirstPet(Server("Ivy"))["id"]);
+			Until(game, () => Server("Iva").FavouritePetId == (string)FirstPet(Server("Iva"))["id"]);
 		}
 	}
 
@@ -330,14 +330,14 @@ public class PetTests
 	[Fact]
 	public void FinishedTrainingIsCollectedForItsXp()
 	{
-		using (GameClient game = Player("Lea", p => Training(p, 3, 2)))
+		using (GameClient game = Player("Leo", p => Training(p, 3, 2)))
 		{
 			game.Do("press GymBuilding.OpenMenu");
 			game.WaitFor("petLevel \"Level 1\"");
 			game.Do("press GymPanel.CompleteButtonClicked");
 			game.WaitFor("Fox trained for 2 h and got 20 XP.");
 			lock (fixture.Server.Lock)
-				Assert.Equal(20, (int)FirstPet(Server("Lea"))["xp"]);
+				Assert.Equal(20, (int)FirstPet(Server("Leo"))["xp"]);
 		}
 	}
 
@@ -418,7 +418,7 @@ public class PetTests
 	[Fact]
 	public void AStableSlotIsBoughtForDiamondsWhileThePlayerHasThem()
 	{
-		using (GameClient game = Player("Quin", p => p.Diamonds = 55))
+		using (GameClient game = Player("Quil", p => p.Diamonds = 55))
 		{
 			game.Do("press StablesBuilding.OpenMenu");
 			game.WaitFor("extraPriceText \"50<sprite=2> \"");
@@ -431,14 +431,15 @@ public class PetTests
 			game.Do("press PetItemStables.OnClick");
 			game.WaitFor("Not enough resources");
 			lock (fixture.Server.Lock)
-				Assert.Equal(1, Server("Quin").ExtraPetSlots);
+				Assert.Equal(1, Server("Quil").ExtraPetSlots);
 		}
 	}
 
+	// A kind owned twice (a second Fox) counts once among the obtained.
 	[Fact]
 	public void BookOfCompetShowsThePetsSeenAndOwned()
 	{
-		using (GameClient game = Player("Rae"))
+		using (GameClient game = Player("Rae", p => AddPet(p, 1)))
 		{
 			game.Do("press StablesBuilding.BookOfCompet");
 			string book = game.WaitFor("BookOfCompetPanel");

@@ -19,7 +19,7 @@ public class QuestTests
 	Player Find(string name)
 	{
 		lock (fixture.Server.Lock)
-			return fixture.Server.Players.First(p => p.Name == name);
+			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// A new player in the city with the welcome closed; setup changes their state on the server before the

@@ -18,7 +18,7 @@ public class SettingsTests
 	Player Server(string name)
 	{
 		lock (fixture.Server.Lock)
-			return fixture.Server.Players.First(p => p.Name == name);
+			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// A player who signed up (an admin when the server names them) and has done the tutorial, back in the game

@@ -21,7 +21,7 @@ public class ShopTests
 	Player Find(string name)
 	{
 		lock (fixture.Server.Lock)
-			return fixture.Server.Players.First(p => p.Name == name);
+			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// The store stand-in's test hook, in the game's own assembly context (the newest launch): the next purchase
@@ -46,7 +46,7 @@ public class ShopTests
 		}
 		lock (fixture.Server.Lock)
 		{
-			Player player = fixture.Server.Players.First(p => p.Name == name);
+			Player player = fixture.Server.Players.Last(p => p.Name == name);
 			player.ClientData["TutorialState"] = 93;
 			if (setup != null)
 				setup(player);

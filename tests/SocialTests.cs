@@ -1,3 +1,4 @@
+using System.Linq;
 using GameServerStandIn;
 using Xunit;
 
@@ -36,7 +37,7 @@ public class SocialTests
 	Player Find(string name)
 	{
 		lock (fixture.Server.Lock)
-			return fixture.Server.FindPlayer(p => p.Name == name);
+			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	// A player known to the server only, with no client.

@@ -84,6 +84,7 @@ namespace GameServerStandIn
 			LibraryHandlers.Register(this);
 			SettingsHandlers.Register(this);
 			FightHandlers.Register(this);
+			CityHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

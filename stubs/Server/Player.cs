@@ -9,6 +9,10 @@ namespace GameServerStandIn
 	{
 		public int SpotId, Id, Level;
 		public DateTime CompletedAt = DateTime.MinValue;
+		/// <summary>
+		/// A gold mine's last collection (or the end of its build): it has mined since then.
+		/// </summary>
+		public DateTime MinedSince = DateTime.MinValue;
 	}
 
 	public class Player
@@ -131,7 +135,7 @@ namespace GameServerStandIn
 			{
 				if (b.Id == 7)
 				{
-					level = b.Level;
+					level = Math.Max(1, CityHandlers.Built(b));
 				}
 			}
 			foreach (JsonNode b in server.Settings.Data["buildings"].AsArray())
@@ -210,7 +214,7 @@ namespace GameServerStandIn
 				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = BeastsDefeated },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = ExtraBeastSlots, ["favouritePetId"] = FavouritePetId,
-				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),
+				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = CityHandlers.CityGuardPetIds(this),
 				["clientData"] = ClientData.DeepClone(), ["abilities"] = LibraryHandlers.Abilities(this), ["battlePacks"] = BattlePacks(server),
 				["pets"] = PetHandlers.Pets(server, this), ["seasonRewards"] = SeasonRewards.DeepClone(),
 				["beastsRegenerationEndsAt"] = Time(BeastsRegenerationEndsAt), ["tickDuration"] = (long)FightHandlers.BeastFightTick(server, this).TotalMilliseconds, ["countryIso"] = CountryIso,
@@ -245,7 +249,15 @@ namespace GameServerStandIn
 			var buildings = new JsonArray();
 			foreach (Building b in Buildings)
 			{
-				buildings.Add(new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = b.Level, ["completedAt"] = Time(b.CompletedAt) });
+				var building = new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = b.Level, ["completedAt"] = Time(b.CompletedAt) };
+				JsonNode mine = b.Id >= CityHandlers.FIRST_MINE ? CityHandlers.MineSettings(server, Math.Max(1, CityHandlers.Built(b))) : null;
+				if (mine != null)
+				{
+					building["timeStarted"] = Time(b.MinedSince);
+					building["capacity"] = (int)mine["capacity"];
+					building["goldPerHour"] = (int)mine["goldPerHour"];
+				}
+				buildings.Add(building);
 			}
 			return new JsonObject { ["buildings"] = buildings, ["account"] = withAccount ? Account(server) : null };
 		}

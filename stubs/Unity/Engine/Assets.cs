@@ -47,7 +47,15 @@ namespace UnityEngine
 		static Object LoadNew(string path, Type type)
 		{
 			string last = path.Substring(path.LastIndexOf('/') + 1);
-			if (type == typeof(GameObject)) return Host.BlankPrefab(last);
+			if (type == typeof(GameObject))
+			{
+				string className;
+				GameObject prefab = Host.BlankPrefab(Host.PrefabClasses.TryGetValue(last, out className) ? className : last);
+				// A UI prefab's root draws its background with an Image (the game's list items recolour it).
+				if (prefab != null && path.StartsWith("UI/") && prefab.GetComponent<UnityEngine.UI.Graphic>() == null)
+					prefab.AddComponent<UnityEngine.UI.Image>();
+				return prefab;
+			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject prefab = Load<GameObject>(path);
@@ -235,7 +243,14 @@ namespace StandIn
 			if (typeof(Object).IsAssignableFrom(ft))
 			{
 				if (ft.IsAbstract || ft.ContainsGenericParameters || ft == typeof(Object)) return null;
-				if (ft == typeof(GameObject)) return host != null ? Child(host, name, false) : null;
+				if (ft == typeof(GameObject))
+				{
+					if (host == null) return null;
+					GameObject part = Child(host, name, false);
+					// A part of a UI prefab is drawn by an Image (the game greys such parts out through it).
+					if (part.m_transform is RectTransform) AddComponent(part, typeof(UnityEngine.UI.Image));
+					return part;
+				}
 				if (typeof(Component).IsAssignableFrom(ft))
 				{
 					// A field of a class being filled up the chain (e.g. a pet's enemy pet) refers to another object in Unity: left null.
@@ -243,6 +258,9 @@ namespace StandIn
 					GameObject child = Child(host, name, ft == typeof(RectTransform));
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.m_transform;
 					Component c = AddComponent(child, ft);
+					// The game's grids carry the game's fitter beside them (its panels get it from the grid's object).
+					if (ft == typeof(UnityEngine.UI.GridLayoutGroup) && FindComponentType("GridLayoutScreenFitter") != null)
+						AddComponent(child, FindComponentType("GridLayoutScreenFitter"));
 					if (depth > 0 && IsGameType(ft))
 					{
 						s_filling.Add(ft);
