@@ -50,7 +50,8 @@ public class RotateDrag3D : MonoBehaviour
 		}
 		this.model = model;
 		this.pad = pad;
-		pad.transform.SetParent(modelRoot, false);
+		if (pad != null)
+			pad.transform.SetParent(modelRoot, false);
 		if (model != null)
 		{
 			model.transform.SetParent(modelRoot, false);
@@ -62,6 +63,8 @@ public class RotateDrag3D : MonoBehaviour
 	public void AddEffect(GameObject particles, Color rarityColor)
 	{
 		effect = particles;
+		if (particles == null)
+			return;
 		particles.transform.SetParent(modelRoot, false);
 		foreach (ParticleSystem system in particles.GetComponentsInChildren<ParticleSystem>())
 			system.startColor = rarityColor;

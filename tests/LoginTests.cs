@@ -13,7 +13,7 @@ public class LoginTests
 	}
 
 	// Boot, then a new player: the first pet, a name, and the city under the HUD with the player's name.
-	static void SignUp(GameClient game, string name)
+	internal static void SignUp(GameClient game, string name)
 	{
 		EnterName(game, name);
 		game.WaitFor("username \"" + name + "\"");
@@ -129,7 +129,7 @@ public class LoginTests
 	}
 
 	// Closes what a new player's city opens with: the inviter prompt and the welcome.
-	static void CloseWelcome(GameClient game)
+	internal static void CloseWelcome(GameClient game)
 	{
 		game.Do("press EnterReferralIdPopup.Close");
 		game.Do("press ConfirmPopupPanel.OnOk");

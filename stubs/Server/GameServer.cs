@@ -52,6 +52,7 @@ namespace GameServerStandIn
 		public readonly List<string> Logs = new List<string>();
 		public readonly Dictionary<Code, Handler> Handlers = new Dictionary<Code, Handler>();
 		public readonly List<FriendRequest> FriendRequests = new List<FriendRequest>();
+		public readonly List<ArenaEntry> Arena = new List<ArenaEntry>();
 		/// <summary>
 		/// Each rating division's jackpot pool ({"coins", "diamonds", "peds"}) by division id; none at start.
 		/// </summary>
@@ -70,6 +71,7 @@ namespace GameServerStandIn
 			PetHandlers.Register(this);
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
+			ArenaHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)

@@ -24,6 +24,14 @@ namespace GameServerStandIn
 		public string BattleType = "None";
 		public int EquippedBattlepack;
 		/// <summary>
+		/// The battle packs the player owns, each under an id of its own (BattlePack.Parse).
+		/// </summary>
+		public List<JsonObject> Battlepacks = new List<JsonObject>();
+		/// <summary>
+		/// Ids of the pets guarding the city, which a raid fights.
+		/// </summary>
+		public List<string> GuardPetIds = new List<string>();
+		/// <summary>
 		/// Season results as SeasonReward.Parse reads them, oldest first.
 		/// </summary>
 		public JsonArray SeasonRewards = new JsonArray();
@@ -91,17 +99,14 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// The battle packs (arena stakes) of the settings whose rating and city level the player has.
+		/// The battle packs (arena stakes) the player owns.
 		/// </summary>
 		public JsonArray BattlePacks(GameServer server)
 		{
 			var packs = new JsonArray();
-			foreach (JsonNode pack in server.Settings.Data["battlePacks"].AsArray())
+			foreach (JsonObject pack in Battlepacks)
 			{
-				if ((int)pack["requiredRating"] <= Rating && (int)pack["requiredCityLevel"] <= Level)
-				{
-					packs.Add(pack.DeepClone());
-				}
+				packs.Add(pack.DeepClone());
 			}
 			return packs;
 		}
