@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The player's battle packs: tapping one equips it (tapping the equipped one takes it off). The
-/// custom close action, if set, runs once when the popup closes.
+/// The player's battle packs: tapping one equips it (tapping the equipped one takes it off); the
+/// buy cell opens the shop. The custom close action, if set, runs once when the popup closes.
 /// </summary>
 public class PetBattlePackPopup : BasePanel
 {
@@ -47,19 +48,56 @@ public class PetBattlePackPopup : BasePanel
 			action();
 	}
 
+	/// <summary>
+	/// One cell per kind of pack the player owns (with how many), then the buy cell that opens the
+	/// shop.
+	/// </summary>
 	private void Refresh()
+	{
+		Clear();
+		List<int> shown = new List<int>();
+		foreach (BattlePack pack in Account.Instance.BattlePacks.Values)
+		{
+			if (shown.Contains(pack.bid))
+				continue;
+			shown.Add(pack.bid);
+			AddItem(pack, true).ClickAction = item => Equip(item.BattlePack);
+		}
+		AddItem(null, true).ClickAction = item => BusinessManagement.ShopBattlepacks(ShowShop, MainController.Instance.RequestErrorHappened);
+	}
+
+	/// <summary>
+	/// The packs for sale; tapping one buys it, and the player's packs show again.
+	/// </summary>
+	private void ShowShop(Dictionary<string, BattlePack> packs)
+	{
+		Clear();
+		foreach (BattlePack pack in packs.Values)
+			AddItem(pack, false).ClickAction = item => Buy(item.BattlePack);
+	}
+
+	private void Clear()
 	{
 		for (int i = grid.transform.childCount - 1; i >= 0; i--)
 			DestroyImmediate(grid.transform.GetChild(i).gameObject);
-		foreach (BattlePack pack in Account.Instance.BattlePacks.Values)
+	}
+
+	private BattlePackItem AddItem(BattlePack pack, bool highlight)
+	{
+		BattlePackItem item = Instantiate(ResourcesManager.GetUIPrefab("BattlePackItem")).GetComponent<BattlePackItem>();
+		item.transform.SetParent(grid.transform, false);
+		item.Init(pack, highlight);
+		return item;
+	}
+
+	private void Buy(BattlePack pack)
+	{
+		if (pack.cost > Account.Instance.Cash)
 		{
-			BattlePack item = pack;
-			ImageItem image = Instantiate(ResourcesManager.GetUIPrefab("Image")).GetComponent<ImageItem>();
-			image.transform.SetParent(grid.transform, false);
-			image.InitAll(pack.Image, pack.Name);
-			image.ImageColor = pack.bid == Account.Instance.Info.equippedBattlepack ? Color.white : Color.gray;
-			image.Clicked += () => Equip(item);
+			MainController.Instance.ShowPopupToOpenCashShop(pack.cost);
+			return;
 		}
+		BusinessManagement.BuyBattlepack(pack.bid.ToString(), Refresh, MainController.Instance.RequestErrorHappened);
 	}
 
 	private void Equip(BattlePack pack)

@@ -19,7 +19,7 @@ public class ArenaTests
 
 	// A player past the tutorial with arena and raid open, the first pet at the arena's level, one battle pack
 	// bought and equipped; signed in again so that the game has this account.
-	GameClient Fighter(string name, int petLevel = 2, bool pack = true)
+	GameClient Fighter(string name, int petLevel = 2, bool pack = true, bool equip = true, System.Action<Player> more = null)
 	{
 		string data;
 		using (GameClient game = new GameClient())
@@ -42,41 +42,133 @@ public class ArenaTests
 				var owned = fixture.Server.Settings.Data["battlePacks"][0].DeepClone().AsObject();
 				owned["id"] = name + "pack";
 				p.Battlepacks.Add(owned);
-				p.EquippedBattlepack = (int)owned["bid"];
+				p.EquippedBattlepack = equip ? (int)owned["bid"] : 0;
 			}
+			more?.Invoke(p);
 		}
 		GameClient again = new GameClient(data);
 		again.WaitFor("username \"" + name + "\"");
 		return again;
 	}
 
-	static void Search(GameClient game)
+	// The HUD's battle button, the arena, the first pet.
+	static string OpenArena(GameClient game)
 	{
 		game.Do("press HUDPanel.OnBattleClick");
 		game.WaitFor("SelectBattleTypePanel");
 		game.Do("press SelectBattleTypePanel.OnArenaClick");
 		game.WaitFor("PetItemStables");
-		System.Console.WriteLine("PRESS: " + game.Do("press PetItemStables.OnClick"));
-		game.WaitFor("ArenaSearchPanel");
+		game.Do("press PetItemStables.OnClick");
+		return game.WaitFor("ArenaSearchPanel");
+	}
+
+	static void Search(GameClient game, bool auto = false)
+	{
+		OpenArena(game);
+		if (auto)
+			game.Do("tap autoBattleToggle");
 		game.Do("press ArenaSearchPanel.OnSearchButtonPressed");
 		game.WaitFor("SearchOpponentPopup");
 	}
 
+	// Runs the frames of both games until the first one's screen shows the text.
+	static string Both(GameClient game, GameClient other, string text)
+	{
+		for (int i = 0; i < 400; i++)
+		{
+			other.Do("frames 3");
+			game.Do("frames 3");
+			string screen = game.Do("screen");
+			if (screen.Contains(text))
+				return screen;
+		}
+		return game.WaitFor(text, 1);
+	}
+
 	[Fact]
-	public void Scratch()
+	public void BattlePacksAreBoughtInTheShop()
+	{
+		using (GameClient game = Fighter("Pam", pack: false))
+		{
+			game.Do("press HUDPanel.OnShopsClick");
+			game.WaitFor("ShopsPanel");
+			game.Do("press ShopsPanel.OnBattlePacks");
+			game.WaitFor("Select battlepack buy pack");
+			game.Do("press BattlePackItem.OnSelected");
+			game.WaitFor("Small battle pack");
+			game.Do("press BattlePackItem#0.OnSelected");
+			string screen = game.WaitFor("amount \"1\"");
+			output.WriteLine(screen);
+			Assert.Contains("goldCountMax \"400/", screen);
+		}
+	}
+
+	[Fact]
+	public void BattlePackIsEquippedAsTheArenaBet()
+	{
+		using (GameClient game = Fighter("Eve", equip: false))
+		{
+			Assert.Contains("searchButton [button*]", OpenArena(game));
+			game.Do("press ArenaSearchPanel.OnBattlePackPressed");
+			game.WaitFor("Small battle pack");
+			game.Do("press BattlePackItem#0.OnSelected");
+			for (int i = 0; i < 50 && fixture.Server.Players.First(p => p.Name == "Eve").EquippedBattlepack == 0; i++)
+				game.Do("frames 3");
+			game.Do("press PetBattlePackPopup.Close");
+			string screen = game.WaitFor("betLabel \"Bet: 100");
+			Assert.Contains("searchButton [button]", screen);
+		}
+	}
+
+	[Fact]
+	public void TwoPlayersSearchingTheArenaAreMatchedAndFight()
 	{
 		using (GameClient a = Fighter("Ari"))
 		using (GameClient b = Fighter("Bea"))
 		{
 			Search(a);
-			output.WriteLine(a.Do("screen"));
 			Search(b);
-			b.Do("frames 20");
-			a.Do("frames 20");
-			b.Do("frames 20");
-			a.Do("frames 20");
+			Both(a, b, "BattlePanel");
+			Both(b, a, "BattlePanel");
 			output.WriteLine(a.Do("screen"));
-			output.WriteLine(b.Do("screen"));
+		}
+	}
+
+	[Fact]
+	public void StoppedSearchLeavesTheQueue()
+	{
+		using (GameClient game = Fighter("Sam"))
+		{
+			Search(game);
+			Assert.Contains(fixture.Server.Arena, e => e.Player?.Name == "Sam");
+			game.Do("press SearchOpponentPopup.OnStopSearch");
+			string screen = game.WaitFor("ArenaSearchPanel");
+			for (int i = 0; i < 20 && screen.Contains("SearchOpponentPopup"); i++)
+				screen = game.WaitFor("ArenaSearchPanel");
+			Assert.DoesNotContain("SearchOpponentPopup", screen);
+			Assert.DoesNotContain(fixture.Server.Arena, e => e.Player?.Name == "Sam");
+		}
+	}
+
+	// The harmless mistakes the arena checks for: a pet below the arena's level can't be picked, a pet with no
+	// abilities can't search.
+	[Fact]
+	public void PetBelowTheArenasLevelOrWithoutAbilitiesDoesNotSearch()
+	{
+		using (GameClient game = Fighter("Low", petLevel: 1))
+		{
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnArenaClick");
+			game.WaitFor("Pet level 2 is needed for the arena.");
+		}
+		using (GameClient game = Fighter("Nab", more: p => p.Pets[0]["abilities"] = new JsonArray()))
+		{
+			OpenArena(game);
+			game.Do("press ArenaSearchPanel.OnSearchButtonPressed");
+			string screen = game.WaitFor("Has no abilities");
+			Assert.DoesNotContain("SearchOpponentPopup", screen);
+			Assert.DoesNotContain(fixture.Server.Arena, e => e.Player?.Name == "Nab");
 		}
 	}
 }
