@@ -171,4 +171,33 @@ public class ArenaTests
 			Assert.DoesNotContain(fixture.Server.Arena, e => e.Player?.Name == "Nab");
 		}
 	}
+
+	// The HUD's battle button, the raid, the first pet: the raid list, bought for the search price.
+	static string OpenRaid(GameClient game)
+	{
+		game.Do("press HUDPanel.OnBattleClick");
+		game.WaitFor("SelectBattleTypePanel");
+		game.Do("press SelectBattleTypePanel.OnRaidClick");
+		game.WaitFor("PetItemStables");
+		game.Do("press PetItemStables.OnClick");
+		return game.WaitFor("RaidPlayerItem");
+	}
+
+	[Fact]
+	public void NextRaidOpponentsAreOthersForTheSearchPrice()
+	{
+		for (int i = 0; i < 4; i++)
+			lock (fixture.Server.Lock)
+				Player.Create(fixture.Server, "Target" + i);
+		using (GameClient game = Fighter("Rai"))
+		{
+			string first = OpenRaid(game);
+			Assert.Contains("goldCountMax \"480/", first);
+			game.Do("press RaidPlayerPanel.GetNextRaidOponents");
+			string next = game.WaitFor("goldCountMax \"460/");
+			output.WriteLine(next);
+			foreach (Player p in fixture.Server.Players.Where(p => first.Contains("playerNameLabel \"" + p.Name + "\"")))
+				Assert.DoesNotContain("playerNameLabel \"" + p.Name + "\"", next);
+		}
+	}
 }

@@ -308,7 +308,8 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// {"seen": [ids]}: for the raid search price, up to RAID_LIST_SIZE other players who can be
-		/// raided and are not among those seen (when all have been seen, the list starts again).
+		/// raided and are not among those seen (when all have been seen, the list starts again). The
+		/// paid account comes as a GetCurrentAccount push.
 		/// </summary>
 		private static Reply BrowseAccoutnsForRaid(Session s, JsonNode body)
 		{
@@ -322,6 +323,7 @@ namespace GameServerStandIn
 			{
 				return Reply.Fail(Errors.ServerFail, "not enough cash for a raid search");
 			}
+			PushAccount(s.Server, s.Player);
 			var list = new JsonArray();
 			foreach (Player p in targets.Where(p => !seen.Contains(p.Id)).Take(RAID_LIST_SIZE))
 			{
@@ -400,6 +402,14 @@ namespace GameServerStandIn
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The account, as a GetCurrentAccount push, where a change is not in the reply.
+		/// </summary>
+		public static void PushAccount(GameServer server, Player player)
+		{
+			player?.Session?.Push(Code.GetCurrentAccount, player.Account(server).ToJsonString());
+		}
 
 		public static JsonNode FindPet(Player player, string id)
 		{
