@@ -5,7 +5,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The player's battle packs: tapping one equips it (tapping the equipped one takes it off); the
-/// buy cell opens the shop. The custom close action, if set, runs once when the popup closes.
+/// buy cell opens the shop. While subscribing to the arena, tapping a pack stakes it instead and
+/// Subscribe starts the search. The custom close action, if set, runs once when the popup closes.
 /// </summary>
 public class PetBattlePackPopup : BasePanel
 {
@@ -61,7 +62,14 @@ public class PetBattlePackPopup : BasePanel
 			if (shown.Contains(pack.bid))
 				continue;
 			shown.Add(pack.bid);
-			AddItem(pack, true).ClickAction = item => Equip(item.BattlePack);
+			BattlePackItem owned = AddItem(pack, true);
+			if (Account.Instance.IsSubscribeActive)
+			{
+				owned.SetLightState(Account.Instance.SubscribedBattlepacks.Contains(pack.bid));
+				owned.ClickAction = item => Stake(item);
+			}
+			else
+				owned.ClickAction = item => Equip(item.BattlePack);
 		}
 		AddItem(null, true).ClickAction = item => BusinessManagement.ShopBattlepacks(ShowShop, MainController.Instance.RequestErrorHappened);
 	}
@@ -98,6 +106,28 @@ public class PetBattlePackPopup : BasePanel
 			return;
 		}
 		BusinessManagement.BuyBattlepack(pack.bid.ToString(), Refresh, MainController.Instance.RequestErrorHappened);
+	}
+
+	/// <summary>
+	/// Subscribing: a tapped pack is staked in the subscribed search, or no longer.
+	/// </summary>
+	private void Stake(BattlePackItem item)
+	{
+		List<int> staked = Account.Instance.SubscribedBattlepacks;
+		if (!staked.Remove(item.BattlePack.bid))
+			staked.Add(item.BattlePack.bid);
+		item.SetLightState(staked.Contains(item.BattlePack.bid));
+	}
+
+	/// <summary>
+	/// Starts the subscribed search with the subscribed pets and the staked packs.
+	/// </summary>
+	public void Subscribe()
+	{
+		if (!Account.Instance.IsSubscribeActive || Account.Instance.SubscribedBattlepacks.Count == 0)
+			return;
+		ScreenController.Instance.CloseAll();
+		ArenaMatchController.CreateMatch(Account.Instance.SubscribedPets, Account.Instance.SubscribedBattlepacks, false, null);
 	}
 
 	private void Equip(BattlePack pack)

@@ -200,4 +200,47 @@ public class ArenaTests
 				Assert.DoesNotContain("playerNameLabel \"" + p.Name + "\"", next);
 		}
 	}
+
+	// The battle panel's subscribe toggle: the first pet, the first pack staked; the queue keeps the player.
+	static void Subscribe(GameClient game)
+	{
+		game.Do("press HUDPanel.OnBattleClick");
+		game.WaitFor("SelectBattleTypePanel");
+		game.Do("tap subscribeToogle");
+		game.WaitFor("ConfirmPopupPanel");
+		game.Do("press ConfirmPopupPanel.OnOk");
+		game.WaitFor("continueButton");
+		game.Do("press PetItemStables.OnClick");
+		game.Do("press PetSelectionPanel.SubscribeContinue");
+		game.WaitFor("PetBattlePackPopup");
+		game.Do("press BattlePackItem#0.OnSelected");
+		game.Do("press PetBattlePackPopup.Subscribe");
+		game.Do("frames 5");
+	}
+
+	[Fact]
+	public void SubscribedPlayerWaitsInTheArenaQueue()
+	{
+		using (GameClient game = Fighter("Sue"))
+		{
+			Subscribe(game);
+			output.WriteLine(game.WaitFor("HUDPanel"));
+			Assert.Contains(fixture.Server.Arena, e => e.Player?.Name == "Sue" && e.Bids.Count == 1);
+		}
+	}
+
+	[Fact]
+	public void DeclinedSubscriptionMatchIsRefusedToTheOpponent()
+	{
+		using (GameClient a = Fighter("Dex"))
+		using (GameClient b = Fighter("Fay"))
+		{
+			Subscribe(a);
+			Search(b);
+			string found = Both(a, b, "ArenaOpponentFound");
+			Assert.Contains("Fay", found);
+			a.Do("press ArenaOpponentFound.Decline");
+			output.WriteLine(Both(b, a, "Arena opponent refused"));
+		}
+	}
 }
