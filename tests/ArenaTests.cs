@@ -15,6 +15,24 @@ public class ArenaTests
 	{
 		this.fixture = fixture;
 		this.output = output;
+		// Players of earlier tests may still be queued.
+		lock (fixture.Server.Lock)
+			fixture.Server.Arena.Clear();
+	}
+
+	// Runs the game's frames until the server's state holds.
+	void Until(GameClient game, System.Func<Player, bool> holds, string name)
+	{
+		System.DateTime end = System.DateTime.UtcNow.AddSeconds(20);
+		while (System.DateTime.UtcNow < end)
+		{
+			lock (fixture.Server.Lock)
+				if (fixture.Server.Players.Any(p => p.Name == name && holds(p)))
+					return;
+			game.Do("frames 3");
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.Fail(name + " never got there");
 	}
 
 	// A player past the tutorial with arena and raid open, the first pet at the arena's level, one battle pack
@@ -26,8 +44,7 @@ public class ArenaTests
 		{
 			LoginTests.SignUp(game, name);
 			// The first pet comes after the city.
-			for (int i = 0; i < 100 && !fixture.Server.Players.Any(x => x.Name == name && x.Pets.Count > 0); i++)
-				game.Do("frames 5");
+			Until(game, p => p.Pets.Count > 0, name);
 			data = game.DataDir;
 		}
 		lock (fixture.Server.Lock)
@@ -74,15 +91,17 @@ public class ArenaTests
 	// Runs the frames of both games until the first one's screen shows the text.
 	static string Both(GameClient game, GameClient other, string text)
 	{
-		for (int i = 0; i < 400; i++)
+		System.DateTime end = System.DateTime.UtcNow.AddSeconds(20);
+		while (System.DateTime.UtcNow < end)
 		{
 			other.Do("frames 3");
-			game.Do("frames 3");
 			string screen = game.Do("screen");
 			if (screen.Contains(text))
 				return screen;
+			game.Do("frames 3");
+			System.Threading.Thread.Sleep(5);
 		}
-		return game.WaitFor(text, 1);
+		return game.WaitFor(text, 0);
 	}
 
 	[Fact]
@@ -112,8 +131,9 @@ public class ArenaTests
 			game.Do("press ArenaSearchPanel.OnBattlePackPressed");
 			game.WaitFor("Small battle pack");
 			game.Do("press BattlePackItem#0.OnSelected");
-			for (int i = 0; i < 50 && fixture.Server.Players.First(p => p.Name == "Eve").EquippedBattlepack == 0; i++)
-				game.Do("frames 3");
+			Until(game, p => p.EquippedBattlepack != 0, "Eve");
+			// The reply, with the account, comes right after.
+			game.Do("wait 0.5");
 			game.Do("press PetBattlePackPopup.Close");
 			string screen = game.WaitFor("betLabel \"Bet: 100");
 			Assert.Contains("searchButton [button]", screen);
@@ -142,8 +162,8 @@ public class ArenaTests
 			Search(game);
 			Assert.Contains(fixture.Server.Arena, e => e.Player?.Name == "Sam");
 			game.Do("press SearchOpponentPopup.OnStopSearch");
-			string screen = game.WaitFor("ArenaSearchPanel");
-			for (int i = 0; i < 20 && screen.Contains("SearchOpponentPopup"); i++)
+			string screen = game.Do("screen");
+			for (System.DateTime end = System.DateTime.UtcNow.AddSeconds(20); screen.Contains("SearchOpponentPopup") && System.DateTime.UtcNow < end; )
 				screen = game.WaitFor("ArenaSearchPanel");
 			Assert.DoesNotContain("SearchOpponentPopup", screen);
 			Assert.DoesNotContain(fixture.Server.Arena, e => e.Player?.Name == "Sam");
@@ -241,6 +261,77 @@ public class ArenaTests
 			Assert.Contains("Fay", found);
 			a.Do("press ArenaOpponentFound.Decline");
 			output.WriteLine(Both(b, a, "Arena opponent refused"));
+		}
+	}
+
+	// Two friends; the first challenges the second from the friends panel with the first pet.
+	void Challenge(GameClient a, GameClient b, string friend)
+	{
+		a.Do("press HUDPanel.OnFriendsClick");
+		a.WaitFor("playerName \"" + friend);
+		a.Do("press FriendItem.FightRequest");
+		a.WaitFor("PetItemStables");
+		a.Do("press PetItemStables.OnClick");
+		a.WaitFor("SearchOpponentPopup");
+		Both(b, a, "FriendChallangePopup");
+	}
+
+	void MakeFriends(string a, string b)
+	{
+		lock (fixture.Server.Lock)
+		{
+			Player pa = fixture.Server.Players.First(p => p.Name == a), pb = fixture.Server.Players.First(p => p.Name == b);
+			pa.Friends.Add(pb);
+			pb.Friends.Add(pa);
+		}
+	}
+
+	[Fact]
+	public void FriendChallengedFromTheFriendsListAcceptsAndTheyFight()
+	{
+		using (GameClient b = Fighter("Guy"))
+		using (GameClient a = Fighter("Hal"))
+		{
+			MakeFriends("Guy", "Hal");
+			Challenge(a, b, "Guy");
+			b.Do("press FriendChallangePopup.OnAccept");
+			b.WaitFor("PetItemStables");
+			b.Do("press PetItemStables.OnClick");
+			Both(a, b, "BattlePanel");
+			Both(b, a, "BattlePanel");
+		}
+	}
+
+	[Fact]
+	public void DeclinedChallengeIsToldToTheChallenger()
+	{
+		using (GameClient b = Fighter("Ike"))
+		using (GameClient a = Fighter("Joe"))
+		{
+			MakeFriends("Ike", "Joe");
+			Challenge(a, b, "Ike");
+			b.Do("press FriendChallangePopup.OnCancel");
+			string screen = Both(a, b, "Friend challange friend cancel");
+			Assert.DoesNotContain("SearchOpponentPopup", screen);
+		}
+	}
+
+	// A friend who is not connected can't be challenged: the relay answers an error, the game says so.
+	[Fact]
+	public void ChallengeToAFriendWhoIsNotConnectedSaysSo()
+	{
+		using (GameClient a = Fighter("Kim"))
+		{
+			lock (fixture.Server.Lock)
+				Player.Create(fixture.Server, "Lea");
+			MakeFriends("Kim", "Lea");
+			a.Do("press HUDPanel.OnFriendsClick");
+			a.WaitFor("playerName \"Lea");
+			a.Do("press FriendItem.FightRequest");
+			a.WaitFor("PetItemStables");
+			a.Do("press PetItemStables.OnClick");
+			string screen = a.WaitFor("Friend challange friend offline");
+			Assert.DoesNotContain("SearchOpponentPopup", screen);
 		}
 	}
 }

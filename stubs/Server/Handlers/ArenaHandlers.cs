@@ -214,18 +214,19 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// {"entryId"}: the player takes the match; once both sides have, the fight starts and each
-		/// gets its id as an AsyncJoinArena push {"fightId"}.
+		/// gets its id as an AsyncJoinArena push {"fightId"}. When the opponent has left meanwhile,
+		/// the AsyncArenaRefuse push has told the player.
 		/// </summary>
 		private static Reply ConfirmArenaMatch(Session s, JsonNode body)
 		{
 			string entryId = (string)body["entryId"];
-			ArenaEntry entry = s.Server.Arena.FirstOrDefault(e => e.EntryId == entryId && e.Player == s.Player && e.Opponent != null);
+			ArenaEntry entry = s.Server.Arena.FirstOrDefault(e => e.EntryId == entryId && e.Player == s.Player);
 			if (entry == null)
 			{
 				return Reply.Fail(Errors.FightHasEndedOrDidNotExist, "no such match");
 			}
 			entry.Confirmed = true;
-			if (entry.Opponent.Confirmed)
+			if (entry.Opponent != null && entry.Opponent.Confirmed)
 			{
 				s.Server.Arena.Remove(entry);
 				s.Server.Arena.Remove(entry.Opponent);
@@ -263,13 +264,17 @@ namespace GameServerStandIn
 				server.Arena.Remove(entry);
 				if (entry.Opponent != null)
 				{
-					server.Arena.Remove(entry.Opponent);
+					if (entry.Opponent.Player == null)
+					{
+						server.Arena.Remove(entry.Opponent);
+					}
 					if (refuse)
 					{
 						string message = new JsonObject { ["accountId"] = player.Id }.ToJsonString();
 						entry.Opponent.Player?.Session?.Push(Code.AsyncArenaRefuse, message);
 					}
 					entry.Opponent.Opponent = null;
+					entry.Opponent.Confirmed = false;
 				}
 			}
 		}
