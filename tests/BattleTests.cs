@@ -38,14 +38,18 @@ public class BattleTests
 		game.WaitFor("PetDetailsPanel");
 	}
 
-	// The beast card's battle button, the player's pet, then the intro skipped: the player's first turn.
+	// The beast card's battle button and the player's pet; after the intro, the player's first turn.
 	static void StartFight(GameClient game)
 	{
 		game.Do("press PetDetailsPanel.OnBattleClick");
 		game.WaitFor("PetItemStables");
 		game.Do("press PetItemStables#0.OnClick");
-		game.WaitFor("IntroBattleController");
-		game.Do("press IntroBattleController.Skip");
+		FirstTurn(game);
+	}
+
+	static void FirstTurn(GameClient game)
+	{
+		game.WaitFor("round \"Round 1\"");
 		game.WaitFor("skipTurnButton [button]");
 	}
 
@@ -77,6 +81,37 @@ public class BattleTests
 				Assert.Equal(2, player.LastBeastOpenned);
 				Assert.Equal(string.Empty, player.FightId);
 			}
+		}
+	}
+
+	[Fact]
+	public void GivingUpLosesAnAttemptAndTheNextFightShowsItsOwnResultAfterASkippedTurn()
+	{
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Quitter");
+			StartFight(game);
+			game.Do("press BattlePanel.OnSettingsClick");
+			game.Do("press BattleSettingsPopup.OnGiveUp");
+			game.WaitFor("defeatResultLabel \"Defeat\"");
+			game.WaitFor("battleResultDescription \"You gave up.\"");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			Player player = Player("Quitter");
+			lock (fixture.Server.Lock)
+				Assert.Equal(4, FightHandlers.BeastFightsLeft(fixture.Server, player));
+
+			// The same beast again from its card: a skipped turn, the beast's bite, then a win.
+			game.WaitFor("PetDetailsPanel");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			FirstTurn(game);
+			game.Do("press BattlePanel.SkipTurnClick");
+			game.WaitFor("healthLabelValue \"90\"");
+			game.WaitFor("skipTurnButton [button]");
+			lock (fixture.Server.Lock)
+				player.Fight.Sides[1].Health = 1;
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
 		}
 	}
 }
