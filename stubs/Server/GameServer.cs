@@ -72,6 +72,7 @@ namespace GameServerStandIn
 			BusinessHandlers.Register(this);
 			FriendHandlers.Register(this);
 			ArenaHandlers.Register(this);
+			FightHandlers.Register(this);
 		}
 
 		public static GameServer Start(int httpPort, int tcpPort)
