@@ -148,9 +148,34 @@ public class ArenaTests
 		{
 			Search(a);
 			Search(b);
-			Both(a, b, "BattlePanel");
-			Both(b, a, "BattlePanel");
-			output.WriteLine(a.Do("screen"));
+			Both(a, b, "skipTurnButton");
+			Both(b, a, "skipTurnButton");
+			// Bea gives up: Ari wins Bea's stake and the rating, Bea's pack is spent.
+			b.Do("press BattlePanel.OnSettingsClick");
+			b.Do("press BattleSettingsPopup.OnGiveUp");
+			Both(b, a, "defeatResultLabel \"Defeat\"");
+			Both(a, b, "victoryResultLabel \"Victory!\"");
+			Both(a, b, "gainedLabel \"100");
+			lock (fixture.Server.Lock)
+			{
+				Player ari = fixture.Server.Players.First(p => p.Name == "Ari"), bea = fixture.Server.Players.First(p => p.Name == "Bea");
+				Assert.Equal((600, 10, 0), (ari.Coins, ari.Rating, bea.Rating));
+				Assert.Empty(bea.Battlepacks);
+				Assert.Equal("Arena", (string)ari.FightLogs[0]["fightType"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void ArenaAutoBattleAgainstTheAIShowsItsResult()
+	{
+		using (GameClient game = Fighter("Ace"))
+		{
+			Search(game, auto: true);
+			string screen = game.WaitFor("AutoBattleEndPopup");
+			output.WriteLine(screen);
+			lock (fixture.Server.Lock)
+				Assert.Equal("Arena", (string)fixture.Server.Players.First(p => p.Name == "Ace").FightLogs[0]["fightType"]);
 		}
 	}
 

@@ -41,6 +41,8 @@ namespace GameServerStandIn
 		public DateTime BeastsRegenerationEndsAt = DateTime.MinValue;
 		public int ExtraBeastSlots;
 		public int BeastsDefeated;
+		public int ArenaWins;
+		public int RaidWins;
 		public int EquippedBattlepack;
 		/// <summary>
 		/// The battle packs the player owns, each under an id of its own (BattlePack.Parse).
@@ -177,7 +179,7 @@ namespace GameServerStandIn
 				["id"] = Id, ["name"] = Name, ["nameTag"] = NameTag, ["email"] = Email,
 				["level"] = Level, ["xp"] = Xp, ["rating"] = Rating, ["globalRank"] = rank,
 				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
-				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = BeastsDefeated },
+				["wins"] = new JsonObject { ["Arenas"] = ArenaWins, ["Raids"] = RaidWins, ["BeastsDefeated"] = BeastsDefeated },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = 0, ["extraBeastSlots"] = ExtraBeastSlots, ["favouritePetId"] = string.Empty,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = new JsonArray(),

@@ -38,6 +38,7 @@ namespace GameServerStandIn
 			server.Handlers[Code.LeaveArena] = LeaveArena;
 			server.Handlers[Code.BrowseAccoutnsForRaid] = BrowseAccoutnsForRaid;
 			server.Handlers[Code.CheckRaidPlayer] = CheckRaidPlayer;
+			server.Handlers[Code.StartRaid] = StartRaid;
 			server.Handlers[Code.ShopBattlepacks] = ShopBattlepacks;
 			server.Handlers[Code.BuyBattlepack] = BuyBattlepack;
 		}
@@ -236,15 +237,96 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// The arena fight of a confirmed match: its id to both players.
+		/// The arena fight of a confirmed match: its id to both players (AsyncJoinArena). A player who
+		/// searched with useAI gets the whole fight played at once, and its last turn (AsyncFightData).
 		/// </summary>
 		private static void StartArenaFight(GameServer server, ArenaEntry a, ArenaEntry b)
 		{
-			string fightId = Guid.NewGuid().ToString("N");
+			Fighter fa = Side(server, a), fb = Side(server, b);
+			var fight = new Fight(server, "Arena", fa, fb);
+			fight.Finish = (f, side) => side.Player == null ? null : ArenaResult(server, f, side, side == fa ? a : b, side == fa ? b : a);
 			foreach (ArenaEntry e in new[] { a, b })
 			{
-				e.Player?.Session?.Push(Code.AsyncJoinArena, new JsonObject { ["fightId"] = fightId }.ToJsonString());
+				if (e.Player != null && !e.UseAI)
+				{
+					e.Player.Fight = fight;
+					e.Player.FightId = fight.Id;
+					e.Player.BattleType = "JoiningArena";
+				}
 			}
+			fight.Start();
+			foreach (ArenaEntry e in new[] { a, b })
+			{
+				e.Player?.Session?.Push(Code.AsyncJoinArena, new JsonObject { ["fightId"] = fight.Id }.ToJsonString());
+				if (e.Player != null && e.UseAI)
+				{
+					e.Player.Session?.Push(Code.AsyncFightData, fight.LastTurn[e == a ? fa : fb].ToJsonString());
+				}
+			}
+		}
+
+		/// <summary>
+		/// A side of the fight: the player's pet (moved by the server with useAI), or the AI's.
+		/// </summary>
+		private static Fighter Side(GameServer server, ArenaEntry e)
+		{
+			Fighter f;
+			if (e.Player != null)
+			{
+				f = FightHandlers.PlayerSide(server, e.Player, e.Pet.AsObject());
+			}
+			else
+			{
+				f = Fighter.Of(server, e.Pet, "ai-" + e.EntryId, "AI");
+			}
+			f.Ai = e.Player == null || e.UseAI;
+			return f;
+		}
+
+		/// <summary>
+		/// The arena's result for a player: the winner takes the loser's stake (its pack's price, in
+		/// cash up to the vault), the loser's pack is spent; the rating moves by the settings'
+		/// arena.ratingWin / ratingLoss. The last turn shows the reward and the new rating.
+		/// </summary>
+		private static JsonObject ArenaResult(GameServer server, Fight fight, Fighter side, ArenaEntry mine, ArenaEntry his)
+		{
+			Player player = mine.Player;
+			bool won = fight.Winner == side;
+			var cash = new JsonObject();
+			if (won && his.Bid != 0)
+			{
+				int coins = (int)Fighter.Num(SettingsPack(server, his.Bid)["price"]["coins"]);
+				coins = Math.Max(0, Math.Min(coins, player.MaxGold(server) - player.Coins));
+				player.Coins += coins;
+				cash["coins"] = coins;
+			}
+			else if (!won && mine.Bid != 0)
+			{
+				JsonObject spent = player.Battlepacks.FirstOrDefault(p => (int)p["bid"] == mine.Bid);
+				player.Battlepacks.Remove(spent);
+				if (player.EquippedBattlepack == mine.Bid && !player.Battlepacks.Any(p => (int)p["bid"] == mine.Bid))
+				{
+					player.EquippedBattlepack = 0;
+				}
+			}
+			MoveRating(server, player, won);
+			var reward = new JsonObject { ["cash"] = cash, ["xp"] = 0, ["petId"] = 0 };
+			FightHandlers.Close(player, fight, side, reward);
+			if (won)
+			{
+				player.ArenaWins++;
+			}
+			return new JsonObject { ["reward"] = reward, ["rating"] = player.Rating };
+		}
+
+		/// <summary>
+		/// A won arena fight or raid adds the settings' arena.ratingWin; a lost one takes ratingLoss,
+		/// down to 0 at most.
+		/// </summary>
+		public static void MoveRating(GameServer server, Player player, bool won)
+		{
+			JsonNode arena = server.Settings.Data["arena"];
+			player.Rating = Math.Max(0, player.Rating + (won ? (int)arena["ratingWin"] : -(int)arena["ratingLoss"]));
 		}
 
 		/// <summary>
@@ -363,6 +445,78 @@ namespace GameServerStandIn
 				result[(string)id] = p != null && Raidable(p);
 			}
 			return Reply.Ok(result);
+		}
+
+		/// <summary>
+		/// {"petId", "opponent", "useAI"}: for the raid price, the player's pet against the pet guarding
+		/// that player's city (or, with no guard, their pet of the highest level), which the server moves.
+		/// Manual: replies {"fightId"} and the turns follow; with useAI the server plays both sides and
+		/// pushes only the last turn (the client takes it for the answer).
+		/// </summary>
+		private static Reply StartRaid(Session s, JsonNode body)
+		{
+			Player player = s.Player;
+			Player target = s.Server.FindPlayer(p => p.Id == (string)body["opponent"]);
+			JsonObject pet = FightHandlers.OwnPet(player, (string)body["petId"]);
+			bool ai = body["useAI"] != null && (bool)body["useAI"];
+			if (player.Fight != null)
+			{
+				return Reply.Fail(Errors.CanNotProcessMessageInStateInFight, "a fight is open");
+			}
+			if (target == null || target == player || !Raidable(target))
+			{
+				return Reply.Fail(Errors.PlayerAlreadyBeingRaided, "that player can't be raided now");
+			}
+			JsonNode guard = GuardPet(target) ?? target.Pets.OrderByDescending(p => (int)p["level"]).FirstOrDefault();
+			if (pet == null || (int)pet["level"] < (int)s.Server.Settings.Data["minPetLevelForRaid"] || guard == null)
+			{
+				return Reply.Fail(Errors.ServerFail, "no such pet at the raid's level, or nothing to raid");
+			}
+			if (!player.Pay(RaidPrice(s.Server, player)))
+			{
+				return Reply.Fail(Errors.ServerFail, "not enough cash for a raid");
+			}
+			Fighter me = FightHandlers.PlayerSide(s.Server, player, pet);
+			me.Ai = ai;
+			Fighter defender = FightHandlers.PlayerSide(s.Server, target, guard.AsObject());
+			defender.Ai = true;
+			var fight = new Fight(s.Server, "Raid", me, defender);
+			fight.Finish = (f, side) => side == me ? RaidResult(s.Server, f, me, defender, player, target) : null;
+			target.FightId = fight.Id;
+			if (ai)
+			{
+				fight.Start();
+				s.Push(Code.AsyncFightData, fight.LastTurn[me].ToJsonString());
+				return null;
+			}
+			FightHandlers.Open(player, fight, "Raid");
+			return Reply.Ok(new JsonObject { ["fightId"] = fight.Id });
+		}
+
+		/// <summary>
+		/// A raid's result: a won raid takes the loot (MaxLoot, up to the raider's vault) from the raided
+		/// city; the raider's rating moves as in the arena, the raided player's the other way. Both get it
+		/// in their fight log.
+		/// </summary>
+		private static JsonObject RaidResult(GameServer server, Fight fight, Fighter me, Fighter defender, Player player, Player target)
+		{
+			bool won = fight.Winner == me;
+			var cash = new JsonObject();
+			if (won)
+			{
+				int loot = Math.Max(0, Math.Min(MaxLoot(server, target), player.MaxGold(server) - player.Coins));
+				target.Coins -= loot;
+				player.Coins += loot;
+				cash["coins"] = loot;
+				player.RaidWins++;
+			}
+			MoveRating(server, player, won);
+			MoveRating(server, target, !won);
+			target.FightId = string.Empty;
+			var reward = new JsonObject { ["cash"] = cash, ["xp"] = 0, ["petId"] = 0 };
+			FightHandlers.Close(player, fight, me, reward);
+			FightHandlers.Close(target, fight, defender, new JsonObject { ["cash"] = new JsonObject { ["coins"] = -(int)Fighter.Num(cash["coins"]) } });
+			return new JsonObject { ["reward"] = reward, ["rating"] = player.Rating };
 		}
 
 		#endregion
