@@ -2,19 +2,16 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using GameServerStandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 // The arena, raid and battle pack jobs, each run from the start as a player would, through the device commands.
 [Collection("game")]
 public class ArenaTests
 {
 	readonly ServerFixture fixture;
-	readonly ITestOutputHelper output;
 
-	public ArenaTests(ServerFixture fixture, ITestOutputHelper output)
+	public ArenaTests(ServerFixture fixture)
 	{
 		this.fixture = fixture;
-		this.output = output;
 		// Players of earlier tests may still be queued.
 		lock (fixture.Server.Lock)
 			fixture.Server.Arena.Clear();
@@ -117,7 +114,6 @@ public class ArenaTests
 			game.WaitFor("Small battle pack");
 			game.Do("press BattlePackItem#0.OnSelected");
 			string screen = game.WaitFor("amount \"1\"");
-			output.WriteLine(screen);
 			Assert.Contains("goldCountMax \"400/", screen);
 		}
 	}
@@ -173,7 +169,7 @@ public class ArenaTests
 		{
 			Search(game, auto: true);
 			string screen = game.WaitFor("AutoBattleEndPopup");
-			output.WriteLine(screen);
+			Assert.Contains("enemyPetName \"AI\"", screen);
 			lock (fixture.Server.Lock)
 				Assert.Equal("Arena", (string)fixture.Server.Players.First(p => p.Name == "Ace").FightLogs[0]["fightType"]);
 		}
@@ -185,7 +181,7 @@ public class ArenaTests
 		using (GameClient game = Fighter("Sam"))
 		{
 			Search(game);
-			Assert.Contains(fixture.Server.Arena, e => e.Player?.Name == "Sam");
+			Until(game, p => fixture.Server.Arena.Any(e => e.Player == p), "Sam");
 			game.Do("press SearchOpponentPopup.OnStopSearch");
 			string screen = game.Do("screen");
 			for (System.DateTime end = System.DateTime.UtcNow.AddSeconds(20); screen.Contains("SearchOpponentPopup") && System.DateTime.UtcNow < end; )
@@ -240,7 +236,6 @@ public class ArenaTests
 			Assert.Contains("goldCountMax \"480/", first);
 			game.Do("press RaidPlayerPanel.GetNextRaidOponents");
 			string next = game.WaitFor("goldCountMax \"460/");
-			output.WriteLine(next);
 			foreach (Player p in fixture.Server.Players.Where(p => first.Contains("playerNameLabel \"" + p.Name + "\"")))
 				Assert.DoesNotContain("playerNameLabel \"" + p.Name + "\"", next);
 		}
@@ -269,8 +264,25 @@ public class ArenaTests
 		using (GameClient game = Fighter("Sue"))
 		{
 			Subscribe(game);
-			output.WriteLine(game.WaitFor("HUDPanel"));
-			Assert.Contains(fixture.Server.Arena, e => e.Player?.Name == "Sue" && e.Bids.Count == 1);
+			Until(game, p => fixture.Server.Arena.Any(e => e.Player == p && e.Bids.Count == 1), "Sue");
+		}
+	}
+
+	[Fact]
+	public void AcceptedSubscriptionMatchIsConfiguredAndFought()
+	{
+		using (GameClient a = Fighter("Mia"))
+		using (GameClient b = Fighter("Ned"))
+		{
+			Subscribe(a);
+			Search(b);
+			Both(a, b, "ArenaOpponentFound");
+			a.Do("press ArenaOpponentFound.Accept");
+			string config = a.WaitFor("BattleConfigurationPopup");
+			Assert.Contains("hisName \"Ned\"", config);
+			a.Do("press BattleConfigurationPopup.Battle");
+			Both(a, b, "skipTurnButton");
+			Both(b, a, "skipTurnButton");
 		}
 	}
 
@@ -285,7 +297,7 @@ public class ArenaTests
 			string found = Both(a, b, "ArenaOpponentFound");
 			Assert.Contains("Fay", found);
 			a.Do("press ArenaOpponentFound.Decline");
-			output.WriteLine(Both(b, a, "Arena opponent refused"));
+			Both(b, a, "Arena opponent refused");
 		}
 	}
 
@@ -357,6 +369,65 @@ public class ArenaTests
 			a.Do("press PetItemStables.OnClick");
 			string screen = a.WaitFor("Friend challange friend offline");
 			Assert.DoesNotContain("SearchOpponentPopup", screen);
+		}
+	}
+
+	// A player to raid, signed in last: the first pet at the raid's level, guarding the city or not.
+	void Target(string name, bool guard)
+	{
+		lock (fixture.Server.Lock)
+		{
+			Player p = Player.Create(fixture.Server, name);
+			JsonObject pet = PetHandlers.NewPet(PetHandlers.SettingsPet(fixture.Server, 1));
+			pet["level"] = 2;
+			p.Pets.Add(pet);
+			if (guard)
+				p.GuardPetIds.Add((string)pet["id"]);
+		}
+	}
+
+	static void Raid(GameClient game, string target)
+	{
+		OpenRaid(game);
+		game.WaitFor("playerNameLabel \"" + target + "\"");
+		game.Do("press RaidPlayerItem#0.OnClick");
+		game.Do("press RaidPlayerPanel.StartRaidButton");
+		game.WaitFor("ConfirmPopupPanel");
+		game.Do("press ConfirmPopupPanel.OnOk");
+	}
+
+	[Fact]
+	public void RaidBeatsTheGuardAndTakesTheLoot()
+	{
+		using (GameClient game = Fighter("Ray"))
+		{
+			Target("Tam", guard: true);
+			Raid(game, "Tam");
+			game.WaitFor("skipTurnButton [button]");
+			lock (fixture.Server.Lock)
+				fixture.Server.Players.First(p => p.Name == "Ray").Fight.Sides[1].Health = 1;
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+			game.WaitFor("gainedLabel \"200");
+			lock (fixture.Server.Lock)
+			{
+				Player ray = fixture.Server.Players.First(p => p.Name == "Ray"), tam = fixture.Server.Players.First(p => p.Name == "Tam");
+				// 500, less the search and the raid (20 each), and Tam's unguarded 40%.
+				Assert.Equal((660, 10, 300), (ray.Coins, ray.Rating, tam.Coins));
+				Assert.Equal("Raid", (string)tam.FightLogs[0]["fightType"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void CityWithoutAGuardIsRaidedAutomatically()
+	{
+		using (GameClient game = Fighter("Uma"))
+		{
+			Target("Vic", guard: false);
+			Raid(game, "Vic");
+			string screen = game.WaitFor("AutoBattleEndPopup");
+			Assert.Contains("enemyPetName \"Vic\"", screen);
 		}
 	}
 }

@@ -395,13 +395,13 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// {"seen": [ids]}: for the raid search price, up to RAID_LIST_SIZE other players who can be
-		/// raided and are not among those seen (when all have been seen, the list starts again). The
+		/// raided and are not among those seen, the last signed in first (when all have been seen, the list starts again). The
 		/// paid account comes as a GetCurrentAccount push.
 		/// </summary>
 		private static Reply BrowseAccoutnsForRaid(Session s, JsonNode body)
 		{
 			var seen = new HashSet<string>(body["seen"]?.AsArray().Select(id => (string)id) ?? Enumerable.Empty<string>());
-			List<Player> targets = s.Server.Players.Where(p => p != s.Player && Raidable(p)).ToList();
+			List<Player> targets = s.Server.Players.Where(p => p != s.Player && Raidable(p)).OrderByDescending(p => p.LastAction).ToList();
 			if (targets.All(p => seen.Contains(p.Id)))
 			{
 				seen.Clear();
@@ -451,7 +451,7 @@ namespace GameServerStandIn
 		/// {"petId", "opponent", "useAI"}: for the raid price, the player's pet against the pet guarding
 		/// that player's city (or, with no guard, their pet of the highest level), which the server moves.
 		/// Manual: replies {"fightId"} and the turns follow; with useAI the server plays both sides and
-		/// pushes only the last turn (the client takes it for the answer).
+		/// pushes only the last turn (the client takes it for the answer). The paid account is pushed.
 		/// </summary>
 		private static Reply StartRaid(Session s, JsonNode body)
 		{
@@ -487,8 +487,10 @@ namespace GameServerStandIn
 			{
 				fight.Start();
 				s.Push(Code.AsyncFightData, fight.LastTurn[me].ToJsonString());
+				PushAccount(s.Server, player);
 				return null;
 			}
+			PushAccount(s.Server, player);
 			FightHandlers.Open(player, fight, "Raid");
 			return Reply.Ok(new JsonObject { ["fightId"] = fight.Id });
 		}
