@@ -22,12 +22,27 @@ public class BattleTests
 			return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
-	// A new player, then the HUD's battle button, the forest, the first chapter and its beast's card.
-	static void OpenBeast(GameClient game, string name, int beast = 0)
+	// A new player, past the inviter's popup and the village tutorial (its speeches, the arena and raid unlocks).
+	static void SignUp(GameClient game, string name)
 	{
 		LoginTests.SignUp(game, name);
 		game.Do("press EnterReferralIdPopup.CloseByInputButton");
-		game.Do("press ConfirmPopupPanel.OnOk");
+		foreach (string speech in new[] { "Welcome to your city", "The arena is open now", "Raids are open now", "You are ready" })
+		{
+			game.WaitFor(speech);
+			game.Do("press ConfirmPopupPanel.OnOk");
+			if (speech == "The arena is open now" || speech == "Raids are open now")
+			{
+				game.WaitFor("SelectBattleTypePanel");
+				game.Do("press SelectBattleTypePanel.CloseByInputButton");
+			}
+		}
+	}
+
+	// A new player, then the HUD's battle button, the forest, the first chapter and its beast's card.
+	static void OpenBeast(GameClient game, string name, int beast = 0)
+	{
+		SignUp(game, name);
 		game.Do("press HUDPanel.OnBattleClick");
 		game.WaitFor("SelectBattleTypePanel");
 		game.Do("press SelectBattleTypePanel.OnForestClick");
@@ -112,6 +127,107 @@ public class BattleTests
 				player.Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");
 			game.WaitFor("victoryResultLabel \"Victory!\"");
+		}
+	}
+
+	// Changes the signed-in player's state on the server, then pushes the account as the server does after a change.
+	void Change(string name, Action<Player> change)
+	{
+		lock (fixture.Server.Lock)
+		{
+			Player player = fixture.Server.Players.Last(p => p.Name == name);
+			change(player);
+			player.Session.Push(Code.GetCurrentAccount, player.Account(fixture.Server).ToJsonString());
+		}
+	}
+
+	[Fact]
+	public void AutoFightOfAPassedChapterPaysItsPriceAndShowsTheResultAtOnce()
+	{
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Lazy");
+			// The first chapter's two beasts beaten.
+			Change("Lazy", p =>
+			{
+				p.LastChapterOpenned = 2;
+				p.BeastsStars.Add(new JsonObject { ["chapter"] = 1, ["beast"] = 1, ["stars"] = 3 });
+				p.BeastsStars.Add(new JsonObject { ["chapter"] = 1, ["beast"] = 2, ["stars"] = 3 });
+			});
+			game.WaitFor("diamondsCount \"10\"");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.Do("press ChapterItem#0.OnClick");
+			game.Do("press BeastItem#0.OnClick");
+			game.WaitFor("autofight [toggle off]");
+			game.Do("tap autofight");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.Do("press PetDetailsPanel.OnAutoBattleClick");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("AutoBattleEndPopup");
+			game.WaitFor("gainedLabel \"50");
+			Player player = Player("Lazy");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(9, player.Diamonds);
+				Assert.Equal(550, player.Coins);
+				Assert.Null(player.Fight);
+			}
+		}
+	}
+
+	[Fact]
+	public void WithNoBeastFightsLeftTheFightIsRefusedUntilTheyAreRestoredForDiamonds()
+	{
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Tired");
+			Change("Tired", p => p.BeastsRegenerationEndsAt = DateTime.UtcNow.AddHours(5));
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("\"Beast limitation\"");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("diamondsCount \"0\"");
+			lock (fixture.Server.Lock)
+			{
+				Player player = Player("Tired");
+				Assert.Equal(5, FightHandlers.BeastFightsLeft(fixture.Server, player));
+				Assert.Null(player.Fight);
+			}
+		}
+	}
+
+	[Fact]
+	public void AnExtraDailyBeastFightSlotIsBoughtForDiamonds()
+	{
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Keen");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.WaitFor("beastsLimitation \"5/5\"");
+			game.Do("press ChapterSelectPanel.OnBuyExtraBeastFightSlosts");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("beastsLimitation \"6/6\"");
+			game.WaitFor("diamondsCount \"0\"");
+		}
+	}
+
+	[Fact]
+	public void AChaptersRewardsListItsGoldAndPets()
+	{
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Curious");
+			game.Do("back");
+			game.WaitFor("BeastSelectPanel");
+			game.Do("press BeastSelectPanel.OnInfoButtonPressed");
+			string screen = game.WaitFor("ChapterRewardPanel");
+			Assert.Contains("\"50 gold, 80\"", screen);
 		}
 	}
 }

@@ -328,7 +328,9 @@ namespace GameServerStandIn
 			{
 				return Reply.Fail(Errors.ServerFail, "all extra beast fight slots bought");
 			}
-			int price = (int)settings["extraBeastFightPrice"]["base"] + (s.Player.ExtraBeastSlots + 1) * (int)settings["extraBeastFightPrice"]["growth"];
+			// The settings keep this price as a JSON string (SlotPrice.Parse).
+			JsonNode slotPrice = JsonNode.Parse((string)settings["extraBeastFightPrice"]);
+			int price = (int)slotPrice["base"] + (s.Player.ExtraBeastSlots + 1) * (int)slotPrice["growth"];
 			if (!s.Player.Pay(new JsonObject { ["diamonds"] = price }))
 			{
 				return Reply.Fail(Errors.ServerFail, "not enough diamonds");
