@@ -230,4 +230,53 @@ public class BattleTests
 			Assert.Contains("\"50 gold, 80\"", screen);
 		}
 	}
+
+	[Fact]
+	public void AFightStillOpenResumesWhenThePlayerSignsInAgain()
+	{
+		string data;
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Returner");
+			StartFight(game);
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("healthLabelValue \"90\"");
+			data = game.DataDir;
+		}
+		using (GameClient game = new GameClient(data))
+		{
+			game.WaitFor("healthLabelValue \"46\"");
+			game.WaitFor("healthLabelValue \"90\"");
+			game.WaitFor("skipTurnButton [button]");
+			lock (fixture.Server.Lock)
+				Player("Returner").Fight.Sides[1].Health = 1;
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+		}
+	}
+
+	[Fact]
+	public void APetBelowAThirdOfItsHealthCantFightABeast()
+	{
+		using (GameClient game = new GameClient())
+		{
+			// A first fight given up; the beast's card comes back with the pet chosen for it.
+			OpenBeast(game, "Hurt");
+			StartFight(game);
+			game.Do("press BattlePanel.OnGiveUp");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			game.WaitFor("PetDetailsPanel");
+			Change("Hurt", p => p.Pets[0]["currentHealth"] = 20);
+			game.Do("wait 1");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("\"Not max health\"");
+			// Fight without healing.
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			string screen = game.WaitFor("\"Not max health blocked\"");
+			lock (fixture.Server.Lock)
+				Assert.Null(Player("Hurt").Fight);
+			Assert.DoesNotContain("BattlePanel", screen);
+		}
+	}
 }
