@@ -279,4 +279,28 @@ public class BattleTests
 			Assert.DoesNotContain("BattlePanel", screen);
 		}
 	}
+
+	[Fact]
+	public void TheSecondBeastsStunMakesThePlayerSkipATurnAndShowsItsIcon()
+	{
+		using (GameClient game = new GameClient())
+		{
+			SignUp(game, "Stunned");
+			Change("Stunned", p => p.LastBeastOpenned = 2);
+			game.WaitFor("diamondsCount \"10\"");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.Do("press ChapterItem#0.OnClick");
+			game.Do("press BeastItem#1.OnClick");
+			StartFight(game);
+			// Bite takes 13 of the second beast's 80; its Beast Strike 11 of the fox's 100 and stuns it, so the beast bites
+			// again (11) before the fox's next turn, in round 3; the used abilities' log lists the strike.
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("healthLabelValue \"67\"");
+			game.WaitFor("healthLabelValue \"78\"");
+			string screen = game.WaitFor("skipTurnButton [button]");
+			Assert.Contains("round \"Round 3\"", screen);
+			Assert.Contains("caption \"Beast Strike\"", screen);
+		}
+	}
 }
