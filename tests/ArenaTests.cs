@@ -175,6 +175,31 @@ public class ArenaTests
 		}
 	}
 
+	// Nobody else searching: the server's half of joinArenaTimeoutSec (here 1 s) brings an AI opponent to fight.
+	[Fact]
+	public void LoneSearchGetsAnAIOpponentInTime()
+	{
+		JsonNode settings = fixture.Server.Settings.Data;
+		int timeout = (int)settings["joinArenaTimeoutSec"];
+		using (GameClient game = Fighter("Zed"))
+		{
+			lock (fixture.Server.Lock)
+				settings["joinArenaTimeoutSec"] = 1;
+			try
+			{
+				Search(game);
+				game.WaitFor("skipTurnButton");
+				lock (fixture.Server.Lock)
+					Assert.Equal("AI", fixture.Server.Players.First(p => p.Name == "Zed").Fight.Sides[1].Name);
+			}
+			finally
+			{
+				lock (fixture.Server.Lock)
+					settings["joinArenaTimeoutSec"] = timeout;
+			}
+		}
+	}
+
 	[Fact]
 	public void StoppedSearchLeavesTheQueue()
 	{
