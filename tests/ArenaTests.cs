@@ -82,7 +82,9 @@ public class ArenaTests
 		if (auto)
 			game.Do("tap autoBattleToggle");
 		game.Do("press ArenaSearchPanel.OnSearchButtonPressed");
-		game.WaitFor("SearchOpponentPopup");
+		// An auto-battle against the AI may be over before the search popup is seen.
+		if (!auto)
+			game.WaitFor("SearchOpponentPopup");
 	}
 
 	// Runs the frames of both games until the first one's screen shows the text.
@@ -261,8 +263,11 @@ public class ArenaTests
 			Assert.Contains("goldCountMax \"480/", first);
 			game.Do("press RaidPlayerPanel.GetNextRaidOponents");
 			string next = game.WaitFor("goldCountMax \"460/");
-			foreach (Player p in fixture.Server.Players.Where(p => first.Contains("playerNameLabel \"" + p.Name + "\"")))
-				Assert.DoesNotContain("playerNameLabel \"" + p.Name + "\"", next);
+			string[] seen = fixture.Server.Players.Where(p => first.Contains("playerNameLabel \"" + p.Name + "\"")).Select(p => "playerNameLabel \"" + p.Name + "\"").ToArray();
+			// The paid account comes before the list.
+			for (System.DateTime end = System.DateTime.UtcNow.AddSeconds(10); seen.Any(next.Contains) && System.DateTime.UtcNow < end; )
+				next = game.WaitFor("RaidPlayerItem");
+			Assert.DoesNotContain(seen, next.Contains);
 		}
 	}
 
