@@ -284,8 +284,8 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// The arena's result for a player: the winner takes the loser's stake (its pack's price, in
-		/// cash up to the vault), the loser's pack is spent; the rating moves by the settings'
+		/// The arena's result for a player: the winner takes the loser's stake (its pack's price: gold
+		/// up to the vault, diamonds), the loser's pack is spent; the rating moves by the settings'
 		/// arena.ratingWin / ratingLoss. The last turn shows the reward and the new rating.
 		/// </summary>
 		private static JsonObject ArenaResult(GameServer server, Fight fight, Fighter side, ArenaEntry mine, ArenaEntry his)
@@ -295,10 +295,13 @@ namespace GameServerStandIn
 			var cash = new JsonObject();
 			if (won && his.Bid != 0)
 			{
-				int coins = (int)Fighter.Num(SettingsPack(server, his.Bid)["price"]["coins"]);
-				coins = Math.Max(0, Math.Min(coins, player.MaxGold(server) - player.Coins));
+				JsonNode price = SettingsPack(server, his.Bid)["price"];
+				int coins = Math.Max(0, Math.Min((int)Fighter.Num(price["coins"]), player.MaxGold(server) - player.Coins));
+				int diamonds = (int)Fighter.Num(price["diamonds"]);
 				player.Coins += coins;
+				player.Diamonds += diamonds;
 				cash["coins"] = coins;
+				cash["diamonds"] = diamonds;
 			}
 			else if (!won && mine.Bid != 0)
 			{
