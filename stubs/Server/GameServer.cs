@@ -57,6 +57,7 @@ namespace GameServerStandIn
 		public readonly List<string> Logs = new List<string>();
 		public readonly Dictionary<Code, Handler> Handlers = new Dictionary<Code, Handler>();
 		public readonly List<FriendRequest> FriendRequests = new List<FriendRequest>();
+		public readonly List<ArenaEntry> Arena = new List<ArenaEntry>();
 		/// <summary>
 		/// Each rating division's jackpot pool ({"coins", "diamonds", "peds"}) by division id; none at start.
 		/// </summary>
@@ -83,6 +84,7 @@ namespace GameServerStandIn
 			QuestHandlers.Register(this);
 			LibraryHandlers.Register(this);
 			SettingsHandlers.Register(this);
+			ArenaHandlers.Register(this);
 			FightHandlers.Register(this);
 			CityHandlers.Register(this);
 		}

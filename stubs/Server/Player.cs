@@ -45,7 +45,13 @@ namespace GameServerStandIn
 		public DateTime BeastsRegenerationEndsAt = DateTime.MinValue;
 		public int ExtraBeastSlots;
 		public int BeastsDefeated;
+		public int ArenaWins;
+		public int RaidWins;
 		public int EquippedBattlepack;
+		/// <summary>
+		/// The battle packs the player owns, each under an id of its own (BattlePack.Parse).
+		/// </summary>
+		public List<JsonObject> Battlepacks = new List<JsonObject>();
 		/// <summary>
 		/// Season results as SeasonReward.Parse reads them, oldest first.
 		/// </summary>
@@ -149,17 +155,14 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// The battle packs (arena stakes) of the settings whose rating and city level the player has.
+		/// The battle packs (arena stakes) the player owns.
 		/// </summary>
 		public JsonArray BattlePacks(GameServer server)
 		{
 			var packs = new JsonArray();
-			foreach (JsonNode pack in server.Settings.Data["battlePacks"].AsArray())
+			foreach (JsonObject pack in Battlepacks)
 			{
-				if ((int)pack["requiredRating"] <= Rating && (int)pack["requiredCityLevel"] <= Level)
-				{
-					packs.Add(pack.DeepClone());
-				}
+				packs.Add(pack.DeepClone());
 			}
 			return packs;
 		}
@@ -211,7 +214,7 @@ namespace GameServerStandIn
 				["id"] = Id, ["name"] = Name, ["nameTag"] = NameTag, ["email"] = Email,
 				["level"] = Level, ["xp"] = Xp, ["rating"] = Rating, ["globalRank"] = rank,
 				["maxGold"] = MaxGold(server), ["donations"] = 0, ["cash"] = Cash(),
-				["wins"] = new JsonObject { ["Arenas"] = 0, ["Raids"] = 0, ["BeastsDefeated"] = BeastsDefeated },
+				["wins"] = new JsonObject { ["Arenas"] = ArenaWins, ["Raids"] = RaidWins, ["BeastsDefeated"] = BeastsDefeated },
 				["fightId"] = FightId, ["battleType"] = BattleType, ["raided"] = false,
 				["extraPetSlots"] = ExtraPetSlots, ["extraBeastSlots"] = ExtraBeastSlots, ["favouritePetId"] = FavouritePetId,
 				["equippedBattlepack"] = EquippedBattlepack, ["isSubscribeActive"] = false, ["cityGuardPetIds"] = CityHandlers.CityGuardPetIds(this),
