@@ -267,7 +267,7 @@ public class BattleTests
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
 			game.WaitFor("PetDetailsPanel");
-			Change("Hurt", p => p.Pets[0]["currentHealth"] = 20);
+			Change("Hurt", p => p.Pets[0]["currentHealth"] = 20.0);
 			game.Do("wait 1");
 			game.Do("press PetDetailsPanel.OnBattleClick");
 			game.WaitFor("\"Not max health\"");

@@ -227,7 +227,8 @@ public class SettingsTests
 		}
 	}
 
-	// The tutorial's last step (saved on the server) resumes at the next sign-in; its end asks for a rating.
+	// The tutorial's last step (saved on the server) resumes at the next sign-in; its end asks for a rating, as the
+	// player asked to be reminded "later" and that date has passed.
 	[Fact]
 	public void TutorialEndAsksToRateTheApp()
 	{
@@ -239,6 +240,10 @@ public class SettingsTests
 		}
 		lock (fixture.Server.Lock)
 			Server("Rat").ClientData["TutorialState"] = 30;
+		string prefs = System.IO.Path.Combine(data, "PlayerPrefs.json");
+		JsonNode stored = JsonNode.Parse(System.IO.File.ReadAllText(prefs));
+		stored["#@RateUsPopup"] = new JsonArray("string", DateTime.Now.AddDays(-1).ToString());
+		System.IO.File.WriteAllText(prefs, stored.ToJsonString());
 		using (GameClient game = new GameClient(data))
 		{
 			game.WaitFor("Raids are open now.");
