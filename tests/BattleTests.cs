@@ -119,6 +119,8 @@ public class BattleTests
 			// The same beast again from its card: a skipped turn, the beast's bite, then a win.
 			game.WaitFor("PetDetailsPanel");
 			game.Do("press PetDetailsPanel.OnBattleClick");
+			// The reused battle panel shows the last fight until the intro of this one has hidden it.
+			game.Do("wait 3");
 			FirstTurn(game);
 			game.Do("press BattlePanel.SkipTurnClick");
 			game.WaitFor("healthLabelValue \"90\"");
@@ -267,7 +269,7 @@ public class BattleTests
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
 			game.WaitFor("PetDetailsPanel");
-			Change("Hurt", p => p.Pets[0]["currentHealth"] = 20);
+			Change("Hurt", p => p.Pets[0]["currentHealth"] = 20.0);
 			game.Do("wait 1");
 			game.Do("press PetDetailsPanel.OnBattleClick");
 			game.WaitFor("\"Not max health\"");
