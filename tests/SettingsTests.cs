@@ -279,6 +279,8 @@ public class SettingsTests
 			game.Do("type nameInput Skp");
 			game.Do("press NamePopupPanel.OnOk");
 			game.WaitFor("username \"Skp\"");
+			// The skipped choice's first pet is bought once the player is signed in.
+			Until(game, () => Server("Skp").Pets.Count == 1);
 		}
 		Assert.Equal("1", Server("Skp").Pets[0]["pid"].ToString());
 	}
