@@ -129,7 +129,8 @@ public static class Scenes
 		Host.Fill(scene);
 		Object.DestroyImmediate(scene.panel.gameObject);
 		scene.panel = null;
-		Add<BattleCameraController>("BattleCameraController");
+		// The fight camera's controller sits on the camera that frames the pets.
+		Add<BattleCameraController>("BattleCameraController").gameObject.AddComponent<Camera>();
 		Add<IntroBattleController>("IntroBattleController");
 	}
 }

@@ -24,7 +24,7 @@ public class ArenaTests
 		while (System.DateTime.UtcNow < end)
 		{
 			lock (fixture.Server.Lock)
-				if (fixture.Server.Players.Any(p => p.Name == name && holds(p)))
+				if (holds(fixture.Find(name)))
 					return;
 			game.Do("frames 3");
 			System.Threading.Thread.Sleep(5);
@@ -46,7 +46,7 @@ public class ArenaTests
 		}
 		lock (fixture.Server.Lock)
 		{
-			Player p = fixture.Server.Players.First(x => x.Name == name);
+			Player p = fixture.Find(name);
 			p.ClientData["TutorialState"] = -100;
 			p.ClientData["ArenaUnlocked"] = true;
 			p.ClientData["RaidUnlocked"] = true;
@@ -156,7 +156,7 @@ public class ArenaTests
 			Both(a, b, "gainedLabel \"100");
 			lock (fixture.Server.Lock)
 			{
-				Player ari = fixture.Server.Players.First(p => p.Name == "Ari"), bea = fixture.Server.Players.First(p => p.Name == "Bea");
+				Player ari = fixture.Find("Ari"), bea = fixture.Find("Bea");
 				Assert.Equal((600, 10, 0), (ari.Coins, ari.Rating, bea.Rating));
 				Assert.Empty(bea.Battlepacks);
 				Assert.Equal("Arena", (string)ari.FightLogs[0]["fightType"]);
@@ -173,7 +173,7 @@ public class ArenaTests
 			string screen = game.WaitFor("AutoBattleEndPopup");
 			Assert.Contains("enemyPetName \"AI\"", screen);
 			lock (fixture.Server.Lock)
-				Assert.Equal("Arena", (string)fixture.Server.Players.First(p => p.Name == "Ace").FightLogs[0]["fightType"]);
+				Assert.Equal("Arena", (string)fixture.Find("Ace").FightLogs[0]["fightType"]);
 		}
 	}
 
@@ -192,7 +192,7 @@ public class ArenaTests
 				Search(game);
 				game.WaitFor("skipTurnButton");
 				lock (fixture.Server.Lock)
-					Assert.Equal("AI", fixture.Server.Players.First(p => p.Name == "Zed").Fight.Sides[1].Name);
+					Assert.Equal("AI", fixture.Find("Zed").Fight.Sides[1].Name);
 			}
 			finally
 			{
@@ -347,7 +347,7 @@ public class ArenaTests
 	{
 		lock (fixture.Server.Lock)
 		{
-			Player pa = fixture.Server.Players.First(p => p.Name == a), pb = fixture.Server.Players.First(p => p.Name == b);
+			Player pa = fixture.Find(a), pb = fixture.Find(b);
 			pa.Friends.Add(pb);
 			pb.Friends.Add(pa);
 		}
@@ -435,13 +435,13 @@ public class ArenaTests
 			Raid(game, "Tam");
 			game.WaitFor("skipTurnButton [button]");
 			lock (fixture.Server.Lock)
-				fixture.Server.Players.First(p => p.Name == "Ray").Fight.Sides[1].Health = 1;
+				fixture.Find("Ray").Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");
 			game.WaitFor("victoryResultLabel \"Victory!\"");
 			game.WaitFor("gainedLabel \"200");
 			lock (fixture.Server.Lock)
 			{
-				Player ray = fixture.Server.Players.First(p => p.Name == "Ray"), tam = fixture.Server.Players.First(p => p.Name == "Tam");
+				Player ray = fixture.Find("Ray"), tam = fixture.Find("Tam");
 				// 500, less the search and the raid (20 each), and Tam's unguarded 40%.
 				Assert.Equal((660, 10, 300), (ray.Coins, ray.Rating, tam.Coins));
 				Assert.Equal("Raid", (string)tam.FightLogs[0]["fightType"]);

@@ -16,12 +16,6 @@ public class BattleTests
 		this.fixture = fixture;
 	}
 
-	Player Player(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// A new player, past the inviter's popup and the village tutorial (its speeches, the arena and raid unlocks).
 	static void SignUp(GameClient game, string name)
 	{
@@ -81,14 +75,14 @@ public class BattleTests
 			game.WaitFor("healthLabelValue \"90\"");
 			game.WaitFor("skipTurnButton [button]");
 			lock (fixture.Server.Lock)
-				Player("Hunter").Fight.Sides[1].Health = 1;
+				fixture.Find("Hunter").Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");
 			game.WaitFor("victoryResultLabel \"Victory!\"");
 			game.WaitFor("gainedLabel \"50");
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
 			game.WaitFor("goldCountMax \"550/1000\"");
-			Player player = Player("Hunter");
+			Player player = fixture.Find("Hunter");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal("Victory", (string)player.FightLogs[0]["resultType"]);
@@ -112,7 +106,7 @@ public class BattleTests
 			game.WaitFor("battleResultDescription \"You gave up.\"");
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
-			Player player = Player("Quitter");
+			Player player = fixture.Find("Quitter");
 			lock (fixture.Server.Lock)
 				Assert.Equal(4, FightHandlers.BeastFightsLeft(fixture.Server, player));
 
@@ -170,7 +164,7 @@ public class BattleTests
 			game.Do("press PetItemStables#0.OnClick");
 			game.WaitFor("AutoBattleEndPopup");
 			game.WaitFor("gainedLabel \"50");
-			Player player = Player("Lazy");
+			Player player = fixture.Find("Lazy");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(9, player.Diamonds);
@@ -195,7 +189,7 @@ public class BattleTests
 			game.WaitFor("diamondsCount \"0\"");
 			lock (fixture.Server.Lock)
 			{
-				Player player = Player("Tired");
+				Player player = fixture.Find("Tired");
 				Assert.Equal(5, FightHandlers.BeastFightsLeft(fixture.Server, player));
 				Assert.Null(player.Fight);
 			}
@@ -251,7 +245,7 @@ public class BattleTests
 			game.WaitFor("healthLabelValue \"90\"");
 			game.WaitFor("skipTurnButton [button]");
 			lock (fixture.Server.Lock)
-				Player("Returner").Fight.Sides[1].Health = 1;
+				fixture.Find("Returner").Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");
 			game.WaitFor("victoryResultLabel \"Victory!\"");
 		}
@@ -277,7 +271,7 @@ public class BattleTests
 			game.Do("press ConfirmPopupPanel.OnCancel");
 			string screen = game.WaitFor("\"Not max health blocked\"");
 			lock (fixture.Server.Lock)
-				Assert.Null(Player("Hurt").Fight);
+				Assert.Null(fixture.Find("Hurt").Fight);
 			Assert.DoesNotContain("BattlePanel", screen);
 		}
 	}

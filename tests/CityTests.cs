@@ -28,16 +28,11 @@ public class CityTests
 		}
 		lock (fixture.Server.Lock)
 		{
-			setUp(Find(name));
+			setUp(fixture.Find(name));
 		}
 		GameClient game = new GameClient(data);
 		game.WaitFor("titleText \"City Hall\"");
 		return game;
-	}
-
-	Player Find(string name)
-	{
-		return fixture.Server.Players.Last(p => p.Name == name);
 	}
 
 	static SBuilding Add(Player p, int id, int level, double secondsLeft = -1)
@@ -92,7 +87,7 @@ public class CityTests
 			Assert.Matches("titleText \"Vault\"\\s+levelText \"Level0\"\\s+timeText \"\\d+s\"", screen);
 			lock (fixture.Server.Lock)
 			{
-				SBuilding vault = Find("Builder").Buildings.Single(b => b.Id == 7);
+				SBuilding vault = fixture.Find("Builder").Buildings.Single(b => b.Id == 7);
 				Assert.Equal(7, vault.SpotId);
 				Assert.InRange((vault.CompletedAt - DateTime.UtcNow).TotalSeconds, 20, 30);
 			}
@@ -111,7 +106,7 @@ public class CityTests
 			Assert.Matches("titleText \"City Hall\"\\s+levelText \"Level1\"\\s+timeText \"(9m|10m)", screen);
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(2, Find("Mayor").Buildings.Single(b => b.Id == 2).Level);
+				Assert.Equal(2, fixture.Find("Mayor").Buildings.Single(b => b.Id == 2).Level);
 			}
 		}
 	}
@@ -134,9 +129,9 @@ public class CityTests
 			game.WaitFor("You need 100");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(1, Find("Poor").Buildings.Single(b => b.Id == 7).Level);
-				Assert.Equal(1, Find("Poor").Buildings.Single(b => b.Id == 2).Level);
-				Assert.Equal(900, Find("Poor").Coins);
+				Assert.Equal(1, fixture.Find("Poor").Buildings.Single(b => b.Id == 7).Level);
+				Assert.Equal(1, fixture.Find("Poor").Buildings.Single(b => b.Id == 2).Level);
+				Assert.Equal(900, fixture.Find("Poor").Coins);
 			}
 		}
 	}
@@ -153,7 +148,7 @@ public class CityTests
 			WaitForSpot(game, 7, "Vault Level1");
 			lock (fixture.Server.Lock)
 			{
-				Assert.True(Find("Hasty").Buildings.Single(b => b.Id == 7).CompletedAt <= DateTime.UtcNow);
+				Assert.True(fixture.Find("Hasty").Buildings.Single(b => b.Id == 7).CompletedAt <= DateTime.UtcNow);
 			}
 		}
 	}
@@ -170,7 +165,7 @@ public class CityTests
 			Assert.Equal(" Level0", SpotLine(screen, 7));
 			lock (fixture.Server.Lock)
 			{
-				Assert.DoesNotContain(Find("Quitter").Buildings, b => b.Id == 7);
+				Assert.DoesNotContain(fixture.Find("Quitter").Buildings, b => b.Id == 7);
 			}
 		}
 	}
@@ -187,7 +182,7 @@ public class CityTests
 			Assert.Matches("title \"Vault\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
 			lock (fixture.Server.Lock)
 			{
-				Assert.DoesNotContain(Find("Busy").Buildings, b => b.Id == 1);
+				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1);
 			}
 		}
 	}
@@ -204,7 +199,7 @@ public class CityTests
 			Assert.Equal("Marketplace Level1", SpotLine(game.Do("screen"), 4));
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(4, Find("Mover").Buildings.Single(b => b.Id == 4).SpotId);
+				Assert.Equal(4, fixture.Find("Mover").Buildings.Single(b => b.Id == 4).SpotId);
 			}
 		}
 	}
@@ -228,7 +223,7 @@ public class CityTests
 			game.WaitFor("goldCountMax \"560/1000\"");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(560, Find("Miner").Coins);
+				Assert.Equal(560, fixture.Find("Miner").Coins);
 			}
 		}
 	}
@@ -243,8 +238,8 @@ public class CityTests
 			game.WaitFor("goldCountMax \"1000/1000\"");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(1000, Find("Rich").Coins);
-				Find("Rich").Buildings.Single(b => b.Id == 20).MinedSince = DateTime.UtcNow.AddHours(-1);
+				Assert.Equal(1000, fixture.Find("Rich").Coins);
+				fixture.Find("Rich").Buildings.Single(b => b.Id == 20).MinedSince = DateTime.UtcNow.AddHours(-1);
 			}
 			game.Do("tap HUD_IconGold");
 			game.WaitFor("Your vault is full");
@@ -263,7 +258,7 @@ public class CityTests
 			game.WaitFor("stateText \"Guarding gold\"");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(20, (int)Find("Keeper").Pets[0]["guardian"]["buildingId"]);
+				Assert.Equal(20, (int)fixture.Find("Keeper").Pets[0]["guardian"]["buildingId"]);
 			}
 		}
 	}
@@ -281,7 +276,7 @@ public class CityTests
 			game.WaitFor("stateText \"Guarding the city\"");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(2, (int)Find("Warden").Pets[0]["guardian"]["buildingId"]);
+				Assert.Equal(2, (int)fixture.Find("Warden").Pets[0]["guardian"]["buildingId"]);
 			}
 		}
 	}

@@ -62,8 +62,14 @@ public sealed class GameClient : IDisposable
 		return screen;
 	}
 
+	// The launch ends as its process would: its connection to the server closes.
 	public void Dispose()
 	{
+		Assembly game = context.LoadFromAssemblyName(new AssemblyName("Game"));
+		Type type = game.GetType("ConnectionManager");
+		object manager = type.GetProperty("Instance").GetValue(null);
+		if (manager != null && type.GetField("mainConnection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager) != null)
+			type.GetMethod("StopConnection").Invoke(manager, null);
 		context.Unload();
 	}
 }

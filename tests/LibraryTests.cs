@@ -35,12 +35,6 @@ public class LibraryTests
 		return again;
 	}
 
-	Player Server(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// The pager shows the selected ability's ranks, the last one first: card #1 is rank 1 of Bite (100 gold, a minute).
 	static void LearnBite(GameClient game)
 	{
@@ -57,7 +51,7 @@ public class LibraryTests
 			Assert.Contains("learningButtonLabel \"100<sprite=0> \"", screen);
 			LearnBite(game);
 			game.WaitFor("goldCountMax \"400/1000\"");
-			Assert.True(Server("Lea").Abilities[11] > DateTime.UtcNow.AddSeconds(50));
+			Assert.True(fixture.Find("Lea").Abilities[11] > DateTime.UtcNow.AddSeconds(50));
 		}
 	}
 
@@ -72,7 +66,7 @@ public class LibraryTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("state \"Learned\"");
 			game.WaitFor("diamondsCount \"9\"");
-			Assert.True(Server("Sid").Abilities[11] <= DateTime.UtcNow);
+			Assert.True(fixture.Find("Sid").Abilities[11] <= DateTime.UtcNow);
 		}
 	}
 
@@ -87,7 +81,7 @@ public class LibraryTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("state \"Can be learned\"");
 			game.WaitFor("goldCountMax \"500/1000\"");
-			Assert.Empty(Server("Cal").Abilities);
+			Assert.Empty(fixture.Find("Cal").Abilities);
 		}
 	}
 
@@ -122,7 +116,7 @@ public class LibraryTests
 			game.WaitFor("abilityName \"Lick Wounds\"");
 			game.Do("press LibraryAbilityCard#0.LearnAbility");
 			game.WaitFor("Library speedup ability in process");
-			Assert.Equal(new[] { 11 }, Server("Dup").Abilities.Keys);
+			Assert.Equal(new[] { 11 }, fixture.Find("Dup").Abilities.Keys);
 		}
 	}
 }

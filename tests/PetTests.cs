@@ -40,11 +40,6 @@ public class PetTests
 		return again;
 	}
 
-	Player Server(string name)
-	{
-		return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// A pet of that settings id and level added to the player's stables; its server record.
 	JsonObject AddPet(Player player, int settingsId, int level = 1, int xp = 0)
 	{
@@ -121,7 +116,7 @@ public class PetTests
 			game.WaitFor("petCount \"2 / 4\"");
 			game.WaitFor("goldCountMax \"200/1000\"");
 			lock (fixture.Server.Lock)
-				Assert.Equal(new[] { 1, 4 }, Server("Ben").Pets.Select(p => (int)p["pid"]));
+				Assert.Equal(new[] { 1, 4 }, fixture.Find("Ben").Pets.Select(p => (int)p["pid"]));
 		}
 	}
 
@@ -156,7 +151,7 @@ public class PetTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("Pet shop buy upgrade stables");
 			lock (fixture.Server.Lock)
-				Assert.Equal(4, Server("Sol").Pets.Count);
+				Assert.Equal(4, fixture.Find("Sol").Pets.Count);
 		}
 	}
 
@@ -174,7 +169,7 @@ public class PetTests
 			game.Do("press PetDetailsPanel.OnLevelUp");
 			game.WaitFor("Stables level 2");
 			lock (fixture.Server.Lock)
-				Assert.Equal(5, (int)FirstPet(Server("Tia"))["level"]);
+				Assert.Equal(5, (int)FirstPet(fixture.Find("Tia"))["level"]);
 		}
 	}
 
@@ -200,7 +195,7 @@ public class PetTests
 			game.Do("press PetLevelUpPanel.OnLevelUpClicked");
 			game.WaitFor("levelValue \"5\"");
 			lock (fixture.Server.Lock)
-				Assert.Equal(new[] { 4 }, Server("Dan").Pets.Select(p => (int)p["pid"]));
+				Assert.Equal(new[] { 4 }, fixture.Find("Dan").Pets.Select(p => (int)p["pid"]));
 		}
 	}
 
@@ -257,7 +252,7 @@ public class PetTests
 			game.Do("press PetDetailsPanel.OnRemovePet");
 			game.WaitFor("Disband pet");
 			game.Do("press ConfirmPopupPanel.OnOk");
-			Until(game, () => Server("Hal").Pets.Count == 1);
+			Until(game, () => fixture.Find("Hal").Pets.Count == 1);
 			OpenCard(game, 0);
 			game.Do("press PetDetailsPanel.OnRemovePet");
 			game.WaitFor("Last pet");
@@ -273,7 +268,7 @@ public class PetTests
 			game.Do("tap favouritePet");
 			game.Do("press PetDetailsPanel.OnSetFavourite");
 			game.WaitFor("favouritePet [toggle on]");
-			Until(game, () => Server("Iva").FavouritePetId == (string)FirstPet(Server("Iva"))["id"]);
+			Until(game, () => fixture.Find("Iva").FavouritePetId == (string)FirstPet(fixture.Find("Iva"))["id"]);
 		}
 	}
 
@@ -337,7 +332,7 @@ public class PetTests
 			game.Do("press GymPanel.CompleteButtonClicked");
 			game.WaitFor("Fox trained for 2 h and got 20 XP.");
 			lock (fixture.Server.Lock)
-				Assert.Equal(20, (int)FirstPet(Server("Leo"))["xp"]);
+				Assert.Equal(20, (int)FirstPet(fixture.Find("Leo"))["xp"]);
 		}
 	}
 
@@ -370,8 +365,8 @@ public class PetTests
 			game.WaitFor("Fox trained for 1 h and got 10 XP.");
 			lock (fixture.Server.Lock)
 			{
-				Assert.Equal(10, (int)FirstPet(Server("Ned"))["xp"]);
-				Assert.Null(FirstPet(Server("Ned"))["training"]);
+				Assert.Equal(10, (int)FirstPet(fixture.Find("Ned"))["xp"]);
+				Assert.Null(FirstPet(fixture.Find("Ned"))["training"]);
 			}
 		}
 	}
@@ -406,12 +401,12 @@ public class PetTests
 			game.Do("press BattleAbilityButton#0.OnClick");
 			game.WaitFor("abilitiesLevelTexts2 \"1\"");
 			lock (fixture.Server.Lock)
-				Assert.Equal(new[] { 1, 2, 7 }, FirstPet(Server("Pam"))["abilities"].AsArray().Select(a => (int)a["abilityMetaId"]));
+				Assert.Equal(new[] { 1, 2, 7 }, FirstPet(fixture.Find("Pam"))["abilities"].AsArray().Select(a => (int)a["abilityMetaId"]));
 			game.Do("press PetDetailsPanel.OnAbilityDown 2");
 			game.Do("press PetDetailsPanel.OnAbilityUp 2");
 			game.WaitFor("SelectPetAbilitiesPopup");
 			game.Do("press SelectPetAbilitiesPopup.RemoveAbility");
-			Until(game, () => FirstPet(Server("Pam"))["abilities"].AsArray().Count == 2);
+			Until(game, () => FirstPet(fixture.Find("Pam"))["abilities"].AsArray().Count == 2);
 		}
 	}
 
@@ -431,7 +426,7 @@ public class PetTests
 			game.Do("press PetItemStables.OnClick");
 			game.WaitFor("Not enough resources");
 			lock (fixture.Server.Lock)
-				Assert.Equal(1, Server("Quil").ExtraPetSlots);
+				Assert.Equal(1, fixture.Find("Quil").ExtraPetSlots);
 		}
 	}
 

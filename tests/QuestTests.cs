@@ -16,12 +16,6 @@ public class QuestTests
 		this.fixture = fixture;
 	}
 
-	Player Find(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// A new player in the city with the welcome closed; setup changes their state on the server before the
 	// account that the welcome's close brings back.
 	GameClient NewPlayer(string name, Action<Player> setup = null)
@@ -29,11 +23,11 @@ public class QuestTests
 		var game = new GameClient();
 		LoginTests.SignUp(game, name);
 		// The first pet comes with the sign-up's last request.
-		for (int i = 0; i < 400 && Find(name).Pets.Count == 0; i++)
+		for (int i = 0; i < 400 && fixture.Find(name).Pets.Count == 0; i++)
 			game.Do("frames 5");
 		if (setup != null)
 			lock (fixture.Server.Lock)
-				setup(Find(name));
+				setup(fixture.Find(name));
 		game.Do("press EnterReferralIdPopup.Close");
 		game.WaitFor("Welcome to your city");
 		game.Do("press ConfirmPopupPanel.OnOk");
@@ -86,7 +80,7 @@ public class QuestTests
 			string screen = game.WaitFor("New quests in 59m");
 			Assert.Contains("questName \"Forest Walk\"", screen);
 			Assert.Contains("questName \"Lost Treasure\"", screen);
-			Assert.Equal(2, Find("Quin").Quests.Count);
+			Assert.Equal(2, fixture.Find("Quin").Quests.Count);
 		}
 	}
 
@@ -104,7 +98,7 @@ public class QuestTests
 			game.WaitFor("timeLeftText \"4m");
 			game.WaitFor("goldCountMax \"480/");
 		}
-		QuestRun run = Find("Quest").Quests.Single();
+		QuestRun run = fixture.Find("Quest").Quests.Single();
 		Assert.True(run.Started);
 		Assert.Equal(0.825, run.Chance, 3);
 	}
@@ -125,7 +119,7 @@ public class QuestTests
 			game.Do("press QuestDetailsPanel.OnStart");
 			game.WaitFor("goldCountMax \"400/");
 		}
-		Assert.Equal(0.455, Find("Weak").Quests.Single().Chance, 3);
+		Assert.Equal(0.455, fixture.Find("Weak").Quests.Single().Chance, 3);
 	}
 
 	// A pet already on a quest is listed as busy and can't be sent on another.
@@ -157,7 +151,7 @@ public class QuestTests
 			string screen = game.WaitFor("Passed well");
 			Assert.Contains("diamondsCount \"9\"", screen);
 		}
-		Player player = Find("Sped");
+		Player player = fixture.Find("Sped");
 		Assert.Empty(player.Quests);
 		Assert.Equal(Player.START_COINS + 150, player.Coins);
 	}
@@ -172,7 +166,7 @@ public class QuestTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("goldCountMax \"510/");
 		}
-		Player player = Find("Abe");
+		Player player = fixture.Find("Abe");
 		Assert.False(player.Quests.Single().Started);
 		Assert.Null(player.Pets[0]["quest"]);
 	}
@@ -192,7 +186,7 @@ public class QuestTests
 			game.Do("press QuestDetailsPanel.OnClaimReward");
 			game.WaitFor(result);
 		}
-		Player player = Find(name);
+		Player player = fixture.Find(name);
 		Assert.Empty(player.Quests);
 		Assert.Equal(Player.START_COINS + reward, player.Coins);
 		Assert.Null(player.Pets[0]["quest"]);
@@ -209,7 +203,7 @@ public class QuestTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			WaitGone(game, "Dragon Hunt");
 		}
-		Assert.Empty(Find("Rem").Quests);
+		Assert.Empty(fixture.Find("Rem").Quests);
 	}
 
 	[Fact]
@@ -234,7 +228,7 @@ public class QuestTests
 	{
 		using (GameClient game = NewPlayer("Hana"))
 		{
-			string tag = Find("Hana").NameTag;
+			string tag = fixture.Find("Hana").NameTag;
 			using (GameClient friend = new GameClient())
 			{
 				LoginTests.SignUp(friend, "Gus");
@@ -262,7 +256,7 @@ public class QuestTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("diamondsCount \"15\"");
 		}
-		Assert.Contains(3, Find("Ines").ClaimedAchievements);
+		Assert.Contains(3, fixture.Find("Ines").ClaimedAchievements);
 	}
 
 	[Fact]
@@ -301,7 +295,7 @@ public class QuestTests
 			game.Do("press SeasonResultPanel.OnButtonClicked");
 			game.WaitFor("reward \"10<sprite=2>");
 		}
-		Assert.Equal(Player.START_DIAMONDS + 10, Find("Sia").Diamonds);
+		Assert.Equal(Player.START_DIAMONDS + 10, fixture.Find("Sia").Diamonds);
 	}
 
 	// The fights fought while away are in the history at the next login, each kind on its tab.
@@ -312,7 +306,7 @@ public class QuestTests
 		using (GameClient game = NewPlayer("Hist"))
 			data = game.DataDir;
 		lock (fixture.Server.Lock)
-			Find("Hist").FightLogs.Insert(0, new JsonObject
+			fixture.Find("Hist").FightLogs.Insert(0, new JsonObject
 			{
 				["fightId"] = "f1", ["fightType"] = "Arena", ["resultType"] = "Victory", ["victoryPercentage"] = 0.8,
 				["createdAt"] = Player.Time(DateTime.UtcNow.AddMinutes(-5)), ["completeReason"] = "Won",

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameServerStandIn;
 using Xunit;
 
@@ -14,6 +15,13 @@ public sealed class ServerFixture : IDisposable
 	{
 		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Server.HttpPort);
 		Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + Server.HttpPort);
+	}
+
+	// The newest player of that name: test classes may reuse a name.
+	public Player Find(string name)
+	{
+		lock (Server.Lock)
+			return Server.Players.Last(p => p.Name == name);
 	}
 
 	public void Dispose()

@@ -15,12 +15,6 @@ public class SettingsTests
 		this.fixture = fixture;
 	}
 
-	Player Server(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// A player who signed up (an admin when the server names them) and has done the tutorial, back in the game
 	// on the same device.
 	GameClient Returning(string name, bool admin = false)
@@ -35,7 +29,7 @@ public class SettingsTests
 			data = game.DataDir;
 		}
 		lock (fixture.Server.Lock)
-			Server(name).ClientData["TutorialState"] = 93;
+			fixture.Find(name).ClientData["TutorialState"] = 93;
 		GameClient again = new GameClient(data);
 		again.WaitFor("username \"" + name + "\"");
 		return again;
@@ -170,7 +164,7 @@ public class SettingsTests
 	{
 		using (GameClient game = Returning("Hlp"))
 		{
-			string id = Server("Hlp").Id;
+			string id = fixture.Find("Hlp").Id;
 			OpenSettings(game);
 			game.Do("press SettingsPanel.HelpAndSupport");
 			game.Do("press HelpAndSupportPopup.SendLogs");
@@ -207,7 +201,7 @@ public class SettingsTests
 			game.WaitFor("ConfirmPopupPanel");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("StartPopup");
-			Assert.Null(Server("Out").Session);
+			Assert.Null(fixture.Find("Out").Session);
 		}
 	}
 
@@ -239,7 +233,7 @@ public class SettingsTests
 			data = game.DataDir;
 		}
 		lock (fixture.Server.Lock)
-			Server("Rat").ClientData["TutorialState"] = 30;
+			fixture.Find("Rat").ClientData["TutorialState"] = 30;
 		string prefs = System.IO.Path.Combine(data, "PlayerPrefs.json");
 		JsonNode stored = JsonNode.Parse(System.IO.File.ReadAllText(prefs));
 		stored["#@RateUsPopup"] = new JsonArray("string", DateTime.Now.AddDays(-1).ToString());
@@ -255,7 +249,7 @@ public class SettingsTests
 			game.WaitFor("RateUsPopup");
 			game.Do("press RateUsPopup.OnRate");
 			game.WaitFor("Browser http");
-			Until(game, () => (int)Server("Rat").ClientData["TutorialState"] == 93);
+			Until(game, () => (int)fixture.Find("Rat").ClientData["TutorialState"] == 93);
 		}
 	}
 
@@ -280,9 +274,9 @@ public class SettingsTests
 			game.Do("press NamePopupPanel.OnOk");
 			game.WaitFor("username \"Skp\"");
 			// The skipped choice's first pet is bought once the player is signed in.
-			Until(game, () => Server("Skp").Pets.Count == 1);
+			Until(game, () => fixture.Find("Skp").Pets.Count == 1);
 		}
-		Assert.Equal("1", Server("Skp").Pets[0]["pid"].ToString());
+		Assert.Equal("1", fixture.Find("Skp").Pets[0]["pid"].ToString());
 	}
 
 	[Fact]
@@ -295,7 +289,7 @@ public class SettingsTests
 			game.WaitFor("Welcome to your city!");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("The arena is open now.");
-			Until(game, () => (int)Server("Stp").ClientData["TutorialState"] == 20);
+			Until(game, () => (int)fixture.Find("Stp").ClientData["TutorialState"] == 20);
 			data = game.DataDir;
 		}
 		using (GameClient game = new GameClient(data))
@@ -303,9 +297,9 @@ public class SettingsTests
 			game.WaitFor("The arena is open now.");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("SelectBattleTypePanel");
-			Until(game, () => (int)Server("Stp").ClientData["TutorialState"] == 30);
+			Until(game, () => (int)fixture.Find("Stp").ClientData["TutorialState"] == 30);
 		}
-		Assert.True((bool)Server("Stp").ClientData["ArenaUnlocked"]);
+		Assert.True((bool)fixture.Find("Stp").ClientData["ArenaUnlocked"]);
 	}
 
 	// Help and support shows the cheats to an admin account only, and the server refuses the cheats to others.
@@ -334,7 +328,7 @@ public class SettingsTests
 			OpenCheats(game);
 			game.Do("press Cheats.UseGodMode");
 			game.WaitFor("goldCountMax \"1000/1000\"");
-			Until(game, () => (int)Server("God").ClientData["TutorialState"] == -100);
+			Until(game, () => (int)fixture.Find("God").ClientData["TutorialState"] == -100);
 		}
 	}
 
@@ -345,7 +339,7 @@ public class SettingsTests
 		{
 			OpenCheats(game);
 			lock (fixture.Server.Lock)
-				Server("Rel").Diamonds = 77;
+				fixture.Find("Rel").Diamonds = 77;
 			game.Do("press Cheats.ReloadSettings");
 			game.WaitFor("diamondsCount \"77\"");
 		}
@@ -421,7 +415,7 @@ public class SettingsTests
 			game.WaitFor("levelValue \"4\"");
 			game.Do("press PetDetailsPanel.OnLevelPlus");
 			game.WaitFor("levelValue \"5\"");
-			Assert.Equal(5, (int)Server("Lvl").Pets[0]["level"]);
+			Assert.Equal(5, (int)fixture.Find("Lvl").Pets[0]["level"]);
 		}
 	}
 
@@ -448,7 +442,7 @@ public class SettingsTests
 		using (GameClient game = Returning("Rtg", true))
 		{
 			lock (fixture.Server.Lock)
-				Server("Rtg").Pets[0]["level"] = 2;
+				fixture.Find("Rtg").Pets[0]["level"] = 2;
 			OpenCheats(game);
 			game.Do("press Cheats.ReloadSettings");
 			game.Do("back");
@@ -465,7 +459,7 @@ public class SettingsTests
 			game.Do("type input 1500");
 			game.Do("press InputPopupPanel.OnOk");
 			game.WaitFor("NewRankReseivedPanel");
-			Assert.Equal(1500, Server("Rtg").Rating);
+			Assert.Equal(1500, fixture.Find("Rtg").Rating);
 		}
 	}
 

@@ -18,12 +18,6 @@ public class ShopTests
 		this.fixture = fixture;
 	}
 
-	Player Find(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// The store stand-in's test hook, in the game's own assembly context (the newest launch): the next purchase
 	// of that product is paid, with a receipt holding this token.
 	static void DeliverNextPurchase(string productId, string token)
@@ -96,7 +90,7 @@ public class ShopTests
 			DeliverNextPurchase("peds_100", "receipt-penny");
 			game.Do("press ImageItem#0.OnClick");
 			game.WaitFor("pedCount \"100\"");
-			Assert.Equal(100, Find("Penny").Peds);
+			Assert.Equal(100, fixture.Find("Penny").Peds);
 			string text = File.ReadAllText(log);
 			// The receipt was saved, sent with its fields, and dropped once the server took it.
 			int saved = text.IndexOf("saved purchases count = 1"), sent = text.IndexOf("\"productId\":\"peds_100\", \"token\":\"receipt-penny\"");
@@ -106,7 +100,7 @@ public class ShopTests
 			DeliverNextPurchase("peds_100", "receipt-penny");
 			game.Do("press ImageItem#0.OnClick");
 			game.WaitFor("The payment could not be completed.");
-			Assert.Equal(100, Find("Penny").Peds);
+			Assert.Equal(100, fixture.Find("Penny").Peds);
 		}
 	}
 
@@ -126,7 +120,7 @@ public class ShopTests
 			game.WaitFor("Payment failed");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.Do("wait 1");
-			Player player = Find("Dina");
+			Player player = fixture.Find("Dina");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(10, player.Peds);
@@ -178,7 +172,7 @@ public class ShopTests
 			game.Do("press HUDPanel.OnShieldsClick");
 			game.Do("press ImageItem#1.OnClick");
 			game.WaitFor("You need 2<sprite=2>");
-			Player player = Find("Lacky");
+			Player player = fixture.Find("Lacky");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(DateTime.MinValue, player.ShieldEndsAt);
@@ -192,7 +186,7 @@ public class ShopTests
 	{
 		using (GameClient game = Launch("Cooper", p => p.ShieldCooldowns[1] = DateTime.UtcNow.AddHours(3)))
 		{
-			Player player = Find("Cooper");
+			Player player = fixture.Find("Cooper");
 			game.Do("press HUDPanel.OnShieldsClick");
 			game.Do("press ImageItem#0.OnClick");
 			game.Do("press ConfirmPopupPanel.OnOk");
@@ -255,7 +249,7 @@ public class ShopTests
 	{
 		using (GameClient game = Launch("Pusha"))
 		{
-			Player player = Find("Pusha");
+			Player player = fixture.Find("Pusha");
 			lock (fixture.Server.Lock)
 			{
 				player.Rating = 150;

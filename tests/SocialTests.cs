@@ -34,12 +34,6 @@ public class SocialTests
 		return game;
 	}
 
-	Player Find(string name)
-	{
-		lock (fixture.Server.Lock)
-			return fixture.Server.Players.Last(p => p.Name == name);
-	}
-
 	// A player known to the server only, with no client.
 	Player Offline(string name)
 	{
@@ -84,7 +78,7 @@ public class SocialTests
 		using (GameClient ann = NewPlayer("Fern"))
 		using (GameClient bob = NewPlayer("Fido"))
 		{
-			MakeFriends(Find("Fern"), Find("Fido"));
+			MakeFriends(fixture.Find("Fern"), fixture.Find("Fido"));
 			ann.Do("press HUDPanel.OnFriendsClick");
 			ann.WaitFor("playerName \"Fido\"");
 			bob.Do("press HUDPanel.OnFriendsClick");
@@ -117,7 +111,7 @@ public class SocialTests
 			bob.WaitFor("titleField \"Friend add request sent fail\"");
 			bob.Do("press ConfirmPopupPanel.OnOk");
 			bob.Do("press AddFriendPopup.Close");
-			AddFriend(bob, "Wrgb-" + Find("Wrgb").NameTag);
+			AddFriend(bob, "Wrgb-" + fixture.Find("Wrgb").NameTag);
 			bob.WaitFor("titleField \"Friend add request not found tag\"");
 			bob.Do("press ConfirmPopupPanel.OnOk");
 			AddFriend(bob, "Wrga-99999");
@@ -136,7 +130,7 @@ public class SocialTests
 	{
 		using (GameClient ann = NewPlayer("Acca"))
 		{
-			Player me = Find("Acca");
+			Player me = fixture.Find("Acca");
 			Player bob = Offline("Accb"), cat = Offline("Accc");
 			Request(bob, me);
 			Request(cat, me);
@@ -165,7 +159,7 @@ public class SocialTests
 	{
 		using (GameClient ann = NewPlayer("Rema"))
 		{
-			Player me = Find("Rema"), bob = Offline("Remb");
+			Player me = fixture.Find("Rema"), bob = Offline("Remb");
 			MakeFriends(me, bob);
 			ann.Do("press HUDPanel.OnFriendsClick");
 			ann.WaitFor("playerName \"Remb\"");
@@ -190,7 +184,7 @@ public class SocialTests
 			Player bob = Offline("Prob");
 			lock (fixture.Server.Lock)
 				bob.Level = 4;
-			MakeFriends(Find("Proa"), bob);
+			MakeFriends(fixture.Find("Proa"), bob);
 			ann.Do("press HUDPanel.OnFriendsClick");
 			ann.WaitFor("playerName \"Prob\"");
 			ann.Do("press FriendItem.MoreInfo");
@@ -204,7 +198,7 @@ public class SocialTests
 	{
 		using (GameClient ann = NewPlayer("Inva"))
 		{
-			Player me = Find("Inva");
+			Player me = fixture.Find("Inva");
 			lock (fixture.Server.Lock)
 			{
 				Player.Create(fixture.Server, "Invb").InviterId = me.Id;
@@ -232,7 +226,7 @@ public class SocialTests
 		using (GameClient ann = NewPlayer("Chta"))
 		using (GameClient bob = NewPlayer("Chtb"))
 		{
-			MakeFriends(Find("Chta"), Find("Chtb"));
+			MakeFriends(fixture.Find("Chta"), fixture.Find("Chtb"));
 			OpenChat(ann, "Chtb");
 			ann.Do("type message \"Hi Chtb\"");
 			ann.Do("press ChatPanel.Send");
@@ -248,7 +242,7 @@ public class SocialTests
 	{
 		using (GameClient ann = NewPlayer("Offa"))
 		{
-			MakeFriends(Find("Offa"), Offline("Offb"));
+			MakeFriends(fixture.Find("Offa"), Offline("Offb"));
 			OpenChat(ann, "Offb");
 			ann.Do("type message Hello");
 			ann.Do("press ChatPanel.Send");
@@ -264,7 +258,7 @@ public class SocialTests
 		using (GameClient ann = NewPlayer("Psha"))
 		using (GameClient bob = NewPlayer("Pshb"))
 		{
-			Request(Find("Pshb"), Find("Psha"));
+			Request(fixture.Find("Pshb"), fixture.Find("Psha"));
 			bob.Do("press HUDPanel.OnFriendsClick");
 			bob.WaitFor("Friend compet no friends");
 			OpenRequests(ann);

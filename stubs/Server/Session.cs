@@ -116,6 +116,8 @@ namespace GameServerStandIn
 				if (Player != null && Player.Session == this)
 				{
 					Player.Session = null;
+					// A player who drops off leaves the arena's queue, as leaving it would.
+					ArenaHandlers.Leave(Server, Player, true);
 				}
 			}
 			Close();

@@ -341,7 +341,7 @@ namespace GameServerStandIn
 			return new Reply("{}");
 		}
 
-		private static void Leave(GameServer server, Player player, bool refuse)
+		public static void Leave(GameServer server, Player player, bool refuse)
 		{
 			foreach (ArenaEntry entry in server.Arena.Where(e => e.Player == player).ToArray())
 			{
