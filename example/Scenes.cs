@@ -129,8 +129,7 @@ public static class Scenes
 		Host.Fill(scene);
 		Object.DestroyImmediate(scene.panel.gameObject);
 		scene.panel = null;
-		// The fight camera's controller sits on the camera that frames the pets.
-		Add<BattleCameraController>("BattleCameraController").gameObject.AddComponent<Camera>();
+		Add<BattleCameraController>("BattleCameraController");
 		Add<IntroBattleController>("IntroBattleController");
 	}
 }
