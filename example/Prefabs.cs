@@ -1,6 +1,7 @@
 // The game's prefabs as Unity's prefab files hold them, beyond the blank objects the engine stand-in gives their fields:
 // the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
-// controller sits beside its Animator; a stables pet item's state objects are its buttons.
+// controller sits beside its Animator; a stables pet item's state objects are its buttons; a building moves up and down
+// by its BuildingAnimator, told of its Animator's states by the StateInfoSender on its controller.
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,6 +24,16 @@ public static class Prefabs
 			foreach (string state in new[] { "normal", "readyForPet", "avaibleOnNextLevel" })
 				Get<GameObject>(stables, state).AddComponent<Button>();
 		};
+		foreach (string building in new[] { "BaseBuilding", "GymBuilding", "CityHallBuilding", "ForestBuilding", "MarketplaceBuilding", "StablesBuilding", "VeterinarianBuilding", "VaultBuilding", "LibraryBuilding", "GoldMineBuilding" })
+			Host.PrefabShapes[building] = Building;
+	}
+
+	static void Building(GameObject building)
+	{
+		Animator animator = building.AddComponent<Animator>();
+		Host.AddStateBehaviour(animator, new StateInfoSender());
+		BuildingAnimator buildingAnimator = building.AddComponent<BuildingAnimator>();
+		buildingAnimator.GetType().GetField("animator", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(buildingAnimator, animator);
 	}
 
 	static T Get<T>(object target, string field)

@@ -187,9 +187,10 @@ public class CityTests
 		}
 	}
 
-	// The city hall's spot keeps its building: the move is refused before anything is sent.
+	// A building moves onto a free spot; the city hall's spot keeps its building: that move is refused before
+	// anything is sent.
 	[Fact]
-	public void AMoveOntoTheCityHallsSpotIsRefused()
+	public void MoveABuildingToAFreeSpotButNotOntoTheCityHalls()
 	{
 		using (GameClient game = Launch("Mover", p => { }))
 		{
@@ -200,6 +201,15 @@ public class CityTests
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(4, fixture.Find("Mover").Buildings.Single(b => b.Id == 4).SpotId);
+			}
+			game.Do("press ConfirmPopupPanel.OnOk");
+			TapButton(game, 4, "HUD_IconMove");
+			game.Do("tap Spot7");
+			WaitForSpot(game, 7, "Marketplace Level1");
+			Assert.Equal(" Level0", SpotLine(game.Do("screen"), 4));
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal(7, fixture.Find("Mover").Buildings.Single(b => b.Id == 4).SpotId);
 			}
 		}
 	}

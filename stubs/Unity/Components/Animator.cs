@@ -1,5 +1,6 @@
-// Stands in for UnityEngine.Animator, AnimatorStateInfo and StateMachineBehaviour: parameters are held; with no controller asset, a trigger or a bool turned on enters the state of that name, which lasts one second.
+// Stands in for UnityEngine.Animator, AnimatorStateInfo and StateMachineBehaviour: parameters are held; with no controller asset, a trigger or a bool turned on enters the state of that name, which lasts one second (its clip's time).
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -26,8 +27,10 @@ namespace UnityEngine
 		readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
 		readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
 		readonly List<int> m_triggers = new List<int>(), m_boolsTurnedOn = new List<int>();
-		// The behaviours a controller asset would attach to its states; whoever builds the object adds them.
+		// The behaviours a controller asset would attach to its states; whoever builds the object adds them (Host.AddStateBehaviour).
 		internal readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
+		// As in Unity, each animator runs copies of its own, made at its first state.
+		[System.NonSerialized] StateMachineBehaviour[] m_running;
 		int m_state;
 		bool m_heldByBool;
 		float m_enterTime;
@@ -67,24 +70,34 @@ namespace UnityEngine
 
 		void Enter(int hash, bool heldByBool)
 		{
+			if (m_running == null) m_running = m_behaviours.Select(b => Instantiate(b)).ToArray();
 			if (m_state != 0)
-				foreach (StateMachineBehaviour b in m_behaviours.ToArray()) b.OnStateExit(this, Info(m_state), 0);
+				foreach (StateMachineBehaviour b in m_running) b.OnStateExit(this, Info(m_state), 0);
 			m_state = hash;
 			m_heldByBool = heldByBool;
 			m_enterTime = Time.time;
 			if (hash != 0)
-				foreach (StateMachineBehaviour b in m_behaviours.ToArray()) b.OnStateEnter(this, Info(hash), 0);
+				foreach (StateMachineBehaviour b in m_running) b.OnStateEnter(this, Info(hash), 0);
 		}
 
-		// Once a frame: a trigger (consumed) or a bool just turned on leads to its state; a state held by a bool
-		// ends when the bool goes off, any other after one length; then the entry state (hash 0) is current again.
+		// Once a frame: a trigger (consumed) or a bool just turned on leads to its state; a state ends after one
+		// length, one entered by a bool sooner when the bool goes off; then the entry state (hash 0) is current again.
 		void StandIn.ITicking.Tick()
 		{
 			if (m_triggers.Count > 0) { int h = m_triggers[0]; m_triggers.RemoveAt(0); Enter(h, false); return; }
 			if (m_boolsTurnedOn.Count > 0) { int h = m_boolsTurnedOn[0]; m_boolsTurnedOn.RemoveAt(0); if (m_bools[h]) Enter(h, true); return; }
 			if (m_state == 0) return;
 			bool held;
-			if (m_heldByBool ? !(m_bools.TryGetValue(m_state, out held) && held) : Time.time - m_enterTime >= StateLength) Enter(0, false);
+			if ((m_heldByBool && !(m_bools.TryGetValue(m_state, out held) && held)) || Time.time - m_enterTime >= StateLength) Enter(0, false);
 		}
+	}
+}
+
+namespace StandIn
+{
+	public static partial class Host
+	{
+		/// <summary>Attaches a behaviour to the states of the animator's controller, as its controller asset holds it.</summary>
+		public static void AddStateBehaviour(UnityEngine.Animator animator, UnityEngine.StateMachineBehaviour behaviour) { animator.m_behaviours.Add(behaviour); }
 	}
 }
