@@ -460,4 +460,19 @@ public class ArenaTests
 			Assert.Contains("enemyPetName \"Vic\"", screen);
 		}
 	}
+
+	// Job 101: the raided player, online in the city, sees the gold taken with no action of its own (the account
+	// is pushed, and with it the city reloads). Its unguarded pet, nearly dead, loses the automatic raid.
+	[Fact]
+	public void RaidedPlayerOnlineSeesItsGoldGo()
+	{
+		using (GameClient wes = Fighter("Wes", more: p => p.Pets[0]["currentHealth"] = 1.0))
+		using (GameClient game = Fighter("Xan"))
+		{
+			wes.WaitFor("goldCountMax \"500/1000\"");
+			Raid(game, "Wes");
+			game.WaitFor("AutoBattleEndPopup");
+			wes.WaitFor("goldCountMax \"300/1000\"");
+		}
+	}
 }

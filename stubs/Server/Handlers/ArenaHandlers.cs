@@ -501,7 +501,7 @@ namespace GameServerStandIn
 		/// <summary>
 		/// A raid's result: a won raid takes the loot (MaxLoot, up to the raider's vault) from the raided
 		/// city; the raider's rating moves as in the arena, the raided player's the other way. Both get it
-		/// in their fight log.
+		/// in their fight log; the raided player, if online, gets its account pushed (and so reloads its city).
 		/// </summary>
 		private static JsonObject RaidResult(GameServer server, Fight fight, Fighter me, Fighter defender, Player player, Player target)
 		{
@@ -521,6 +521,7 @@ namespace GameServerStandIn
 			var reward = new JsonObject { ["cash"] = cash, ["xp"] = 0, ["petId"] = 0 };
 			FightHandlers.Close(player, fight, me, reward);
 			FightHandlers.Close(target, fight, defender, new JsonObject { ["cash"] = new JsonObject { ["coins"] = -(int)Fighter.Num(cash["coins"]) } });
+			PushAccount(server, target);
 			return new JsonObject { ["reward"] = reward, ["rating"] = player.Rating };
 		}
 
