@@ -9,7 +9,8 @@ using UnityEngine.SceneManagement;
 /// panel, connects to the server's fight and hands each turn the server pushes (AsyncFightData) to
 /// the FightController; the player's moves go back as Attack, SkipTurn and GiveUp. After the result
 /// popup the scene is unloaded and the city comes back. A fake battle tries a pet's abilities out
-/// against the pet itself, played here without the server.
+/// against the pet itself, played here without the server; the tutorial's fight gets its turns from
+/// the TutorialManager.
 /// </summary>
 public class BattleController : MonoBehaviour
 {
@@ -106,6 +107,21 @@ public class BattleController : MonoBehaviour
 		Begin(BattleType.Fake, () => Play(FakeTurn(null)));
 	}
 
+	/// <summary>
+	/// The tutorial's fight, before any account or connection exists: the TutorialManager makes each
+	/// turn as the server would and hands it to Play; the player's abilities go to abilityUsed, as the
+	/// battle panel shows only the tutorial's controls.
+	/// </summary>
+	public void StartTutorialBattle(TurnFightData first, Action<BattleAbility> abilityUsed)
+	{
+		Begin(BattleType.Tutorial, () =>
+		{
+			panel.DoTutorialMode();
+			panel.AbilityUsed += abilityUsed;
+			Play(first);
+		});
+	}
+
 	private void Begin(BattleType type, Action loaded)
 	{
 		if (battleType != BattleType.None)
@@ -142,10 +158,10 @@ public class BattleController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The first turn sets the fight up and, unless it resumes a fight, plays the intro; the turns
-	/// wait for its end.
+	/// A turn as the server pushes it (or the tutorial makes it). The first turn sets the fight up
+	/// and, unless it resumes a fight, plays the intro; the turns wait for its end.
 	/// </summary>
-	private void Play(TurnFightData data)
+	public void Play(TurnFightData data)
 	{
 		bool first = lastTurn == null;
 		lastTurn = data;
@@ -200,6 +216,9 @@ public class BattleController : MonoBehaviour
 			CompleteBattle(false);
 			return;
 		}
+		// The tutorial's fight is not given up; its menu (the back key) skips it.
+		if (battleType == BattleType.Tutorial)
+			return;
 		if (panel.isGiveUpProcess)
 			return;
 		panel.isGiveUpProcess = true;
@@ -207,15 +226,19 @@ public class BattleController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The result popup; closing it ends the battle. A rematch opens the beast's card itself.
+	/// The result popup; closing it ends the battle. A rematch opens the beast's card itself. After
+	/// the offline tutorial's fight no pet card opens (its pet is no account's yet): the tutorial goes on.
 	/// </summary>
 	public void ShowBattleEndsPopup(TurnFightData data)
 	{
 		ScreenController.Instance.Show<BattleEndPopup>(false).Init(data, Log, (bool isRematch) =>
 		{
-			CompleteBattle(!isRematch);
+			bool tutorial = TutorialManager.Instance.TutorialOfflineInProcess();
+			CompleteBattle(!isRematch && !tutorial);
 			if (!isRematch)
 				Account.Instance.Reload();
+			if (tutorial)
+				TutorialManager.Instance.TutorialFightClosed();
 		});
 	}
 
@@ -238,6 +261,9 @@ public class BattleController : MonoBehaviour
 		if (panel != null)
 		{
 			panel.Close();
+			// The tutorial's panel, with its fewer controls, is not the next battle's.
+			if (type == BattleType.Tutorial)
+				Destroy(panel.gameObject);
 			panel = null;
 		}
 		if (sceneName != null)

@@ -26,6 +26,11 @@ public class LoginTests
 		game.WaitFor("SelectInitialPetPanel");
 		game.Do("press SelectInitialPetPanel.SelectPet 0");
 		game.Do("press SelectInitialPetPanel.OnSelect");
+		// The tutorial's fight is skipped from its menu (SettingsTests plays it).
+		game.WaitFor("BattlePanel");
+		game.Do("back");
+		game.WaitFor("TutorialSettingsPanel");
+		game.Do("press TutorialSettingsPanel.OnSkip");
 		game.WaitFor("NamePopupPanel");
 		game.Do("type nameInput " + name);
 		game.Do("press NamePopupPanel.OnOk");

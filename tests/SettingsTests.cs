@@ -279,6 +279,43 @@ public class SettingsTests
 		Assert.Equal("1", fixture.Find("Skp").Pets[0]["pid"].ToString());
 	}
 
+	// The tutorial's fight, before any account exists: the picked pet bites the first beast until it falls, each
+	// turn made in the game from the settings and answered by the beast's bite; after the result, the name creates
+	// the account with that pet.
+	[Fact]
+	public void TutorialFightWithThePickedPetComesBeforeTheName()
+	{
+		// The player's turn: the pet's abilities can be pressed (its second one, Focus, stands for both).
+		const string myTurn = "Restores some mana.\"\n        researchAbility \"Select ability research\"\n        LevelText \"1\"\n        button [button]";
+		using (GameClient game = new GameClient())
+		{
+			game.WaitFor("StartPopup");
+			game.Do("press StartPopup.OnNewAdventure");
+			game.WaitFor("SelectInitialPetPanel");
+			game.Do("press SelectInitialPetPanel.SelectPet 1");
+			game.Do("press SelectInitialPetPanel.OnSelect");
+			// Bite: 12 × (1 + (11 ferocity − 6 stamina) / 20) = 15 off the rat's 60; its bite: 12 × (1 + (6 − 9) / 20) = 10.
+			foreach (string[] health in new[] { new[] { "45", "80" }, new[] { "30", "70" }, new[] { "15", "60" } })
+			{
+				Assert.DoesNotContain("skipTurnButton", game.WaitFor(myTurn));
+				game.Do("press BattleAbilityButton#2.OnClick");
+				game.WaitFor("healthLabelValue \"" + health[0] + "\"");
+				game.WaitFor("healthLabelValue \"" + health[1] + "\"");
+			}
+			game.WaitFor(myTurn);
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			game.WaitFor("NamePopupPanel");
+			game.Do("type nameInput Fgt");
+			game.Do("press NamePopupPanel.OnOk");
+			game.WaitFor("username \"Fgt\"");
+			Until(game, () => fixture.Find("Fgt").Pets.Count == 1);
+		}
+		Assert.Equal("2", fixture.Find("Fgt").Pets[0]["pid"].ToString());
+	}
+
 	[Fact]
 	public void TutorialStepIsSavedAndResumedAtTheNextSignIn()
 	{
