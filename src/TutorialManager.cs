@@ -123,10 +123,13 @@ public class TutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Called at every login with the account's saved state (93 when done).
+	/// Called at every login with the account's saved state (93 when done). A login from the tutorial's
+	/// menu ends its fight.
 	/// </summary>
 	public void SetTutorialState(int state)
 	{
+		if (offlineTutorial && BattleController.Instance.battleType == BattleType.Tutorial)
+			BattleController.Instance.CompleteBattle(false);
 		offlineTutorial = false;
 		tutorialState = state;
 		ContinueTutorial = IsTutorialInVillage ? ContinueInVillage : (Action)null;
