@@ -227,7 +227,7 @@ public class BattleController : MonoBehaviour
 
 	/// <summary>
 	/// The result popup; closing it ends the battle. A rematch opens the beast's card itself. After
-	/// the offline tutorial's fight no pet card opens (its pet is no account's yet): the tutorial goes on.
+	/// the offline tutorial's fight no pet card opens (the pet is not bought yet): the tutorial goes on.
 	/// </summary>
 	public void ShowBattleEndsPopup(TurnFightData data)
 	{
