@@ -27,6 +27,9 @@ public class SelectionItemPanel : BasePanel
 
         if (initData != null)
         {
+            // The panel is reused: the items of its last opening go, with their handlers.
+            foreach (Transform child in gridLayout.transform)
+                Destroy(child.gameObject);
             initData(gridLayout, Close);
         }
 

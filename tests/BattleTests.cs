@@ -299,4 +299,87 @@ public class BattleTests
 			Assert.Contains("caption \"Beast Strike\"", screen);
 		}
 	}
+
+	// The second beast's reward pet (Wolf, 10 %) made certain in the server's settings while the run beats the beast.
+	void WinTheSecondBeastsPet(GameClient game, string name, Action<Player> more = null)
+	{
+		SignUp(game, name);
+		Change(name, p =>
+		{
+			p.LastBeastOpenned = 2;
+			more?.Invoke(p);
+		});
+		game.WaitFor("diamondsCount \"10\"");
+		game.Do("press HUDPanel.OnBattleClick");
+		game.Do("press SelectBattleTypePanel.OnForestClick");
+		game.Do("press ChapterItem#0.OnClick");
+		game.Do("press BeastItem#1.OnClick");
+		StartFight(game);
+		JsonNode award = fixture.Server.Settings.Data["beasts"][1]["reward"]["petIds"][0];
+		lock (fixture.Server.Lock)
+		{
+			award["probability"] = 100;
+			fixture.Find(name).Fight.Sides[1].Health = 1;
+		}
+		try
+		{
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+		}
+		finally
+		{
+			lock (fixture.Server.Lock)
+				award["probability"] = 10;
+		}
+	}
+
+	[Fact]
+	public void ABeastsRewardPetIsTakenIntoTheStables()
+	{
+		using (GameClient game = new GameClient())
+		{
+			WinTheSecondBeastsPet(game, "Tamer");
+			game.WaitFor("PetReceivedPanel");
+			game.WaitFor("petName \"Wolf\"");
+			game.Do("press PetReceivedPanel.SavePet");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			game.Do("wait 1");
+			game.Do("press StablesBuilding.OpenMenu");
+			string stables = game.WaitFor("StablesPanel");
+			Assert.Contains("petName \"Wolf\"", stables);
+			lock (fixture.Server.Lock)
+				Assert.Empty(fixture.Find("Tamer").WonPets);
+		}
+	}
+
+	// Four pets fill the stables: the won pet takes the place of the one picked (released first).
+	[Fact]
+	public void WithFullStablesTheWonPetReplacesTheOnePicked()
+	{
+		using (GameClient game = new GameClient())
+		{
+			WinTheSecondBeastsPet(game, "Keeper", p =>
+			{
+				for (int i = 0; i < 3; i++)
+					p.Pets.Add(PetHandlers.NewPet(PetHandlers.SettingsPet(fixture.Server, 3)));
+			});
+			game.WaitFor("petName \"Wolf\"");
+			game.Do("press PetReceivedPanel.SavePet");
+			game.WaitFor("Pet rewarad popups full stables");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			// The slot to buy, then the pets: Fox, three badgers (only this opening's items).
+			string picker = game.WaitFor("PetSelectionPanel");
+			Assert.DoesNotContain("PetItemStables#5", picker);
+			game.Do("press PetItemStables#2.OnClick");
+			game.WaitFor("Pet rewarad popups replace pet");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			// The panel closes once the server has taken the pet in.
+			for (int i = 0; i < 200 && game.Do("screen").Contains("PetReceivedPanel"); i++)
+				game.Do("frames 5");
+			Assert.DoesNotContain("PetReceivedPanel", game.Do("screen"));
+			lock (fixture.Server.Lock)
+				Assert.Equal(new[] { 1, 3, 3, 4 }, fixture.Find("Keeper").Pets.Select(p => (int)p["pid"]));
+		}
+	}
 }

@@ -177,6 +177,7 @@ namespace GameServerStandIn
 					if (petId == 0 && fight.Random.Next(100) < (int)award["probability"])
 					{
 						petId = (int)award["petId"];
+						player.WonPets.Add(petId);
 					}
 				}
 				player.BeastsDefeated++;

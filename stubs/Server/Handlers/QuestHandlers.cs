@@ -251,10 +251,14 @@ namespace GameServerStandIn
 			bool success = Random.NextDouble() < run.Chance;
 			if (success)
 			{
-				JsonNode reward = SettingsQuest(s.Server, run.QuestId)["rewardCash"];
+				JsonNode quest = SettingsQuest(s.Server, run.QuestId), reward = quest["rewardCash"];
 				p.Coins += reward["coins"] != null ? (int)reward["coins"] : 0;
 				p.Diamonds += reward["diamonds"] != null ? (int)reward["diamonds"] : 0;
 				p.Peds += reward["peds"] != null ? (int)reward["peds"] : 0;
+				if (quest["rewardPetId"] != null)
+				{
+					p.WonPets.Add((int)quest["rewardPetId"]);
+				}
 				p.QuestsCompleted++;
 			}
 			FreePets(p, run);
