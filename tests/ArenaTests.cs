@@ -177,6 +177,50 @@ public class ArenaTests
 		}
 	}
 
+	// A rating 5 points short of the second division (Silver, 100 points): the won auto-battle's 10 cross it. A pet
+	// of 1000 health and ferocity wins against the AI's.
+	[Fact]
+	public void AnAutoBattleWonAcrossADivisionShowsTheNewRank()
+	{
+		using (GameClient game = Fighter("Riser", more: p =>
+		{
+			p.Rating = 95;
+			p.Pets[0]["health"] = 1000.0;
+			p.Pets[0]["currentHealth"] = 1000.0;
+			p.Pets[0]["ferocity"] = 1000.0;
+		}))
+		{
+			Search(game, auto: true);
+			string screen = game.WaitFor("NewRankReseivedPanel");
+			Assert.Contains("ranking \"105<sprite=8>\\n<size=-5>(+10)</size>\"", screen);
+			Assert.Contains("title \"New rank received upgrade\"", screen);
+			Assert.Contains("newRankName \"Silver\"", screen);
+			Assert.Contains("nextRankDescription \"Gold points to 300.\"", screen);
+		}
+	}
+
+	// A fought match across the edge of Silver both ways: the winner at 95 rises, the loser at 100 falls to Bronze.
+	[Fact]
+	public void AFoughtArenaMatchShowsThePromotionAndTheDemotion()
+	{
+		using (GameClient a = Fighter("Climber", more: p => p.Rating = 95))
+		using (GameClient b = Fighter("Faller", more: p => p.Rating = 100))
+		{
+			Search(a);
+			Search(b);
+			Both(a, b, "skipTurnButton");
+			Both(b, a, "skipTurnButton");
+			b.Do("press BattlePanel.OnSettingsClick");
+			b.Do("press BattleSettingsPopup.OnGiveUp");
+			string won = Both(a, b, "NewRankReseivedPanel");
+			Assert.Contains("newRankName \"Silver\"", won);
+			string lost = Both(b, a, "NewRankReseivedPanel");
+			Assert.Contains("title \"New rank received degrade\"", lost);
+			Assert.Contains("newRankName \"Bronze\"", lost);
+			Assert.Contains("nextRankDescription \"Silver points to 100.\"", lost);
+		}
+	}
+
 	// Nobody else searching: the server's half of joinArenaTimeoutSec (here 1 s) brings an AI opponent to fight.
 	[Fact]
 	public void LoneSearchGetsAnAIOpponentInTime()
