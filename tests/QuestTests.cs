@@ -192,6 +192,24 @@ public class QuestTests
 		Assert.Null(player.Pets[0]["quest"]);
 	}
 
+	// The epic quest's pet (Lynx) comes with its success, to take into the stables.
+	[Fact]
+	public void SucceededQuestsPetIsTakenIntoTheStables()
+	{
+		using (GameClient game = NewPlayer("Questor", p => GiveQuest(p, 3, -1)))
+		{
+			game.Do("press HUDPanel.OnOpenQuestsPanel");
+			game.WaitFor("Quest competed");
+			game.Do("press QuestItem.OnClick");
+			game.WaitFor("QuestDetailsPanel");
+			game.Do("press QuestDetailsPanel.OnClaimReward");
+			game.WaitFor("petName \"Lynx\"");
+			game.Do("press PetReceivedPanel.SavePet");
+			WaitGone(game, "PetReceivedPanel");
+		}
+		Assert.Equal(new[] { 1, 5 }, fixture.Find("Questor").Pets.Select(p => (int)p["pid"]));
+	}
+
 	[Fact]
 	public void QuestIsRemovedFromTheList()
 	{
