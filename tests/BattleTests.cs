@@ -316,8 +316,10 @@ public class BattleTests
 		game.Do("press BeastItem#1.OnClick");
 		StartFight(game);
 		JsonNode award = fixture.Server.Settings.Data["beasts"][1]["reward"]["petIds"][0];
+		int probability;
 		lock (fixture.Server.Lock)
 		{
+			probability = (int)award["probability"];
 			award["probability"] = 100;
 			fixture.Find(name).Fight.Sides[1].Health = 1;
 		}
@@ -329,7 +331,7 @@ public class BattleTests
 		finally
 		{
 			lock (fixture.Server.Lock)
-				award["probability"] = 10;
+				award["probability"] = probability;
 		}
 	}
 
@@ -339,7 +341,7 @@ public class BattleTests
 		using (GameClient game = new GameClient())
 		{
 			WinTheSecondBeastsPet(game, "Tamer");
-			game.WaitFor("PetReceivedPanel");
+			// The panel over the result popup.
 			game.WaitFor("petName \"Wolf\"");
 			game.Do("press PetReceivedPanel.SavePet");
 			game.WaitFor("buttonHome [button]");
