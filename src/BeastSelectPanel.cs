@@ -71,8 +71,11 @@ public class BeastSelectPanel : BasePanel
         }
         backgorundCover.overrideSprite = ResourcesManager.GetBeastChapterBackground(chapter);
 
-        // Items are built only while the grid has no children. A repeated Init reuses the existing
-        // items and does not recompute their states.
+        // The panel is reused: its last opening's items go, so this chapter's are built with the
+        // account's progress now.
+        foreach (var item in items)
+            DestroyImmediate(item.gameObject);
+        items.Clear();
         if(gridLayout.transform.childCount == 0)
         {
             foreach (var b in beastsDict)

@@ -178,7 +178,7 @@ public class ArenaTests
 	}
 
 	// A rating 5 points short of the second division (Silver, 100 points): the won auto-battle's 10 cross it. A pet
-	// of 1000 health and ferocity wins against the AI's.
+	// of 1000 health and ferocity wins against the AI's, with three stars.
 	[Fact]
 	public void AnAutoBattleWonAcrossADivisionShowsTheNewRank()
 	{
@@ -196,6 +196,7 @@ public class ArenaTests
 			Assert.Contains("title \"New rank received upgrade\"", screen);
 			Assert.Contains("newRankName \"Silver\"", screen);
 			Assert.Contains("nextRankDescription \"Gold points to 300.\"", screen);
+			Assert.Contains("startSlider [slider 3 of 3]", screen);
 		}
 	}
 

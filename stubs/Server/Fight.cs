@@ -127,7 +127,7 @@ namespace GameServerStandIn
 		public Fighter Winner;
 		/// <summary>
 		/// Called once at the end, before the last turn is pushed: applies the result and returns each side's part
-		/// of the last turn ("reward", "victoryRank", "damagePercentage", "rating", "jackpot").
+		/// of the last turn ("reward", "rating", "jackpot"; the stars and the health left are added for every side).
 		/// </summary>
 		public Func<Fight, Fighter, JsonObject> Finish;
 		public Random Random = new Random();
@@ -437,6 +437,15 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
+		/// A winner's stars by the health it has left (over three quarters 3, over half 2, else 1); a loser's 0.
+		/// </summary>
+		public int Stars(Fighter side)
+		{
+			double left = (double)side.Health / side.MaxHealth;
+			return Winner != side ? 0 : left > 0.75 ? 3 : left > 0.5 ? 2 : 1;
+		}
+
+		/// <summary>
 		/// Sends every side connected by a player's session the turn so far, as it sees it; at the end, first the
 		/// result (Finish).
 		/// </summary>
@@ -458,6 +467,8 @@ namespace GameServerStandIn
 				JsonObject result;
 				if (results.TryGetValue(side, out result) && result != null)
 				{
+					turn["victoryRank"] = Stars(side);
+					turn["damagePercentage"] = (double)side.Health / side.MaxHealth;
 					foreach (var entry in result.ToList())
 					{
 						turn[entry.Key] = entry.Value?.DeepClone();

@@ -151,13 +151,12 @@ namespace GameServerStandIn
 		/// <summary>
 		/// A beast fight's result for the player: a won fight gives the beast's reward money (up to the vault's
 		/// capacity), its xpWeight as xp to the pet, maybe one of its reward pets (by probability, percent), stars
-		/// by the health left, and opens the next beast; a lost one takes a beast fight (one regeneration tick).
+		/// by the health left (Fight.Stars), and opens the next beast; a lost one takes a beast fight (one regeneration tick).
 		/// </summary>
 		private static JsonObject BeastResult(GameServer server, Player player, Fight fight, Fighter me, JsonNode beast)
 		{
 			bool won = fight.Winner == me;
-			double left = (double)me.Health / me.MaxHealth;
-			int stars = !won ? 0 : left > 0.75 ? 3 : left > 0.5 ? 2 : 1;
+			int stars = fight.Stars(me);
 			var cash = new JsonObject();
 			int xp = 0, petId = 0;
 			JsonObject pet = OwnPet(player, (string)me.Pet["id"]);
@@ -189,7 +188,7 @@ namespace GameServerStandIn
 			}
 			var reward = new JsonObject { ["cash"] = cash, ["xp"] = xp, ["petId"] = petId };
 			Close(player, fight, me, reward);
-			return new JsonObject { ["reward"] = reward, ["victoryRank"] = stars, ["damagePercentage"] = left };
+			return new JsonObject { ["reward"] = reward };
 		}
 
 		/// <summary>
