@@ -82,6 +82,15 @@ public class BattleTests
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
 			game.WaitFor("goldCountMax \"550/1000\"");
+			// The second beast, opened by the win, opens its card in the same session.
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.WaitFor("ChapterSelectPanel");
+			game.Do("press ChapterItem#0.OnClick");
+			game.WaitFor("BeastSelectPanel");
+			game.Do("press BeastItem#1.OnClick");
+			game.WaitFor("PetDetailsPanel");
 			Player player = fixture.Find("Hunter");
 			lock (fixture.Server.Lock)
 			{
