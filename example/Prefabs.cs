@@ -1,6 +1,7 @@
 // The game's prefabs as Unity's prefab files hold them, beyond the blank objects the engine stand-in gives their fields:
 // the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
-// controller sits beside its Animator; a stables pet item's state objects are its buttons.
+// controller sits beside its Animator; a stables pet item's state objects are its buttons; the battle's cards and
+// fighters' stats, below.
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +18,21 @@ public static class Prefabs
 			Get<DeepGrid>(library, "deepGrid").InstaceToInstatiate = Resources.Load<GameObject>("UI/LibraryAbilityCard");
 		};
 		Host.PrefabShapes["SceneWalkingAI"] = pet => pet.GetComponentInChildren<PetAnimatorController>().gameObject.AddComponent<Animator>();
+		// The battle's ability card holds its button beside the card helper; a fighter's stats lines sit in its stats panel.
+		Host.PrefabShapes["FightCardHelper"] = card =>
+		{
+			card.name = "FightAbilityButton";
+			Host.Fill(card.GetComponent<BattleAbilityButton>());
+		};
+		Host.PrefabShapes["BattlePanel"] = panel =>
+		{
+			foreach (BattlePlayerController fighter in panel.GetComponentsInChildren<BattlePlayerController>(true))
+				foreach (string line in new[] { "ManaRegen", "InitiativeChance", "ResistanceChance", "CritChance" })
+				{
+					Get<Component>(fighter, line + "Text").transform.SetParent(Get<GameObject>(fighter, "statsPanel").transform, false);
+					Get<Component>(fighter, line + "Value").transform.SetParent(Get<GameObject>(fighter, "statsPanel").transform, false);
+				}
+		};
 		Host.PrefabShapes["PetItemStables"] = item =>
 		{
 			PetItemStables stables = item.GetComponent<PetItemStables>();

@@ -11,6 +11,8 @@ public static class Scenes
 	{
 		Host.Version = Version;
 		Host.PrefabClasses["CoinsCollectAnimator"] = "GoldCollectAnimator";
+		// The battle's ability card: a BattleAbilityButton that shows its card while held.
+		Host.PrefabClasses["FightAbilityButton"] = "FightCardHelper";
 		Host.RegisterScene("Loader", 0, BuildLoader);
 		Host.RegisterScene("Main", 1, BuildMain);
 		Host.RegisterScene("Fight 1", 2, BuildFight);
@@ -130,6 +132,18 @@ public static class Scenes
 		Object.DestroyImmediate(scene.panel.gameObject);
 		scene.panel = null;
 		Add<BattleCameraController>("BattleCameraController");
-		Add<IntroBattleController>("IntroBattleController");
+		IntroBattleController intro = Add<IntroBattleController>("IntroBattleController");
+		// The intro's camera flights, each as long as the intro waits before it shows the battle UI (a rare beast's 10 s).
+		Set(intro, "introAnimationPlayer", IntroFlight(5.5f));
+		Set(intro, "rareIntroAnimationPlayer", IntroFlight(10f));
+	}
+
+	static WorldSpaceAnimationPlayer IntroFlight(float length)
+	{
+		WorldSpaceAnimationPlayer player = Add<WorldSpaceAnimationPlayer>("IntroFlight");
+		WorldSpaceAnimation flight = player.gameObject.AddComponent<WorldSpaceAnimation>();
+		flight.animationLength = length;
+		Set(player, "animations", new System.Collections.Generic.List<WorldSpaceAnimation> { flight });
+		return player;
 	}
 }

@@ -98,7 +98,8 @@ public class InputController : MonoBehaviour, IInputController
 	private void Tap(Vector2 screenPoint)
 	{
 		RaycastHit hit;
-		if (Camera.main == null || !Physics.Raycast(Camera.main.ScreenPointToRay(screenPoint), out hit))
+		// The town is touched only while its camera is on (a fight turns it off).
+		if (Camera.main == null || !MainCameraController.Instance.IsActive || !Physics.Raycast(Camera.main.ScreenPointToRay(screenPoint), out hit))
 			return;
 		ITouchable touchable = hit.collider.GetComponentInParent<ITouchable>();
 		if (touchable != null)

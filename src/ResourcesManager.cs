@@ -12,9 +12,9 @@ public static class ResourcesManager
 
 	public static GameObject GetUIPrefab(string name)
 	{
-		// The battle's ability card and effect popup prefabs hold a BattleAbilityButton and a DelayedEffectPopup.
-		if (name == "FightAbilityButton" || name == "DelayedDescriptionPopup")
-			return GetUIPrefab(name == "FightAbilityButton" ? "BattleAbilityButton" : "DelayedEffectPopup");
+		// The battle's effect popup prefab holds a DelayedEffectPopup.
+		if (name == "DelayedDescriptionPopup")
+			return GetUIPrefab("DelayedEffectPopup");
 		// A pet slot's state objects are its buttons.
 		if (name == "PetItemStables" && !uiPrefabs.ContainsKey(name))
 		{

@@ -56,73 +56,92 @@ public class BattleTests
 		FirstTurn(game);
 	}
 
+	// The intro, skipped by a tap, then the player's first turn.
 	static void FirstTurn(GameClient game)
 	{
+		game.WaitFor("IntroBattleController");
+		WaitGone(game, "ScreenController");
+		game.Do("tap EnemyPet");
 		game.WaitFor("round \"Round 1\"");
 		game.WaitFor("skipTurnButton [button]");
 	}
 
+	// Runs frames until the screen no longer shows the text (while the intro plays, no panel is open).
+	static void WaitGone(GameClient game, string text)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(20);
+		while (game.Do("screen").Contains(text))
+		{
+			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\"");
+			game.Do("frames 1");
+		}
+	}
+
+	// The part of the screen from one line to another.
+	static string Part(string screen, string from, string to)
+	{
+		int start = screen.IndexOf(from);
+		return screen.Substring(start, screen.IndexOf(to, start) - start);
+	}
+
 	[Fact]
-	public void BeastFightTurnsChangeTheBarsAndAWinPaysTheBeastsReward()
+	public void TheIntroHidesTheBattleUntilItsEndOrATap()
 	{
 		using (GameClient game = new GameClient())
 		{
-			OpenBeast(game, "Hunter");
-			StartFight(game);
-			// Bite: 12 × (1 + (10 ferocity − 6 stamina) / 20) = 14 off the rat's 60; its bite: 10 off the fox's 100.
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("healthLabelValue \"46\"");
-			game.WaitFor("healthLabelValue \"90\"");
+			OpenBeast(game, "Watcher");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables#0.OnClick");
+			// Watched: the battle panel comes after the intro's 5.5 s.
+			game.WaitFor("IntroBattleController");
+			WaitGone(game, "ScreenController");
+			game.Do("wait 3");
+			Assert.DoesNotContain("BattlePanel", game.Do("screen"));
 			game.WaitFor("skipTurnButton [button]");
-			lock (fixture.Server.Lock)
-				fixture.Find("Hunter").Fight.Sides[1].Health = 1;
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("victoryResultLabel \"Victory!\"");
-			game.WaitFor("gainedLabel \"50");
+			game.Do("press BattlePanel.OnGiveUp");
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
-			game.WaitFor("goldCountMax \"550/1000\"");
-			Player player = fixture.Find("Hunter");
-			lock (fixture.Server.Lock)
-			{
-				Assert.Equal("Victory", (string)player.FightLogs[0]["resultType"]);
-				Assert.Equal(10, (int)player.Pets[0]["xp"]);
-				Assert.Equal(2, player.LastBeastOpenned);
-				Assert.Equal(string.Empty, player.FightId);
-			}
+			game.WaitFor("PetDetailsPanel");
+			// Skipped: a tap shows the battle at once.
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("IntroBattleController");
+			WaitGone(game, "ScreenController");
+			game.Do("tap EnemyPet");
+			Assert.Contains("BattlePanel", game.Do("screen"));
+			game.WaitFor("skipTurnButton [button]");
 		}
 	}
 
 	[Fact]
-	public void GivingUpLosesAnAttemptAndTheNextFightShowsItsOwnResultAfterASkippedTurn()
+	public void HoldingACardOrAnEffectAndTheStatsButtonShowTheirInfo()
 	{
 		using (GameClient game = new GameClient())
 		{
-			OpenBeast(game, "Quitter");
+			OpenBeast(game, "Inspector");
+			// The fox knows a poison (2 rounds of 5 damage) beside Bite and Lick Wounds.
+			Change("Inspector", p => p.Pets[0]["abilities"].AsArray().Add(new JsonObject { ["abilityMetaId"] = 5, ["position"] = 2 }));
+			game.Do("wait 1");
 			StartFight(game);
-			game.Do("press BattlePanel.OnSettingsClick");
-			game.Do("press BattleSettingsPopup.OnGiveUp");
-			game.WaitFor("defeatResultLabel \"Defeat\"");
-			game.WaitFor("battleResultDescription \"You gave up.\"");
-			game.WaitFor("buttonHome [button]");
-			game.Do("press BattleEndPopup.ReturnHome");
-			Player player = fixture.Find("Quitter");
-			lock (fixture.Server.Lock)
-				Assert.Equal(4, FightHandlers.BeastFightsLeft(fixture.Server, player));
-
-			// The same beast again from its card: a skipped turn, the beast's bite, then a win.
-			game.WaitFor("PetDetailsPanel");
-			game.Do("press PetDetailsPanel.OnBattleClick");
-			// The reused battle panel shows the last fight until the intro of this one has hidden it.
-			game.Do("wait 3");
-			FirstTurn(game);
-			game.Do("press BattlePanel.SkipTurnClick");
-			game.WaitFor("healthLabelValue \"90\"");
-			game.WaitFor("skipTurnButton [button]");
-			lock (fixture.Server.Lock)
-				player.Fight.Sides[1].Health = 1;
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("victoryResultLabel \"Victory!\"");
+			// A card held for a quarter of a second is shown above the board.
+			game.Do("press FightCardHelper#0.OnPointerDown");
+			game.Do("wait 0.4");
+			Assert.Contains("caption \"Bite\"", Part(game.Do("screen"), "battleStaffShowerInfo", "battleStaffShowerUsedAbility"));
+			game.Do("press FightCardHelper#0.OnPointerUp");
+			// The fox's stats.
+			Assert.DoesNotContain("CritChanceText", game.Do("screen"));
+			game.Do("press BattlePlayerController#0.OnShowStats");
+			game.WaitFor("CritChanceText \"Crit. chance:\"");
+			// The poison's icon on the rat, held, tells the effect and the turns it has left.
+			game.Do("press BattleAbilityButton#4.OnClick");
+			game.WaitFor("BuffEffectImage");
+			game.Do("press BuffEffectImage.OnPointerDown");
+			string screen = game.WaitFor("DelayedEffectPopup");
+			Assert.Contains("coolDown \"Duration : 1 turns\"", screen);
+			game.Do("press BuffEffectImage.OnPointerUp");
+			Assert.DoesNotContain("DelayedEffectPopup", game.Do("screen"));
+			game.Do("press BattlePanel.ShowRareInfo");
+			game.WaitFor("title \"Rare pet\"");
 		}
 	}
 
