@@ -32,6 +32,11 @@ public static class Scenes
 		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
+	static object Get(object target, string field)
+	{
+		return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+	}
+
 	static void BuildLoader()
 	{
 		Add<Loader>("Loader");
@@ -136,6 +141,12 @@ public static class Scenes
 		// The intro's camera flights, each as long as the intro waits before it shows the battle UI (a rare beast's 10 s).
 		Set(intro, "introAnimationPlayer", IntroFlight(5.5f));
 		Set(intro, "rareIntroAnimationPlayer", IntroFlight(10f));
+		// The rare beast's banner holds its text; it and its background show only in a rare beast's intro.
+		Host.Fill(intro);
+		GameObject banner = (GameObject)Get(intro, "rareBeast");
+		((Component)Get(intro, "rareText")).transform.SetParent(banner.transform, false);
+		banner.SetActive(false);
+		((GameObject)Get(intro, "rareBeastBackground")).SetActive(false);
 	}
 
 	static WorldSpaceAnimationPlayer IntroFlight(float length)

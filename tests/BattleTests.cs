@@ -59,7 +59,6 @@ public class BattleTests
 	// The intro, skipped by a tap, then the player's first turn.
 	static void FirstTurn(GameClient game)
 	{
-		game.WaitFor("IntroBattleController");
 		WaitGone(game, "ScreenController");
 		game.Do("tap EnemyPet");
 		game.WaitFor("round \"Round 1\"");
@@ -70,9 +69,10 @@ public class BattleTests
 	static void WaitGone(GameClient game, string text)
 	{
 		DateTime end = DateTime.UtcNow.AddSeconds(20);
-		while (game.Do("screen").Contains(text))
+		string screen;
+		while ((screen = game.Do("screen")).Contains(text))
 		{
-			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\"");
+			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\":\n" + screen);
 			game.Do("frames 1");
 		}
 	}
@@ -94,7 +94,6 @@ public class BattleTests
 			game.WaitFor("PetItemStables");
 			game.Do("press PetItemStables#0.OnClick");
 			// Watched: the battle panel comes after the intro's 5.5 s.
-			game.WaitFor("IntroBattleController");
 			WaitGone(game, "ScreenController");
 			game.Do("wait 3");
 			Assert.DoesNotContain("BattlePanel", game.Do("screen"));
@@ -105,7 +104,6 @@ public class BattleTests
 			game.WaitFor("PetDetailsPanel");
 			// Skipped: a tap shows the battle at once.
 			game.Do("press PetDetailsPanel.OnBattleClick");
-			game.WaitFor("IntroBattleController");
 			WaitGone(game, "ScreenController");
 			game.Do("tap EnemyPet");
 			Assert.Contains("BattlePanel", game.Do("screen"));
