@@ -306,7 +306,7 @@ public static class ServerResponceDeserializing
 
 	/// <summary>
 	/// {"status", "name", "pet", "abilities":[ability ids, or {"id", "cooldown": own turns it still waits}],
-	/// "activeAbilities":[meta ids that can be used now]}.
+	/// "activeAbilities":[meta ids that can be used now], "manaRegen": the mana each of its turns begins with}.
 	/// </summary>
 	private static void ReadFighter(JsonData j, PlayerFightData fighter)
 	{
@@ -319,6 +319,7 @@ public static class ServerResponceDeserializing
 		if (fighter.pet != null)
 		{
 			fighter.pet.AccountName = GetString(j, "name");
+			fighter.pet.Stats.ManaRegenValue = GetInt(j, "manaRegen");
 		}
 		fighter.abils = new List<BattleAbility>();
 		if (j["abilities"] != null)

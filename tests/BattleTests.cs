@@ -126,10 +126,10 @@ public class BattleTests
 			game.Do("wait 0.4");
 			Assert.Contains("caption \"Bite\"", Part(game.Do("screen"), "battleStaffShowerInfo", "battleStaffShowerUsedAbility"));
 			game.Do("press FightCardHelper#0.OnPointerUp");
-			// The fox's stats.
-			Assert.DoesNotContain("CritChanceText", game.Do("screen"));
+			// The fox's stats: a tenth of its 5 mana, at least 1, comes back each turn.
+			Assert.DoesNotContain("ManaRegenValue", game.Do("screen"));
 			game.Do("press BattlePlayerController#0.OnShowStats");
-			game.WaitFor("CritChanceText \"Crit. chance:\"");
+			game.WaitFor("ManaRegenValue \"1\"");
 			// The poison's icon on the rat, held, tells the effect and the turns it has left.
 			game.Do("press BattleAbilityButton#4.OnClick");
 			game.WaitFor("BuffEffectImage");

@@ -65,6 +65,15 @@ namespace GameServerStandIn
 			return n == null ? 0 : double.Parse(n.ToJsonString(), CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>
+		/// The mana its turn begins with: settings fight.manaRegenerationCoef of its maximum, at most
+		/// maxManaRegeneration, at least 1.
+		/// </summary>
+		public int ManaRegen(JsonNode fight)
+		{
+			return Math.Max(1, (int)Math.Min(Num(fight["maxManaRegeneration"]), Math.Round(MaxMana * Num(fight["manaRegenerationCoef"]))));
+		}
+
 		public bool CanUse(JsonNode ability)
 		{
 			int waits;
@@ -348,7 +357,7 @@ namespace GameServerStandIn
 			JsonNode fight = Server.Settings.Data["fight"];
 			if (TurnNumber > 1 && f.Mana < f.MaxMana)
 			{
-				int regen = Math.Max(1, (int)Math.Min(Fighter.Num(fight["maxManaRegeneration"]), Math.Round(f.MaxMana * Fighter.Num(fight["manaRegenerationCoef"]))));
+				int regen = f.ManaRegen(fight);
 				JsonObject effect = SettingsEffect(MANA_REGENERATION_EFFECT);
 				effect["attributes"]["value"] = regen;
 				AddEffect(f, effect, 0, f, f, Apply(f, f, effect), null);
@@ -526,7 +535,8 @@ namespace GameServerStandIn
 					active.Add((int)ability["metaId"]);
 				}
 			}
-			return new JsonObject { ["status"] = f.Status, ["name"] = f.Name, ["pet"] = f.PetNow(), ["abilities"] = abilities, ["activeAbilities"] = active };
+			return new JsonObject { ["status"] = f.Status, ["name"] = f.Name, ["pet"] = f.PetNow(), ["abilities"] = abilities, ["activeAbilities"] = active,
+				["manaRegen"] = f.ManaRegen(Server.Settings.Data["fight"]) };
 		}
 	}
 }
