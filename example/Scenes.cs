@@ -11,6 +11,8 @@ public static class Scenes
 	{
 		Host.Version = Version;
 		Host.PrefabClasses["CoinsCollectAnimator"] = "GoldCollectAnimator";
+		// The battle's ability card: a BattleAbilityButton that shows its card while held.
+		Host.PrefabClasses["FightAbilityButton"] = "FightCardHelper";
 		Host.RegisterScene("Loader", 0, BuildLoader);
 		Host.RegisterScene("Main", 1, BuildMain);
 		Host.RegisterScene("Fight 1", 2, BuildFight);
@@ -28,6 +30,11 @@ public static class Scenes
 	static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	static object Get(object target, string field)
+	{
+		return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 	}
 
 	static void BuildLoader()
@@ -130,6 +137,24 @@ public static class Scenes
 		Object.DestroyImmediate(scene.panel.gameObject);
 		scene.panel = null;
 		Add<BattleCameraController>("BattleCameraController");
-		Add<IntroBattleController>("IntroBattleController");
+		IntroBattleController intro = Add<IntroBattleController>("IntroBattleController");
+		// The intro's camera flights, each as long as the intro waits before it shows the battle UI (a rare beast's 10 s).
+		Set(intro, "introAnimationPlayer", IntroFlight(5.5f));
+		Set(intro, "rareIntroAnimationPlayer", IntroFlight(10f));
+		// The rare beast's banner holds its text; it and its background show only in a rare beast's intro.
+		Host.Fill(intro);
+		GameObject banner = (GameObject)Get(intro, "rareBeast");
+		((Component)Get(intro, "rareText")).transform.SetParent(banner.transform, false);
+		banner.SetActive(false);
+		((GameObject)Get(intro, "rareBeastBackground")).SetActive(false);
+	}
+
+	static WorldSpaceAnimationPlayer IntroFlight(float length)
+	{
+		WorldSpaceAnimationPlayer player = Add<WorldSpaceAnimationPlayer>("IntroFlight");
+		WorldSpaceAnimation flight = player.gameObject.AddComponent<WorldSpaceAnimation>();
+		flight.animationLength = length;
+		Set(player, "animations", new System.Collections.Generic.List<WorldSpaceAnimation> { flight });
+		return player;
 	}
 }

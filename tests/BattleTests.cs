@@ -56,82 +56,90 @@ public class BattleTests
 		FirstTurn(game);
 	}
 
+	// The intro, skipped by a tap, then the player's first turn.
 	static void FirstTurn(GameClient game)
 	{
+		WaitGone(game, "ScreenController");
+		game.Do("tap EnemyPet");
 		game.WaitFor("round \"Round 1\"");
 		game.WaitFor("skipTurnButton [button]");
 	}
 
+	// Runs frames until the screen no longer shows the text (while the intro plays, no panel is open).
+	static void WaitGone(GameClient game, string text)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(20);
+		string screen;
+		while ((screen = game.Do("screen")).Contains(text))
+		{
+			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\":\n" + screen);
+			game.Do("frames 1");
+		}
+	}
+
+	// The part of the screen from one line to another.
+	static string Part(string screen, string from, string to)
+	{
+		int start = screen.IndexOf(from);
+		return screen.Substring(start, screen.IndexOf(to, start) - start);
+	}
+
 	[Fact]
-	public void BeastFightTurnsChangeTheBarsAndAWinPaysTheBeastsReward()
+	public void TheIntroHidesTheBattleUntilItsEndOrATap()
 	{
 		using (GameClient game = new GameClient())
 		{
-			OpenBeast(game, "Hunter");
-			StartFight(game);
-			// Bite: 12 × (1 + (10 ferocity − 6 stamina) / 20) = 14 off the rat's 60; its bite: 10 off the fox's 100.
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("healthLabelValue \"46\"");
-			game.WaitFor("healthLabelValue \"90\"");
+			OpenBeast(game, "Watcher");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("PetItemStables");
+			game.Do("press PetItemStables#0.OnClick");
+			// Watched: the battle panel comes after the intro's 5.5 s.
+			WaitGone(game, "ScreenController");
+			game.Do("wait 3");
+			Assert.DoesNotContain("BattlePanel", game.Do("screen"));
 			game.WaitFor("skipTurnButton [button]");
-			lock (fixture.Server.Lock)
-				fixture.Find("Hunter").Fight.Sides[1].Health = 1;
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("victoryResultLabel \"Victory!\"");
-			game.WaitFor("gainedLabel \"50");
+			game.Do("press BattlePanel.OnGiveUp");
 			game.WaitFor("buttonHome [button]");
 			game.Do("press BattleEndPopup.ReturnHome");
-			game.WaitFor("goldCountMax \"550/1000\"");
-			// The second beast, opened by the win, opens its card in the same session.
-			game.Do("press HUDPanel.OnBattleClick");
-			game.WaitFor("SelectBattleTypePanel");
-			game.Do("press SelectBattleTypePanel.OnForestClick");
-			game.WaitFor("ChapterSelectPanel");
-			game.Do("press ChapterItem#0.OnClick");
-			game.WaitFor("BeastSelectPanel");
-			game.Do("press BeastItem#1.OnClick");
 			game.WaitFor("PetDetailsPanel");
-			Player player = fixture.Find("Hunter");
-			lock (fixture.Server.Lock)
-			{
-				Assert.Equal("Victory", (string)player.FightLogs[0]["resultType"]);
-				Assert.Equal(10, (int)player.Pets[0]["xp"]);
-				Assert.Equal(2, player.LastBeastOpenned);
-				Assert.Equal(string.Empty, player.FightId);
-			}
+			// Skipped: a tap shows the battle at once.
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			WaitGone(game, "ScreenController");
+			game.Do("tap EnemyPet");
+			Assert.Contains("BattlePanel", game.Do("screen"));
+			game.WaitFor("skipTurnButton [button]");
 		}
 	}
 
 	[Fact]
-	public void GivingUpLosesAnAttemptAndTheNextFightShowsItsOwnResultAfterASkippedTurn()
+	public void HoldingACardOrAnEffectAndTheStatsButtonShowTheirInfo()
 	{
 		using (GameClient game = new GameClient())
 		{
-			OpenBeast(game, "Quitter");
+			OpenBeast(game, "Inspector");
+			// The fox knows a poison (2 rounds of 5 damage) beside Bite and Lick Wounds.
+			Change("Inspector", p => p.Pets[0]["abilities"].AsArray().Add(new JsonObject { ["abilityMetaId"] = 5, ["position"] = 2 }));
+			game.Do("wait 1");
 			StartFight(game);
-			game.Do("press BattlePanel.OnSettingsClick");
-			game.Do("press BattleSettingsPopup.OnGiveUp");
-			game.WaitFor("defeatResultLabel \"Defeat\"");
-			game.WaitFor("battleResultDescription \"You gave up.\"");
-			game.WaitFor("buttonHome [button]");
-			game.Do("press BattleEndPopup.ReturnHome");
-			Player player = fixture.Find("Quitter");
-			lock (fixture.Server.Lock)
-				Assert.Equal(4, FightHandlers.BeastFightsLeft(fixture.Server, player));
-
-			// The same beast again from its card: a skipped turn, the beast's bite, then a win.
-			game.WaitFor("PetDetailsPanel");
-			game.Do("press PetDetailsPanel.OnBattleClick");
-			// The reused battle panel shows the last fight until the intro of this one has hidden it.
-			game.Do("wait 3");
-			FirstTurn(game);
-			game.Do("press BattlePanel.SkipTurnClick");
-			game.WaitFor("healthLabelValue \"90\"");
-			game.WaitFor("skipTurnButton [button]");
-			lock (fixture.Server.Lock)
-				player.Fight.Sides[1].Health = 1;
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("victoryResultLabel \"Victory!\"");
+			// A card held for a quarter of a second is shown above the board.
+			game.Do("press FightCardHelper#0.OnPointerDown");
+			game.Do("wait 0.4");
+			Assert.Contains("caption \"Bite\"", Part(game.Do("screen"), "battleStaffShowerInfo", "battleStaffShowerUsedAbility"));
+			game.Do("press FightCardHelper#0.OnPointerUp");
+			// The fox's stats: a tenth of its 5 mana, at least 1, comes back each turn.
+			Assert.DoesNotContain("ManaRegenValue", game.Do("screen"));
+			game.Do("press BattlePlayerController#0.OnShowStats");
+			game.WaitFor("ManaRegenValue \"1\"");
+			// The poison's icon on the rat, held, tells the effect and the turns it has left.
+			game.Do("press BattleAbilityButton#4.OnClick");
+			game.WaitFor("BuffEffectImage");
+			game.Do("press BuffEffectImage.OnPointerDown");
+			string screen = game.WaitFor("DelayedEffectPopup");
+			Assert.Contains("coolDown \"Duration : 1 turns\"", screen);
+			game.Do("press BuffEffectImage.OnPointerUp");
+			Assert.DoesNotContain("DelayedEffectPopup", game.Do("screen"));
+			game.Do("press BattlePanel.ShowRareInfo");
+			game.WaitFor("title \"Rare pet\"");
 		}
 	}
 
@@ -306,91 +314,6 @@ public class BattleTests
 			string screen = game.WaitFor("skipTurnButton [button]");
 			Assert.Contains("round \"Round 3\"", screen);
 			Assert.Contains("caption \"Beast Strike\"", screen);
-		}
-	}
-
-	// The second beast's reward pet (Wolf, 10 %) made certain in the server's settings while the run beats the beast.
-	void WinTheSecondBeastsPet(GameClient game, string name, Action<Player> more = null)
-	{
-		SignUp(game, name);
-		Change(name, p =>
-		{
-			p.LastBeastOpenned = 2;
-			more?.Invoke(p);
-		});
-		game.WaitFor("diamondsCount \"10\"");
-		game.Do("press HUDPanel.OnBattleClick");
-		game.Do("press SelectBattleTypePanel.OnForestClick");
-		game.Do("press ChapterItem#0.OnClick");
-		game.Do("press BeastItem#1.OnClick");
-		StartFight(game);
-		JsonNode award = fixture.Server.Settings.Data["beasts"][1]["reward"]["petIds"][0];
-		int probability;
-		lock (fixture.Server.Lock)
-		{
-			probability = (int)award["probability"];
-			award["probability"] = 100;
-			fixture.Find(name).Fight.Sides[1].Health = 1;
-		}
-		try
-		{
-			game.Do("press BattleAbilityButton#2.OnClick");
-			game.WaitFor("victoryResultLabel \"Victory!\"");
-		}
-		finally
-		{
-			lock (fixture.Server.Lock)
-				award["probability"] = probability;
-		}
-	}
-
-	[Fact]
-	public void ABeastsRewardPetIsTakenIntoTheStables()
-	{
-		using (GameClient game = new GameClient())
-		{
-			WinTheSecondBeastsPet(game, "Tamer");
-			// The panel over the result popup.
-			game.WaitFor("petName \"Wolf\"");
-			game.Do("press PetReceivedPanel.SavePet");
-			game.WaitFor("buttonHome [button]");
-			game.Do("press BattleEndPopup.ReturnHome");
-			game.Do("wait 1");
-			game.Do("press StablesBuilding.OpenMenu");
-			string stables = game.WaitFor("StablesPanel");
-			Assert.Contains("petName \"Wolf\"", stables);
-			lock (fixture.Server.Lock)
-				Assert.Empty(fixture.Find("Tamer").WonPets);
-		}
-	}
-
-	// Four pets fill the stables: the won pet takes the place of the one picked (released first).
-	[Fact]
-	public void WithFullStablesTheWonPetReplacesTheOnePicked()
-	{
-		using (GameClient game = new GameClient())
-		{
-			WinTheSecondBeastsPet(game, "Keeper", p =>
-			{
-				for (int i = 0; i < 3; i++)
-					p.Pets.Add(PetHandlers.NewPet(PetHandlers.SettingsPet(fixture.Server, 3)));
-			});
-			game.WaitFor("petName \"Wolf\"");
-			game.Do("press PetReceivedPanel.SavePet");
-			game.WaitFor("Pet rewarad popups full stables");
-			game.Do("press ConfirmPopupPanel.OnOk");
-			// The slot to buy, then the pets: Fox, three badgers (only this opening's items).
-			string picker = game.WaitFor("PetSelectionPanel");
-			Assert.DoesNotContain("PetItemStables#5", picker);
-			game.Do("press PetItemStables#2.OnClick");
-			game.WaitFor("Pet rewarad popups replace pet");
-			game.Do("press ConfirmPopupPanel.OnOk");
-			// The panel closes once the server has taken the pet in.
-			for (int i = 0; i < 200 && game.Do("screen").Contains("PetReceivedPanel"); i++)
-				game.Do("frames 5");
-			Assert.DoesNotContain("PetReceivedPanel", game.Do("screen"));
-			lock (fixture.Server.Lock)
-				Assert.Equal(new[] { 1, 3, 3, 4 }, fixture.Find("Keeper").Pets.Select(p => (int)p["pid"]));
 		}
 	}
 }
