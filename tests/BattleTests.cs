@@ -155,6 +155,79 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void BeastFightTurnsChangeTheBarsAndAWinPaysTheBeastsReward()
+	{
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Hunter");
+			StartFight(game);
+			// Bite: 12 × (1 + (10 ferocity − 6 stamina) / 20) = 14 off the rat's 60; its bite: 10 off the fox's 100.
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("healthLabelValue \"46\"");
+			game.WaitFor("healthLabelValue \"90\"");
+			game.WaitFor("skipTurnButton [button]");
+			lock (fixture.Server.Lock)
+				fixture.Find("Hunter").Fight.Sides[1].Health = 1;
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+			game.WaitFor("gainedLabel \"50");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			game.WaitFor("goldCountMax \"550/1000\"");
+			// The second beast, opened by the win, opens its card in the same session.
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.WaitFor("ChapterSelectPanel");
+			game.Do("press ChapterItem#0.OnClick");
+			game.WaitFor("BeastSelectPanel");
+			game.Do("press BeastItem#1.OnClick");
+			game.WaitFor("PetDetailsPanel");
+			Player player = fixture.Find("Hunter");
+			lock (fixture.Server.Lock)
+			{
+				Assert.Equal("Victory", (string)player.FightLogs[0]["resultType"]);
+				Assert.Equal(10, (int)player.Pets[0]["xp"]);
+				Assert.Equal(2, player.LastBeastOpenned);
+				Assert.Equal(string.Empty, player.FightId);
+			}
+		}
+	}
+
+	[Fact]
+	public void GivingUpLosesAnAttemptAndTheNextFightShowsItsOwnResultAfterASkippedTurn()
+	{
+		using (GameClient game = new GameClient())
+		{
+			OpenBeast(game, "Quitter");
+			StartFight(game);
+			game.Do("press BattlePanel.OnSettingsClick");
+			game.Do("press BattleSettingsPopup.OnGiveUp");
+			game.WaitFor("defeatResultLabel \"Defeat\"");
+			game.WaitFor("battleResultDescription \"You gave up.\"");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			Player player = fixture.Find("Quitter");
+			lock (fixture.Server.Lock)
+				Assert.Equal(4, FightHandlers.BeastFightsLeft(fixture.Server, player));
+
+			// The same beast again from its card: a skipped turn, the beast's bite, then a win.
+			game.WaitFor("PetDetailsPanel");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			// The reused battle panel shows the last fight until the intro of this one has hidden it.
+			game.Do("wait 3");
+			FirstTurn(game);
+			game.Do("press BattlePanel.SkipTurnClick");
+			game.WaitFor("healthLabelValue \"90\"");
+			game.WaitFor("skipTurnButton [button]");
+			lock (fixture.Server.Lock)
+				player.Fight.Sides[1].Health = 1;
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+		}
+	}
+
+	[Fact]
 	public void AutoFightOfAPassedChapterPaysItsPriceAndShowsTheResultAtOnce()
 	{
 		using (GameClient game = new GameClient())
@@ -314,6 +387,91 @@ public class BattleTests
 			string screen = game.WaitFor("skipTurnButton [button]");
 			Assert.Contains("round \"Round 3\"", screen);
 			Assert.Contains("caption \"Beast Strike\"", screen);
+		}
+	}
+
+	// The second beast's reward pet (Wolf, 10 %) made certain in the server's settings while the run beats the beast.
+	void WinTheSecondBeastsPet(GameClient game, string name, Action<Player> more = null)
+	{
+		SignUp(game, name);
+		Change(name, p =>
+		{
+			p.LastBeastOpenned = 2;
+			more?.Invoke(p);
+		});
+		game.WaitFor("diamondsCount \"10\"");
+		game.Do("press HUDPanel.OnBattleClick");
+		game.Do("press SelectBattleTypePanel.OnForestClick");
+		game.Do("press ChapterItem#0.OnClick");
+		game.Do("press BeastItem#1.OnClick");
+		StartFight(game);
+		JsonNode award = fixture.Server.Settings.Data["beasts"][1]["reward"]["petIds"][0];
+		int probability;
+		lock (fixture.Server.Lock)
+		{
+			probability = (int)award["probability"];
+			award["probability"] = 100;
+			fixture.Find(name).Fight.Sides[1].Health = 1;
+		}
+		try
+		{
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("victoryResultLabel \"Victory!\"");
+		}
+		finally
+		{
+			lock (fixture.Server.Lock)
+				award["probability"] = probability;
+		}
+	}
+
+	[Fact]
+	public void ABeastsRewardPetIsTakenIntoTheStables()
+	{
+		using (GameClient game = new GameClient())
+		{
+			WinTheSecondBeastsPet(game, "Tamer");
+			// The panel over the result popup.
+			game.WaitFor("petName \"Wolf\"");
+			game.Do("press PetReceivedPanel.SavePet");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+			game.Do("wait 1");
+			game.Do("press StablesBuilding.OpenMenu");
+			string stables = game.WaitFor("StablesPanel");
+			Assert.Contains("petName \"Wolf\"", stables);
+			lock (fixture.Server.Lock)
+				Assert.Empty(fixture.Find("Tamer").WonPets);
+		}
+	}
+
+	// Four pets fill the stables: the won pet takes the place of the one picked (released first).
+	[Fact]
+	public void WithFullStablesTheWonPetReplacesTheOnePicked()
+	{
+		using (GameClient game = new GameClient())
+		{
+			WinTheSecondBeastsPet(game, "Keeper", p =>
+			{
+				for (int i = 0; i < 3; i++)
+					p.Pets.Add(PetHandlers.NewPet(PetHandlers.SettingsPet(fixture.Server, 3)));
+			});
+			game.WaitFor("petName \"Wolf\"");
+			game.Do("press PetReceivedPanel.SavePet");
+			game.WaitFor("Pet rewarad popups full stables");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			// The slot to buy, then the pets: Fox, three badgers (only this opening's items).
+			string picker = game.WaitFor("PetSelectionPanel");
+			Assert.DoesNotContain("PetItemStables#5", picker);
+			game.Do("press PetItemStables#2.OnClick");
+			game.WaitFor("Pet rewarad popups replace pet");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			// The panel closes once the server has taken the pet in.
+			for (int i = 0; i < 200 && game.Do("screen").Contains("PetReceivedPanel"); i++)
+				game.Do("frames 5");
+			Assert.DoesNotContain("PetReceivedPanel", game.Do("screen"));
+			lock (fixture.Server.Lock)
+				Assert.Equal(new[] { 1, 3, 3, 4 }, fixture.Find("Keeper").Pets.Select(p => (int)p["pid"]));
 		}
 	}
 }
