@@ -380,8 +380,10 @@ public class BattleTests
 			game.Do("press BeastItem#1.OnClick");
 			StartFight(game);
 			// Bite takes 13 of the second beast's 80; its Beast Strike 11 of the fox's 100 and stuns it, so the beast bites
-			// again (11) before the fox's next turn, in round 3; the used abilities' log lists the strike.
+			// again (11) before the fox's next turn, in round 3; the stun's icon shows on the fox before its turn is skipped,
+			// and the used abilities' log lists the strike.
 			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("BuffEffectImage");
 			game.WaitFor("healthLabelValue \"67\"");
 			game.WaitFor("healthLabelValue \"78\"");
 			string screen = game.WaitFor("skipTurnButton [button]");

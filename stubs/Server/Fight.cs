@@ -329,6 +329,11 @@ namespace GameServerStandIn
 					Push(false);
 					return;
 				}
+				// A side about to be stunned sees the stun on its pet before its turn is skipped.
+				if (lingering.Any(l => l.To == Current && l.AtStartOfTargetTurn && (string)l.Effect["effectType"] == "Stun"))
+				{
+					Push(false);
+				}
 				bool stunned = BeginTurn();
 				if (CheckDeath())
 				{
