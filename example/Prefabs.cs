@@ -1,8 +1,8 @@
 // The game's prefabs as Unity's prefab files hold them, beyond the blank objects the engine stand-in gives their fields:
 // the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
-// controller sits beside its Animator; a stables pet item's state objects are its buttons; a building moves up and down
-// by its BuildingAnimator, told of its Animator's states by the StateInfoSender on its controller; the battle's cards
-// and fighters' stats, below.
+// controller sits beside its Animator, and its level-up sparkles are particles; a stables pet item's state objects are
+// its buttons; a building moves up and down by its BuildingAnimator, told of its Animator's states by the
+// StateInfoSender on its controller; the battle's cards and fighters' stats, below.
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,6 +34,7 @@ public static class Prefabs
 					Get<Component>(fighter, line + "Value").transform.SetParent(Get<GameObject>(fighter, "statsPanel").transform, false);
 				}
 		};
+		Host.PrefabShapes["LevelUpEffectBehaviour"] = sparkles => sparkles.AddComponent<ParticleSystem>();
 		Host.PrefabShapes["PetItemStables"] = item =>
 		{
 			PetItemStables stables = item.GetComponent<PetItemStables>();

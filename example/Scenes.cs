@@ -11,6 +11,8 @@ public static class Scenes
 	{
 		Host.Version = Version;
 		Host.PrefabClasses["CoinsCollectAnimator"] = "GoldCollectAnimator";
+		// A walking pet's level-up sparkles.
+		Host.PrefabClasses["LevelUpParticles"] = "LevelUpEffectBehaviour";
 		// The battle's ability card: a BattleAbilityButton that shows its card while held.
 		Host.PrefabClasses["FightAbilityButton"] = "FightCardHelper";
 		Host.RegisterScene("Loader", 0, BuildLoader);
