@@ -171,13 +171,14 @@ public class QuestTests
 		Assert.Null(player.Pets[0]["quest"]);
 	}
 
-	// A finished quest succeeds or fails by its chance: the reward only on success, the pets home either way.
+	// A finished quest (the rare one: gold, diamonds and a battle pack) succeeds or fails by its chance: the reward only
+	// on success, the pets home either way.
 	[Theory]
-	[InlineData("Claire", 1.0, "Passed well", 150)]
+	[InlineData("Claire", 1.0, "Passed well", 300)]
 	[InlineData("Flo", 0.0, "Passed bad", 0)]
 	public void FinishedQuestsRewardIsClaimedByItsChance(string name, double chance, string result, int reward)
 	{
-		using (GameClient game = NewPlayer(name, p => GiveQuest(p, 1, -1, chance)))
+		using (GameClient game = NewPlayer(name, p => GiveQuest(p, 2, -1, chance)))
 		{
 			game.Do("press HUDPanel.OnOpenQuestsPanel");
 			game.WaitFor("Quest competed");
@@ -189,6 +190,7 @@ public class QuestTests
 		Player player = fixture.Find(name);
 		Assert.Empty(player.Quests);
 		Assert.Equal(Player.START_COINS + reward, player.Coins);
+		Assert.Equal(reward > 0 ? new[] { 1 } : new int[0], player.Battlepacks.Select(p => (int)p["bid"]));
 		Assert.Null(player.Pets[0]["quest"]);
 	}
 

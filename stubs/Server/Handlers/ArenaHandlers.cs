@@ -542,7 +542,7 @@ namespace GameServerStandIn
 			return server.Settings.Data["battlePacks"].AsArray().Where(pack => (int)pack["requiredRating"] <= player.Rating && (int)pack["requiredCityLevel"] <= player.Level);
 		}
 
-		private static JsonNode SettingsPack(GameServer server, int bid)
+		public static JsonNode SettingsPack(GameServer server, int bid)
 		{
 			JsonNode pack = server.Settings.Data["battlePacks"].AsArray().FirstOrDefault(p => (int)p["bid"] == bid);
 			return pack?.DeepClone();

@@ -242,7 +242,7 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// Success gives the quest's cash (its pet is the player's to take, through AddWonPet); either
+		/// Success gives the quest's cash and battle pack (its pet is the player's to take, through AddWonPet); either
 		/// way the pets come home and the quest leaves the list.
 		/// </summary>
 		private static void Complete(Session s, QuestRun run)
@@ -258,6 +258,12 @@ namespace GameServerStandIn
 				if (quest["rewardPetId"] != null)
 				{
 					p.WonPets.Add((int)quest["rewardPetId"]);
+				}
+				if (quest["rewardBattlePackId"] != null)
+				{
+					JsonObject pack = ArenaHandlers.SettingsPack(s.Server, (int)quest["rewardBattlePackId"]).AsObject();
+					pack["id"] = Guid.NewGuid().ToString("N");
+					p.Battlepacks.Add(pack);
 				}
 				p.QuestsCompleted++;
 			}
