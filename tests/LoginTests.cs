@@ -26,8 +26,8 @@ public class LoginTests
 		game.WaitFor("SelectInitialPetPanel");
 		game.Do("press SelectInitialPetPanel.SelectPet 0");
 		game.Do("press SelectInitialPetPanel.OnSelect");
-		// The tutorial's fight is skipped from its menu (SettingsTests plays it).
-		game.WaitFor("BattlePanel");
+		// The tutorial's fight is skipped from its menu once its scene has loaded (SettingsTests plays it).
+		game.Do("frames 3");
 		game.Do("back");
 		game.WaitFor("TutorialSettingsPanel");
 		game.Do("press TutorialSettingsPanel.OnSkip");
