@@ -87,7 +87,8 @@ public class ArenaTests
 			game.WaitFor("SearchOpponentPopup");
 	}
 
-	// Runs the frames of both games until the first one's screen shows the text.
+	// Runs the frames of both games until the first one's screen shows the text; a fight's intro (no panel open) is
+	// skipped with a tap.
 	static string Both(GameClient game, GameClient other, string text)
 	{
 		System.DateTime end = System.DateTime.UtcNow.AddSeconds(20);
@@ -97,6 +98,8 @@ public class ArenaTests
 			string screen = game.Do("screen");
 			if (screen.Contains(text))
 				return screen;
+			if (!screen.Contains("ScreenController"))
+				game.Do("tap EnemyPet");
 			game.Do("frames 3");
 			System.Threading.Thread.Sleep(5);
 		}
@@ -235,7 +238,7 @@ public class ArenaTests
 			try
 			{
 				Search(game);
-				game.WaitFor("skipTurnButton");
+				Both(game, game, "skipTurnButton");
 				lock (fixture.Server.Lock)
 					Assert.Equal("AI", fixture.Find("Zed").Fight.Sides[1].Name);
 			}
@@ -478,7 +481,7 @@ public class ArenaTests
 		{
 			Target("Tam", guard: true);
 			Raid(game, "Tam");
-			game.WaitFor("skipTurnButton [button]");
+			Both(game, game, "skipTurnButton [button]");
 			lock (fixture.Server.Lock)
 				fixture.Find("Ray").Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");

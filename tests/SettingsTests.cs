@@ -294,6 +294,9 @@ public class SettingsTests
 			game.WaitFor("SelectInitialPetPanel");
 			game.Do("press SelectInitialPetPanel.SelectPet 1");
 			game.Do("press SelectInitialPetPanel.OnSelect");
+			// The intro is skipped with a tap once its scene has loaded.
+			game.Do("frames 3");
+			game.Do("tap EnemyPet");
 			// Bite: 12 × (1 + (11 ferocity − 6 stamina) / 20) = 15 off the rat's 60; its bite: 12 × (1 + (6 − 9) / 20) = 10.
 			foreach (string[] health in new[] { new[] { "45", "80" }, new[] { "30", "70" }, new[] { "15", "60" } })
 			{
