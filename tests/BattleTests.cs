@@ -59,22 +59,10 @@ public class BattleTests
 	// The intro, skipped by a tap, then the player's first turn.
 	static void FirstTurn(GameClient game)
 	{
-		WaitGone(game, "ScreenController");
+		game.WaitGone("ScreenController");
 		game.Do("tap EnemyPet");
 		game.WaitFor("round \"Round 1\"");
 		game.WaitFor("skipTurnButton [button]");
-	}
-
-	// Runs frames until the screen no longer shows the text (while the intro plays, no panel is open).
-	static void WaitGone(GameClient game, string text)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(20);
-		string screen;
-		while ((screen = game.Do("screen")).Contains(text))
-		{
-			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\":\n" + screen);
-			game.Do("frames 1");
-		}
 	}
 
 	// The part of the screen from one line to another.
@@ -94,7 +82,7 @@ public class BattleTests
 			game.WaitFor("PetItemStables");
 			game.Do("press PetItemStables#0.OnClick");
 			// Watched: the battle panel comes after the intro's 5.5 s.
-			WaitGone(game, "ScreenController");
+			game.WaitGone("ScreenController");
 			game.Do("wait 3");
 			Assert.DoesNotContain("BattlePanel", game.Do("screen"));
 			game.WaitFor("skipTurnButton [button]");
@@ -104,7 +92,7 @@ public class BattleTests
 			game.WaitFor("PetDetailsPanel");
 			// Skipped: a tap shows the battle at once.
 			game.Do("press PetDetailsPanel.OnBattleClick");
-			WaitGone(game, "ScreenController");
+			game.WaitGone("ScreenController");
 			game.Do("tap EnemyPet");
 			Assert.Contains("BattlePanel", game.Do("screen"));
 			game.WaitFor("skipTurnButton [button]");

@@ -62,6 +62,19 @@ public sealed class GameClient : IDisposable
 		return screen;
 	}
 
+	// Runs frames until the screen no longer shows the text; fails if it still does after that many seconds.
+	public void WaitGone(string text, double seconds = 20)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		string screen;
+		while ((screen = Do("screen")).Contains(text))
+		{
+			Assert.True(DateTime.UtcNow < end, "the screen still shows \"" + text + "\":\n" + screen);
+			for (int i = 0; i < 5; i++)
+				frame.Invoke(null, null);
+		}
+	}
+
 	// The launch ends as its process would: its connection to the server closes.
 	public void Dispose()
 	{

@@ -53,14 +53,6 @@ public class QuestTests
 		return run;
 	}
 
-	// Runs frames until the screen no longer shows the text.
-	static void WaitGone(GameClient game, string text)
-	{
-		for (int i = 0; i < 400 && game.Do("screen").Contains(text); i++)
-			game.Do("frames 5");
-		Assert.DoesNotContain(text, game.Do("screen"));
-	}
-
 	void OpenQuest(GameClient game, string name, int tab = 0)
 	{
 		game.Do("press HUDPanel.OnOpenQuestsPanel");
@@ -207,7 +199,7 @@ public class QuestTests
 			game.Do("press QuestDetailsPanel.OnClaimReward");
 			game.WaitFor("petName \"Lynx\"");
 			game.Do("press PetReceivedPanel.SavePet");
-			WaitGone(game, "PetReceivedPanel");
+			game.WaitGone("PetReceivedPanel");
 		}
 		Assert.Equal(new[] { 1, 5 }, fixture.Find("Questor").Pets.Select(p => (int)p["pid"]));
 	}
@@ -221,7 +213,7 @@ public class QuestTests
 			game.WaitFor("Dragon Hunt");
 			game.Do("press QuestItem.OnRemove");
 			game.Do("press ConfirmPopupPanel.OnOk");
-			WaitGone(game, "Dragon Hunt");
+			game.WaitGone("Dragon Hunt");
 		}
 		Assert.Empty(fixture.Find("Rem").Quests);
 	}
