@@ -560,10 +560,18 @@ namespace GameServerStandIn
 			{
 				return Reply.Fail(Errors.ServerFail, "battle pack " + bid + " is not for sale to the player, or costs more than they have");
 			}
+			AddPack(s.Player, pack);
+			return Reply.Ok(s.Player.Account(s.Server));
+		}
+
+		/// <summary>
+		/// One more of that settings pack for the player, under an id of its own.
+		/// </summary>
+		public static void AddPack(Player player, JsonNode pack)
+		{
 			JsonObject owned = pack.DeepClone().AsObject();
 			owned["id"] = Guid.NewGuid().ToString("N");
-			s.Player.Battlepacks.Add(owned);
-			return Reply.Ok(s.Player.Account(s.Server));
+			player.Battlepacks.Add(owned);
 		}
 
 		#endregion

@@ -261,9 +261,7 @@ namespace GameServerStandIn
 				}
 				if (quest["rewardBattlePackId"] != null)
 				{
-					JsonObject pack = ArenaHandlers.SettingsPack(s.Server, (int)quest["rewardBattlePackId"]).AsObject();
-					pack["id"] = Guid.NewGuid().ToString("N");
-					p.Battlepacks.Add(pack);
+					ArenaHandlers.AddPack(p, ArenaHandlers.SettingsPack(s.Server, (int)quest["rewardBattlePackId"]));
 				}
 				p.QuestsCompleted++;
 			}
