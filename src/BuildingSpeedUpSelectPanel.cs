@@ -193,6 +193,7 @@ public class BuildingSpeedUpSelectPanel : BasePanel
                              defaultItemSprite,
                              true
                             );
+                item.OnEmptyClickAction -= SelectItemClicked;
                 item.OnEmptyClickAction += SelectItemClicked;
             }
         }
@@ -215,23 +216,24 @@ public class BuildingSpeedUpSelectPanel : BasePanel
 
     public void RefreshBuildings()
     {
-        // The event handlers only reload the list; the slots are not redrawn until
-        // SetSelectionitems runs again.
         buildingsInProcessList = City.Instance.BuildingInProcessNow;
     }
     private void BuildingCanceled()
     {
         RefreshBuildings();
+        SetSelectionitems();
     }
 
     private void BuildingsSpeedUpped()
     {
         RefreshBuildings();
+        SetSelectionitems();
     }
 
     private void BuildingConstructionFinished(BaseBuilding buildingConstructed)
     {
         RefreshBuildings();
+        SetSelectionitems();
     }
 
     private void OnDestroy()

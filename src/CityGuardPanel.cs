@@ -100,6 +100,7 @@ public class CityGuardPanel : PetStateScrollPanel
                 index++;
             }
         }
+        this.isChange = false;
     }
 
     private void RefreshPetItems()

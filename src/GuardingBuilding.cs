@@ -44,6 +44,7 @@ public class GuardingBuilding : PetStateScrollPanel
         guardBuilding = gBuilding;
         titleStr = titleString;
         this.goldAmount = goldAmount;
+        isChange = false;
 
         // initialBuildingGuard is the guard as last saved and selectedPet is the pending choice.
         // OnSetGuard compares the two to decide which requests to send.
@@ -69,8 +70,6 @@ public class GuardingBuilding : PetStateScrollPanel
                 () =>
                 {
                     OnSetGuard();
-                    // base.Close is used rather than Close, because isChange is still true and
-                    // Close would ask again.
                     base.Close();
                 },
                 LocalizationProvider.GetString(StringKey.POPUP_YES),
@@ -135,6 +134,7 @@ public class GuardingBuilding : PetStateScrollPanel
             currentPetSetState = PetSetGuardianState.changePet;
         }
 
+        isChange = false;
         ConfirmGuard();
     }
 

@@ -41,6 +41,9 @@ public class PetStateScrollPanel : BasePanel
     public void InitView(Dictionary<string, Pet> pets, int buildingID, List<Pet> selectedPets, PetState activePetState,
         Action<PetStateItem> selectAction = null, int selectionCount = 1, bool isSwitchMode = true)
     {
+        // The panel is reused: the pets of its last opening go.
+        petItems.ForEach(old => Destroy(old.gameObject));
+        petItems.Clear();
         if (pets.Count <= 0)
         {
             return;

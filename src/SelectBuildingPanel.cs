@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Popup for choosing a building for one empty plot. InitView creates the items once, and each
+/// Popup for choosing a building for one empty plot. Each Init makes the items anew, and each
 /// later Show only refreshes them.
 /// </summary>
 public class SelectBuildingPanel : BasePanel
@@ -48,6 +48,9 @@ public class SelectBuildingPanel : BasePanel
 
     protected void InitView(Dictionary<int, Building> buildings, Dictionary<int, BuildingSettings> buildingsSettings)
     {
+        // The panel is reused: the items of its last opening go.
+        foreach (Transform child in grid.transform)
+            Destroy(child.gameObject);
         items = new List<BuildingItem>();
         foreach (BuildingSettings settings in buildingsSettings.Values)
         {
