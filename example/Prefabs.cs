@@ -2,7 +2,8 @@
 // the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
 // controller sits beside its Animator, and its level-up sparkles are particles; a stables pet item's state objects are
 // its buttons; a building moves up and down by its BuildingAnimator, told of its Animator's states by the
-// StateInfoSender on its controller; the battle's cards and fighters' stats, below.
+// StateInfoSender on its controller; a gold mine's coins collect animator flies up to ten coins to the HUD, a tenth of a
+// second apart; the battle's cards and fighters' stats, below.
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +36,12 @@ public static class Prefabs
 				}
 		};
 		Host.PrefabShapes["LevelUpEffectBehaviour"] = sparkles => sparkles.AddComponent<ParticleSystem>();
+		Host.PrefabShapes["GoldCollectAnimator"] = coins =>
+		{
+			GoldCollectAnimator animator = coins.GetComponent<GoldCollectAnimator>();
+			Set(animator, "coinsCount", 10);
+			Set(animator, "delayToNextCoin", 0.1f);
+		};
 		Host.PrefabShapes["PetItemStables"] = item =>
 		{
 			PetItemStables stables = item.GetComponent<PetItemStables>();
@@ -51,6 +58,11 @@ public static class Prefabs
 		Host.AddStateBehaviour(animator, new StateInfoSender());
 		BuildingAnimator buildingAnimator = building.AddComponent<BuildingAnimator>();
 		buildingAnimator.GetType().GetField("animator", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(buildingAnimator, animator);
+	}
+
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static T Get<T>(object target, string field)

@@ -16,7 +16,8 @@ public class PetCityGuardItem : MonoBehaviour
 	[SerializeField]
 	private GameObject lockedGO;
 
-	public Pet Pet { get; set; }
+	private Pet pet;
+	public Pet Pet { get { return pet; } set { pet = value; Refresh(); } }
 
 	public bool Locked
 	{

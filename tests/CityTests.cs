@@ -82,9 +82,13 @@ public class CityTests
 		{
 			TapButton(game, 7, "HUD_IconBuild");
 			string screen = game.WaitFor("SelectBuildingPanel");
+			int items = Regex.Matches(screen, "<BuildingItem#").Count;
 			game.Do("press BuildingItem#" + Item(screen, "Vault") + ".OnBuildUpgradeClicked");
 			screen = game.WaitFor("goldCountMax \"400/1000\"");
 			Assert.Matches("titleText \"Vault\"\\s+levelText \"Level0\"\\s+timeText \"\\d+s\"", screen);
+			// The panel is reused: its second opening lists each building once.
+			TapButton(game, 6, "HUD_IconBuild");
+			Assert.Equal(items, Regex.Matches(game.WaitFor("SelectBuildingPanel"), "<BuildingItem#").Count);
 			lock (fixture.Server.Lock)
 			{
 				SBuilding vault = fixture.Find("Builder").Buildings.Single(b => b.Id == 7);
@@ -170,16 +174,25 @@ public class CityTests
 		}
 	}
 
+	// The city hall's level 2 has two builders, both busy; the third slot names the level that gives a third. A build
+	// that ends while the panel is open leaves its slot.
 	[Fact]
 	public void AllBuildersBusyOffersTheRunningBuild()
 	{
-		using (GameClient game = Launch("Busy", p => Add(p, 7, 1, 250)))
+		using (GameClient game = Launch("Busy", p => { p.Buildings.Single(b => b.Id == 2).Level = 2; Add(p, 7, 1, 250); Add(p, 8, 1, 10); }))
 		{
 			TapButton(game, 6, "HUD_IconBuild");
 			string screen = game.WaitFor("SelectBuildingPanel");
 			game.Do("press BuildingItem#" + Item(screen, "Gym") + ".OnBuildUpgradeClicked");
 			screen = game.WaitFor("BuildingSpeedUpSelectPanel");
 			Assert.Matches("title \"Vault\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
+			Assert.Matches("title \"Library\"\\s+timeText \"\\d+s\"", screen);
+			Assert.Matches("<SelectionItem#2>\\s+title \"\"\\s+timeText \"\"\\s+unlockValue \"\"\\s+description \"[^\"]*\\b3\\b[^\"]*\"", screen);
+			game.WaitGone("title \"Library\"");
+			screen = game.Do("screen");
+			Assert.Contains("BuildingSpeedUpSelectPanel", screen);
+			Assert.Matches("title \"Vault\"\\s+timeText \"\\dm \\d+s\"", screen);
+			Assert.Single(Regex.Matches(screen, "unlockButton"));
 			lock (fixture.Server.Lock)
 			{
 				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1);
@@ -231,6 +244,10 @@ public class CityTests
 		{
 			TapButton(game, 20, "HUD_IconGold");
 			game.WaitFor("goldCountMax \"560/1000\"");
+			// Coins fly from the mine to the HUD's gold and land there.
+			Assert.True(game.HasObject("coinMesh(Clone)"));
+			game.Do("wait 3");
+			Assert.False(game.HasObject("coinMesh(Clone)"));
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(560, fixture.Find("Miner").Coins);
@@ -270,6 +287,22 @@ public class CityTests
 			{
 				Assert.Equal(20, (int)fixture.Find("Keeper").Pets[0]["guardian"]["buildingId"]);
 			}
+			// Saved, the panel closes without asking; its second opening lists the pet once, as the guard. A change
+			// left unsaved ("no") is not asked about again at the next opening.
+			game.Do("press GuardingBuilding.Close");
+			Assert.DoesNotMatch("GuardingBuilding|ConfirmPopupPanel", game.Do("screen"));
+			TapButton(game, 20, "HUD_IconGuard");
+			string screen = game.WaitFor("GuardingBuilding");
+			Assert.Single(Regex.Matches(screen, "<PetStateItem[#>]"));
+			Assert.Contains("stateText \"Guarding gold\"", screen);
+			game.Do("press PetStateItem.OnClick");
+			game.Do("press GuardingBuilding.Close");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			TapButton(game, 20, "HUD_IconGuard");
+			game.WaitFor("GuardingBuilding");
+			game.Do("press GuardingBuilding.Close");
+			Assert.DoesNotMatch("GuardingBuilding|ConfirmPopupPanel", game.Do("screen"));
 		}
 	}
 
@@ -283,11 +316,22 @@ public class CityTests
 			game.Do("press PetStateItem.OnClick");
 			game.Do("press CityGuardPanel.OnAssignGuardsPressed");
 			game.WaitFor("petGuards \"1/1\"");
-			game.WaitFor("stateText \"Guarding the city\"");
+			string screen = game.WaitFor("stateText \"Guarding the city\"");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(2, (int)fixture.Find("Warden").Pets[0]["guardian"]["buildingId"]);
 			}
+			// A guard slot shows the pet; saved, the panel closes without asking, and its second opening shows the
+			// same, the pet listed once.
+			Assert.Single(Regex.Matches(screen, "<PetCityGuardItem#\\d>\\s+nameText \"[^\"]+\""));
+			game.Do("press CityGuardPanel.Close");
+			Assert.DoesNotMatch("CityGuardPanel|ConfirmPopupPanel", game.Do("screen"));
+			game.Do("tap HUD_IconGuard");
+			screen = game.WaitFor("CityGuardPanel");
+			Assert.Single(Regex.Matches(screen, "<PetCityGuardItem#\\d>\\s+nameText \"[^\"]+\""));
+			Assert.Single(Regex.Matches(screen, "<PetStateItem[#>]"));
+			game.Do("press CityGuardPanel.Close");
+			Assert.DoesNotMatch("CityGuardPanel|ConfirmPopupPanel", game.Do("screen"));
 		}
 	}
 

@@ -75,6 +75,14 @@ public sealed class GameClient : IDisposable
 		}
 	}
 
+	// Whether an active object of that name is in the game now: for what the screen can't show, world objects with no
+	// UI, such as the coins that fly to the HUD.
+	public bool HasObject(string name)
+	{
+		Assembly engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
+		return engine.GetType("UnityEngine.GameObject").GetMethod("Find").Invoke(null, new object[] { name }) != null;
+	}
+
 	// The launch ends as its process would: its connection to the server closes.
 	public void Dispose()
 	{
