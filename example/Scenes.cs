@@ -76,7 +76,15 @@ public static class Scenes
 		BuildCity();
 
 		Add<EnviromentSoundProvider>("EnviromentSoundProvider");
-		Add<WalkingPetsManager>("WalkingPetsManager");
+		WalkingPetsManager walkingPets = Add<WalkingPetsManager>("WalkingPetsManager");
+		// The places the pets walk from: the free corner beside the back row of spots, clear of their colliders.
+		walkingPets.spawnPositions = new Transform[2];
+		for (int i = 0; i < walkingPets.spawnPositions.Length; i++)
+		{
+			walkingPets.spawnPositions[i] = new GameObject("SpawnPosition" + i).transform;
+			walkingPets.spawnPositions[i].SetParent(walkingPets.transform, false);
+			walkingPets.spawnPositions[i].localPosition = new Vector3(8f + i * 8f, 0f, 8f);
+		}
 		Add<NotificationController>("NotificationController");
 		// The toast's content is hidden until its animation plays it, as in its prefab.
 		NewAchievementPanel toast = Add<NewAchievementPanel>("NewAchievementPanel");

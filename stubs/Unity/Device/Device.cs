@@ -221,7 +221,7 @@ namespace StandIn
 				toggle.isOn = !toggle.isOn;
 				return "toggle " + name + (toggle.isOn ? " on" : " off");
 			}
-			if (go.transform is RectTransform)
+			if (go.transform is RectTransform && go.GetComponent<Collider>() == null)
 				return name + " has no Button or Toggle: see 'screen' for what press can call";
 			Vector2 p = ScreenPoint(go);
 			SetTouch(p, true);
