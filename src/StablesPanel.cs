@@ -43,7 +43,7 @@ public class StablesPanel : BasePanel
 		int slots = (SettingsProvider.Instance.StablesSettings.ContainsKey(level) ? SettingsProvider.Instance.StablesSettings[level].Key : 0) + Account.Instance.Info.extraPetSlots;
 		foreach (Pet pet in Account.Instance.Pets.Values)
 		{
-			NewCard().Init(pet, pet.Stats.LowHP ? PetItemStablesEnum.LowHP : PetItemStablesEnum.Normal);
+			NewCard().Init(pet, PetItemStablesEnum.Normal);
 		}
 		for (int i = Account.Instance.Pets.Count; i < slots; i++)
 		{
