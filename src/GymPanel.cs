@@ -116,6 +116,7 @@ public class GymPanel : BasePanel
 
     public void Init()
     {
+        LocalizeStaticStrings();
         Account.Instance.AccountUpdated -= RefreshPetsInfo;
         Account.Instance.AccountUpdated += RefreshPetsInfo;
 
@@ -143,6 +144,10 @@ public class GymPanel : BasePanel
         , int maxHoursTrain, int trainSlotsCount)
     {
         InitTimeSlider(maxHoursTrain);
+        // The panel is reused: its last opening's slots go.
+        foreach (PetStateItem item in petTrainItems)
+            DestroyImmediate(item.gameObject);
+        petTrainItems.Clear();
         float rectWidth = Screen.width;
         // Slots are spread evenly across the screen width with equal gaps. For example 3 slots on
         // 1200 px gives x = 300, 600 and 900, each shifted by half the width to centre on zero.
