@@ -41,6 +41,12 @@ public class SelectPetAbilitiesPopup : BasePanel
         selectedAbil = abil;
         selectedPosition = position;
         selectedPet = pet;
+        // The popup is reused: its last opening's buttons and filter tabs go.
+        foreach (Transform child in gridLayout.transform)
+            Destroy(child.gameObject);
+        foreach (Transform child in filerLayout.transform)
+            Destroy(child.gameObject);
+        abilities.Clear();
         // The slot's current ability gets a marked button that is not added to abilities, so it is
         // never sorted, filtered or returned by TutorialAbilityButton.
         if(selectedAbil != null)
