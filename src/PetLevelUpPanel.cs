@@ -111,6 +111,10 @@ public class PetLevelUpPanel : BasePanel
 		var value = SettingsProvider.Instance.PetLevelRequirement[petToUpdate.SettingsID].PetsNeededToSacrifice(petToUpdate.Level + 1);
 		petlevel = value.Key;
 		petAmount = value.Value;
+		// The panel is reused: its last opening's cards and picks go.
+		foreach (Transform child in _gridTr)
+			Destroy(child.gameObject);
+		listToSacrify.Clear();
 
 		for (var j = 0; j < petAmount; j++)
 		{
