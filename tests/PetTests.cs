@@ -83,7 +83,7 @@ public class PetTests
 	[Fact]
 	public void StablesListThePetsAndOpenACard()
 	{
-		using (GameClient game = Player("Abe"))
+		using (GameClient game = Player("Abe", p => AddPet(p, 2)))
 		{
 			game.Do("press StablesBuilding.OpenMenu");
 			string stables = game.WaitFor("StablesPanel");
@@ -94,6 +94,20 @@ public class PetTests
 			Assert.Contains("levelValue \"1\"", card);
 			Assert.Contains("petHealthLabel \"100/100\"", card);
 			Assert.Contains("healthValue \"100 (1.2)\"", card);
+			// One pet walks in the town for each pet; a touch on one, through the camera, opens its card, again and again.
+			game.Do("back");
+			game.Do("back");
+			game.WaitGone("StablesPanel");
+			Assert.Equal(2, game.Do("objects").Split("WSceneWalkingAI").Length - 1);
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.StartsWith("touched", game.Do("tap WSceneWalkingAI(Clone)"));
+				card = game.WaitFor("PetDetailsPanel");
+				Assert.Matches("petName \"(Fox|Owl)\"", card);
+				Assert.DoesNotContain("HUD_IconBuild", card);
+				game.Do("back");
+				game.WaitGone("PetDetailsPanel");
+			}
 		}
 	}
 
@@ -127,7 +141,7 @@ public class PetTests
 		{
 			OpenCard(game);
 			game.Do("press PetDetailsPanel.OnLevelUp");
-			game.WaitFor("ConfirmPopupPanel");
+			game.WaitFor("Level up your pet for 3<sprite=0> ?");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			string card = game.WaitFor("levelValue \"2\"");
 			Assert.Contains("\"Points left: 5\"", card);
@@ -190,6 +204,19 @@ public class PetTests
 			game.Do("press PetStateItem.OnClick");
 			game.WaitFor("PetSelectionPanel");
 			game.Do("press PetItemStables.OnClick");
+			game.WaitFor("Sacrifice Owl (level 3)?");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("    button [button]\n    grid");
+			// Backed out and opened again: one empty card and nothing picked.
+			game.Do("back");
+			game.WaitGone("PetLevelUpPanel");
+			game.Do("press PetDetailsPanel.OnLevelUp");
+			string panel = game.WaitFor("PetLevelUpPanel");
+			Assert.Equal(1, panel.Split("<PetStateItem").Length - 1);
+			Assert.Contains("    button [button*]\n    grid", panel);
+			game.Do("press PetStateItem.OnClick");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("press PetItemStables.OnClick");
 			game.WaitFor("ConfirmPopupPanel");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.Do("press PetLevelUpPanel.OnLevelUpClicked");
@@ -225,7 +252,7 @@ public class PetTests
 		{
 			OpenCard(game);
 			game.Do("press PetDetailsPanel.OnChangePetName");
-			game.WaitFor("ChangePetNamePanel");
+			game.WaitFor("descriptionField \"Give your pet a name. The first one is free.\"");
 			game.Do("type nameInput  ");
 			game.Do("press ChangePetNamePanel.OnOk");
 			game.WaitFor("Invalid name");
@@ -281,14 +308,20 @@ public class PetTests
 			p.Diamonds = 30;
 		}))
 		{
-			// A pet short of health offers the restore when tapped in the stables: 50 health at 5 a tick
-			// of 300 s is 3000 s, 25 diamonds.
+			// A pet short of health opens its card when tapped in the stables (again after the card is
+			// closed), and the card offers the restore: 50 health at 5 a tick of 300 s is 3000 s, 25 diamonds.
 			game.Do("press StablesBuilding.OpenMenu");
 			game.WaitFor("healthSlider [slider 50");
 			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("petHealthLabel \"50/100\"");
+			game.Do("back");
+			game.WaitGone("PetDetailsPanel");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("petHealthLabel \"50/100\"");
+			game.Do("press PetDetailsPanel.OnHealthSpeedUp");
 			game.WaitFor("Restore the health of <sprite=4>50m 0s for 25<sprite=2> ?");
 			game.Do("press ConfirmPopupPanel.OnOk");
-			game.WaitFor("healthSlider [slider 100 of 100]");
+			game.WaitFor("petHealthLabel \"100/100\"");
 			game.WaitFor("diamondsCount \"5\"");
 		}
 	}
@@ -309,7 +342,9 @@ public class PetTests
 		using (GameClient game = Player("Kim"))
 		{
 			game.Do("press GymBuilding.OpenMenu");
-			game.WaitFor("GymPanel");
+			string first = game.WaitFor("GymPanel");
+			Assert.Contains("panelCaption \"Gym\"", first);
+			Assert.Contains("actionButtonLabel \"Gym start training\"", first);
 			game.Do("press PetStateItem#0.OnClick");
 			game.WaitFor("PetSelectionPanel");
 			game.Do("press PetItemStables#0.OnClick");
@@ -319,6 +354,14 @@ public class PetTests
 			string gym = game.WaitFor("petTrainingTime \"<sprite=4>59m");
 			Assert.Contains("goldCountMax \"494/1000\"", gym);
 			Assert.Contains("stateText \"Training\"", gym);
+			// Opened again: its three slots, the training pet in one.
+			game.Do("back");
+			game.WaitGone("GymPanel");
+			game.Do("press GymBuilding.OpenMenu");
+			gym = game.WaitFor("GymPanel");
+			Assert.Equal(3, gym.Split("<PetStateItem#").Length - 1);
+			Assert.Equal(1, gym.Split("stateText \"Training\"").Length - 1);
+			Assert.Contains("panelCaption \"Gym\"", gym);
 		}
 	}
 
@@ -402,11 +445,22 @@ public class PetTests
 			game.WaitFor("abilitiesLevelTexts2 \"1\"");
 			lock (fixture.Server.Lock)
 				Assert.Equal(new[] { 1, 2, 7 }, FirstPet(fixture.Find("Pam"))["abilities"].AsArray().Select(a => (int)a["abilityMetaId"]));
+			// Opened again, the popup holds this opening's buttons only: the slot's ability and the library's.
 			game.Do("press PetDetailsPanel.OnAbilityDown 2");
 			game.Do("press PetDetailsPanel.OnAbilityUp 2");
-			game.WaitFor("SelectPetAbilitiesPopup");
+			string popup = game.WaitFor("SelectPetAbilitiesPopup");
+			Assert.Equal(2, popup.Split("<BattleAbilityButton#").Length - 1);
+			Assert.Equal(4, popup.Split("<ImageItem#").Length - 1);
 			game.Do("press SelectPetAbilitiesPopup.RemoveAbility");
 			Until(game, () => FirstPet(fixture.Find("Pam"))["abilities"].AsArray().Count == 2);
+			// The emptied slot's first button is the researched ability again.
+			game.Do("press PetDetailsPanel.OnAbilityDown 2");
+			game.Do("press PetDetailsPanel.OnAbilityUp 2");
+			popup = game.WaitFor("caption \"Beast Strike\"");
+			Assert.Equal(2, popup.Split("<BattleAbilityButton#").Length - 1);
+			Assert.Equal(4, popup.Split("<ImageItem#").Length - 1);
+			game.Do("press BattleAbilityButton#0.OnClick");
+			Until(game, () => FirstPet(fixture.Find("Pam"))["abilities"].AsArray().Count == 3);
 		}
 	}
 
@@ -443,4 +497,5 @@ public class PetTests
 			Assert.Contains("petName \"Book of compet unknown pet\"", book);
 		}
 	}
+
 }
