@@ -84,12 +84,11 @@ public class EnterReferralIdPopup : BasePanel
 					}
 
 					FriendsManagement.AddFriend(nameTag[0], nameTag[1], ()=> {}, null);
+					Close();
 				}, (Action)null);
 
 			},
 			rawError => MainController.Instance.ShowConfirmPopup(LocalizationProvider.GetString(StringKey.REFERRAL_ADDED_FAIL_TITLE), LocalizationProvider.GetString(StringKey.REFERRAL_ADDED_FAIL_DESCRIPTION)));
-			// Closes right after sending the request; the result shows up later as a new popup.
-			Close();
 		}
 		else
 		{

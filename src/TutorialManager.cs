@@ -110,7 +110,8 @@ public class TutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The name popup creates the account; after it the village part starts.
+	/// The name popup creates the account; the village part starts once the inviter popup that
+	/// follows is closed. A sign-up refused is asked again by the login of its retry.
 	/// </summary>
 	private void AskName()
 	{
@@ -118,8 +119,8 @@ public class TutorialManager : MonoBehaviour
 		{
 			tutorialState = VillageWelcome;
 			Account.Instance.SetTutorialStep(VillageWelcome);
-			ContinueTutorial = ContinueInVillage;
-		});
+			ScreenController.Instance.GetPanel<EnterReferralIdPopup>().AddCloseActions(ContinueInVillage);
+		}).AddCloseActions(() => ContinueTutorial = AskName);
 	}
 
 	/// <summary>

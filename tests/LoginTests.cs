@@ -113,6 +113,22 @@ public class LoginTests
 				game.Do("wait 1");
 				lock (fixture.Server.Lock)
 					Assert.Empty(fixture.Server.Sessions.Except(before));
+				if (error != 12)
+					return;
+				// Job 13: maintenance's "Try again" asks the name again and signs up; refused again, now as a busy
+				// account, its "Reconnect" does the same, and with the block lifted the sign-up goes through.
+				game.Do("press BlockLoginPanel.Ok");
+				game.WaitFor("NamePopupPanel");
+				fixture.Server.SignInError = 9;
+				game.Do("type nameInput Cyd");
+				game.Do("press NamePopupPanel.OnOk");
+				game.WaitFor("cancelButtonTitle \"Reconnect\"");
+				game.Do("press ConfirmPopupPanel.OnCancel");
+				game.WaitFor("NamePopupPanel");
+				fixture.Server.SignInError = 0;
+				game.Do("type nameInput Cyd");
+				game.Do("press NamePopupPanel.OnOk");
+				game.WaitFor("username \"Cyd\"");
 			}
 		}
 		finally
@@ -201,15 +217,35 @@ public class LoginTests
 		using (GameClient game = new GameClient())
 		{
 			SignUp(game, "Roy");
+			// The city's tutorial waits for the inviter popup: its speeches would take the popup of the answers.
+			game.Do("wait 2");
+			Assert.DoesNotContain("Welcome to your city", game.Do("screen"));
 			game.Do("type input Ivy");
 			game.Do("press EnterReferralIdPopup.Enter");
 			game.WaitFor("Friend add request sent fail");
 			game.Do("press ConfirmPopupPanel.OnOk");
+			// A tag the server doesn't know: the popup stays for another try.
+			game.Do("type input Ivy-9" + tag);
+			game.Do("press EnterReferralIdPopup.Enter");
+			game.WaitFor("Inviter not added");
+			game.Do("press ConfirmPopupPanel.OnOk");
 			game.Do("type input Ivy-" + tag);
 			game.Do("press EnterReferralIdPopup.Enter");
 			game.WaitFor("Inviter added");
+			// The answer's OK sends the inviter a friend request and closes the inviter popup: the welcome follows.
+			game.Do("press ConfirmPopupPanel.OnOk");
+			game.WaitFor("Welcome to your city");
+			for (int i = 0; i < 400; i++)
+			{
+				lock (fixture.Server.Lock)
+					if (fixture.Server.FriendRequests.Any(r => r.From.Name == "Roy" && r.To.Name == "Ivy"))
+						break;
+				game.Do("frames 5");
+			}
 		}
 		Assert.Contains(fixture.Server.Players, p => p.Name == "Roy" && p.InviterName == "Ivy");
+		lock (fixture.Server.Lock)
+			Assert.Contains(fixture.Server.FriendRequests, r => r.From.Name == "Roy" && r.To.Name == "Ivy");
 	}
 
 	[Fact]

@@ -17,7 +17,7 @@ public class QuestTests
 	}
 
 	// A new player in the city with the welcome closed; setup changes their state on the server before the
-	// account that the welcome's close brings back.
+	// account that the inviter popup's close brings back.
 	GameClient NewPlayer(string name, Action<Player> setup = null)
 	{
 		var game = new GameClient();
@@ -31,6 +31,14 @@ public class QuestTests
 		game.Do("press EnterReferralIdPopup.Close");
 		game.WaitFor("Welcome to your city");
 		game.Do("press ConfirmPopupPanel.OnOk");
+		// The welcome's OK saves the next step, a request sent after that account has come.
+		for (int i = 0; i < 400; i++)
+		{
+			lock (fixture.Server.Lock)
+				if ((int)fixture.Find(name).ClientData["TutorialState"] == 20)
+					break;
+			game.Do("frames 5");
+		}
 		return game;
 	}
 

@@ -326,6 +326,7 @@ public class SettingsTests
 		using (GameClient game = new GameClient())
 		{
 			LoginTests.SignUp(game, "Stp");
+			game.Do("press EnterReferralIdPopup.Close");
 			game.WaitFor("Welcome to your city!");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("The arena is open now.");
