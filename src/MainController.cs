@@ -108,7 +108,7 @@ public class MainController : MonoBehaviour, IDisposable
 						ShowConfirmPopup (LocalizationProvider.GetString(StringKey.BATTLE_END_WHILE_BEEN_AWAY_TITLE),
 							LocalizationProvider.GetString(StringKey.BATTLE_END_WHILE_BEEN_AWAY_DESCRIPTION));
 					}
-					if (log.logType == FightLogType.Attack) {
+					if (log.logType == FightLogType.Raid) {
 						ScreenController.Instance.GetPanel<HUDPanel> ().PlayerBeenRaided();
 					}
 				}

@@ -167,19 +167,6 @@ public class ArenaTests
 		}
 	}
 
-	[Fact]
-	public void ArenaAutoBattleAgainstTheAIShowsItsResult()
-	{
-		using (GameClient game = Fighter("Ace"))
-		{
-			Search(game, auto: true);
-			string screen = game.WaitFor("AutoBattleEndPopup");
-			Assert.Contains("enemyPetName \"AI\"", screen);
-			lock (fixture.Server.Lock)
-				Assert.Equal("Arena", (string)fixture.Find("Ace").FightLogs[0]["fightType"]);
-		}
-	}
-
 	// A rating 5 points short of the second division (Silver, 100 points): the won auto-battle's 10 cross it. A pet
 	// of 1000 health and ferocity wins against the AI's, with three stars.
 	[Fact]
@@ -497,15 +484,34 @@ public class ArenaTests
 		}
 	}
 
+	// Vic watches an arena auto-battle against the AI to its end and leaves; then Vic's city, with no guard, is
+	// raided automatically. Job 3 at Vic's next launch: the raided badge counts the raid, the raids tab lists it,
+	// and the arena fight, seen to its end, is no "battle ended while you were away".
 	[Fact]
 	public void CityWithoutAGuardIsRaidedAutomatically()
 	{
+		string data;
+		using (GameClient vic = Fighter("Vic"))
+		{
+			Search(vic, auto: true);
+			string screen = vic.WaitFor("AutoBattleEndPopup");
+			Assert.Contains("enemyPetName \"AI\"", screen);
+			lock (fixture.Server.Lock)
+				Assert.Equal("Arena", (string)fixture.Find("Vic").FightLogs[0]["fightType"]);
+			data = vic.DataDir;
+		}
 		using (GameClient game = Fighter("Uma"))
 		{
-			Target("Vic", guard: false);
 			Raid(game, "Vic");
 			string screen = game.WaitFor("AutoBattleEndPopup");
 			Assert.Contains("enemyPetName \"Vic\"", screen);
+		}
+		using (GameClient vic = new GameClient(data))
+		{
+			string screen = vic.WaitFor("raidedTimes \"1\"");
+			Assert.DoesNotContain("A battle ended while you were away.", screen);
+			vic.Do("press HUDPanel.OnHistroyClick");
+			vic.WaitFor("enemyName \"Uma\"");
 		}
 	}
 

@@ -116,6 +116,7 @@ namespace GameServerStandIn
 				if (Player != null && Player.Session == this)
 				{
 					Player.Session = null;
+					Player.LastAction = DateTime.UtcNow;
 					// A player who drops off leaves the arena's queue, as leaving it would.
 					ArenaHandlers.Leave(Server, Player, true);
 				}

@@ -56,7 +56,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// The account with the token the client keeps for the next launch. Its lastAction is the
-		/// previous one, so the client shows what happened since.
+		/// previous one (the last sign-in or session end), so the client shows what happened since.
 		/// </summary>
 		private static Reply SignedIn(Session s, Player player)
 		{
@@ -94,6 +94,7 @@ namespace GameServerStandIn
 		private static Reply SignOut(Session s, JsonNode body)
 		{
 			s.Player.Session = null;
+			s.Player.LastAction = DateTime.UtcNow;
 			s.Player = null;
 			return new Reply("{}");
 		}

@@ -398,7 +398,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// {"seen": [ids]}: for the raid search price, up to RAID_LIST_SIZE other players who can be
-		/// raided and are not among those seen, the last signed in first (when all have been seen, the list starts again). The
+		/// raided and are not among those seen, the last active (signed in or out) first (when all have been seen, the list starts again). The
 		/// paid account comes as a GetCurrentAccount push.
 		/// </summary>
 		private static Reply BrowseAccoutnsForRaid(Session s, JsonNode body)
