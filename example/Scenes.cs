@@ -138,7 +138,8 @@ public static class Scenes
 		Host.Fill(scene);
 		Object.DestroyImmediate(scene.panel.gameObject);
 		scene.panel = null;
-		Add<BattleCameraController>("BattleCameraController");
+		// The fight camera's controller sits on its camera (the end's ShowPetAnimation aims that camera).
+		Add<BattleCameraController>("BattleCameraController").gameObject.AddComponent<Camera>();
 		IntroBattleController intro = Add<IntroBattleController>("IntroBattleController");
 		// The intro's camera flights, each as long as the intro waits before it shows the battle UI (a rare beast's 10 s).
 		Set(intro, "introAnimationPlayer", IntroFlight(5.5f));

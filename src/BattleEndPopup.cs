@@ -111,6 +111,8 @@ public class BattleEndPopup : BasePanel
 		levelUpLabel.gameObject.SetActive(false);
 
 		battleResultDescription.text = string.Empty;
+		// ShowGoldReward writes only a reward there is; the reused popup shows no earlier fight's.
+		gainedLabel.text             = string.Empty;
 		battleLog.text               = log;
 
 		// The coroutines are started by name so that StopAllCoroutines in Skip can halt whichever

@@ -374,6 +374,9 @@ public class PetDetailsPanel : BasePanel
 		set
 		{
 			_state = value;
+			// Set again at each opening (every Init sets the state); cleared when a fight is started,
+			// LocalInit shows the top cover while it is false so no second fight can be started.
+			StartBattleButton.interactable = true;
 
 			switch (_state)
 			{
@@ -482,10 +485,6 @@ public class PetDetailsPanel : BasePanel
 		// LocalInit reruns on every account update so an account pet's display follows server
 		// changes; the handler is removed in Close and before a pet is released.
 		Account.Instance.AccountUpdated += LocalInit;
-
-		// Cleared when a fight is started; LocalInit shows the top cover while it is false so no
-		// second fight can be started.
-		StartBattleButton.interactable = true;
 	}
 
 	public override void Close()

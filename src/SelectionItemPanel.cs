@@ -35,6 +35,10 @@ public class SelectionItemPanel : BasePanel
 
         if (initFilter != null)
         {
+            // Its last opening's filters go at once: PetSelectionPanel collects the grid's filters
+            // right after.
+            while (filerLayout.transform.childCount > 0)
+                DestroyImmediate(filerLayout.transform.GetChild(0).gameObject);
             initFilter(filerLayout, gridLayout);
         }
     }

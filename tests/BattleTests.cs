@@ -170,7 +170,12 @@ public class BattleTests
 			game.Do("press ChapterItem#0.OnClick");
 			game.WaitFor("BeastSelectPanel");
 			game.Do("press BeastItem#1.OnClick");
-			game.WaitFor("PetDetailsPanel");
+			// The card's battle button, off while the last fight started, is on again, and the picker
+			// shows its filters once each.
+			Assert.Contains("StartBattleButton [button]", game.WaitFor("PetDetailsPanel"));
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			string picker = game.WaitFor("PetItemStables");
+			Assert.Equal(4, Part(picker, "filerLayout", "title").Split("ImageItem(Clone)").Length - 1);
 			Player player = fixture.Find("Hunter");
 			lock (fixture.Server.Lock)
 			{
@@ -212,6 +217,21 @@ public class BattleTests
 				player.Fight.Sides[1].Health = 1;
 			game.Do("press BattleAbilityButton#2.OnClick");
 			game.WaitFor("victoryResultLabel \"Victory!\"");
+			game.WaitFor("buttonHome [button]");
+			game.Do("press BattleEndPopup.ReturnHome");
+
+			// Given up after the win (the bitten fox fights without its health restored): no gold shows.
+			game.WaitFor("PetDetailsPanel");
+			game.Do("press PetDetailsPanel.OnBattleClick");
+			game.WaitFor("ConfirmPopupPanel");
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			game.Do("wait 3");
+			FirstTurn(game);
+			game.Do("press BattlePanel.OnGiveUp");
+			Assert.Contains("gainedLabel \"\"", game.WaitFor("battleResultDescription \"You gave up.\""));
+			// The result shows the pets through the fight's own camera.
+			game.WaitFor("buttonHome [button]");
+			Assert.Empty(game.Exceptions);
 		}
 	}
 

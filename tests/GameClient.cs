@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -25,6 +26,8 @@ public sealed class GameClient : IDisposable
 	readonly Context context = new Context();
 	readonly MethodInfo execute, frame;
 	public readonly string DataDir;
+	// The exceptions the game logged (Unity logs one thrown in a frame or a coroutine and goes on).
+	public readonly List<string> Exceptions = new List<string>();
 
 	public GameClient(string dataDir = null)
 	{
@@ -33,6 +36,8 @@ public sealed class GameClient : IDisposable
 		Assembly engine = context.LoadFromAssemblyName(new AssemblyName("UnityEngine"));
 		execute = engine.GetType("StandIn.Device").GetMethod("Execute");
 		frame = engine.GetType("StandIn.Host").GetMethod("Frame");
+		FieldInfo logged = engine.GetType("StandIn.Host").GetField("Logged");
+		logged.SetValue(null, Delegate.Combine((Delegate)logged.GetValue(null), (Action<string, string>)((level, text) => { if (level == "Exception") Exceptions.Add(text); })));
 		Assembly example = context.LoadFromAssemblyName(new AssemblyName("Example"));
 		example.GetType("Scenes").GetMethod("Register").Invoke(null, null);
 		engine.GetType("UnityEngine.SceneManagement.SceneManager").GetMethod("LoadScene", new[] { typeof(int) }).Invoke(null, new object[] { 0 });
