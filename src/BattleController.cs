@@ -48,8 +48,6 @@ public class BattleController : MonoBehaviour
 	private TurnFightData lastTurn;
 	// Turns that come while the intro plays; null once they go to the fight.
 	private List<TurnFightData> turnsDuringIntro;
-	private Pet fakePet;
-	private int fakeTurnNumber;
 
 	/// <summary>
 	/// The battle panel's log of the current battle (sent with bug reports).
@@ -97,14 +95,13 @@ public class BattleController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The pet fights itself; every turn is the player's, and a used ability plays its effects on
-	/// the copy. The panel it was started from comes back when the player gives up.
+	/// The pet fights its copy, played here by the tutorial fight's rules (TutorialManager makes
+	/// each turn, the copy answering each move). The panel it was started from comes back when the
+	/// player gives up.
 	/// </summary>
 	public void StartFakeBattle(Pet pet)
 	{
-		fakePet = pet;
-		fakeTurnNumber = 0;
-		Begin(BattleType.Fake, () => Play(FakeTurn(null)));
+		Begin(BattleType.Fake, () => Play(TutorialManager.Instance.StartFight(pet, pet.ID, pet)));
 	}
 
 	/// <summary>
@@ -193,7 +190,7 @@ public class BattleController : MonoBehaviour
 	public void OnAbilityUsed(BattleAbility ability, Callbacks.EmptyCallback callback)
 	{
 		if (battleType == BattleType.Fake)
-			fight.DoMoveOverQueue(FakeTurn(ability));
+			TutorialManager.Instance.OnFightAbilityUsed(ability);
 		else
 			BattleManagement.Attack(ability.MetaId, callback, MainController.Instance.RequestErrorHappened);
 	}
@@ -201,7 +198,7 @@ public class BattleController : MonoBehaviour
 	public void OnSkipTurn(Callbacks.EmptyCallback callback)
 	{
 		if (battleType == BattleType.Fake)
-			fight.DoMoveOverQueue(FakeTurn(null));
+			TutorialManager.Instance.OnFightAbilityUsed(null);
 		else
 			BattleManagement.SkipTurn(callback, MainController.Instance.RequestErrorHappened);
 	}
@@ -278,39 +275,5 @@ public class BattleController : MonoBehaviour
 		scene = null;
 		if (showPopup && lastTurn != null && lastTurn.player.pet != null)
 			ScreenController.Instance.Show<PetDetailsPanel>(true).InitAfterFight(lastTurn.player.pet.ID, type);
-	}
-
-	/// <summary>
-	/// The next turn of a fake battle: the pet moves again, after the used ability's effects
-	/// (from the settings) play on its copy.
-	/// </summary>
-	private TurnFightData FakeTurn(BattleAbility ability)
-	{
-		TurnFightData data = new TurnFightData();
-		data.turnNumber = fakeTurnNumber++;
-		data.userTurnId = Account.Instance.ID;
-		data.player.pet = data.enemy.pet = fakePet;
-		data.player.abils = data.enemy.abils = fakePet.AssignedAbilities.ConvertAll(a => a.Key);
-		data.player.activeAblis = data.player.abils.ConvertAll(a => a.MetaId);
-		data.enemy.activeAblis = new List<int>();
-		if (ability != null)
-		{
-			// An effect the pet owns with id -1 only writes the ability to the log.
-			BattleEffect used = new BattleEffect();
-			used.abilityId = ability.AbilityId;
-			used.byId = Account.Instance.ID;
-			data.effects.Add(used);
-			foreach (int effectId in ability.EffectsIds)
-			{
-				if (!SettingsProvider.Instance.Effects.ContainsKey(effectId))
-					continue;
-				BattleEffect effect = SettingsProvider.Instance.Effects[effectId].Copy();
-				effect.abilityId = ability.AbilityId;
-				effect.byId = Account.Instance.ID;
-				effect.toId = effect.applyTo == BattleEffectApplyTo.Opponent ? string.Empty : Account.Instance.ID;
-				data.effects.Add(effect);
-			}
-		}
-		return data;
 	}
 }

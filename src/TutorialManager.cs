@@ -214,25 +214,35 @@ public class TutorialManager : MonoBehaviour
 	private void StartFight()
 	{
 		Dictionary<int, Beast> beasts = SettingsProvider.Instance.Beasts[SettingsProvider.Instance.Beasts.Keys.Min()];
-		player = Side(SettingsProvider.Instance.Pets[selectedPetId], PublicVariables.TUTORIAL_ACCOUNT_STUB_NAME, PublicVariables.TUTORIAL_PET_STUB_ID);
-		enemy = Side(beasts[beasts.Keys.Min()].pet, PublicVariables.TUTORIAL_ENEMY_STUB_NAME, PublicVariables.TUTORIAL_PET_ENEMY_STUB_ID);
 		Account.Instance.ID = PublicVariables.TUTORIAL_ACCOUNT_STUB_NAME;
+		TurnFightData first = StartFight(SettingsProvider.Instance.Pets[selectedPetId], PublicVariables.TUTORIAL_PET_STUB_ID, beasts[beasts.Keys.Min()].pet);
 		Account.Instance.Pets = new Dictionary<string, Pet> { { player.pet.ID, player.pet } };
+		BattleController.Instance.StartTutorialBattle(first, OnFightAbilityUsed);
+	}
+
+	/// <summary>
+	/// The account's pet (petId) against the enemy's; the first turn. A fake battle (a pet against
+	/// itself) is played by these rules too.
+	/// </summary>
+	public TurnFightData StartFight(Pet playerPet, string petId, Pet enemyPet)
+	{
+		player = Side(playerPet, Account.Instance.ID, petId);
+		enemy = Side(enemyPet, PublicVariables.TUTORIAL_ENEMY_STUB_NAME, PublicVariables.TUTORIAL_PET_ENEMY_STUB_ID);
 		current = player;
 		fightTurn = 0;
 		effects = new List<BattleEffect>();
 		BeginTurn();
-		BattleController.Instance.StartTutorialBattle(Turn(), OnFightAbilityUsed);
+		return Turn();
 	}
 
 	/// <summary>
-	/// The player's ability is used; the beast answers at once with the last ability it can use, as
-	/// the server's AI does. Each move hands the battle its turn.
+	/// The player's ability is used (null: the turn is skipped); the beast answers at once with the
+	/// last ability it can use, as the server's AI does. Each move hands the battle its turn.
 	/// </summary>
-	private void OnFightAbilityUsed(BattleAbility used)
+	public void OnFightAbilityUsed(BattleAbility used)
 	{
-		BattleAbility ability = player.abils.Find(a => a.MetaId == used.MetaId);
-		if (current != player || player.status != string.Empty || ability == null || !CanUse(player, ability))
+		BattleAbility ability = used == null ? null : player.abils.Find(a => a.MetaId == used.MetaId);
+		if (current != player || player.status != string.Empty || used != null && (ability == null || !CanUse(player, ability)))
 			return;
 		Move(ability);
 		if (player.status == string.Empty)

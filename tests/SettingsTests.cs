@@ -459,14 +459,19 @@ public class SettingsTests
 		}
 	}
 
-	// The pet fights itself in the fight scene; the battle's own settings open from it.
+	// The pet fights its copy in the fight scene, by the tutorial fight's rules; the battle's own settings open from it.
 	[Fact]
 	public void FakeBattleAndItsSettings()
 	{
 		using (GameClient game = PetCard("Fak"))
 		{
 			game.Do("press PetDetailsPanel.StartFakeBattle");
-			game.WaitFor("BattlePanel");
+			game.WaitFor("skipTurnButton [button]");
+			// The fox's bite: 12 off its copy, which licks its wounds (10 back) in the next round.
+			game.Do("press BattleAbilityButton#2.OnClick");
+			game.WaitFor("healthLabelValue \"88\"");
+			game.WaitFor("healthLabelValue \"98\"");
+			game.WaitFor("round \"Round 2\"");
 			game.Do("press BattlePanel.OnSettingsClick");
 			game.WaitFor("BattleSettingsPopup");
 			game.Do("press BattleSettingsPopup.OnSettings");
