@@ -26,6 +26,9 @@ public class SocialActivityPanel : BasePanel
 	[SerializeField]
 	private TMPro.TextMeshProUGUI achievementsLabel;
 
+	// The news grid's tab asked last: a slower answer for the other one leaves the grid.
+	private bool purchasesTab;
+
 	public override void OnLocalizationUpdated()
 	{
 		title.text = LocalizationProvider.GetString(StringKey.SOCIAL_ACTIVITY_PANEL_TITLE);
@@ -44,8 +47,11 @@ public class SocialActivityPanel : BasePanel
 	{
 		newsGrid.gameObject.SetActive(true);
 		leaderboardGrid.gameObject.SetActive(false);
+		purchasesTab = false;
 		NewsProvider.Instance.ProvideAllNews(news =>
 		{
+			if (purchasesTab)
+				return;
 			Clear(newsGrid.transform);
 			foreach (NewsArticle article in news)
 				NewItem<InboxItem>("InboxItem", newsGrid.transform).Setup(article);
@@ -59,8 +65,11 @@ public class SocialActivityPanel : BasePanel
 	{
 		newsGrid.gameObject.SetActive(true);
 		leaderboardGrid.gameObject.SetActive(false);
+		purchasesTab = true;
 		BusinessManagement.GetPurchasesHistory(purchases =>
 		{
+			if (!purchasesTab)
+				return;
 			Clear(newsGrid.transform);
 			foreach (PurchaseRecord record in purchases)
 				NewItem<InboxItem>("InboxItem", newsGrid.transform).Setup(record);
