@@ -18,15 +18,17 @@ public class ChoosePopup : BasePanel {
 		_isPopup = true;
 	}
 
-	private List<ChooseItemUIBehaviour> items;
+	private List<ChooseItemUIBehaviour> items = new List<ChooseItemUIBehaviour>();
 
 	/// <summary>
-	/// Each call adds new items under parent without removing earlier ones; the item whose Title
-	/// equals currentItem starts active, and none if no title matches.
+	/// The popup is reused: each call removes the items of the last opening, with their actions,
+	/// and adds the new ones under parent; the item whose Title equals currentItem starts active,
+	/// and none if no title matches.
 	/// </summary>
 	public void Init(List<ChooseItemTemplate> templates, string currentItem, string title) {
 		GameObject itemPrefab = ResourcesManager.GetUIPrefab("ChooseItem");
-		items = new List<ChooseItemUIBehaviour>();
+		items.ForEach(old => Destroy(old.gameObject));
+		items.Clear();
 		for (int i = 0; i < templates.Count; i++) {
 			GameObject item = Instantiate(itemPrefab);
 			item.transform.localScale = Vector3.one;

@@ -111,9 +111,16 @@ public class SettingsTests
 			game.Do("back");
 			game.WaitFor("captionLabel \"Налаштування\"");
 			game.Do("press SettingsPanel.ChoseLanguage");
+			// The reused popup holds this opening's items only: the two languages, then the resolutions (105).
+			Assert.DoesNotContain("ChooseItemUIBehaviour#2", game.WaitFor("title \"Українська\""));
 			game.Do("press ChooseItemUIBehaviour#0.OnClick");
 			game.Do("back");
 			game.WaitFor("captionLabel \"Settings\"");
+			game.Do("press SettingsPanel.OnGraphicsSettings");
+			game.Do("press GraphicsSettingsPanel.OnResolutionChange");
+			string screen = game.WaitFor("title \"1280x720\"");
+			Assert.DoesNotContain("title \"English\"", screen);
+			Assert.DoesNotContain("ChooseItemUIBehaviour#3", screen);
 		}
 	}
 
