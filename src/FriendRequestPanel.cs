@@ -135,6 +135,8 @@ public class FriendRequestPanel : BasePanel
 
     public void Init()
     {
+        // The panel is reused: the tab is set again, so the requests are loaded again.
+        type = FriendPanelType.None;
         Requests();
     }
 

@@ -151,6 +151,10 @@ public class SocialTests
 				Assert.Equal(new[] { bob }, me.Friends);
 				Assert.DoesNotContain(fixture.Server.FriendRequests, r => r.To == me);
 			}
+			// A request that came later is loaded on the panel's next opening.
+			Request(Offline("Accd"), me);
+			ann.Do("press FriendsPanel.FriendRequests");
+			ann.WaitFor("playerName \"Accd\"");
 		}
 	}
 
