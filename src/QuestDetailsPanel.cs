@@ -201,8 +201,9 @@ public class QuestDetailsPanel : BasePanel
 	{
 		this.questId = questId;
 		questSettingId = quest.id;
-		// A quest that is already started or finished gets its slots rebuilt from the stored pet
-		// ids, in order, into keys 0, 1, 2. Dictionary.Add throws if a key is already present.
+		// The panel is reused: the last quest's pets go. A quest that is already started or finished
+		// gets its slots rebuilt from the stored pet ids, in order, into keys 0, 1, 2.
+		selectedPets.Clear();
 		if (quest.State != QuestState.Avaible)
 		{
 			int i = 0;

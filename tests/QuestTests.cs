@@ -59,7 +59,7 @@ public class QuestTests
 		game.WaitFor("QuestPanel");
 		game.Do("press QuestPanel.OnChangeTab " + tab);
 		game.WaitFor(name);
-		game.Do("press QuestItem.OnClick");
+		Assert.DoesNotContain("error:", game.Do("press QuestItem.OnClick"));
 		game.WaitFor("QuestDetailsPanel");
 	}
 
@@ -120,7 +120,13 @@ public class QuestTests
 	{
 		using (GameClient game = NewPlayer("Busy", p => { GiveQuest(p, 1, 300); GiveQuest(p, 2); }))
 		{
+			// The started quest opens again; the next quest opens with none of its pets picked.
+			OpenQuest(game, "Forest Walk", 1);
+			game.Do("back");
+			OpenQuest(game, "Forest Walk", 1);
+			game.Do("back");
 			OpenQuest(game, "Lost Treasure");
+			Assert.Contains("levelSelected \"(0)\"", game.WaitFor("Title \"Lost Treasure\""));
 			game.Do("press QuestDetailsPanel.OnPetSelect 0");
 			game.WaitFor("PetItemStables");
 			game.Do("press PetItemStables.OnClick");
