@@ -103,6 +103,9 @@ public class RaidPlayerPanel : BasePanel
         priceToSearch = new Cash(((int)Account.Instance.Level + 1) * SettingsProvider.Instance.GetRaidSearchPricesForCityHallLevel(Account.Instance.Level), 0, 0);
         raidRefreshTimeout = SettingsProvider.Instance.RaidRefreshTimeout;
         StartCountDown();
+        // The panel is reused: the last raid hid the grid and disabled the search.
+        grid.gameObject.SetActive(true);
+        nextButton.interactable = true;
 
         // A list is fetched, and paid for, only on the first show; later shows keep the existing
         // opponents.

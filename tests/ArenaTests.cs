@@ -500,12 +500,29 @@ public class ArenaTests
 	[Fact]
 	public void CityWithoutAGuardIsRaidedAutomatically()
 	{
-		using (GameClient game = Fighter("Uma"))
+		// A second pet for the second raid, at full health.
+		using (GameClient game = Fighter("Uma", more: p =>
+		{
+			JsonObject pet = PetHandlers.NewPet(PetHandlers.SettingsPet(fixture.Server, 1));
+			pet["level"] = 2;
+			p.Pets.Add(pet);
+		}))
 		{
 			Target("Vic", guard: false);
 			Raid(game, "Vic");
 			string screen = game.WaitFor("AutoBattleEndPopup");
 			Assert.Contains("enemyPetName \"Vic\"", screen);
+			// The reused raid panel lists its opponents again, its search open.
+			game.Do("press AutoBattleEndPopup.Close");
+			game.Do("press PetDetailsPanel.Close");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnRaidClick");
+			// The pets at hand come first.
+			game.WaitFor("PetItemStables#1");
+			game.Do("press PetItemStables#0.OnClick");
+			screen = game.WaitFor("playerNameLabel \"Vic\"");
+			Assert.Contains("nextButton [button]", screen);
 		}
 	}
 
