@@ -262,7 +262,7 @@ public class BattleTests
 			game.Do("press PetDetailsPanel.OnBattleClick");
 			game.WaitFor("PetItemStables");
 			game.Do("press PetItemStables#0.OnClick");
-			game.WaitFor("\"Beast limitation\"");
+			Assert.Contains("No beast fights left. Next beast fight in 59m", game.WaitFor("\"Beast limitation\""));
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("diamondsCount \"0\"");
 			lock (fixture.Server.Lock)
