@@ -117,6 +117,9 @@ public class GymPanel : BasePanel
     public void Init()
     {
         LocalizeStaticStrings();
+        // The panel is reused: the last opening's pick goes.
+        petId = string.Empty;
+        SetUIElements(null);
         Account.Instance.AccountUpdated -= RefreshPetsInfo;
         Account.Instance.AccountUpdated += RefreshPetsInfo;
 
@@ -580,6 +583,9 @@ public class GymPanel : BasePanel
     {
         timeToTrainSlider.minValue = 1;
         timeToTrainSlider.maxValue = maxHoursTrain;
+        // The panel is reused: its last opening's hour labels go.
+        foreach (Transform child in sliderTextParent)
+            Destroy(child.gameObject);
 
         // The width of one hour on the 0..1 anchor axis of the slider. Hour 1 sits at 0 and
         // maxHoursTrain at 1. This divides by zero when maxHoursTrain is 1.

@@ -350,6 +350,17 @@ public class PetTests
 			game.Do("press PetItemStables#0.OnClick");
 			// One hour at level 1: 5 gold an hour plus 1 for each pet level.
 			game.WaitFor("revard \"<sprite=0>6\"");
+			// Picked but not trained, then opened again: nothing picked, the hour labels once.
+			game.Do("back");
+			game.WaitGone("GymPanel");
+			game.Do("press GymBuilding.OpenMenu");
+			first = game.WaitFor("GymPanel");
+			Assert.DoesNotContain("changePetButton", first);
+			Assert.Equal(4, first.Split("TextMeshProUGUI(Clone) \"").Length - 1);
+			game.Do("press PetStateItem#0.OnClick");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("changePetButton");
 			game.Do("press GymPanel.ActionButtonClicked");
 			string gym = game.WaitFor("petTrainingTime \"<sprite=4>59m");
 			Assert.Contains("goldCountMax \"494/1000\"", gym);
@@ -362,6 +373,7 @@ public class PetTests
 			Assert.Equal(3, gym.Split("<PetStateItem#").Length - 1);
 			Assert.Equal(1, gym.Split("stateText \"Training\"").Length - 1);
 			Assert.Contains("panelCaption \"Gym\"", gym);
+			Assert.Equal(4, gym.Split("TextMeshProUGUI(Clone) \"").Length - 1);
 		}
 	}
 
