@@ -185,6 +185,7 @@ public class CityTests
 			string screen = game.WaitFor("SelectBuildingPanel");
 			game.Do("press BuildingItem#" + Item(screen, "Gym") + ".OnBuildUpgradeClicked");
 			screen = game.WaitFor("BuildingSpeedUpSelectPanel");
+			Assert.Contains("description \"Builders at work: 2. Finish a build now to free one.\"", screen);
 			Assert.Matches("title \"Vault\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
 			Assert.Matches("title \"Library\"\\s+timeText \"\\d+s\"", screen);
 			Assert.Matches("<SelectionItem#2>\\s+title \"\"\\s+timeText \"\"\\s+unlockValue \"\"\\s+description \"[^\"]*\\b3\\b[^\"]*\"", screen);
@@ -297,7 +298,7 @@ public class CityTests
 			Assert.Contains("stateText \"Guarding gold\"", screen);
 			game.Do("press PetStateItem.OnClick");
 			game.Do("press GuardingBuilding.Close");
-			game.WaitFor("ConfirmPopupPanel");
+			Assert.Contains("descriptionField \"Save the changes?\"", game.WaitFor("ConfirmPopupPanel"));
 			game.Do("press ConfirmPopupPanel.OnCancel");
 			TapButton(game, 20, "HUD_IconGuard");
 			game.WaitFor("GuardingBuilding");

@@ -200,7 +200,9 @@ public class PetTests
 			OpenCard(game, 0);
 			game.WaitFor("petName \"Wolf\"");
 			game.Do("press PetDetailsPanel.OnLevelUp");
-			game.WaitFor("PetLevelUpPanel");
+			string first = game.WaitFor("PetLevelUpPanel");
+			Assert.Contains("description \"Pets to give up: 1, of level 3 or higher.\"", first);
+			Assert.Contains("explanation \"Your pet reaches level 5.\"", first);
 			game.Do("press PetStateItem.OnClick");
 			game.WaitFor("PetSelectionPanel");
 			game.Do("press PetItemStables.OnClick");
