@@ -39,8 +39,8 @@ public static class Prefabs
 		Host.PrefabShapes["GoldCollectAnimator"] = coins =>
 		{
 			GoldCollectAnimator animator = coins.GetComponent<GoldCollectAnimator>();
-			Set(animator, "coinsCount", 10);
-			Set(animator, "delayToNextCoin", 0.1f);
+			Scenes.Set(animator, "coinsCount", 10);
+			Scenes.Set(animator, "delayToNextCoin", 0.1f);
 		};
 		Host.PrefabShapes["PetItemStables"] = item =>
 		{
@@ -58,11 +58,6 @@ public static class Prefabs
 		Host.AddStateBehaviour(animator, new StateInfoSender());
 		BuildingAnimator buildingAnimator = building.AddComponent<BuildingAnimator>();
 		buildingAnimator.GetType().GetField("animator", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(buildingAnimator, animator);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static T Get<T>(object target, string field)

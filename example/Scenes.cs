@@ -29,7 +29,7 @@ public static class Scenes
 	}
 
 	// A serialized field as the scene file would set it.
-	static void Set(object target, string field, object value)
+	internal static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
