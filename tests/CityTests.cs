@@ -84,8 +84,8 @@ public class CityTests
 			string screen = game.WaitFor("SelectBuildingPanel");
 			int items = Regex.Matches(screen, "<BuildingItem#").Count;
 			game.Do("press BuildingItem#" + Item(screen, "Vault") + ".OnBuildUpgradeClicked");
-			screen = game.WaitFor("goldCountMax \"400/1000\"");
-			Assert.Matches("titleText \"Vault\"\\s+levelText \"Level0\"\\s+timeText \"\\d+s\"", screen);
+			game.WaitFor("goldCountMax \"400/1000\"");
+			game.WaitForMatch("titleText \"Vault\"\\s+levelText \"Level0\"\\s+timeText \"\\d+s\"");
 			// The panel is reused: its second opening lists each building once.
 			TapButton(game, 6, "HUD_IconBuild");
 			Assert.Equal(items, Regex.Matches(game.WaitFor("SelectBuildingPanel"), "<BuildingItem#").Count);
@@ -106,8 +106,8 @@ public class CityTests
 			TapButton(game, 2, "HUD_IconUpgrade");
 			game.WaitFor("Upgrade City Hall to level 2");
 			game.Do("press BuildingUpgradePanel.OnUpgrade");
-			string screen = game.WaitFor("goldCountMax \"0/1000\"");
-			Assert.Matches("titleText \"City Hall\"\\s+levelText \"Level1\"\\s+timeText \"(9m|10m)", screen);
+			game.WaitFor("goldCountMax \"0/1000\"");
+			game.WaitForMatch("titleText \"City Hall\"\\s+levelText \"Level1\"\\s+timeText \"(9m|10m)");
 			lock (fixture.Server.Lock)
 			{
 				Assert.Equal(2, fixture.Find("Mayor").Buildings.Single(b => b.Id == 2).Level);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -52,6 +53,17 @@ public sealed class GameClient : IDisposable
 	// Runs frames until the screen shows the text; fails the test when it doesn't within the time.
 	public string WaitFor(string text, double seconds = 20)
 	{
+		return WaitUntil(screen => screen.Contains(text), "\"" + text + "\"", seconds);
+	}
+
+	// Runs frames until the screen matches the pattern: for lines that the game fills some frames apart.
+	public string WaitForMatch(string pattern, double seconds = 20)
+	{
+		return WaitUntil(screen => Regex.IsMatch(screen, pattern), "/" + pattern + "/", seconds);
+	}
+
+	string WaitUntil(Func<string, bool> shown, string what, double seconds)
+	{
 		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 		string screen;
 		do
@@ -59,11 +71,11 @@ public sealed class GameClient : IDisposable
 			for (int i = 0; i < 5; i++)
 				frame.Invoke(null, null);
 			screen = Do("screen");
-			if (screen.Contains(text))
+			if (shown(screen))
 				return screen;
 			Thread.Sleep(5);
 		} while (DateTime.UtcNow < end);
-		Assert.Fail("the screen never showed \"" + text + "\":\n" + screen);
+		Assert.Fail("the screen never showed " + what + ":\n" + screen);
 		return screen;
 	}
 
