@@ -189,13 +189,8 @@ public class CityGuardPanel : PetStateScrollPanel
     public override void Show()
     {
         base.Show();
-
-        // The grid is filled once; on later shows the existing items and slots are kept as they
-        // are.
-        if (grid.transform.childCount > 0)
-        {
-            return;
-        }
+        // Each opening starts from the account, with nothing to save yet.
+        isChange = false;
 
         InitView(
             Account.Instance.Pets,
@@ -212,6 +207,9 @@ public class CityGuardPanel : PetStateScrollPanel
 
     private void InitView(int cityGuardsCount)
     {
+        // The panel is reused: the slots of its last opening go.
+        cityGuardSlots.ForEach(old => Destroy(old.gameObject));
+        cityGuardSlots.Clear();
         // Always makes three slots, even when fewer are unlocked.
         for (int index = 0; index < MAX_GUARD_SLOTS_COUNT; index++)
         {

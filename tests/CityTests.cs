@@ -314,6 +314,13 @@ public class CityTests
 		{
 			TapButton(game, 2, "HUD_IconGuard");
 			game.WaitFor("CityGuardPanel");
+			// A pick left unsaved ("no") is gone at the next opening, which starts from the account and asks nothing.
+			game.Do("press PetStateItem.OnClick");
+			game.Do("press CityGuardPanel.Close");
+			Assert.Contains("descriptionField \"Save the changes?\"", game.WaitFor("ConfirmPopupPanel"));
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			game.Do("tap HUD_IconGuard");
+			Assert.DoesNotMatch("<PetCityGuardItem#\\d>\\s+nameText \"[^\"]+\"", game.WaitFor("CityGuardPanel"));
 			game.Do("press PetStateItem.OnClick");
 			game.Do("press CityGuardPanel.OnAssignGuardsPressed");
 			game.WaitFor("petGuards \"1/1\"");
