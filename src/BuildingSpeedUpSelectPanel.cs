@@ -100,7 +100,7 @@ public class BuildingSpeedUpSelectPanel : BasePanel
             {
                 if (!theBuilding.IsCompleted)
                 {
-                    theBuilding.CancelBuild(null);
+                    AbortBuilding(theBuilding);
                 }
             }
         }
@@ -201,7 +201,8 @@ public class BuildingSpeedUpSelectPanel : BasePanel
 
     private void AbortBuilding(Building theBuilding)
     {
-        theBuilding.CancelBuild(null);
+        // Cancelled as on its spot, so a first build also clears the spot.
+        City.Instance.Spots[City.Instance.BaseBuildings[theBuilding.id].spotId].BaseBuilding.CancelBuildUpgrade();
     }
 
     private void SpeedUpBuilding(Building theBuilding)

@@ -194,9 +194,14 @@ public class CityTests
 			Assert.Contains("BuildingSpeedUpSelectPanel", screen);
 			Assert.Matches("title \"Vault\"\\s+timeText \"\\dm \\d+s\"", screen);
 			Assert.Single(Regex.Matches(screen, "unlockButton"));
+			// A first build cancelled there ends as on its spot: the spot is free again.
+			game.Do("press SelectionItem#0.CloseClicked");
+			game.WaitFor("Building abort");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			WaitForSpot(game, 7, " Level0");
 			lock (fixture.Server.Lock)
 			{
-				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1);
+				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1 || b.Id == 7);
 			}
 		}
 	}
