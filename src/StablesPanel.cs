@@ -69,7 +69,7 @@ public class StablesPanel : BasePanel
 	private void OpenPet(PetItemStables card)
 	{
 		if (card.State == PetItemStablesEnum.Normal)
-			ScreenController.Instance.Show<PetDetailsPanel>(true).Init(card.Pet.ID);
+			ScreenController.Instance.Show<PetDetailsPanel>(true).Init(card.Pet.ID).AddCloseActions(Refresh);
 	}
 
 	private void BuyExtraSlot()

@@ -325,6 +325,9 @@ public class PetTests
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("petHealthLabel \"100/100\"");
 			game.WaitFor("diamondsCount \"5\"");
+			// The stables behind the card show the pet as it is when the card closes.
+			game.Do("back");
+			game.WaitFor("healthSlider [slider 100 of 100]");
 		}
 	}
 
