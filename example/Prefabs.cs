@@ -42,6 +42,12 @@ public static class Prefabs
 			Scenes.Set(animator, "coinsCount", 10);
 			Scenes.Set(animator, "delayToNextCoin", 0.1f);
 		};
+		Host.PrefabShapes["ConfirmPopupPanel"] = popup =>
+		{
+			ConfirmPopupPanel confirm = popup.GetComponent<ConfirmPopupPanel>();
+			Get<Component>(confirm, "okButtonTitle").transform.SetParent(Get<GameObject>(confirm, "buttonOk").transform, false);
+			Get<Component>(confirm, "cancelButtonTitle").transform.SetParent(Get<GameObject>(confirm, "buttonCancel").transform, false);
+		};
 		Host.PrefabShapes["PetItemStables"] = item =>
 		{
 			PetItemStables stables = item.GetComponent<PetItemStables>();

@@ -65,8 +65,10 @@ public class ConfirmPopupPanel : BasePanel
     {
         titleField.text = titleFieldText;
         descriptionField.text = descriptionFieldText;
-        onOkAction = null;
-        onCancelAction = null;
+        // The popup is reused: each opening has only the buttons that its own caller sets.
+        blockInputClose = false;
+        AddOkAction(null);
+        AddCancelAction(null);
     }
 
     /// <summary>

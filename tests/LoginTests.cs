@@ -129,6 +129,13 @@ public class LoginTests
 				game.Do("type nameInput Cyd");
 				game.Do("press NamePopupPanel.OnOk");
 				game.WaitFor("username \"Cyd\"");
+				// The popup is reused: the welcome that comes next has its own OK alone, and the back key closes it.
+				game.Do("press EnterReferralIdPopup.CloseByInputButton");
+				string welcome = game.WaitFor("Welcome to your city!");
+				Assert.Contains("okButtonTitle \"Ok\"", welcome);
+				Assert.DoesNotContain("cancelButtonTitle", welcome);
+				game.Do("back");
+				game.WaitGone("Welcome to your city!");
 			}
 		}
 		finally
