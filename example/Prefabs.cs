@@ -1,9 +1,11 @@
 // The game's prefabs as Unity's prefab files hold them, beyond the blank objects the engine stand-in gives their fields:
 // the library's line holder follows the level grid, and its pager of ability cards copies a card; a pet model's animator
-// controller sits beside its Animator, and its level-up sparkles are particles; a stables pet item's state objects are
-// its buttons; a building moves up and down by its BuildingAnimator, told of its Animator's states by the
-// StateInfoSender on its controller; a gold mine's coins collect animator flies up to ten coins to the HUD, a tenth of a
-// second apart; the battle's cards and fighters' stats, below.
+// controller sits beside its Animator, its agent on its root walks it over the free ground behind the spots (the town's
+// back right corner, where it spawns), idling a few seconds between walks, and its level-up sparkles are particles; a
+// stables pet item's state objects are its buttons; a building moves up and down by its BuildingAnimator, told of its
+// Animator's states by the StateInfoSender on its controller; a gold mine's coins collect animator flies up to ten coins
+// to the HUD, a tenth of a second apart; the confirm popup's captions are on their buttons; the battle's cards and
+// fighters' stats, below.
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,7 +21,15 @@ public static class Prefabs
 			folower.folower = Get<GridLayoutGroup>(library, "grid");
 			Get<DeepGrid>(library, "deepGrid").InstaceToInstatiate = Resources.Load<GameObject>("UI/LibraryAbilityCard");
 		};
-		Host.PrefabShapes["SceneWalkingAI"] = pet => pet.GetComponentInChildren<PetAnimatorController>().gameObject.AddComponent<Animator>();
+		Host.PrefabShapes["SceneWalkingAI"] = pet =>
+		{
+			pet.GetComponentInChildren<PetAnimatorController>().gameObject.AddComponent<Animator>();
+			SceneWalkingAI walking = pet.GetComponent<SceneWalkingAI>();
+			Scenes.Set(walking, "navMeshAgent", pet.AddComponent<NavMeshAgent>());
+			Scenes.Set(walking, "idleTimeBounds", new Vector2(2f, 6f));
+			Scenes.Set(walking, "bottomLeftWalkingLimit", new Vector2(4f, 5f));
+			Scenes.Set(walking, "topRightWalkingLimit", new Vector2(20f, 12f));
+		};
 		// The battle's ability card holds its button beside the card helper; a fighter's stats lines sit in its stats panel.
 		Host.PrefabShapes["FightCardHelper"] = card =>
 		{

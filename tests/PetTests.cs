@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using GameServerStandIn;
 using Xunit;
@@ -94,20 +96,35 @@ public class PetTests
 			Assert.Contains("levelValue \"1\"", card);
 			Assert.Contains("petHealthLabel \"100/100\"", card);
 			Assert.Contains("healthValue \"100 (1.2)\"", card);
-			// One pet walks in the town for each pet; a touch on one, through the camera, opens its card, again and again.
+			// One pet walks in the town for each pet; a touch where one stands, through the camera, opens that pet's
+			// card: each pet's own, in turn.
 			game.Do("back");
 			game.Do("back");
 			game.WaitGone("StablesPanel");
-			Assert.Equal(2, game.Do("objects").Split("WSceneWalkingAI").Length - 1);
-			for (int i = 0; i < 2; i++)
+			string start = game.Do("objects");
+			Assert.Equal(2, start.Split("WSceneWalkingAI").Length - 1);
+			DateTime end = DateTime.UtcNow.AddSeconds(20);
+			while (game.Do("objects") == start)
 			{
-				Assert.StartsWith("touched", game.Do("tap WSceneWalkingAI(Clone)"));
+				Assert.True(DateTime.UtcNow < end, "the pets never walked");
+				game.Do("frames 5");
+			}
+			HashSet<string> opened = new HashSet<string>();
+			for (int i = 0; opened.Count < 2; i++)
+			{
+				Assert.True(i < 10, "only these pets' cards opened: " + string.Join(", ", opened));
+				Match pet = Regex.Matches(game.Do("objects"), "WSceneWalkingAI\\(Clone\\) at (\\S+ \\S+)")[i % 2];
+				game.Do("drag " + pet.Groups[1].Value + " " + pet.Groups[1].Value);
 				card = game.WaitFor("PetDetailsPanel");
-				Assert.Matches("petName \"(Fox|Owl)\"", card);
 				Assert.DoesNotContain("HUD_IconBuild", card);
+				string name = Regex.Match(card, "petName \"(Fox|Owl)\"").Groups[1].Value;
 				game.Do("back");
 				game.WaitGone("PetDetailsPanel");
+				// The one in front again, where the two stand in one line: they walk apart first.
+				if (!opened.Add(name))
+					game.Do("wait 2");
 			}
+			Assert.Equal(new[] { "Fox", "Owl" }, opened.OrderBy(name => name));
 		}
 	}
 
