@@ -59,13 +59,7 @@ public class CityTests
 
 	static void WaitForSpot(GameClient game, int spot, string line)
 	{
-		DateTime end = DateTime.UtcNow.AddSeconds(20);
-		string screen;
-		do
-		{
-			screen = game.WaitFor("Spot" + spot);
-		} while (SpotLine(screen, spot) != line && DateTime.UtcNow < end);
-		Assert.Equal(line, SpotLine(screen, spot));
+		game.WaitUntil(screen => SpotLine(screen, spot) == line, "Spot" + spot + " as \"" + line + "\"");
 	}
 
 	// The index of the BuildingItem labelled with that building's name in the select panel.

@@ -62,7 +62,8 @@ public sealed class GameClient : IDisposable
 		return WaitUntil(screen => Regex.IsMatch(screen, pattern), "/" + pattern + "/", seconds);
 	}
 
-	string WaitUntil(Func<string, bool> shown, string what, double seconds)
+	// Runs frames until the screen is as the condition asks; what names it in the failure.
+	public string WaitUntil(Func<string, bool> shown, string what, double seconds = 20)
 	{
 		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 		string screen;
