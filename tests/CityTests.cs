@@ -173,30 +173,33 @@ public class CityTests
 	[Fact]
 	public void AllBuildersBusyOffersTheRunningBuild()
 	{
-		using (GameClient game = Launch("Busy", p => { p.Buildings.Single(b => b.Id == 2).Level = 2; Add(p, 7, 1, 250); Add(p, 8, 1, 10); }))
+		using (GameClient game = Launch("Busy", p => { p.Buildings.Single(b => b.Id == 2).Level = 2; Add(p, 20, 1, 250); Add(p, 8, 1, 10); }))
 		{
 			TapButton(game, 6, "HUD_IconBuild");
 			string screen = game.WaitFor("SelectBuildingPanel");
 			game.Do("press BuildingItem#" + Item(screen, "Gym") + ".OnBuildUpgradeClicked");
 			screen = game.WaitFor("BuildingSpeedUpSelectPanel");
 			Assert.Contains("description \"Builders at work: 2. Finish a build now to free one.\"", screen);
-			Assert.Matches("title \"Vault\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
+			Assert.Matches("title \"Gold Mine\"\\s+timeText \"4m \\d+s\"\\s+unlockValue \"1<sprite=2> \"", screen);
 			Assert.Matches("title \"Library\"\\s+timeText \"\\d+s\"", screen);
 			Assert.Matches("<SelectionItem#2>\\s+title \"\"\\s+timeText \"\"\\s+unlockValue \"\"\\s+description \"[^\"]*\\b3\\b[^\"]*\"", screen);
 			game.WaitGone("title \"Library\"");
 			screen = game.Do("screen");
 			Assert.Contains("BuildingSpeedUpSelectPanel", screen);
-			Assert.Matches("title \"Vault\"\\s+timeText \"\\dm \\d+s\"", screen);
+			Assert.Matches("title \"Gold Mine\"\\s+timeText \"\\dm \\d+s\"", screen);
 			Assert.Single(Regex.Matches(screen, "unlockButton"));
 			// A first build cancelled there ends as on its spot: the spot is free again.
 			game.Do("press SelectionItem#0.CloseClicked");
 			game.WaitFor("Building abort");
 			game.Do("press ConfirmPopupPanel.OnOk");
-			WaitForSpot(game, 7, " Level0");
+			WaitForSpot(game, 20, " Level0");
 			lock (fixture.Server.Lock)
 			{
-				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1 || b.Id == 7);
+				Assert.DoesNotContain(fixture.Find("Busy").Buildings, b => b.Id == 1 || b.Id == 20);
 			}
+			// The build list offers the cancelled building again, at its price.
+			TapButton(game, 20, "HUD_IconBuild");
+			game.WaitForMatch("label \"Gold Mine\"\\s+buildTime \"30s\"\\s+amount \"0/3\"\\s+requireListLabel \"\"\\s+price \"50<sprite=0> \"");
 		}
 	}
 

@@ -210,10 +210,7 @@ namespace GameServerStandIn
 				return City(s);
 			}
 			p.Buildings.Remove(b);
-			// The building leaves at level 0, which the client shows as an empty spot.
-			JsonObject city = p.City(s.Server, true);
-			city["buildings"].AsArray().Add(new JsonObject { ["spotId"] = b.SpotId, ["id"] = b.Id, ["level"] = 0, ["completedAt"] = 0 });
-			return Reply.Ok(city);
+			return City(s);
 		}
 
 		/// <summary>
