@@ -111,15 +111,15 @@ public class AccountInfo {
 
 	public long TimeToFullRestoreBeastFight {
 		get {
-			// The multiplier is at least 1, so with no fights missing this is the plain remaining
-			// time.
-			return ((long)(beastsRegenerationEndsAt - TimeUtil.Now).TotalMilliseconds) * (MaxBeastFights - BeastFightsLeft == 0 ? 1 : MaxBeastFights - BeastFightsLeft);
+			// Regeneration end is the moment all fights are restored, so this is the plain
+			// remaining time.
+			return (long)(beastsRegenerationEndsAt - TimeUtil.Now).TotalMilliseconds;
 		}
 	}
 
 	public string TimeTillrestoreBeastFights {
 		get {
-			return TimeUtil.StringTimeFromTimeSpanShort (TimeSpan.FromHours ((beastsRegenerationEndsAt - TimeUtil.Now).TotalHours * tickDurationInHours));
+			return TimeUtil.StringTimeFromTimeSpanShort (TimeSpan.FromHours ((beastsRegenerationEndsAt - TimeUtil.Now).TotalHours));
 		}
 	}
 
