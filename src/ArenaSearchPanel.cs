@@ -359,8 +359,6 @@ public class ArenaSearchPanel : BasePanel
     /// </summary>
     public void CustomClose(bool back)
     {
-        closeAction?.Invoke();
-
         if (back)
         {
             Close();
