@@ -308,8 +308,8 @@ public class BaseBuilding : MonoBehaviour, ITouchable {
 
     public virtual void CancelBuildUpgrade() {
         Building.CancelBuild(() => {
-            // Cancelling the first build (level 1 or less) also clears the spot.
-            if (Level <= 1) {
+            // Cancelling the first build (level below 1) also clears the spot.
+            if (Level < 1) {
                 spotHolder.Clear ();
             }
         });
