@@ -505,8 +505,8 @@ public class BattleEndPopup : BasePanel
 	}
 
 	/// <summary>
-	/// Puts the screen straight into its final state. Unlike the animated path, it assumes the
-	/// player's pet is present in Account.Instance.Pets.
+	/// Puts the screen straight into its final state. Like the animated path, it leaves the XP
+	/// slider as it is when the player's pet is missing from Account.Instance.Pets.
 	/// </summary>
 	private void BreakAll()
 	{
@@ -520,13 +520,17 @@ public class BattleEndPopup : BasePanel
 		}
 
 		xpGained.text           = data.awardXp + "<sprite=5>";
-		XP.maxValue             = Account.Instance.Pets[data.player.pet.ID].NextLevelXP;
-		XP.value                = Account.Instance.Pets[data.player.pet.ID].XP;
-
-		newXpVal                = Account.Instance.Pets[data.player.pet.ID].XP + data.awardXp;
-		petLevelLabel.text      = Account.Instance.Pets[data.player.pet.ID].Level.ToString();
 		xpHolder.SetActive(true);
-		XP.value = newXpVal;
+
+		if (Account.Instance.Pets.ContainsKey(data.player.pet.ID))
+		{
+			XP.maxValue             = Account.Instance.Pets[data.player.pet.ID].NextLevelXP;
+			XP.value                = Account.Instance.Pets[data.player.pet.ID].XP;
+
+			newXpVal                = Account.Instance.Pets[data.player.pet.ID].XP + data.awardXp;
+			petLevelLabel.text      = Account.Instance.Pets[data.player.pet.ID].Level.ToString();
+			XP.value = newXpVal;
+		}
 
 		if (XP.value >= XP.maxValue)
 		{
@@ -550,6 +554,7 @@ public class BattleEndPopup : BasePanel
 					stars[i].material = ResourcesManager.GetGrayscale();
 				}
 
+				stars[i].rectTransform.localScale = Vector3.one;
 				stars[i].enabled = true;
 			}
 		}
