@@ -323,12 +323,12 @@ public class Cash
 	}
 
 	/// <summary>
-	/// Gold is converted through the vault-gold curve, diamonds at diamondsToPeds, and the sum is
+	/// Gold is converted to diamonds through the vault-gold curve, all diamonds at diamondsToPeds, and the sum is
 	/// rounded up. E.g. 12 diamonds and no gold gives ceil(2.4) = 3 peds.
 	/// </summary>
 	public static Cash BuyPriceInPeds(Cash cash)
 	{
-		float priceFrmGold = GetGoldToDiamonds (cash.Gold);
+		float priceFrmGold = GetGoldToDiamonds (cash.Gold) / diamondsToPeds;
 		float priceFromDiamonds = cash.Diamonds / diamondsToPeds;
 
 		return new Cash(0, 0, Mathf.CeilToInt(priceFrmGold + priceFromDiamonds));
