@@ -81,11 +81,10 @@ public class ChapterSelectPanel : BasePanel {
 
 	public override void Show() {
 		base.Show();
-		// Items are built only on the first Show; later shows keep the old locked states and
-		// scroll position.
-		if (chapters.Count > 0) {
-			return;
-		}
+		// The panel is reused: its last opening's items go, so the locks follow the account now.
+		foreach (var old in chapters)
+			DestroyImmediate(old.gameObject);
+		chapters.Clear();
 		buyNewAttempts.SetActive(Account.Instance.Info.BeastFightsLeft < 1);
 		foreach (var item in SettingsProvider.Instance.Beasts) {
 			GameObject prefab = ResourcesManager.GetUIPrefab("ChapterItem");

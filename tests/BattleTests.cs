@@ -452,6 +452,15 @@ public class BattleTests
 			Assert.Contains("petName \"Wolf\"", stables);
 			lock (fixture.Server.Lock)
 				Assert.Empty(fixture.Find("Tamer").WonPets);
+			// The win over the first chapter's last beast opened the second one: the forest's chapters, listed before the
+			// fight, show it open now.
+			game.Do("back");
+			game.Do("press HUDPanel.OnBattleClick");
+			game.WaitFor("SelectBattleTypePanel");
+			game.Do("press SelectBattleTypePanel.OnForestClick");
+			game.WaitFor("description \"The mountains\"");
+			game.Do("press ChapterItem#1.OnClick");
+			game.WaitFor("beastName \"Troll\"");
 		}
 	}
 
