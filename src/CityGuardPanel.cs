@@ -388,12 +388,10 @@ public class CityGuardPanel : PetStateScrollPanel
             }
         }
 
-        // isChange depends only on the last toggled pet, not on all slots, so toggling a pet back
-        // clears it even if other slots changed.
-        if (currentCityGuards.FirstOrDefault(r => r.IsCityGuardian == isGuard && pet.ID == r.ID) == null)
-            this.isChange = true;
-        else
-            this.isChange = false;
+        // isChange compares the pets in all slots with the guards the panel started with.
+        List<Pet> slotPets = cityGuardSlots.Where(s => s.Pet != null).Select(s => s.Pet).ToList();
+        this.isChange = slotPets.Count != currentCityGuards.Count
+            || slotPets.Any(p => currentCityGuards.FirstOrDefault(r => r.ID == p.ID) == null);
     }
 
     /// <summary>
