@@ -54,7 +54,7 @@ public class ConfirmPopupPanel : BasePanel
 
         // Read before any RefreshPanel call, so the OK button can return to this x once a cancel
         // action is set.
-        okDefaultXPosition = buttonOk.transform.position.x;
+        okDefaultXPosition = buttonOk.transform.localPosition.x;
 
 		RefreshPanel();
 		_isPopup = true;
