@@ -64,7 +64,7 @@ namespace Core.Graphics.ParticleEffect
 
 			// With no target position set, the other pet's head is used as the target.
 			if(enemyPosition != CastPosition.None)
-				enemyTransform = stayOn == EffectType.Player ? playersPet.GetCustobjectPosition(enemyPosition) : playersPet.enemy.GetCustobjectPosition(enemyPosition);
+				enemyTransform = stayOn == EffectType.Player ? playersPet.enemy.GetCustobjectPosition(enemyPosition) : playersPet.GetCustobjectPosition(enemyPosition);
 			else
 				enemyTransform = stayOn == EffectType.Player ? playersPet.enemy.GetCustobjectPosition(CastPosition.Head) : playersPet.GetCustobjectPosition(CastPosition.Head);
 
