@@ -53,6 +53,9 @@ namespace Core.Graphics.ParticleEffect
 
         private float effectLifeTime;
 
+        private Coroutine _stopRoutine;
+        private MonoBehaviour _stopMono;
+
         private ParticleSystem[] childEffects;
 
         public ParticleEffects()
@@ -83,6 +86,7 @@ namespace Core.Graphics.ParticleEffect
         /// </summary>
         public virtual void Play(MonoBehaviour mono)
         {
+            CancelPendingStop();
             if (effectParticle.isPlaying)
                 StopNow();
             // Detaches the effect onto the battle scene so it no longer follows the pet. The first
@@ -212,7 +216,9 @@ namespace Core.Graphics.ParticleEffect
                     StopNow();
                     break;
                 default:
-                    mono.StartCoroutine(StopOverTime (effectLifeTime));
+                    CancelPendingStop();
+                    _stopMono = mono;
+                    _stopRoutine = mono.StartCoroutine(StopOverTime (effectLifeTime));
                     break;
             }
 
@@ -246,6 +252,13 @@ namespace Core.Graphics.ParticleEffect
             for (var i = 0; i < otherActivatableObjects.Count; i++)
                 if(otherActivatableObjects[i])
                     otherActivatableObjects[i].SetActive(false);
+        }
+
+        private void CancelPendingStop()
+        {
+            if (_stopRoutine != null && _stopMono != null)
+                _stopMono.StopCoroutine(_stopRoutine);
+            _stopRoutine = null;
         }
 
         private IEnumerator StopOverTime(float delay)
