@@ -75,9 +75,9 @@ namespace Core.Graphics.ParticleSystems
             }
             else
             {
-                // Started by name so that the stop handler can cancel a pending delayed show with
+                // Invoked by name so that the stop handler can cancel a pending delayed show with
                 // the same name.
-                StartCoroutine("EnableObject");
+                Invoke("ResetObject", delay);
             }
         }
 
@@ -106,7 +106,7 @@ namespace Core.Graphics.ParticleSystems
             // When false, the object stays visible and a pending delayed show still runs.
             if (isDeactivateInFinish)
             {
-                StopCoroutine("EnableObject");
+                CancelInvoke("ResetObject");
                 gameObject.SetActive(false);
             }
         }
