@@ -154,9 +154,8 @@ namespace Core.Graphics.ParticleSystems
                 {
                     transform.parent = null;
                 }
-                transform.position = parentTransform.position;
-                transform.localPosition = originalLocalPosition;
-                transform.localRotation = originallocalRotation;
+                transform.position = parentTransform.TransformPoint(originalLocalPosition);
+                transform.rotation = parentTransform.rotation * originallocalRotation;
 
             }
 
