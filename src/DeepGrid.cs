@@ -81,6 +81,12 @@ public class DeepGrid : MonoBehaviour
         autoMoveSpeed = width * autoMoveSpeedKoef;
     }
 
+    void OnDisable()
+    {
+        // The move's coroutine ends with the object, so no move is running any more.
+        nextIndex = 0;
+    }
+
     GameObject InitNewObject(ref List<RectTransform> listToHold)
     {
         if (InstaceToInstatiate == null)
@@ -141,7 +147,7 @@ public class DeepGrid : MonoBehaviour
 
     public void ShowNext()
     {
-        if (Index == activeChildren.Count - 1)
+        if (Index == activeChildren.Count - 1 || (nextIndex > 0 && Index == activeChildren.Count - 2))
             return;
         StopMove();
         nextIndex = 1;
@@ -268,7 +274,7 @@ public class DeepGrid : MonoBehaviour
     /// </summary>
     public void Update()
     {
-        if (dragInProcess)
+        if (dragInProcess || activeChildren.Count == 0)
             return;
 
         if (activeChildren[Index].localPosition.x > width)
