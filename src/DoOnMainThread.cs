@@ -1,20 +1,18 @@
 using UnityEngine;
 using System.Collections;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System;
 
 /// <summary>
-/// Runs actions queued from other threads, all of them in each Update. The Queue itself has no
-/// locking.
+/// Runs actions queued from other threads, all of them in each Update.
 /// </summary>
 public class DoOnMainThread : MonoBehaviour
 {
-	public static readonly Queue<Action> ExecuteOnMainThread = new Queue<Action>();
+	public static readonly ConcurrentQueue<Action> ExecuteOnMainThread = new ConcurrentQueue<Action>();
     public void Update()
     {
-		while (ExecuteOnMainThread.Count > 0)
-		{
-			ExecuteOnMainThread.Dequeue().Invoke();
-		}
+		Action action;
+		while (ExecuteOnMainThread.TryDequeue(out action))
+			action.Invoke();
     }
 }
