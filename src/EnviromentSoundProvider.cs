@@ -105,7 +105,7 @@ public class EnviromentSoundProvider : MonoBehaviour
 		// seconds.
 		yield return new WaitForSeconds(Random.Range(2, 3));
 
-		StartCoroutine("FadeInEnviromantSound");
+		bool fadeIn = true;
 
 		while (true)
 		{
@@ -117,6 +117,12 @@ public class EnviromentSoundProvider : MonoBehaviour
 			cityEnviromentPlayer.clip = audio;
 			cityEnviromentPlayer.volume = ProfileManager.PlayEnviromentSounds;
 			cityEnviromentPlayer.Play();
+
+			if (fadeIn)
+			{
+				StartCoroutine("FadeInEnviromantSound");
+				fadeIn = false;
+			}
 
 			// Waits for the clip to end plus a 5 to 9 second gap, because the integer range
 			// excludes 10.
