@@ -212,7 +212,6 @@ public class FriendsPanel : BasePanel
             if (friends.Count == 1 && friends[0].AccountId == Account.Instance.ID)
             {
                 noFriendsText.gameObject.SetActive(true);
-                return;
             }
 
             // The first load for a source asks its provider again with no callbacks; otherwise the
@@ -237,6 +236,8 @@ public class FriendsPanel : BasePanel
             }
             if (friends.Count == 0)
             {
+                this.friends[Type].friends = friends;
+                this.friends[Type].friendItems = new List<FriendItem>();
                 noFriendsText.gameObject.SetActive(true);
                 return;
             }
@@ -299,12 +300,12 @@ public class FriendsPanel : BasePanel
     {
         FacebookController.Instance.Acivate(SocialState.Link, () =>
         {
+            loadingAnimation.SetActive(true);
+            linkFacebook.SetActive(false);
             if (onActiveComplete != null)
             {
                 onActiveComplete.Invoke();
             }
-            loadingAnimation.SetActive(true);
-            linkFacebook.SetActive(false);
         });
     }
 
