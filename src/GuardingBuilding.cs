@@ -141,7 +141,8 @@ public class GuardingBuilding : PetStateScrollPanel
     public void ClearGuard()
     {
         selectedPet = null;
-        // Only the pending choice is cleared. isChange is left as it was.
+        // Only the pending choice is cleared. isChange follows it as in SelectGuard.
+        isChange = currentPet != selectedPet;
         currentPetSetState = PetSetGuardianState.notChanged;
         SetPetUI(null);
         RefreshUI();
