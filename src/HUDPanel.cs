@@ -563,14 +563,16 @@ public class HUDPanel : BasePanel, IDisposable
 		return screenRect.center;
 	}
 
+	Coroutine coinIconAnimation;
+
 	public void StartAnimatoinCoinIcon()
 	{
-		// Stops every coroutine on this panel, including RefreshPanelButton and ShowSplashScreen
-		// if they are still pending, and resets the scale so repeated taps restart from normal
-		// size.
-		StopAllCoroutines();
+		// Stops the previous coin icon animation if it is still running, and resets the scale so
+		// repeated taps restart from normal size.
+		if (coinIconAnimation != null)
+			StopCoroutine(coinIconAnimation);
 		((MaskableGraphic)coinIcon).transform.localScale = new Vector3(1f, 1f, 1f);
-		StartCoroutine(UpdateCoinIconAnimation());
+		coinIconAnimation = StartCoroutine(UpdateCoinIconAnimation());
 	}
 
 	/// <summary>
