@@ -35,6 +35,7 @@ public class LeaderboardsProvider {
 	public void Clear() {
 		if (leaderboards != null)
 			leaderboards.Clear();
+		lastReloadedTime = default(DateTime);
 	}
 
 	DateTime lastReloadedTime;
@@ -123,6 +124,7 @@ public class LeaderboardsProvider {
 						responce(leaderboards);
 					}
 				}, raw => {
+					responce(leaderboards);
 				});
 			}, MainController.Instance.RequestErrorHappened);
 		} else {
