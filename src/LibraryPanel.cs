@@ -100,11 +100,10 @@ public class LibraryPanel : BasePanel {
 
 
 
-		// Steps the pager forward Level - 1 times from where it stands. Example: a rank 3 item on
-		// index 0 calls ShowNext twice and lands on index 2. This only lines up when the pager
-		// starts at index 0.
+		// Steps the pager forward from where it stands until it reaches index Level - 1. Example: a
+		// rank 3 item on index 0 calls ShowNext twice and lands on index 2; on index 1 it calls it once.
 		if (item.BattleAbility.Level > 1 && deepGrid.Index < item.BattleAbility.Level - 1) {
-			for (int i = 1; i < item.BattleAbility.Level; i++) {
+			for (int i = deepGrid.Index + 1; i < item.BattleAbility.Level; i++) {
 				deepGrid.ShowNext();
 			}
 		}
