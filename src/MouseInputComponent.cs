@@ -96,7 +96,7 @@ public class MouseInputComponent : MonoBehaviour, IInputComponent
     {
         get
         {
-            return Input.GetMouseButtonDown (0);
+            return Input.GetMouseButton (0);
         }
     }
 
