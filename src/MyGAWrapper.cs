@@ -185,8 +185,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
 
         // client_ts is taken once, here, and every later event reuses it until the tail is
         // rebuilt. session_id gets a new Guid on each rebuild.
@@ -276,8 +275,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
     /// <summary>
@@ -295,6 +293,19 @@ public class MyGAWrapper : MonoBehaviour
         {
             Logger.Log(LogMode.Error, LoggerLogType.GA, "WWW Error: " + www.text);
         }
+    }
+
+    /// <summary>
+    /// Creates the request only for non-admin profiles, since WWW starts sending when constructed.
+    /// </summary>
+    private System.Collections.IEnumerator SendRequest(string url, byte[] data, Dictionary<string, string> headers)
+    {
+        if (ProfileManager.GetCurrentProfile() != null && ProfileManager.GetCurrentProfile().IsAdmin)
+        {
+            Logger.Log(LogMode.Warning, LoggerLogType.GA, "User is admin. do not send GA events");
+            yield break;
+        }
+        yield return StartCoroutine(WaitForRequest(new WWW(url, data, headers)));
     }
 
 
@@ -326,7 +337,7 @@ public class MyGAWrapper : MonoBehaviour
         if (value != null)
         {
             jsonString = "[{\"category\":\"design\",\"event_id\":\"" + eventName +
-                             "\",\"value\":" + value + strTail + "}]";
+                             "\",\"value\":" + value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + strTail + "}]";
         }
         else
         {
@@ -343,8 +354,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
     private void SendResourceEventInternal(GAResourceFlowType flowType, string currency, float amount,
@@ -367,8 +377,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
     private void SendProgressionEventInternal(GAProgressionType progressionType, string eventName)
@@ -388,8 +397,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
     private void SendErrorEventInternal(string log)
@@ -400,7 +408,7 @@ public class MyGAWrapper : MonoBehaviour
         //severity - просто всегда Error
 
         string jsonString = "[{\"category\":\"error\",\"severity\":\"error\",\"message\":" +
-                             JsonUtility.ToJson(log) + strTail + "}]"; //message - json-строка с текстом ошибки
+                             LitJson.JsonMapper.ToJson(log) + strTail + "}]"; //message - json-строка с текстом ошибки
 
         Logger.Log(LogMode.Error, LoggerLogType.GA, jsonString);
         var data = encoding.GetBytes(jsonString);
@@ -412,8 +420,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
     private void SendBusinessEventInternal(string packageName, int priceInCents, string currency, int transactionNumber)
@@ -434,14 +441,13 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        var www = new WWW(url, data, headers);
-        StartCoroutine(WaitForRequest(www));
+        StartCoroutine(SendRequest(url, data, headers));
     }
 
 
     private void OnApplicationFocus(bool focusStatus)
     {
-        if (focusStatus)
+        if (!focusStatus)
         {
             StopSession();
             // The incremented number is stored right away, so it survives a restart even if no
