@@ -262,13 +262,13 @@ public class PetLevelUpPanel : BasePanel
 
 	private void SelectionPetClosed(PetItemStables petItem)
 	{
-		// The slot's old pet is always released first; picking the same pet again just empties the
-		// slot.
+		// The slot's old pet is released once the new pick is confirmed; picking the same pet again
+		// just empties the slot.
 		if (selectedItem.Pet != null)
 		{
-			listToSacrify.Remove(selectedItem.Pet.ID);
 			if (selectedItem.Pet.ID == petItem.Pet.ID)
 			{
+				listToSacrify.Remove(selectedItem.Pet.ID);
 				selectedItem.Clear();
 				button.interactable = petAmount == listToSacrify.Count;
 				return;
@@ -277,6 +277,9 @@ public class PetLevelUpPanel : BasePanel
 		MainController.Instance.ShowConfirmPopup ( LocalizationProvider.GetString(StringKey.POPUP_SACRIFICE_TITLE),
 			System.String.Format(LocalizationProvider.GetString(StringKey.POPUP_SACRIFICE_DESCRIPTION), petItem.Pet.Name, petItem.Pet.Level.ToString ()),
 			()=>{
+				if (selectedItem.Pet != null) {
+					listToSacrify.Remove(selectedItem.Pet.ID);
+				}
 				selectedItem.Init (petItem.Pet, false, 0, PetState.NoHealth);
 				listToSacrify.Add(petItem.Pet.ID);
 				button.interactable = petAmount == listToSacrify.Count;

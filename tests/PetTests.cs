@@ -212,6 +212,7 @@ public class PetTests
 			p.Pets.Clear();
 			AddPet(p, 4, 4, 10);
 			AddPet(p, 2, 3);
+			AddPet(p, 3, 3);
 		}))
 		{
 			OpenCard(game, 0);
@@ -222,7 +223,7 @@ public class PetTests
 			Assert.Contains("explanation \"Your pet reaches level 5.\"", first);
 			game.Do("press PetStateItem.OnClick");
 			game.WaitFor("PetSelectionPanel");
-			game.Do("press PetItemStables.OnClick");
+			game.Do("press PetItemStables#0.OnClick");
 			game.WaitFor("Sacrifice Owl (level 3)?");
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("    button [button]\n    grid");
@@ -235,13 +236,22 @@ public class PetTests
 			Assert.Contains("    button [button*]\n    grid", panel);
 			game.Do("press PetStateItem.OnClick");
 			game.WaitFor("PetSelectionPanel");
-			game.Do("press PetItemStables.OnClick");
+			game.Do("press PetItemStables#0.OnClick");
 			game.WaitFor("ConfirmPopupPanel");
 			game.Do("press ConfirmPopupPanel.OnOk");
+			// Another pet picked for the card and refused: the card keeps the Owl, and the level up gives it up.
+			game.Do("press PetStateItem.OnClick");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("press PetItemStables#1.OnClick");
+			game.WaitFor("Sacrifice Badger (level 3)?");
+			game.Do("press ConfirmPopupPanel.OnCancel");
+			game.WaitFor("PetSelectionPanel");
+			game.Do("back");
+			game.WaitGone("PetSelectionPanel");
 			game.Do("press PetLevelUpPanel.OnLevelUpClicked");
 			game.WaitFor("levelValue \"5\"");
 			lock (fixture.Server.Lock)
-				Assert.Equal(new[] { 4 }, fixture.Find("Dan").Pets.Select(p => (int)p["pid"]));
+				Assert.Equal(new[] { 4, 3 }, fixture.Find("Dan").Pets.Select(p => (int)p["pid"]));
 		}
 	}
 
