@@ -47,6 +47,8 @@ public class PlayerDetailsPanel : BasePanel
     public void Init(LeaderboardRecord leaderboardItem, long globalRank, long rankingPoints)
     {
         accountId = leaderboardItem.AccountId;
+        addAsFriendButton.SetActive(false);
+        removeFriendButton.SetActive(false);
         // The local player gets neither friend button; the others get add or remove depending on
         // MyFriend.
         if (accountId == Account.Instance.ID)
