@@ -383,14 +383,14 @@ false);
             BattleManagement.StarAutoRaid(playerPet.ID, raidPlayer.id, () =>
             {
                 Debug.Log("StarAutoRaid started");
-            }, MainController.Instance.RequestErrorHappened);
+            }, raw => { grid.gameObject.SetActive(true); nextButton.interactable = true; MainController.Instance.RequestErrorHappened(raw); });
         }
         else
         {
             var hud = ScreenController.Instance.GetPanel<HUDPanel>();
             hud.ShowBackground = true;
             MyGAWrapper.NewDesignEvent("RAID_START:ENEMY:" + Account.Instance.Level);
-            BattleManagement.StartRaid(petId, raidPlayer.id, (string fightId) => { BattleController.Instance.StartBattle(fightId, BattleType.Raid); }, MainController.Instance.RequestErrorHappened);
+            BattleManagement.StartRaid(petId, raidPlayer.id, (string fightId) => { BattleController.Instance.StartBattle(fightId, BattleType.Raid); }, raw => { grid.gameObject.SetActive(true); nextButton.interactable = true; MainController.Instance.RequestErrorHappened(raw); });
         }
     }
 
