@@ -48,9 +48,17 @@ public class SelectInitialPetPanel : BasePanel
         // Light probes are cached before the additive load and put back in Close.
         cachedLightMap = LightmapSettings.lightProbes;
         Application.LoadLevelAdditive("Fight 3c");
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Fight 3c"));
+        StartCoroutine(ActivateFightScene());
         buttonHightLightEffect.Stop(true);
     }
+
+    private IEnumerator ActivateFightScene()
+    {
+        while (!SceneManager.GetSceneByName("Fight 3c").isLoaded)
+            yield return null;
+        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Fight 3c"));
+    }
+
     public override void Show()
     {
         description.text = "Select initial pet";
