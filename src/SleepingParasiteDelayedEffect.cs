@@ -28,6 +28,7 @@ public class SleepingParasiteDelayedEffect : SympleDelayedEffect {
                 p.InitEfect(SettingsProvider.Instance.Effects[_effect.id]);
                 
                 p.battleEffects[_effect.id].PlayEffects();
+                enableEffect = true;
             }            
             
             base.EnadleEffect();
