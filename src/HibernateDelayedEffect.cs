@@ -24,8 +24,10 @@ public class HibernateDelayedEffect : SympleDelayedEffect
         {
             owner.enemy.petAnimatorController.Stun(false);
         }
+        // The buttons were locked only when this account was the target.
+        bool lockedHere = Effect.toId == Account.Instance.ID;
         base.CompleteDelayedEffect();
-        if(_panel == null)
+        if(_panel == null || !lockedHere)
         {
             return;
         }

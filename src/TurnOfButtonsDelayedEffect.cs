@@ -40,8 +40,9 @@ public class TurnOfButtonsDelayedEffect : SympleDelayedEffect
     public override void CompleteDelayedEffect()
     {
         // The pet's effect is stopped before the buttons are unlocked.
+        bool lockedHere = Effect.toId == Account.Instance.ID;
         base.CompleteDelayedEffect();
-        if (_panel == null)
+        if (_panel == null || !lockedHere)
         {
             return;
         }
