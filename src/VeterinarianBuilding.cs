@@ -48,22 +48,22 @@ public class VeterinarianBuilding : BaseBuilding
 
 	public override List<BuildingLevelData> GetInfo()
 	{
-		// The level used for display falls back from 0 to 1, but the presence check and the slot
-		// and speed-up rows use the raw Level.
+		// The level used for display falls back from 0 to 1, and the presence check and all
+		// rows use that level.
 		int level = Building.Level == 0 ? 1 : Building.Level;
 		var result = new List<BuildingLevelData>();
 
-		if (!SettingsProvider.Instance.VeterenarianLevels.ContainsKey(Building.Level))
+		if (!SettingsProvider.Instance.VeterenarianLevels.ContainsKey(level))
 		{
-			// The log message reports the adjusted level, not the key that was checked.
+			// The log message reports the adjusted level, which is the key that was checked.
 			Logger.Log(LogMode.Error, LoggerLogType.Settings, "no veterenarial settings for level "+level);
 			return new List<BuildingLevelData>();
 		}
 
 		result.Add(new BuildingLevelData(Building.InfoParameter1, SettingsProvider.Instance.VeterenarianLevels[level].bonusRegenerationPerc.ToString()+"%"));
 		result.Add(new BuildingLevelData(Building.InfoParameter3, SettingsProvider.Instance.VeterenarianLevels[level].tickIntervalMin.ToString() + LocalizationProvider.GetString(StringKey.TIME_SHORT_MINUTE)));
-		result.Add(new BuildingLevelData(LocalizationProvider.GetString(StringKey.VETERINARIAN_BUILDING_EXTRA_BEAST_SLOTS), SettingsProvider.Instance.VeterenarianLevels[Building.Level].bonusBeastsSlots.ToString()));
-		result.Add(new BuildingLevelData(LocalizationProvider.GetString(StringKey.VETERINARIAN_BUILDING_EXTRA_BEAST_SPEEDUP), SettingsProvider.Instance.VeterenarianLevels[Building.Level].decreaseBeastInterval.ToString() + "%"));
+		result.Add(new BuildingLevelData(LocalizationProvider.GetString(StringKey.VETERINARIAN_BUILDING_EXTRA_BEAST_SLOTS), SettingsProvider.Instance.VeterenarianLevels[level].bonusBeastsSlots.ToString()));
+		result.Add(new BuildingLevelData(LocalizationProvider.GetString(StringKey.VETERINARIAN_BUILDING_EXTRA_BEAST_SPEEDUP), SettingsProvider.Instance.VeterenarianLevels[level].decreaseBeastInterval.ToString() + "%"));
 
 		return result;
 	}
