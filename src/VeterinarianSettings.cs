@@ -27,9 +27,8 @@ public class VeterinarianSettings
     {
         try
         {
-            // Read as an int before widening to float, so a fractional percentage in the config
-            // throws and falls back to all-zero settings.
-            float bonusRegenerationPerc = level["bonusRegenerationPerc"] != null ? (int)level["bonusRegenerationPerc"] : 0;
+            // Read as a float, so both whole and fractional percentages are accepted.
+            float bonusRegenerationPerc = level["bonusRegenerationPerc"] != null ? (float)level["bonusRegenerationPerc"] : 0;
             float timeOfInjuredPerc = level["timeOfInjuredPerc"] != null ? (float)level["timeOfInjuredPerc"] : 0;
             // Converted from seconds to minutes: 300 from the server becomes 5.
             float tickDuration = level["tickDuration"] != null ? (float)level["tickDuration"] / 60f : 0;
