@@ -43,8 +43,9 @@ public class WalkablePet : MonoBehaviour, ITouchable
 
 	void FixedUpdate () 
 	{	
-		// The value is updated only while the bar is shown, so a full-health pet's bar stays
-		// hidden even if health later drops.
+		// The value is refreshed every frame, and the bar is shown only while the pet is
+		// hurt.
+		petHp.value = pet.Stats.Health;
 		if(petHp.maxValue == petHp.value)
 		{
 			if(petUI.activeInHierarchy)
