@@ -485,7 +485,7 @@ public class ArenaTests
 	}
 
 	// Vic watches an arena auto-battle against the AI to its end and leaves; then Vic's city, with no guard, is
-	// raided automatically. Job 3 at Vic's next launch: the raided badge counts the raid, the raids tab lists it,
+	// raided automatically. At Vic's next launch: the raided badge counts the raid, the raids tab lists it,
 	// and the arena fight, seen to its end, is no "battle ended while you were away".
 	[Fact]
 	public void CityWithoutAGuardIsRaidedAutomatically()
@@ -532,7 +532,7 @@ public class ArenaTests
 		}
 	}
 
-	// Job 101: the raided player, online in the city, sees the gold taken with no action of its own (the account
+	// The raided player, online in the city, sees the gold taken with no action of its own (the account
 	// is pushed, and with it the city reloads). Its unguarded pet, nearly dead, loses the automatic raid.
 	[Fact]
 	public void RaidedPlayerOnlineSeesItsGoldGo()

@@ -115,7 +115,7 @@ public class LoginTests
 					Assert.Empty(fixture.Server.Sessions.Except(before));
 				if (error != 12)
 					return;
-				// Job 13: maintenance's "Try again" asks the name again and signs up; refused again, now as a busy
+				// Maintenance's "Try again" asks the name again and signs up; refused again, now as a busy
 				// account, its "Reconnect" does the same, and with the block lifted the sign-up goes through.
 				game.Do("press BlockLoginPanel.Ok");
 				game.WaitFor("NamePopupPanel");
