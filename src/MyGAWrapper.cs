@@ -185,7 +185,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
 
         // client_ts is taken once, here, and every later event reuses it until the tail is
         // rebuilt. session_id gets a new Guid on each rebuild.
@@ -275,37 +275,26 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
     /// <summary>
-    /// The admin check runs each time a request is awaited. A null profile counts as non-admin.
+    /// The request is made only after the admin check, since WWW starts sending when constructed. A
+    /// null profile counts as non-admin.
     /// </summary>
-    private System.Collections.IEnumerator WaitForRequest(WWW www)
+    private System.Collections.IEnumerator WaitForRequest(string url, byte[] data, Dictionary<string, string> headers)
     {
         if (ProfileManager.GetCurrentProfile() != null && ProfileManager.GetCurrentProfile().IsAdmin)
         {
             Logger.Log(LogMode.Warning, LoggerLogType.GA, "User is admin. do not send GA events");
             yield break;
         }
+        WWW www = new WWW(url, data, headers);
         yield return www;
         if (www.error != null)
         {
             Logger.Log(LogMode.Error, LoggerLogType.GA, "WWW Error: " + www.text);
         }
-    }
-
-    /// <summary>
-    /// Creates the request only for non-admin profiles, since WWW starts sending when constructed.
-    /// </summary>
-    private System.Collections.IEnumerator SendRequest(string url, byte[] data, Dictionary<string, string> headers)
-    {
-        if (ProfileManager.GetCurrentProfile() != null && ProfileManager.GetCurrentProfile().IsAdmin)
-        {
-            Logger.Log(LogMode.Warning, LoggerLogType.GA, "User is admin. do not send GA events");
-            yield break;
-        }
-        yield return StartCoroutine(WaitForRequest(new WWW(url, data, headers)));
     }
 
 
@@ -354,7 +343,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
     private void SendResourceEventInternal(GAResourceFlowType flowType, string currency, float amount,
@@ -377,7 +366,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
     private void SendProgressionEventInternal(GAProgressionType progressionType, string eventName)
@@ -397,7 +386,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
     private void SendErrorEventInternal(string log)
@@ -420,7 +409,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
     private void SendBusinessEventInternal(string packageName, int priceInCents, string currency, int transactionNumber)
@@ -441,7 +430,7 @@ public class MyGAWrapper : MonoBehaviour
                                                  {"Authorization", authorization},
                                                  {"Content-Length", jsonString.Length.ToString()}
                                              };
-        StartCoroutine(SendRequest(url, data, headers));
+        StartCoroutine(WaitForRequest(url, data, headers));
     }
 
 
