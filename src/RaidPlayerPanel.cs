@@ -370,6 +370,14 @@ false);
 
     #endregion
 
+    // A refused raid shows the opponents and the search again in the open panel.
+    private void RaidRefused(RawResponce raw)
+    {
+        grid.gameObject.SetActive(true);
+        nextButton.interactable = true;
+        MainController.Instance.RequestErrorHappened(raw);
+    }
+
     public IEnumerator StartRaid(RaidPlayer raidPlayer, float delay = 2.0f)
     {
         yield return new WaitForSeconds(delay);
@@ -383,14 +391,14 @@ false);
             BattleManagement.StarAutoRaid(playerPet.ID, raidPlayer.id, () =>
             {
                 Debug.Log("StarAutoRaid started");
-            }, raw => { grid.gameObject.SetActive(true); nextButton.interactable = true; MainController.Instance.RequestErrorHappened(raw); });
+            }, RaidRefused);
         }
         else
         {
             var hud = ScreenController.Instance.GetPanel<HUDPanel>();
             hud.ShowBackground = true;
             MyGAWrapper.NewDesignEvent("RAID_START:ENEMY:" + Account.Instance.Level);
-            BattleManagement.StartRaid(petId, raidPlayer.id, (string fightId) => { BattleController.Instance.StartBattle(fightId, BattleType.Raid); }, raw => { grid.gameObject.SetActive(true); nextButton.interactable = true; MainController.Instance.RequestErrorHappened(raw); });
+            BattleManagement.StartRaid(petId, raidPlayer.id, (string fightId) => { BattleController.Instance.StartBattle(fightId, BattleType.Raid); }, RaidRefused);
         }
     }
 
