@@ -81,12 +81,6 @@ namespace Core.Graphics.ParticleSystems
             }
         }
 
-        IEnumerator EnableObject()
-        {
-            yield return new WaitForSeconds(delay);
-
-            ResetObject();
-        }
         void ResetObject()
         {
             cachedTransform.localPosition = originLocalPosition;
