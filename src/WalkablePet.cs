@@ -61,10 +61,6 @@ public class WalkablePet : MonoBehaviour, ITouchable
 		}
 
 		petUITr.position = petTr.position;					
-		if(petHp != null)
-		{
-			petHp.value = pet.Stats.Health;
-		}
 	}
 
 	#region ITouchable implementation
