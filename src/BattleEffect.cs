@@ -340,8 +340,7 @@ public class BattleEffect : IDisposable
         }
     }
     /// <summary>
-    /// "DependentHeal" is mapped to Heal, not DependentHeal, and any unknown string becomes
-    /// NoEffect.
+    /// Any unknown string becomes NoEffect.
     /// </summary>
     public static BattleEffectType ParseBattleEffectType(string type)
     {
@@ -349,8 +348,10 @@ public class BattleEffect : IDisposable
         switch (type)
         {
             case "Heal":
-            case "DependentHeal":
                 typeParsed = BattleEffectType.Heal;
+                break;
+            case "DependentHeal":
+                typeParsed = BattleEffectType.DependentHeal;
                 break;
             case "StaminaDamage":
                 typeParsed = BattleEffectType.StaminaDamage;

@@ -1,10 +1,9 @@
 /// <summary>
-/// Parsing gives Opponent or Self; self and Current are other names for Self, the casting pet.
+/// Parsing gives Opponent or Self; Current is another name for Self, the casting pet.
 /// </summary>
 public enum BattleEffectApplyTo
 {
 	Opponent,
 	Self,
-	self = Self,
 	Current = Self
 }

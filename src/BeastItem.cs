@@ -52,15 +52,15 @@ public class BeastItem : MonoBehaviour
             beast = SettingsProvider.Instance.Beasts[ChapterNumber][BeastNumber];
         }
 
-        // AddEffect runs before RefreshUI's null check and reads beast.pet directly, so an item
-        // whose chapter or beast number is missing from settings fails here before the error is
-        // logged.
         AddEffect();
         RefreshUI();
     }
 
     private void AddEffect()
     {
+        // A beast missing from the settings has no effect; RefreshUI logs it.
+        if (beast == null)
+            return;
         var petEffectObject = beast.pet.RarityCardEffect;
         if (petEffectObject)
         {

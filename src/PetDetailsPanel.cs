@@ -374,8 +374,9 @@ public class PetDetailsPanel : BasePanel
 		set
 		{
 			_state = value;
-			// Set again at each opening (every Init sets the state); cleared when a fight is started,
-			// LocalInit shows the top cover while it is false so no second fight can be started.
+			// Set again at each opening (every Init sets the state) and when a fight request fails;
+			// cleared when a fight is started, LocalInit shows the top cover while it is false so no
+			// second fight can be started.
 			StartBattleButton.interactable = true;
 
 			switch (_state)
@@ -1592,6 +1593,7 @@ public class PetDetailsPanel : BasePanel
                 ErrorResponce =>
                 {
                     topCover.SetActive(false);
+                    StartBattleButton.interactable = true;
                     MainController.Instance.RequestErrorHappened(ErrorResponce);
                 });
             }
@@ -1624,6 +1626,7 @@ public class PetDetailsPanel : BasePanel
         ErrorResponce =>
         {
             topCover.SetActive(false);
+            StartBattleButton.interactable = true;
             MainController.Instance.RequestErrorHappened(ErrorResponce);
         });
     }

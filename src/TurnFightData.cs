@@ -159,7 +159,7 @@ public class TurnFightData
                         continue;
                     }
 
-                    if (e.applyTo == BattleEffectApplyTo.self)
+                    if (e.applyTo == BattleEffectApplyTo.Self)
                     {
                         if (e.Influance.Restorable == true)
                         {

@@ -278,10 +278,24 @@ public class BattleTests
 		using (GameClient game = new GameClient())
 		{
 			OpenBeast(game, "Tired");
-			Change("Tired", p => p.BeastsRegenerationEndsAt = DateTime.UtcNow.AddHours(5));
+			// Hurt on the server before the game is told: the server refuses the fight, and the card's
+			// battle button is usable again, also when the account comes.
+			lock (fixture.Server.Lock)
+				fixture.Find("Tired").Pets[0]["currentHealth"] = 20.0;
 			game.Do("press PetDetailsPanel.OnBattleClick");
 			game.WaitFor("PetItemStables");
 			game.Do("press PetItemStables#0.OnClick");
+			game.WaitFor("\"the pet's health is too low\"");
+			game.Do("press ConfirmPopupPanel.OnOk");
+			Change("Tired", p =>
+			{
+				p.Pets[0]["currentHealth"] = 100.0;
+				p.BeastsRegenerationEndsAt = DateTime.UtcNow.AddHours(5);
+			});
+			game.Do("wait 1");
+			game.WaitFor("StartBattleButton [button]");
+			// The pet picked for the card fights again.
+			game.Do("press PetDetailsPanel.OnBattleClick");
 			Assert.Contains("No beast fights left. Next beast fight in 59m", game.WaitFor("\"Beast limitation\""));
 			game.Do("press ConfirmPopupPanel.OnOk");
 			game.WaitFor("diamondsCount \"0\"");
