@@ -106,7 +106,9 @@ public class FriendRequestPanel : BasePanel
                 FriendsProvider.Instance.ProvideFriendRequests(
                     (friendsRequests) =>
                     {
-                        InitRequests(friendsRequests);
+                        // A reply that comes after the player went to the invite tab is not shown there.
+                        if (type == FriendPanelType.Request)
+                            InitRequests(friendsRequests);
                     },
                     error =>
                     {

@@ -15,8 +15,12 @@ public class ShareController
             {
                 instance = new ShareController();
 
-				// The Android sharer is always chosen, whatever the platform.
-				shareBehaviour = new ShareAndroidController();
+				if (Application.platform == RuntimePlatform.Android)
+					shareBehaviour = new ShareAndroidController();
+				else if (Application.platform == RuntimePlatform.IPhonePlayer)
+					shareBehaviour = new ShareiOSController();
+				else
+					shareBehaviour = new ShareStandaloneController();
             }
 
             return instance;

@@ -208,11 +208,20 @@ public class SocialTests
 				Player.Create(fixture.Server, "Invb").InviterId = me.Id;
 				Player.Create(fixture.Server, "Invc").InviterId = me.Id;
 			}
+			Request(Offline("Invd"), me);
 			OpenRequests(ann);
 			ann.Do("press FriendRequestPanel.Invite");
 			ann.WaitFor("invitedText \"Invited: 2\"");
+			// Back to the requests and at once to the invites: the requests' reply, which comes before the
+			// invited count, shows no request among the achievements.
+			ann.Do("press FriendRequestPanel.Requests");
+			ann.Do("press FriendRequestPanel.Invite");
+			Assert.DoesNotContain("FriendRequestItem", ann.WaitFor("invitedText \"Invited: 2\""));
 			ann.Do("press FriendRequestPanel.SendInvite");
 			ann.WaitFor("myNameAndTag \"Inva-" + me.NameTag + "\"");
+			// Off a phone, the invite goes out as a mail.
+			ann.Do("press InviteFriendsPopup.OnShare");
+			ann.WaitForMatch(@"Browser mailto:\?body=Join%20me.*%0A%0AInva-" + me.NameTag + "%0A%0ACheck");
 		}
 	}
 
