@@ -490,7 +490,7 @@ public class ConnectionManager : MonoBehaviour
             if (responce.HasError)
             {
                 InformPopup.ClosePopup();
-                if (calbackError != null)
+                if (calbackError != null && requestQueue.Count > 0)
                 {
                     calbackError(responce);
                 }
@@ -532,9 +532,8 @@ public class ConnectionManager : MonoBehaviour
                 ProcessNextRequest();
             } else
             {
-                // Requires a non-empty queue; Peek on an empty queue throws here, outside the try
-                // block.
-                RunNewServerRequest(requestQueue.Peek());
+                if (requestQueue.Count > 0)
+                    RunNewServerRequest(requestQueue.Peek());
                 settingsUpdated = false;
             }
         } else

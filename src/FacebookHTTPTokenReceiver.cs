@@ -36,7 +36,8 @@ public class FacebookHTTPTokenReceiver : MonoBehaviour
 
 		yield return www;
 
-		var responce = JsonParser.Decode<FBHTTPLogInResponce>(www.text);
+		// A failed request hands the caller null, not its error body read as a login response.
+		var responce = string.IsNullOrEmpty(www.error) ? JsonParser.Decode<FBHTTPLogInResponce>(www.text) : null;
 
 		Debug.Log(www.text);
 

@@ -183,7 +183,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
 
@@ -273,7 +273,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
@@ -341,7 +341,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
@@ -364,7 +364,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
@@ -384,7 +384,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
@@ -407,7 +407,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
@@ -428,7 +428,7 @@ public class MyGAWrapper : MonoBehaviour
                                              {
                                                  {"Content-Type", "application/json"},
                                                  {"Authorization", authorization},
-                                                 {"Content-Length", jsonString.Length.ToString()}
+                                                 {"Content-Length", data.Length.ToString()}
                                              };
         StartCoroutine(WaitForRequest(url, data, headers));
     }
