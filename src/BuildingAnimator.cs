@@ -89,8 +89,7 @@ public class BuildingAnimator : MonoBehaviour, IAnimatorStateInfo {
     }
 
     /// <summary>
-    /// Callbacks accumulate per state and are never removed, so each later end of that state fires
-    /// them all again.
+    /// The callback runs once, at the next end of that state.
     /// </summary>
     public void PlayAnimation(AnimationType type, Action callback) {
         PlayAnimation(type);
@@ -147,6 +146,7 @@ public class BuildingAnimator : MonoBehaviour, IAnimatorStateInfo {
 
         List<Action> actionList;
         if (callbackQueue.TryGetValue(shortNameHash, out actionList)) {
+            callbackQueue.Remove(shortNameHash);
             for (int i = 0; i < actionList.Count; i++) {
                 actionList[i].Invoke();
             }

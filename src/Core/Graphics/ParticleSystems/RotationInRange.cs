@@ -46,11 +46,11 @@ namespace Core.Graphics.ParticleSystems
             // edge.
             if (value > angleRange.y)
             {
-                cachedTransform.Rotate(rotationMask, angleRange.y - angleRange.x);
+                cachedTransform.Rotate(rotationMask, -(angleRange.y - angleRange.x));
             }
             else if(value < angleRange.x)
             {
-                cachedTransform.Rotate(rotationMask, -(angleRange.y - angleRange.x));
+                cachedTransform.Rotate(rotationMask, angleRange.y - angleRange.x);
             }
         }
     }
